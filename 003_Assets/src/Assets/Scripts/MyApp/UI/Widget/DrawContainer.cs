@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DrawContainer : MonoBehaviour 
+{
+	public Rect GetRect()
+	{
+        return MyUtils.GetContainerRect(gameObject, true);
+	}
+}

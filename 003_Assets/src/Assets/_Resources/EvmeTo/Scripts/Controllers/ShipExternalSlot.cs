@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ShipExternalSlot : MonoBehaviour 
+{
+
+	#region defines
+	#endregion defines
+	
+	#region MonoBehaviour
+	#endregion MonoBehaviour
+}

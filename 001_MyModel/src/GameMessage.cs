@@ -135,7 +135,13 @@ namespace GameMessage
             DRONE = 4,
             
             [ProtoEnum(Name=@"STUN", Value=5)]
-            STUN = 5
+            STUN = 5,
+            ROOM_DAMAGE_OVER_TIME = BURNING,
+            UNKNOWN_DELAYED_ORIGIN = SPECIAL,
+            TARGETED_HIT = CHARGE,
+            SUSTAINED_DAMAGE_OVER_TIME = MULTISHOT,
+            REGEN_OVER_TIME = DRONE,
+            ROOM_BUFF_OVER_TIME = STUN
         }
   }
     [global::System.Serializable, ProtoContract(Name=@"Delta")]
@@ -351,7 +357,11 @@ namespace GameMessage
             RETREAT = 2,
             
             [ProtoEnum(Name=@"DISCONNECTED", Value=3)]
-            DISCONNECTED = 3
+            DISCONNECTED = 3,
+            WIN = WINNER,
+            DRAW = TIME_OUT,
+            INTERNAL_ERROR = DISCONNECTED,
+            INVALID_BATTLE_STATE_TYPE = RETREAT
         }
   
         [global::System.Serializable, ProtoContract(Name=@"RankingOutcome")]
@@ -469,7 +479,10 @@ namespace GameMessage
             ACTIVITY = 1,
             
             [ProtoEnum(Name=@"END", Value=2)]
-            END = 2
+            END = 2,
+            USE_INVENTORY = START,
+            PURCHASE_INVENTORY = ACTIVITY,
+            PURCHASE_ROTATION = END
         }
   
     }
@@ -625,7 +638,14 @@ namespace GameMessage
             HAZARD = 13,
             
             [ProtoEnum(Name=@"PING", Value=14)]
-            PING = 14
+            PING = 14,
+            VS = VERSUS,
+            SYNC_PING = SYNC,
+            INVALID_MESSAGE_TYPE = READY,
+            DELTA = START_BATTLE,
+            TAUNT = LOAD_PLAYER,
+            ACHIEVEMENT = SEARCH,
+            RANKINGS = PING
         }
   
     }

@@ -22,7 +22,15 @@ namespace GameMessage
         [ProtoEnum(Name = @"INVALID_TARGET", Value = 6)]
         INVALID_TARGET = 6,
         [ProtoEnum(Name = @"NOT_ENOUGH_HP", Value = 7)]
-        NOT_ENOUGH_HP = 7
+        NOT_ENOUGH_HP = 7,
+        ACCEPTED = OK,
+        RESPONSE_INSUFFICIENT_ENERGY = NO_ENERGY,
+        RESPONSE_ILLEGAL_TARGET = INVALID_TARGET,
+        RESPONSE_ALREADY_ACTIVE = DESTROYED,
+        RESPONSE_TARGET_ALREADY_SET = STUNNED,
+        RESPONSE_INVALID_BATTLE_STATE = NOT_CHARGED,
+        RESPONSE_INVALID_BEFORE_HIT = INVALID_SUBJECT,
+        RESPONSE_BAD_SPECIAL_COMBO = NOT_ENOUGH_HP
     }
 
     [global::System.Serializable, global::ProtoBuf.ProtoContract(Name = @"TargetedAction")]

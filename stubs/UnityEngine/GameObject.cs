@@ -1,7 +1,294 @@
 // Stand-in for the Unity engine (UnityEngine.dll): GameObject.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
 namespace UnityEngine
 {
-    public class GameObject : Object
+    public sealed class GameObject : Object
     {
+        internal List<Component> comps = new List<Component>();
+        internal Transform tr;
+        internal bool activeFlag = true;
+        internal bool inScene;
+        internal bool dontDestroy;
+
+        public string tag = "Untagged";
+        public int layer;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name) : this(name, true)
+        {
+        }
+
+        public GameObject(string name, params Type[] components) : this(name, true)
+        {
+            foreach (Type t in components) AddComponent(t);
+        }
+
+        internal GameObject(string name, bool scene)
+        {
+            this.name = name;
+            tr = new Transform();
+            tr.go = this;
+            comps.Add(tr);
+            if (scene)
+            {
+                inScene = true;
+                Host.objects.Add(this);
+            }
+        }
+
+        public Transform transform
+        {
+            get { return tr; }
+        }
+
+        public GameObject gameObject
+        {
+            get { return this; }
+        }
+
+        public bool activeSelf
+        {
+            get { return activeFlag; }
+        }
+
+        public bool activeInHierarchy
+        {
+            get { return activeFlag && ((object)tr.parentT == null || tr.parentT.go.activeInHierarchy); }
+        }
+
+        internal bool Live
+        {
+            get { return inScene && !destroyed && activeInHierarchy; }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (activeFlag == value) return;
+            activeFlag = value;
+            Host.Sync(this);
+        }
+
+        public T AddComponent<T>() where T : Component
+        {
+            return (T)AddComponent(typeof(T));
+        }
+
+        public Component AddComponent(Type componentType)
+        {
+            Component c = AddRaw(componentType);
+            if (inScene)
+            {
+                Host.Register(c);
+                Host.Sync(this);
+            }
+            return c;
+        }
+
+        internal Component AddRaw(Type t)
+        {
+            foreach (RequireComponent rc in t.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                {
+                    if (need != null && !need.IsAbstract && GetComponent(need) == null) AddRaw(need);
+                }
+            }
+            Component c = (Component)Activator.CreateInstance(t, true);
+            c.go = this;
+            comps.Add(c);
+            return c;
+        }
+
+        public T GetComponent<T>()
+        {
+            return (T)(object)GetComponent(typeof(T));
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in comps)
+            {
+                if (type.IsInstanceOfType(c) && !c.destroyed) return c;
+            }
+            return null;
+        }
+
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in comps)
+            {
+                if (c.GetType().Name == type && !c.destroyed) return c;
+            }
+            return null;
+        }
+
+        public T[] GetComponents<T>()
+        {
+            List<T> list = new List<T>();
+            Collect(typeof(T), list, true, false, false);
+            return list.ToArray();
+        }
+
+        public Component[] GetComponents(Type type)
+        {
+            List<Component> list = new List<Component>();
+            Collect(type, list, true, false, false);
+            return list.ToArray();
+        }
+
+        public T GetComponentInChildren<T>()
+        {
+            return GetComponentInChildren<T>(false);
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive)
+        {
+            return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        }
+
+        public Component GetComponentInChildren(Type type)
+        {
+            return GetComponentInChildren(type, false);
+        }
+
+        public Component GetComponentInChildren(Type type, bool includeInactive)
+        {
+            List<Component> list = new List<Component>();
+            Collect(type, list, includeInactive, true, true);
+            return list.Count > 0 ? list[0] : null;
+        }
+
+        public T[] GetComponentsInChildren<T>()
+        {
+            return GetComponentsInChildren<T>(false);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        {
+            List<T> list = new List<T>();
+            Collect(typeof(T), list, includeInactive, false, true);
+            return list.ToArray();
+        }
+
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        {
+            List<Component> list = new List<Component>();
+            Collect(type, list, includeInactive, false, true);
+            return list.ToArray();
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            return (T)(object)GetComponentInParent(typeof(T));
+        }
+
+        public Component GetComponentInParent(Type type)
+        {
+            for (Transform t = tr; (object)t != null; t = t.parentT)
+            {
+                if (!t.go.activeInHierarchy) continue;
+                Component c = t.go.GetComponent(type);
+                if ((object)c != null) return c;
+            }
+            return null;
+        }
+
+        internal void Collect<T>(Type type, List<T> list, bool includeInactive, bool firstOnly, bool deep)
+        {
+            if (!includeInactive && !activeInHierarchy) return;
+            foreach (Component c in comps)
+            {
+                if (!c.destroyed && type.IsInstanceOfType(c))
+                {
+                    list.Add((T)(object)c);
+                    if (firstOnly) return;
+                }
+            }
+            if (!deep) return;
+            foreach (Transform ch in tr.children.ToArray())
+            {
+                ch.go.Collect(type, list, includeInactive, firstOnly, true);
+                if (firstOnly && list.Count > 0) return;
+            }
+        }
+
+        public void SendMessage(string methodName)
+        {
+            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        }
+
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            SendMessage(methodName, null, options);
+        }
+
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool got = false;
+            foreach (Component c in comps.ToArray())
+            {
+                MonoBehaviour mb = c as MonoBehaviour;
+                if (Alive(mb) && Host.Message(mb, methodName, value, true)) got = true;
+            }
+            if (!got && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            List<MonoBehaviour> list = new List<MonoBehaviour>();
+            Collect(typeof(MonoBehaviour), list, false, false, true);
+            bool got = false;
+            foreach (MonoBehaviour mb in list)
+            {
+                if (Alive(mb) && Host.Message(mb, methodName, parameter, true)) got = true;
+            }
+            if (!got && options == SendMessageOptions.RequireReceiver)
+            {
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+            }
+        }
+
+        public static GameObject Find(string name)
+        {
+            if (name.Contains("/"))
+            {
+                string path = name.TrimStart('/');
+                int cut = path.IndexOf('/');
+                string rootName = cut < 0 ? path : path.Substring(0, cut);
+                foreach (GameObject go in Host.objects.ToArray())
+                {
+                    if (!go.Live || (object)go.tr.parentT != null || go.name != rootName) continue;
+                    if (cut < 0) return go;
+                    Transform t = go.tr.Find(path.Substring(cut + 1));
+                    if ((object)t != null && t.go.activeInHierarchy) return t.go;
+                }
+                return null;
+            }
+            foreach (GameObject go in Host.objects.ToArray())
+            {
+                if (go.Live && go.name == name) return go;
+            }
+            return null;
+        }
+    }
+
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1
     }
 }

@@ -1,0 +1,99 @@
+// Stand-in for the Unity engine (UnityEngine.dll): Application, with paths and platform from the host.
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static string persistentDataPath
+        {
+            get
+            {
+                Directory.CreateDirectory(Host.PersistentDataPath);
+                return Host.PersistentDataPath;
+            }
+        }
+
+        public static string dataPath
+        {
+            get { return Path.Combine(Host.PersistentDataPath, "Data"); }
+        }
+
+        public static RuntimePlatform platform
+        {
+            get { return Host.Platform; }
+        }
+
+        public static SystemLanguage systemLanguage
+        {
+            get { return Host.Language; }
+        }
+
+        public static bool isEditor
+        {
+            get { return false; }
+        }
+
+        public static bool isPlaying
+        {
+            get { return true; }
+        }
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static void OpenURL(string url)
+        {
+            Host.OpenedUrls.Add(url);
+        }
+
+        public static void Quit()
+        {
+            if (Host.QuitRequested) return;
+            Host.QuitRequested = true;
+            Host.Broadcast("OnApplicationQuit", null);
+        }
+
+        public static void CaptureScreenshot(string filename)
+        {
+        }
+
+        public static AsyncOperation LoadLevelAsync(int index)
+        {
+            return SceneManagement.SceneManager.LoadSceneAsync(index);
+        }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16
+    }
+
+    public enum SystemLanguage
+    {
+        Catalan = 3,
+        Chinese = 6,
+        Danish = 8,
+        Dutch = 9,
+        English = 10,
+        Finnish = 13,
+        French = 14,
+        German = 15,
+        Italian = 21,
+        Japanese = 22,
+        Korean = 23,
+        Norwegian = 26,
+        Polish = 27,
+        Portuguese = 28,
+        Russian = 30,
+        Spanish = 34,
+        Swedish = 35,
+        Unknown = 43
+    }
+}

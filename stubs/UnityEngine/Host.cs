@@ -1,0 +1,470 @@
+// Stand-in for the Unity engine: the host API (scene list, frame loop) that the player program and the tests call.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Host
+    {
+        public static List<string> ResourcesRoots = new List<string>();
+        public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "sandstorm-player");
+        public static float FrameDelta = 1f / 30f;
+        public static List<string> SceneNames = new List<string>();
+        public static RuntimePlatform Platform = RuntimePlatform.Android;
+        public static SystemLanguage Language = SystemLanguage.English;
+        public static List<string> OpenedUrls = new List<string>();
+        public static bool QuitRequested;
+
+        internal class Invocation
+        {
+            public MonoBehaviour target;
+            public string method;
+            public float at;
+        }
+
+        internal static List<GameObject> objects = new List<GameObject>();
+        internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        internal static List<Coroutine> coroutines = new List<Coroutine>();
+        internal static List<Invocation> invokes = new List<Invocation>();
+        internal static List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+        static List<MonoBehaviour> starts = new List<MonoBehaviour>();
+        static Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
+        static List<string> sceneOrder = new List<string>();
+        static Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
+        internal static string activeScene = "";
+        internal static int activeIndex = -1;
+        static string pendingScene;
+        static AsyncOperation pendingOp;
+
+        public static int FrameCount
+        {
+            get { return Time.frameCount; }
+        }
+
+        public static string ActiveScene
+        {
+            get { return activeScene; }
+        }
+
+        public static void RegisterScene(string name, params Type[] rootScripts)
+        {
+            scenes[name] = rootScripts;
+            if (!sceneOrder.Contains(name)) sceneOrder.Add(name);
+        }
+
+        internal static List<string> SceneList
+        {
+            get { return SceneNames.Count > 0 ? SceneNames : sceneOrder; }
+        }
+
+        internal static string SceneName(int index)
+        {
+            List<string> l = SceneList;
+            return index >= 0 && index < l.Count ? l[index] : null;
+        }
+
+        public static void LoadScene(string name)
+        {
+            pendingScene = null;
+            pendingOp = null;
+            DoLoad(name);
+        }
+
+        internal static void RequestLoad(string name, AsyncOperation op)
+        {
+            if (name == null)
+            {
+                Debug.LogError("Scene couldn't be loaded because it is not in the scene list");
+                return;
+            }
+            pendingScene = name;
+            pendingOp = op;
+        }
+
+        public static void Tick(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++) Frame();
+        }
+
+        public static void Pause(bool paused)
+        {
+            Broadcast("OnApplicationPause", paused);
+            Broadcast("OnApplicationFocus", !paused);
+        }
+
+        public static void Reset()
+        {
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (Object.Alive(go) && (object)go.tr.parentT == null) DestroyGO(go);
+            }
+            objects.Clear();
+            behaviours.Clear();
+            coroutines.Clear();
+            invokes.Clear();
+            destroyQueue.Clear();
+            starts.Clear();
+            scenes.Clear();
+            sceneOrder.Clear();
+            SceneNames.Clear();
+            OpenedUrls.Clear();
+            pendingScene = null;
+            pendingOp = null;
+            activeScene = "";
+            activeIndex = -1;
+            QuitRequested = false;
+            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.levelStart = 0f;
+            Time.frameCount = 0;
+            Time.timeScale = 1f;
+            Resources.cache.Clear();
+            PlayerPrefs.Unload();
+        }
+
+        static void Frame()
+        {
+            if (pendingScene != null)
+            {
+                if (pendingOp == null || pendingOp.allowSceneActivation)
+                {
+                    string name = pendingScene;
+                    AsyncOperation op = pendingOp;
+                    pendingScene = null;
+                    pendingOp = null;
+                    DoLoad(name);
+                    if (op != null) op.done = true;
+                }
+                else
+                {
+                    pendingOp.prog = 0.9f;
+                }
+            }
+            Time.frameCount++;
+            Time.deltaTime = FrameDelta * Time.timeScale;
+            Time.time += Time.deltaTime;
+            Time.unscaledDeltaTime = FrameDelta;
+            Time.unscaledTime += FrameDelta;
+            RunStarts();
+            Call("FixedUpdate");
+            Resume(1);
+            Call("Update");
+            foreach (Invocation inv in invokes.ToArray())
+            {
+                if (inv.at > Time.time) continue;
+                invokes.Remove(inv);
+                if (Object.Alive(inv.target)) Message(inv.target, inv.method, null);
+            }
+            Resume(0);
+            Call("LateUpdate");
+            Resume(2);
+            foreach (KeyValuePair<Object, float> d in destroyQueue.ToArray())
+            {
+                if (d.Value > Time.time) continue;
+                destroyQueue.Remove(d);
+                DestroyNow(d.Key);
+            }
+            coroutines.RemoveAll(c => c.done);
+            behaviours.RemoveAll(b => b.destroyed);
+            objects.RemoveAll(g => g.destroyed);
+        }
+
+        static void RunStarts()
+        {
+            for (int guard = 0; starts.Count > 0 && guard < 100; guard++)
+            {
+                MonoBehaviour[] batch = starts.ToArray();
+                starts.Clear();
+                foreach (MonoBehaviour mb in batch)
+                {
+                    mb.startQueued = false;
+                    if (mb.destroyed || mb.started || !mb.onEnabled) continue;
+                    mb.started = true;
+                    MethodInfo m = FindMethod(mb.GetType(), "Start");
+                    if (m == null) continue;
+                    if (typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+                    {
+                        IEnumerator e = (IEnumerator)Invoke(m, mb, null);
+                        if (e != null) mb.StartCoroutine(e);
+                    }
+                    else
+                    {
+                        Invoke(m, mb, null);
+                    }
+                }
+            }
+        }
+
+        static void Call(string name)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (!mb.started || !mb.onEnabled || mb.destroyed) continue;
+                MethodInfo m = FindMethod(mb.GetType(), name);
+                if (m != null && m.GetParameters().Length == 0) Invoke(m, mb, null);
+            }
+        }
+
+        static void Resume(int phase)
+        {
+            foreach (Coroutine c in coroutines.ToArray())
+            {
+                if (c.Ready(phase)) c.Step();
+            }
+        }
+
+        internal static void Broadcast(string name, object arg)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+            {
+                if (Object.Alive(mb) && mb.go.Live) Message(mb, name, arg);
+            }
+        }
+
+        internal static MethodInfo FindMethod(Type t, string name)
+        {
+            Dictionary<string, MethodInfo> byName;
+            if (!methods.TryGetValue(t, out byName)) methods[t] = byName = new Dictionary<string, MethodInfo>();
+            MethodInfo found;
+            if (byName.TryGetValue(name, out found)) return found;
+            for (Type k = t; k != null && k.Assembly != typeof(Host).Assembly && found == null; k = k.BaseType)
+            {
+                foreach (MethodInfo m in k.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition && (found == null || m.GetParameters().Length == 0)) found = m;
+                }
+            }
+            byName[name] = found;
+            return found;
+        }
+
+        internal static object Invoke(MethodInfo m, object target, object[] args)
+        {
+            try
+            {
+                return m.Invoke(target, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+            }
+            catch (ArgumentException e)
+            {
+                Debug.LogException(e);
+            }
+            return null;
+        }
+
+        internal static bool Message(MonoBehaviour mb, string name, object arg)
+        {
+            MethodInfo m = FindMethod(mb.GetType(), name);
+            if (m == null) return false;
+            Invoke(m, mb, m.GetParameters().Length == 1 ? new object[] { arg } : null);
+            return true;
+        }
+
+        internal static void Register(Component c)
+        {
+            MonoBehaviour mb = c as MonoBehaviour;
+            if ((object)mb != null) behaviours.Add(mb);
+        }
+
+        internal static void Enter(GameObject go)
+        {
+            Mark(go);
+            Sync(go);
+        }
+
+        static void Mark(GameObject go)
+        {
+            go.inScene = true;
+            objects.Add(go);
+            foreach (Component c in go.comps) Register(c);
+            foreach (Transform ch in go.tr.children) Mark(ch.go);
+        }
+
+        internal static void Sync(GameObject go)
+        {
+            if (!go.inScene || go.destroyed) return;
+            foreach (Component c in go.comps.ToArray())
+            {
+                MonoBehaviour mb = c as MonoBehaviour;
+                if ((object)mb == null || mb.destroyed) continue;
+                if (go.Live && !mb.awoken)
+                {
+                    mb.awoken = true;
+                    Message(mb, "Awake", null);
+                }
+                bool want = go.Live && mb.enabledFlag && !mb.destroyed;
+                if (want && !mb.onEnabled)
+                {
+                    mb.onEnabled = true;
+                    Message(mb, "OnEnable", null);
+                    if (!mb.started && !mb.startQueued)
+                    {
+                        mb.startQueued = true;
+                        starts.Add(mb);
+                    }
+                }
+                else if (!want && mb.onEnabled)
+                {
+                    mb.onEnabled = false;
+                    Message(mb, "OnDisable", null);
+                }
+                if (!go.Live) mb.StopAllCoroutines();
+            }
+            foreach (Transform ch in go.tr.children.ToArray()) Sync(ch.go);
+        }
+
+        internal static void DestroyNow(Object o)
+        {
+            if (!Object.Alive(o)) return;
+            if (o is GameObject)
+            {
+                DestroyGO((GameObject)o);
+            }
+            else if (o is Transform)
+            {
+                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+            }
+            else if (o is Component)
+            {
+                Component c = (Component)o;
+                DestroyComp(c);
+                c.go.comps.Remove(c);
+            }
+            else
+            {
+                o.destroyed = true;
+            }
+        }
+
+        static void DestroyGO(GameObject go)
+        {
+            if (go.destroyed) return;
+            foreach (Transform ch in go.tr.children.ToArray()) DestroyGO(ch.go);
+            foreach (Component c in go.comps.ToArray()) DestroyComp(c);
+            go.destroyed = true;
+            if ((object)go.tr.parentT != null) go.tr.parentT.children.Remove(go.tr);
+        }
+
+        static void DestroyComp(Component c)
+        {
+            MonoBehaviour mb = c as MonoBehaviour;
+            if ((object)mb != null && !mb.destroyed)
+            {
+                if (mb.onEnabled)
+                {
+                    mb.onEnabled = false;
+                    Message(mb, "OnDisable", null);
+                }
+                if (mb.awoken) Message(mb, "OnDestroy", null);
+                mb.StopAllCoroutines();
+            }
+            c.destroyed = true;
+        }
+
+        static void DoLoad(string name)
+        {
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (Object.Alive(go) && (object)go.tr.parentT == null && !go.dontDestroy) DestroyGO(go);
+            }
+            objects.RemoveAll(g => g.destroyed);
+            behaviours.RemoveAll(b => b.destroyed);
+            Type[] roots;
+            if (!scenes.TryGetValue(name, out roots))
+            {
+                Debug.LogWarning("Scene '" + name + "' is not in the host's scene list: loaded empty");
+                roots = new Type[0];
+            }
+            activeScene = name;
+            activeIndex = SceneList.IndexOf(name);
+            Time.levelStart = Time.time;
+            List<GameObject> made = new List<GameObject>();
+            foreach (Type t in roots)
+            {
+                GameObject go = new GameObject(t.Name, false);
+                Wire(go.AddRaw(t));
+                made.Add(go);
+            }
+            foreach (GameObject go in made) Enter(go);
+            Broadcast("OnLevelWasLoaded", activeIndex);
+        }
+
+        internal static void Wire(Component c)
+        {
+            for (Type k = c.GetType(); k != null && k.Assembly != typeof(Host).Assembly; k = k.BaseType)
+            {
+                foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (!Serialized(f)) continue;
+                    object v = f.GetValue(c);
+                    if (v != null && !(v is Object && !Object.Alive((Object)v))) continue;
+                    object nv = Blank(f.FieldType, f.Name, c.go);
+                    if (nv != null) f.SetValue(c, nv);
+                }
+            }
+        }
+
+        internal static bool Serialized(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+            return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+        }
+
+        static bool Placeable(Type t)
+        {
+            return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters);
+        }
+
+        static object Blank(Type ft, string name, GameObject owner)
+        {
+            try
+            {
+                if (ft == typeof(GameObject)) return Child(owner, name);
+                if (typeof(Component).IsAssignableFrom(ft))
+                {
+                    if (!Placeable(ft)) return null;
+                    GameObject g = Child(owner, name);
+                    return ft == typeof(Transform) ? g.tr : g.AddRaw(ft);
+                }
+                if (ft == typeof(string)) return "";
+                if (ft.IsArray && ft.GetArrayRank() == 1)
+                {
+                    Type et = ft.GetElementType();
+                    Array a = Array.CreateInstance(et, Placeable(et) ? 1 : 0);
+                    if (a.Length == 1) a.SetValue(Blank(et, name, owner), 0);
+                    return a;
+                }
+                if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    IList list = (IList)Activator.CreateInstance(ft);
+                    Type et = ft.GetGenericArguments()[0];
+                    if (Placeable(et)) list.Add(Blank(et, name, owner));
+                    return list;
+                }
+                if (ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+                    && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Assembly != typeof(object).Assembly
+                    && ft.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    return Activator.CreateInstance(ft);
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+            return null;
+        }
+
+        static GameObject Child(GameObject owner, string name)
+        {
+            GameObject g = new GameObject(name, false);
+            g.tr.parentT = owner.tr;
+            owner.tr.children.Add(g.tr);
+            return g;
+        }
+    }
+}

@@ -1,0 +1,58 @@
+// Stand-in for the Unity engine (UnityEngine.dll): UnityEngine.SceneManagement, scenes from the host's scene list.
+namespace UnityEngine.SceneManagement
+{
+    public struct Scene
+    {
+        internal string sceneName;
+        internal int index;
+
+        public string name
+        {
+            get { return sceneName; }
+        }
+
+        public int buildIndex
+        {
+            get { return index; }
+        }
+    }
+
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1
+    }
+
+    public static class SceneManager
+    {
+        public static void LoadScene(string sceneName)
+        {
+            Host.RequestLoad(sceneName, null);
+        }
+
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            Host.RequestLoad(Host.SceneName(sceneBuildIndex), null);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            AsyncOperation op = new AsyncOperation();
+            Host.RequestLoad(sceneName, op);
+            return op;
+        }
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
+        {
+            return LoadSceneAsync(Host.SceneName(sceneBuildIndex));
+        }
+
+        public static Scene GetActiveScene()
+        {
+            Scene s = new Scene();
+            s.sceneName = Host.activeScene;
+            s.index = Host.activeIndex;
+            return s;
+        }
+    }
+}

@@ -62,38 +62,4 @@ namespace UnityEngine
             return SceneManagement.SceneManager.LoadSceneAsync(index);
         }
     }
-
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
-    }
-
-    public enum SystemLanguage
-    {
-        Catalan = 3,
-        Chinese = 6,
-        Danish = 8,
-        Dutch = 9,
-        English = 10,
-        Finnish = 13,
-        French = 14,
-        German = 15,
-        Italian = 21,
-        Japanese = 22,
-        Korean = 23,
-        Norwegian = 26,
-        Polish = 27,
-        Portuguese = 28,
-        Russian = 30,
-        Spanish = 34,
-        Swedish = 35,
-        Unknown = 43
-    }
 }

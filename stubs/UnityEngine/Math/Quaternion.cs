@@ -49,7 +49,7 @@ namespace UnityEngine
         private static float Wrap(float a)
         {
             a %= 360f;
-            return a < 0f ? a + 360f : a;
+            return (a < 0f ? a + 360f : a) + 0f;
         }
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)

@@ -1,0 +1,81 @@
+// Stand-in for the Unity engine (UnityEngine.dll): Input, fed by tests (no touches, keys or buttons unless fed).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        private static Touch[] touchList = new Touch[0];
+        private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector3 acceleration { get; set; }
+        public static bool multiTouchEnabled { get; set; } = true;
+
+        public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
+        public static int touchCount { get { return touchList.Length; } }
+        public static Touch GetTouch(int index) { return touchList[index]; }
+        public static bool anyKey { get { return held.Count > 0; } }
+        public static bool anyKeyDown { get { return down.Count > 0; } }
+
+        public static bool GetKey(KeyCode key) { return held.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
+        public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
+
+        public static float GetAxis(string axisName)
+        {
+            float v;
+            return axes.TryGetValue(axisName, out v) ? v : 0f;
+        }
+
+        public static void SetTouches(params Touch[] t) { touchList = t ?? new Touch[0]; }
+        public static void SetAxis(string axisName, float v) { axes[axisName] = v; }
+
+        public static void SetKey(KeyCode key, bool pressed)
+        {
+            if (pressed && held.Add(key)) down.Add(key);
+            else if (!pressed && held.Remove(key)) up.Add(key);
+        }
+
+        public static void SetMouseButton(int button, bool pressed) { SetKey(KeyCode.Mouse0 + button, pressed); }
+
+        public static void NextFrame()
+        {
+            down.Clear();
+            up.Clear();
+        }
+
+        public static void Reset()
+        {
+            NextFrame();
+            held.Clear();
+            axes.Clear();
+            touchList = new Touch[0];
+            mousePosition = Vector3.zero;
+            acceleration = Vector3.zero;
+        }
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public float deltaTime { get; set; }
+        public int tapCount { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public enum TouchPhase
+    {
+        Began,
+        Moved,
+        Stationary,
+        Ended,
+        Canceled
+    }
+}

@@ -410,7 +410,7 @@ namespace UnityEngine
 
         internal static bool Serialized(FieldInfo f)
         {
-            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || ((int)f.Attributes & 0x80) != 0) return false;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 

@@ -25,10 +25,19 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            string key = path + "|" + (systemTypeInstance == null ? "" : systemTypeInstance.FullName);
+            Type type = systemTypeInstance;
+            string file = null;
+            if (type == null || type == typeof(Object) || type == typeof(TextAsset))
+            {
+                file = FindFile(path);
+                if (file != null) type = typeof(TextAsset);
+                else if (type == typeof(TextAsset)) return null;
+                else type = Guess(path);
+            }
+            string key = path + "|" + type.FullName;
             Object o;
             if (cache.TryGetValue(key, out o) && Object.Alive(o)) return o;
-            o = Make(path, systemTypeInstance);
+            o = file != null ? Text(file) : MakeAsset(path, type);
             if ((object)o != null) cache[key] = o;
             return o;
         }
@@ -125,18 +134,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        static Object Make(string path, Type type)
-        {
-            if (type == null || type == typeof(Object) || type == typeof(TextAsset))
-            {
-                string file = FindFile(path);
-                if (file != null) return Text(file);
-                if (type == typeof(TextAsset)) return null;
-                if (type == null || type == typeof(Object)) type = Guess(path);
-            }
-            return MakeAsset(path, type);
         }
 
         static Type Guess(string path)

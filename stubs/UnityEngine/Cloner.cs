@@ -20,8 +20,8 @@ namespace UnityEngine
             GameObject copy = Copy(src, null, map, pairs);
             copy.name = src.name + "(Clone)";
             for (int i = 0; i < pairs.Count; i += 2) CopyFields(pairs[i], pairs[i + 1], map);
-            if (position.HasValue) copy.tr.position = position.Value;
-            if (rotation.HasValue) copy.tr.rotation = rotation.Value;
+            copy.tr.position = position ?? src.tr.position;
+            copy.tr.rotation = rotation ?? src.tr.rotation;
             Host.Enter(copy);
             return (object)comp != null ? map[comp] : copy;
         }

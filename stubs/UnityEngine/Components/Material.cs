@@ -86,10 +86,21 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
+        private Vector4 MainST
+        {
+            get { return props.ContainsKey("_MainTex_ST") ? GetVector("_MainTex_ST") : new Vector4(1f, 1f, 0f, 0f); }
+        }
+
         public Vector2 mainTextureOffset
         {
-            get { return Get<Vector2>("_MainTex_ST"); }
-            set { props["_MainTex_ST"] = value; }
+            get { return new Vector2(MainST.z, MainST.w); }
+            set { SetVector("_MainTex_ST", new Vector4(MainST.x, MainST.y, value.x, value.y)); }
+        }
+
+        public Vector2 mainTextureScale
+        {
+            get { return new Vector2(MainST.x, MainST.y); }
+            set { SetVector("_MainTex_ST", new Vector4(value.x, value.y, MainST.z, MainST.w)); }
         }
 
         public void SetColor(string key, Color value) { props[key] = value; }

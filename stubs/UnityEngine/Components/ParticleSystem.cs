@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.dll): ParticleSystem, playing by the game clock and keeping its particles.
+// Stand-in for the Unity engine (UnityEngine.dll): ParticleSystem, playing by the game clock (play on awake, loop, duration) and keeping its particles.
 using System;
 using System.Collections.Generic;
 
@@ -17,22 +17,35 @@ namespace UnityEngine
             public Vector3 position;
         }
 
+        public bool playOnAwake = true;
         public bool loop = true;
         public float duration = 5f;
         public float startLifetime = 5f;
-        public float startSpeed = 5f;
         public float startSize = 1f;
-        public Color startColor = Color.white;
-        public float emissionRate = 10f;
         public bool enableEmission = true;
         public float playbackSpeed = 1f;
         public int maxParticles = 1000;
         public ParticleSystemSimulationSpace simulationSpace;
         private Particle[] particles = new Particle[0];
+        private bool awoken;
         private bool playing;
         private bool paused;
         private float startTime;
         private float pausedAt;
+        private float aliveUntil = float.NegativeInfinity;
+
+        private void Wake()
+        {
+            if (!awoken)
+            {
+                awoken = true;
+                if (playOnAwake)
+                {
+                    playing = true;
+                    startTime = Time.time;
+                }
+            }
+        }
 
         private float Elapsed
         {
@@ -43,7 +56,8 @@ namespace UnityEngine
         {
             get
             {
-                if (playing && !paused && !loop && Elapsed >= duration)
+                Wake();
+                if (playing && !paused && !loop && Elapsed >= duration + startLifetime)
                 {
                     playing = false;
                 }
@@ -51,28 +65,28 @@ namespace UnityEngine
             }
         }
 
-        public bool isStopped
-        {
-            get { return !isPlaying && !paused && !IsAlive(false); }
-        }
-
         public bool isPaused
         {
-            get { return paused; }
+            get { Wake(); return paused; }
+        }
+
+        public bool isStopped
+        {
+            get { return !IsAlive(false); }
         }
 
         public float time
         {
             get
             {
-                if (!playing && !paused)
+                if (!isPlaying && !paused)
                 {
                     return 0f;
                 }
                 float t = Elapsed;
                 return loop ? t % duration : Math.Min(t, duration);
             }
-            set { startTime = Time.time - value / playbackSpeed; pausedAt = value; }
+            set { Wake(); startTime = Time.time - value / playbackSpeed; pausedAt = value; }
         }
 
         public int particleCount
@@ -83,13 +97,20 @@ namespace UnityEngine
         private List<ParticleSystem> Systems(bool withChildren)
         {
             List<ParticleSystem> list = new List<ParticleSystem>();
+            list.Add(this);
             if (withChildren)
             {
-                list.AddRange(GetComponentsInChildren<ParticleSystem>());
+                foreach (ParticleSystem ps in GetComponentsInChildren<ParticleSystem>())
+                {
+                    if (ps != this)
+                    {
+                        list.Add(ps);
+                    }
+                }
             }
-            if (!list.Contains(this))
+            foreach (ParticleSystem ps in list)
             {
-                list.Add(this);
+                ps.Wake();
             }
             return list;
         }
@@ -115,6 +136,10 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Systems(withChildren))
             {
+                if (ps.isPlaying || ps.paused)
+                {
+                    ps.aliveUntil = Time.time + ps.startLifetime;
+                }
                 ps.playing = false;
                 ps.paused = false;
             }
@@ -137,6 +162,7 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Systems(withChildren))
             {
                 ps.particles = new Particle[0];
+                ps.aliveUntil = float.NegativeInfinity;
             }
         }
 
@@ -144,7 +170,7 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Systems(withChildren))
             {
-                if (ps.isPlaying || ps.paused || ps.particles.Length > 0)
+                if (ps.isPlaying || ps.paused || ps.particles.Length > 0 || Time.time < ps.aliveUntil)
                 {
                     return true;
                 }

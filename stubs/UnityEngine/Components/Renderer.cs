@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.dll): Renderer and its kinds, keeping their materials.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Rendering
 {
@@ -19,8 +20,8 @@ namespace UnityEngine
         public int sortingOrder;
         public string sortingLayerName = "Default";
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        private static readonly ConditionalWeakTable<Renderer, object> instanced = new ConditionalWeakTable<Renderer, object>();
         private Material[] shared = new Material[] { new Material() };
-        private bool instanced;
 
         public Material sharedMaterial
         {
@@ -38,7 +39,7 @@ namespace UnityEngine
         public Material[] sharedMaterials
         {
             get { return (Material[])shared.Clone(); }
-            set { shared = value == null ? new Material[0] : (Material[])value.Clone(); instanced = false; }
+            set { shared = value == null ? new Material[0] : (Material[])value.Clone(); instanced.Remove(this); }
         }
 
         public Material material
@@ -51,7 +52,8 @@ namespace UnityEngine
         {
             get
             {
-                if (!instanced)
+                object done;
+                if (!instanced.TryGetValue(this, out done))
                 {
                     for (int i = 0; i < shared.Length; i++)
                     {
@@ -60,11 +62,11 @@ namespace UnityEngine
                             shared[i] = new Material(shared[i]);
                         }
                     }
-                    instanced = true;
+                    instanced.AddOrUpdate(this, this);
                 }
                 return (Material[])shared.Clone();
             }
-            set { sharedMaterials = value; instanced = true; }
+            set { sharedMaterials = value; instanced.AddOrUpdate(this, this); }
         }
 
         public Bounds bounds

@@ -13,7 +13,6 @@ namespace UnityEngine
         public int fullPathHash;
         public int shortNameHash;
         public float normalizedTime;
-        public float length;
         public bool loop;
 
         public bool IsName(string name)
@@ -88,7 +87,6 @@ namespace UnityEngine
             info.fullPathHash = fullHash;
             info.shortNameHash = shortHash;
             info.normalizedTime = NormalizedTime;
-            info.length = 1f;
             return info;
         }
 
@@ -101,10 +99,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { return Get<bool>(name); }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
         public void SetInteger(string name, int value) { parameters[name] = value; }
-        public int GetInteger(string name) { return Get<int>(name); }
         public void SetTrigger(string name) { parameters[name] = true; }
-        public void ResetTrigger(string name) { parameters.Remove(name); }
     }
 }

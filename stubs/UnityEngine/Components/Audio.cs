@@ -6,9 +6,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length;
-        public int samples;
-        public int channels = 1;
-        public int frequency = 44100;
     }
 
     public class AudioSource : Behaviour
@@ -19,7 +16,6 @@ namespace UnityEngine
         public bool loop;
         public bool mute;
         public bool playOnAwake = true;
-        public AudioClip lastOneShot;
         private bool playing;
         private bool paused;
         private float startTime;
@@ -71,7 +67,6 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            lastOneShot = clip;
         }
 
         public void Stop()
@@ -86,15 +81,6 @@ namespace UnityEngine
             {
                 pausedAt = Elapsed;
                 paused = true;
-            }
-        }
-
-        public void UnPause()
-        {
-            if (paused)
-            {
-                paused = false;
-                startTime = Time.time - pausedAt;
             }
         }
     }

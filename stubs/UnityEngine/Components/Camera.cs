@@ -1,7 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine.dll): Camera, with real projection math from the transform.
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public enum CameraClearFlags
@@ -22,8 +19,6 @@ namespace UnityEngine
         public float depth;
         public int cullingMask = -1;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor;
-        public RenderTexture targetTexture;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         private float fixedAspect;
 
@@ -66,8 +61,8 @@ namespace UnityEngine
         {
             get
             {
-                float w = targetTexture != null ? targetTexture.width : Screen.width;
-                float h = targetTexture != null ? targetTexture.height : Screen.height;
+                float w = Screen.width;
+                float h = Screen.height;
                 return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
             }
         }

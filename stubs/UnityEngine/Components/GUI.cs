@@ -13,19 +13,12 @@ namespace UnityEngine
 
     public struct CharacterInfo
     {
-        public int index;
-        public int size;
-        public FontStyle style;
         public int glyphWidth;
-        public int glyphHeight;
-        public int advance;
     }
 
     public class Font : Object
     {
         public int fontSize = 16;
-        public bool dynamic = true;
-        public Material material;
 
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal)
         {
@@ -35,12 +28,7 @@ namespace UnityEngine
         {
             int s = size > 0 ? size : fontSize;
             info = new CharacterInfo();
-            info.index = ch;
-            info.size = s;
-            info.style = style;
             info.glyphWidth = (int)Math.Round(s * (ch == ' ' ? 0.3 : 0.6));
-            info.glyphHeight = s;
-            info.advance = info.glyphWidth;
             return true;
         }
     }
@@ -48,14 +36,12 @@ namespace UnityEngine
     public class GUIStyle
     {
         public int fontSize;
-        public FontStyle fontStyle;
     }
 
     public class GUISkin : ScriptableObject
     {
         public GUIStyle button = new GUIStyle();
         public GUIStyle toggle = new GUIStyle();
-        public GUIStyle label = new GUIStyle();
     }
 
     public static class GUI
@@ -78,7 +64,6 @@ namespace UnityEngine.UI
 {
     public class Graphic : MonoBehaviour
     {
-        public Color color = Color.white;
     }
 }
 
@@ -86,6 +71,5 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
-        public static EventSystem current;
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         private static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
-        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 
         public static Shader Find(string name)
         {
@@ -19,17 +18,6 @@ namespace UnityEngine
                 found[name] = s;
             }
             return s;
-        }
-
-        public static int PropertyToID(string name)
-        {
-            int id;
-            if (!ids.TryGetValue(name, out id))
-            {
-                id = ids.Count + 1;
-                ids[name] = id;
-            }
-            return id;
         }
     }
 

@@ -15,37 +15,22 @@ namespace UnityEngine
     {
         public Collider collider;
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
-        }
     }
 
     public struct ContactPoint
     {
         public Vector3 point;
-        public Vector3 normal;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public Collider collider;
         public ContactPoint[] contacts = new ContactPoint[0];
-        public Vector3 relativeVelocity;
 
         public GameObject gameObject
         {
             get { return collider != null ? collider.gameObject : null; }
-        }
-
-        public Transform transform
-        {
-            get { return collider != null ? collider.transform : null; }
         }
     }
 
@@ -68,7 +53,6 @@ namespace UnityEngine
             float[] lo = { b.min.x, b.min.y, b.min.z };
             float[] hi = { b.max.x, b.max.y, b.max.z };
             float tmin = 0f, tmax = maxDistance;
-            float[] n = new float[3];
             for (int i = 0; i < 3; i++)
             {
                 if (Math.Abs(d[i]) < 1e-8f)
@@ -79,20 +63,14 @@ namespace UnityEngine
                     }
                     continue;
                 }
-                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i], sign = -1f;
+                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
                 if (t1 > t2)
                 {
                     float t = t1;
                     t1 = t2;
                     t2 = t;
-                    sign = 1f;
                 }
-                if (t1 > tmin)
-                {
-                    tmin = t1;
-                    n = new float[3];
-                    n[i] = sign;
-                }
+                tmin = Math.Max(tmin, t1);
                 tmax = Math.Min(tmax, t2);
                 if (tmin > tmax)
                 {
@@ -102,7 +80,6 @@ namespace UnityEngine
             hitInfo.collider = this;
             hitInfo.distance = tmin;
             hitInfo.point = ray.origin + ray.direction * tmin;
-            hitInfo.normal = new Vector3(n[0], n[1], n[2]);
             return true;
         }
     }

@@ -18,7 +18,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public int sortingOrder;
-        public string sortingLayerName = "Default";
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         private static readonly ConditionalWeakTable<Renderer, object> instanced = new ConditionalWeakTable<Renderer, object>();
         private Material[] shared = new Material[] { new Material() };
@@ -127,11 +126,6 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 position)
         {
             points[index] = position;
-        }
-
-        public Vector3 GetPosition(int index)
-        {
-            return points[index];
         }
 
         public void SetWidth(float start, float end)

@@ -1,14 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine.dll): textures, render textures and sprites (blank placeholders keeping their sizes).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum TextureFormat
     {
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public enum TextureWrapMode
@@ -17,19 +14,10 @@ namespace UnityEngine
         Clamp
     }
 
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
-    }
-
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
-        RGB565 = 4,
-        Default = 7
+        RGB565 = 4
     }
 
     public class Texture : Object
@@ -37,7 +25,6 @@ namespace UnityEngine
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public TextureWrapMode wrapMode;
-        public FilterMode filterMode = FilterMode.Bilinear;
     }
 
     public class Texture2D : Texture
@@ -48,15 +35,10 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D(int width, int height)
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
             this.width = width;
             this.height = height;
-        }
-
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
-            : this(width, height)
-        {
             this.format = format;
         }
     }
@@ -65,7 +47,6 @@ namespace UnityEngine
     {
         public int depth;
         public RenderTextureFormat format;
-        public static RenderTexture active;
         private static readonly List<RenderTexture> pool = new List<RenderTexture>();
 
         public RenderTexture()
@@ -110,7 +91,6 @@ namespace UnityEngine
     {
         public Texture2D texture;
         public Rect rect;
-        public Vector2 pivot;
 
         public Bounds bounds
         {

@@ -7,8 +7,7 @@ namespace UnityEngine
     public enum RigidbodyInterpolation
     {
         None,
-        Interpolate,
-        Extrapolate
+        Interpolate
     }
 
     public struct RaycastHit

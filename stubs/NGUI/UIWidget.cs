@@ -1,0 +1,138 @@
+// Stand-in for NGUI's UIWidget: size, pivot, depth, colour of a UI element.
+using System;
+using UnityEngine;
+
+public class UIWidget : UIRect
+{
+    public enum Pivot
+    {
+        TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight
+    }
+
+    [SerializeField] protected Color mColor = Color.white;
+    [SerializeField] protected Pivot mPivot = Pivot.Center;
+    [SerializeField] protected int mWidth = 100;
+    [SerializeField] protected int mHeight = 100;
+    [SerializeField] protected int mDepth;
+    public bool autoResizeBoxCollider;
+    [NonSerialized] public UIDrawCall drawCall;
+    [NonSerialized] public bool isDirty;
+
+    public Color color
+    {
+        get { return mColor; }
+        set
+        {
+            mColor = value;
+            MarkAsChanged();
+        }
+    }
+
+    public override float alpha
+    {
+        get { return mColor.a; }
+        set
+        {
+            mColor.a = value;
+            MarkAsChanged();
+        }
+    }
+
+    public Pivot pivot
+    {
+        get { return mPivot; }
+        set
+        {
+            mPivot = value;
+            MarkAsChanged();
+        }
+    }
+
+    public Vector2 pivotOffset { get { return NGUIMath.GetPivotOffset(mPivot); } }
+
+    public virtual int width
+    {
+        get { return mWidth; }
+        set
+        {
+            mWidth = Math.Max(value, 2);
+            MarkAsChanged();
+        }
+    }
+
+    public virtual int height
+    {
+        get { return mHeight; }
+        set
+        {
+            mHeight = Math.Max(value, 2);
+            MarkAsChanged();
+        }
+    }
+
+    public int depth
+    {
+        get { return mDepth; }
+        set
+        {
+            mDepth = value;
+            MarkAsChanged();
+        }
+    }
+
+    public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
+
+    public Vector3[] localCorners
+    {
+        get
+        {
+            Vector2 po = pivotOffset;
+            float x0 = -po.x * mWidth, y0 = -po.y * mHeight;
+            float x1 = x0 + mWidth, y1 = y0 + mHeight;
+            return new Vector3[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) };
+        }
+    }
+
+    public virtual Texture mainTexture { get { return null; } set { } }
+
+    public virtual Material material { get; set; }
+
+    public void SetDimensions(int w, int h)
+    {
+        mWidth = Math.Max(w, 2);
+        mHeight = Math.Max(h, 2);
+        MarkAsChanged();
+    }
+
+    public virtual void MarkAsChanged()
+    {
+        isDirty = true;
+    }
+
+    public virtual void MakePixelPerfect()
+    {
+        Vector3 p = transform.localPosition;
+        transform.localPosition = new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), Mathf.Round(p.z));
+    }
+
+    public override void UpdateAnchors()
+    {
+        Transform t = leftAnchor.target ?? rightAnchor.target ?? bottomAnchor.target ?? topAnchor.target;
+        if (t == null || transform.parent == null) return;
+        Vector3[] c = NGUIMath.GetSides(t, transform.parent);
+        if (c == null) return;
+        float l = Mathf.Lerp(c[0].x, c[2].x, leftAnchor.relative) + leftAnchor.absolute;
+        float r = Mathf.Lerp(c[0].x, c[2].x, rightAnchor.relative) + rightAnchor.absolute;
+        float b = Mathf.Lerp(c[0].y, c[2].y, bottomAnchor.relative) + bottomAnchor.absolute;
+        float tp = Mathf.Lerp(c[0].y, c[2].y, topAnchor.relative) + topAnchor.absolute;
+        Vector2 po = pivotOffset;
+        SetDimensions(Mathf.RoundToInt(r - l), Mathf.RoundToInt(tp - b));
+        Vector3 lp = transform.localPosition;
+        transform.localPosition = new Vector3(Mathf.Lerp(l, r, po.x), Mathf.Lerp(b, tp, po.y), lp.z);
+    }
+
+    public override void ParentHasChanged()
+    {
+        MarkAsChanged();
+    }
+}

@@ -1,0 +1,5 @@
+// Receiver of EventManager's events.
+public interface EventListener
+{
+    void OnCustomEvent(EventManager.EventName type, CustomEvent ev);
+}

@@ -1,1 +1,0 @@
-// Stand-in for the outside plug-ins of the Unity project (Assembly-CSharp-firstpass).

@@ -55,7 +55,8 @@ public class NetworkManager : MonoBehaviour
             if (www.responseHeaders != null && www.responseHeaders.TryGetValue("STATUS", out status))
             {
                 string[] parts = status.Split(' ');
-                if (parts.Length >= 2) int.TryParse(parts[1], out r.responseCode);
+                int code;
+                if (parts.Length >= 2 && int.TryParse(parts[1], out code)) r.responseCode = code;
             }
         }
         else

@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): sign-in never logged in unless a test sets FB.TestAccount; payments unpaid.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): answers on a later frame; sign-in never logged in unless a test sets FB.TestAccount; payments unpaid.
 using System;
 using System.Collections.Generic;
 
@@ -86,15 +86,18 @@ namespace Facebook.Unity
         static void Answer<T>(FacebookDelegate<T> callback, FBResult r) where T : IResult
         {
             if (r.RawResult == null) r.RawResult = r.Error == null ? "{}" : "{\"error\":\"" + r.Error + "\"}";
-            if (callback != null) callback((T)(object)r);
+            if (callback != null) PluginLoop.Later(() => callback((T)(object)r));
         }
 
         static FBResult NotLoggedIn() { return new FBResult { Error = IsLoggedIn ? null : "not logged in" }; }
 
         public static void Init(InitDelegate onInitComplete)
         {
-            IsInitialized = true;
-            if (onInitComplete != null) onInitComplete();
+            PluginLoop.Later(() =>
+            {
+                IsInitialized = true;
+                if (onInitComplete != null) onInitComplete();
+            });
         }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         private static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
-        private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 
         public static Shader Find(string name)
         {
@@ -19,17 +18,6 @@ namespace UnityEngine
                 found[name] = s;
             }
             return s;
-        }
-
-        public static int PropertyToID(string name)
-        {
-            int id;
-            if (!ids.TryGetValue(name, out id))
-            {
-                id = ids.Count + 1;
-                ids[name] = id;
-            }
-            return id;
         }
     }
 
@@ -86,10 +74,21 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
+        private Vector4 MainST
+        {
+            get { return props.ContainsKey("_MainTex_ST") ? GetVector("_MainTex_ST") : new Vector4(1f, 1f, 0f, 0f); }
+        }
+
         public Vector2 mainTextureOffset
         {
-            get { return Get<Vector2>("_MainTex_ST"); }
-            set { props["_MainTex_ST"] = value; }
+            get { return new Vector2(MainST.z, MainST.w); }
+            set { SetVector("_MainTex_ST", new Vector4(MainST.x, MainST.y, value.x, value.y)); }
+        }
+
+        public Vector2 mainTextureScale
+        {
+            get { return new Vector2(MainST.x, MainST.y); }
+            set { SetVector("_MainTex_ST", new Vector4(value.x, value.y, MainST.z, MainST.w)); }
         }
 
         public void SetColor(string key, Color value) { props[key] = value; }

@@ -114,7 +114,7 @@ namespace SimpleJSON
         }
 
         public static implicit operator JSONNode(string s) { return new JSONData(s); }
-        public static implicit operator string(JSONNode d) { return ReferenceEquals(d, null) ? null : d.Value; }
+        public static implicit operator string(JSONNode d) { return ReferenceEquals(d, null) || d.IsNullLike ? null : d.Value; }
 
         public static bool operator ==(JSONNode a, object b)
         {

@@ -10,8 +10,7 @@ namespace Facebook.Unity
     public enum HttpMethod
     {
         GET,
-        POST,
-        DELETE
+        POST
     }
 
     public interface IResult

@@ -1,0 +1,5 @@
+// What PopupPlunder asks of the rules.
+public interface IRulesManager
+{
+    int GetPricePC(DefinitionNode def);
+}

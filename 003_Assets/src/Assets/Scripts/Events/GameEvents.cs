@@ -5,8 +5,8 @@ public class EndFight : CustomEvent
 {
     public long winner;
     public int reason;
-    public PvPPlayerInfo pvpUserInfo;
-    public PvPPlayerInfo pvpRivalInfo;
+    public SceneManager.PvPPlayerInfo pvpUserInfo;
+    public SceneManager.PvPPlayerInfo pvpRivalInfo;
 
     public EndFight()
     {
@@ -233,6 +233,7 @@ public class ShipSlotSelected : CustomEvent
 {
     public ShipData ship;
     public bool setShipToUserData = true;
+    public bool forceReload;
 
     public ShipSlotSelected()
     {

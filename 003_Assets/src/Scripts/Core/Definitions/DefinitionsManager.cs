@@ -212,13 +212,9 @@ public class DefinitionsManager
         return sorted;
     }
 
-    public int GetMaxLevelByType(string category, string type)
+    public DefinitionNode GetMaxLevelByType(string category, string type)
     {
-        int max = 0;
-        foreach (DefinitionNode node in GetDefinitionsListByVariable(category, "type", type))
-        {
-            max = System.Math.Max(max, node.GetAsInt("level"));
-        }
-        return max;
+        List<DefinitionNode> list = GetDefinitionsWithType(category, type);
+        return list.Count > 0 ? list[list.Count - 1] : null;
     }
 }

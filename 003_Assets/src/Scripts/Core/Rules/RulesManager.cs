@@ -180,7 +180,7 @@ public class RulesManager : IRulesManager
     public int FactionSettings_GetScorePerBattle() { return settings.GetAsInt("factionScorePerBattle", 10); }
     public long FactionSettings_GetTimeLeftToJoinWar() { return settings.GetAsLong("factionTimeLeftToJoinWar", 3600); }
     public string FactionSettings_GetUnlockFactionWars() { return settings.Get("unlockFactionWars"); }
-    public float FactionSettings_GetWinFactor() { return settings.GetAsFloat("factionWinFactor", 2f); }
+    public int FactionSettings_GetWinFactor() { return settings.GetAsInt("factionWinFactor", 2); }
     public string Factions_GetTidName(DefinitionNode def) { return S(def, "tidName"); }
     public string Factions_GetTidDesc(DefinitionNode def) { return S(def, "tidDesc"); }
     public string Factions_GetIconName(DefinitionNode def) { return S(def, "iconName"); }
@@ -256,11 +256,11 @@ public class RulesManager : IRulesManager
     public string Feats_GetRoomOrder(DefinitionNode def) { return S(def, "roomOrder"); }
     public string Feats_GetUserShip(DefinitionNode def) { return S(def, "userShip"); }
 
-    public SSString Feats_GetDescription(string rawPriceFC)
+    public SSString Feats_GetDescription(FeatManager.PriceFC price)
     {
-        string featSku = rawPriceFC.Contains(":") ? rawPriceFC.Substring(0, rawPriceFC.IndexOf(':')) : rawPriceFC;
-        SSString s = SSString.GetSSStringTemp();
-        s.Tid = S(DM.GetDefinitionFromCategory("feats", featSku), "tidDesc");
+        SSString s = SSString.GetSSString();
+        s.Tid = S(DM.GetDefinitionFromCategory("feats", price.currencySku), "tidDesc");
+        s.SetUParamText(0, price.amount.ToString());
         return s;
     }
 
@@ -513,6 +513,7 @@ public class RulesManager : IRulesManager
     public string GetHazardTidDesc(DefinitionNode def) { return S(def, "tidDesc"); }
     public string GetHazardIconName(DefinitionNode def) { return S(def, "iconName"); }
     public string GetEnemyShipAISku(DefinitionNode def) { return S(def, "ai"); }
+    public string GetEnemyShipAISku(string sku) { return GetEnemyShipAISku(DM.GetDefinitionFromCategory("enemyShips", sku)); }
     public string GetEnemyShipShipSku(DefinitionNode def) { return S(def, "ship"); }
     public string GetEnemyShipDefaultDistributionSku(DefinitionNode def) { return S(def, "distribution"); }
     public int GetShipLevelId(DefinitionNode def) { return def != null ? def.GetAsInt("level", 1) : 1; }
@@ -604,5 +605,5 @@ public class RulesManager : IRulesManager
     public long Ads_GetTimeForNextAd(DefinitionNode def) { return def.GetAsLong("timeForNextAd"); }
     public long Ads_GetTimeNewAdsAvailable(DefinitionNode def) { return def.GetAsLong("timeNewAdsAvailable"); }
     public string Ads_GetItemRewardSku(DefinitionNode def) { return S(def, "itemRewardSku"); }
-    public float Ads_GetMinRepair(DefinitionNode def) { return def.GetAsFloat("minRepair"); }
+    public int Ads_GetMinRepair(DefinitionNode def) { return def.GetAsInt("minRepair"); }
 }

@@ -1,6 +1,5 @@
 // The player's own data: currencies, ships, inventory, missions, flags, feats, flow site and PvP state.
 using System.Collections.Generic;
-using SimpleJSON;
 
 public class UserData
 {
@@ -64,54 +63,6 @@ public class UserData
     public FlagsData FlagsData
     {
         get { return flagsData; }
-    }
-
-    public void LoadData(JSONNode _data)
-    {
-        softCurrency = _data["sc"].AsLong;
-        premiumCurrency = _data["pc"].AsLong;
-        R1 = _data["r1"].AsLong;
-        R2 = _data["r2"].AsLong;
-        R3 = _data["r3"].AsLong;
-        string name = _data["name"];
-        userName = name ?? string.Empty;
-        string countryCode = _data["country"];
-        if (!string.IsNullOrEmpty(countryCode))
-        {
-            country = countryCode;
-        }
-        elo = _data["elo"].AsInt;
-        totalWins = _data["totalWins"].AsInt;
-        totalLosses = _data["totalLosses"].AsInt;
-
-        flagsData.LoadData(_data["flags"]);
-        inventoryData.LoadData(_data["inventory"]);
-
-        availableShips.Clear();
-        currentShip = null;
-        JSONArray ships = _data["ships"].AsArray;
-        int currentSid = _data["currentShipSid"].AsInt;
-        for (int i = 0; ships != null && i < ships.Count; i++)
-        {
-            ShipData ship = new ShipData();
-            ship.LoadData(ships[i]);
-            AddShip(ship);
-            if (ship.sid == currentSid)
-            {
-                currentShip = ship;
-            }
-        }
-        if (currentShip == null && availableShips.Count > 0)
-        {
-            currentShip = availableShips[0];
-        }
-
-        missionData.LoadData(_data["missions"]);
-        featManager.LoadData(_data["featLog"]);
-        if (InstanceManager.ShopManager != null)
-        {
-            InstanceManager.ShopManager.LoadData(_data);
-        }
     }
 
     public void Update()

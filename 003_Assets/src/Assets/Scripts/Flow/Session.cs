@@ -29,11 +29,7 @@ public class Session
 
     public string NodeSku
     {
-        get
-        {
-            WorldMapManager map = InstanceManager.WorldMapManager;
-            return map != null ? map.GetShipCurrentNodeSku() : null;
-        }
+        get; set;
     }
 
     public string NodeSkuFromJump

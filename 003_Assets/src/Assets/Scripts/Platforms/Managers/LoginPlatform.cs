@@ -1,0 +1,28 @@
+// The platform the player signed in with on builds whose store is a social platform (SOURCE_PLATFORM FACEBOOK).
+public class LoginPlatform
+{
+    private static LoginPlatform instance;
+
+    public static LoginPlatform Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = BuildSettings.SOURCE_PLATFORM == BuildSettings.ESourcePlatform.FACEBOOK ? new LoginPlatformFacebook() : new LoginPlatform();
+            }
+            return instance;
+        }
+    }
+
+    // No platform account: no id, no picture.
+    public virtual string GetUserId()
+    {
+        return string.Empty;
+    }
+
+    public virtual string GetUserPictureURL()
+    {
+        return null;
+    }
+}

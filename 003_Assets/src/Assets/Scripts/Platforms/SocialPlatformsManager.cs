@@ -9,7 +9,6 @@ public class SocialPlatformsManager
 
     private FacebookManager facebookManager = new FacebookManager();
     private WeiboManager weiboManager = new WeiboManager();
-    private bool initialized;
     private GameObject feedSender;
 
     public FacebookManager FacebookManager
@@ -42,7 +41,6 @@ public class SocialPlatformsManager
 
     public void SetInitalized()
     {
-        initialized = true;
         Debug.Log("[SOCIAL] initialized, logged in: " + IsLoggedIn());
     }
 
@@ -122,7 +120,7 @@ public class SocialPlatformsManager
 
     public void PostToFeed(NewsFeed _newsFeed)
     {
-        if (!initialized || !isUsingFacebook())
+        if (!isUsingFacebook())
         {
             return;
         }

@@ -1076,4 +1076,51 @@ public class MyUtils
 			return result;
 		}
 	}
+
+	public enum TimeStringMode
+	{
+		HOURS_MINUTES
+	}
+
+	public enum FormatTimeParams
+	{
+		Vh_Vm_Vs
+	}
+
+	public static string formatTime(float _seconds)
+	{
+		return formatTime(_seconds, 3);
+	}
+
+	public static string formatTime(float _seconds, TimeStringMode _mode, bool skipZeros = true)
+	{
+		int seconds = (int)(_seconds + 0.5);
+		int hours = seconds / 3600;
+		int minutes = (seconds - hours * 3600) / 60;
+		if (skipZeros && hours == 0)
+		{
+			return minutes.ToString("00");
+		}
+		return hours.ToString("00") + ":" + minutes.ToString("00");
+	}
+
+	public static string formatTime(float _seconds, FormatTimeParams _params)
+	{
+		int seconds = (int)(_seconds + 0.5);
+		int hours = seconds / 3600;
+		seconds -= hours * 3600;
+		int minutes = seconds / 60;
+		seconds -= minutes * 60;
+		return hours + "h " + minutes + "m " + seconds + "s";
+	}
+
+	public static Color Darken(Color _color)
+	{
+		return Darken(_color, 0.5f);
+	}
+
+	public static Color UnDarken(Color _color)
+	{
+		return UnDarken(_color, 0.5f);
+	}
 }

@@ -1,4 +1,3 @@
-using MyModel;
 using UnityEngine;
 
 public class RoomShopButton : ShopBox

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MyModel;
 
 public class ShopBox : MonoBehaviour
 {

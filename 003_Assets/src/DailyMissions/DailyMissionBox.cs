@@ -1,4 +1,3 @@
-using Rarity;
 using System.Collections;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using SimpleJSONUnity;
 using UnityEngine;
 using System.Linq;
 

@@ -164,7 +164,7 @@ public class PopupFactory
 		return GetPopup(prefab) as PopupProfile;
 	}
 
-	public PopupInbox GetPopupInbox(PopupInbox.EdefaultTab defaultTab = PopupInbox.EdefaultTab.MESSAGES )
+	public PopupInbox GetPopupInbox(PopupInbox.EdefaultTab defaultTab = PopupInbox.EdefaultTab.Teaser )
 	{
 		GameObject prefab = GetPopupPrefab("PopupInbox");
 		PopupInbox popup = GetPopup(prefab) as PopupInbox;

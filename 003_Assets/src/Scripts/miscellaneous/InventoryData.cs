@@ -2,7 +2,6 @@ using UnityEngine;
 
 using System.Collections.Generic;
 using SimpleJSON;
-using Rooms;
 
 
 public class InventoryData

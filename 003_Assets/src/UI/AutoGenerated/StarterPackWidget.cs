@@ -1,6 +1,4 @@
 using UnityEngine;
-using Brigade.Community.Conditions;
-using Brigade.Community.Actions;
 
 public class StarterPackWidget : MonoBehaviour {
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MyModel;
 using GameMessage;
-using GameLog;
 
 public class RoomModel : BaseModel
 {

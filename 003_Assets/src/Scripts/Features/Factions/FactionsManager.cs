@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using GameDefinitions;
 using SimpleJSON;
 using UnityEngine;
-using GameRules;
-using GameTransaction;
 // simplied data for each faction participanting this war
 // use to calcualte war winner and currencies earned
 

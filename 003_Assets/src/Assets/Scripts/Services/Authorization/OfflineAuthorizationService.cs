@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MyModel;
 
 
 public class OfflineAuthorizationService : AuthorizationService

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using GameLogic;
-using Service;
 
 /// <summary>
 /// Class of the pvp battle result popup.

@@ -1,5 +1,3 @@
-using GameDataModel;
-using GoKit;
 using SimpleJSON;
 using System.Collections.Generic;
 using UnityEngine;

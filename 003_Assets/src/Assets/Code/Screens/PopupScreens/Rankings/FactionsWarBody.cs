@@ -1,8 +1,3 @@
-using MyModel;
-using MyModel.Data.Reward;
-using MyModel.Data.Tournament.FactionWar;
-using MyModel.Manager;
-using MyModel.Manager.Factions;
 using UnityEngine;
 
 public class FactionsWarBody : MonoBehaviour

@@ -1,9 +1,4 @@
 using System.Collections.Generic;
-using MyModel;
-using MyModel.Data.Reward;
-using MyModel.Data.Tournament.FactionWar;
-using MyModel.Manager;
-using MyModel.Manager.Factions;
 using UnityEngine;
 
 public class FactionsWarBodyContainer : RankingsPopupTabBody

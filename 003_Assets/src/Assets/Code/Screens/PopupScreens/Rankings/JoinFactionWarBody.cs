@@ -1,5 +1,3 @@
-using MyModel;
-using MyModel.Manager.Factions;
 using UnityEngine;
 
 public class JoinFactionWarBody : FactionsWarBody

@@ -1,4 +1,3 @@
-using GameDataEditor;
 using SimpleJSON;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using GoLib;
-using GoLib.Animation;
 using System.Collections.Generic;
-using CallaRelLib;
 
 public class PlayerInfoViewInBattleResults : PlayerInfoView
 {

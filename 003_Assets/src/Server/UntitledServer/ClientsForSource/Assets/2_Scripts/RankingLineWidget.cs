@@ -1,6 +1,5 @@
 using UnityEngine;
 using SimpleJSON;
-using CallaRelLib;
 
 public class RankingLineWidget : MonoBehaviour
 {
@@ -127,7 +126,7 @@ public class RankingLineWidget : MonoBehaviour
 			shipIcon.mainTexture = (objTexIcon as Texture2D);
 			shipIcon.MakePixelPerfect();
 
-			CallaRelLib.MyUtils.OptimizeImageScale(shipIcon, shipIconSize);
+			MyUtils.OptimizeImageScale(shipIcon, shipIconSize);
 		}
 		else
 		{

@@ -29,6 +29,11 @@ namespace UnityEngine
             get { return Host.Language; }
         }
 
+        public static NetworkReachability internetReachability
+        {
+            get { return Host.Reachability; }
+        }
+
         public static bool isEditor
         {
             get { return false; }

@@ -15,6 +15,7 @@ namespace UnityEngine
         public static List<string> SceneNames = new List<string>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
+        public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static List<string> OpenedUrls = new List<string>();
         public static bool QuitRequested;
 

@@ -91,6 +91,11 @@ namespace UnityEngine
             if (Alive(obj)) Host.destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
         }
 
+        public static void DestroyObject(Object obj)
+        {
+            Destroy(obj, 0f);
+        }
+
         public static void DestroyImmediate(Object obj)
         {
             Host.DestroyNow(obj);

@@ -183,7 +183,7 @@ namespace UnityEngine
                     if (mb.destroyed || mb.started || !mb.onEnabled) continue;
                     mb.started = true;
                     MethodInfo m = FindMethod(mb.GetType(), "Start");
-                    if (m == null) continue;
+                    if (m == null || m.GetParameters().Length > 0) continue;
                     if (typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
                     {
                         IEnumerator e = (IEnumerator)Invoke(m, mb, null);
@@ -250,7 +250,7 @@ namespace UnityEngine
             {
                 Debug.LogException(e.InnerException ?? e);
             }
-            catch (ArgumentException e)
+            catch (Exception e)
             {
                 Debug.LogException(e);
             }

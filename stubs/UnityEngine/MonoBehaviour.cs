@@ -21,12 +21,12 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName, object value)
         {
             MethodInfo m = Host.FindMethod(GetType(), methodName);
-            if (m == null)
+            IEnumerator e = m == null ? null : Host.Invoke(m, this, m.GetParameters().Length == 1 ? new object[] { value } : null) as IEnumerator;
+            if (e == null)
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            IEnumerator e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new object[] { value } : null);
             return Begin(e, methodName);
         }
 

@@ -59,12 +59,17 @@ namespace UnityEngine
 
         public bool activeInHierarchy
         {
-            get { return activeFlag && ((object)tr.parentT == null || tr.parentT.go.activeInHierarchy); }
+            get { return inScene && ChainActive; }
+        }
+
+        internal bool ChainActive
+        {
+            get { return activeFlag && ((object)tr.parentT == null || tr.parentT.go.ChainActive); }
         }
 
         internal bool Live
         {
-            get { return inScene && !destroyed && activeInHierarchy; }
+            get { return inScene && !destroyed && ChainActive; }
         }
 
         public void SetActive(bool value)
@@ -192,7 +197,7 @@ namespace UnityEngine
         {
             for (Transform t = tr; (object)t != null; t = t.parentT)
             {
-                if (!t.go.activeInHierarchy) continue;
+                if (!t.go.ChainActive) continue;
                 Component c = t.go.GetComponent(type);
                 if ((object)c != null) return c;
             }
@@ -201,7 +206,7 @@ namespace UnityEngine
 
         internal void Collect<T>(Type type, List<T> list, bool includeInactive, bool firstOnly, bool deep)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!includeInactive && !ChainActive) return;
             foreach (Component c in comps)
             {
                 if (!c.destroyed && type.IsInstanceOfType(c))

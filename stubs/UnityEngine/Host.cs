@@ -151,21 +151,18 @@ namespace UnityEngine
             Call("FixedUpdate");
             Resume(1);
             Call("Update");
-            foreach (Invocation inv in invokes.ToArray())
+            List<Invocation> due = invokes.FindAll(v => v.at <= Time.time);
+            invokes.RemoveAll(v => v.at <= Time.time);
+            foreach (Invocation inv in due)
             {
-                if (inv.at > Time.time) continue;
-                invokes.Remove(inv);
                 if (Object.Alive(inv.target)) Message(inv.target, inv.method, null);
             }
             Resume(0);
             Call("LateUpdate");
             Resume(2);
-            foreach (KeyValuePair<Object, float> d in destroyQueue.ToArray())
-            {
-                if (d.Value > Time.time) continue;
-                destroyQueue.Remove(d);
-                DestroyNow(d.Key);
-            }
+            List<KeyValuePair<Object, float>> dead = destroyQueue.FindAll(d => d.Value <= Time.time);
+            destroyQueue.RemoveAll(d => d.Value <= Time.time);
+            foreach (KeyValuePair<Object, float> d in dead) DestroyNow(d.Key);
             coroutines.RemoveAll(c => c.done);
             behaviours.RemoveAll(b => b.destroyed);
             objects.RemoveAll(g => g.destroyed);

@@ -64,7 +64,7 @@ namespace UnityEngine
 
         public static AsyncOperation LoadLevelAsync(int index)
         {
-            return SceneManagement.SceneManager.LoadSceneAsync(index);
+            return SceneManagement.SceneManager.LoadSceneAsync(Host.SceneName(index));
         }
     }
 }

@@ -17,12 +17,6 @@ namespace UnityEngine.SceneManagement
         }
     }
 
-    public enum LoadSceneMode
-    {
-        Single = 0,
-        Additive = 1
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName)
@@ -30,21 +24,11 @@ namespace UnityEngine.SceneManagement
             Host.RequestLoad(sceneName, null);
         }
 
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            Host.RequestLoad(Host.SceneName(sceneBuildIndex), null);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             AsyncOperation op = new AsyncOperation();
             Host.RequestLoad(sceneName, op);
             return op;
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(Host.SceneName(sceneBuildIndex));
         }
 
         public static Scene GetActiveScene()

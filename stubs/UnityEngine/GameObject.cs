@@ -240,6 +240,7 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
+            if (!ChainActive) return;
             bool got = false;
             foreach (Component c in comps.ToArray())
             {

@@ -37,7 +37,11 @@ namespace UnityEngine
                     return;
                 }
                 HttpRequestMessage req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
-                if (postData != null) req.Content = new ByteArrayContent(postData);
+                if (postData != null)
+                {
+                    req.Content = new ByteArrayContent(postData);
+                    req.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+                }
                 if (headers != null)
                 {
                     foreach (KeyValuePair<string, string> h in headers)

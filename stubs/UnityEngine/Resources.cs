@@ -166,6 +166,8 @@ namespace UnityEngine
 
         internal static Object Blank(Type type)
         {
+            Type flat = type.Assembly.GetType(type.FullName + "2D");
+            if (flat != null && type.IsAssignableFrom(flat)) type = flat;
             if (type.IsAbstract)
             {
                 Type best = null;

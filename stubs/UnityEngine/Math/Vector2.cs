@@ -29,6 +29,7 @@ namespace UnityEngine
 
         public float sqrMagnitude { get { return x * x + y * y; } }
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+        public float SqrMagnitude() { return x * x + y * y; }
 
         public Vector2 normalized
         {

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.dll): Input, fed by tests (no touches, keys or buttons unless fed).
+// Stand-in for the Unity engine (UnityEngine.dll): Input, fed by tests (no touches, keys or buttons unless fed);
+// a key set between frames is down/up during the next frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,7 +7,8 @@ namespace UnityEngine
     public static class Input
     {
         private static Touch[] touchList = new Touch[0];
-        private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        private static readonly Dictionary<KeyCode, int> downAt = new Dictionary<KeyCode, int>(), upAt = new Dictionary<KeyCode, int>();
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; set; }
@@ -17,14 +19,14 @@ namespace UnityEngine
         public static int touchCount { get { return touchList.Length; } }
         public static Touch GetTouch(int index) { return touchList[index]; }
         public static bool anyKey { get { return held.Count > 0; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
+        public static bool anyKeyDown { get { return downAt.ContainsValue(Time.frameCount); } }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return At(downAt, key); }
+        public static bool GetKeyUp(KeyCode key) { return At(upAt, key); }
         public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonDown(int button) { return At(downAt, KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return At(upAt, KeyCode.Mouse0 + button); }
 
         public static float GetAxis(string axisName)
         {
@@ -37,21 +39,22 @@ namespace UnityEngine
 
         public static void SetKey(KeyCode key, bool pressed)
         {
-            if (pressed && held.Add(key)) down.Add(key);
-            else if (!pressed && held.Remove(key)) up.Add(key);
+            if (pressed && held.Add(key)) downAt[key] = Time.frameCount + 1;
+            else if (!pressed && held.Remove(key)) upAt[key] = Time.frameCount + 1;
         }
 
         public static void SetMouseButton(int button, bool pressed) { SetKey(KeyCode.Mouse0 + button, pressed); }
 
-        public static void NextFrame()
+        private static bool At(Dictionary<KeyCode, int> d, KeyCode key)
         {
-            down.Clear();
-            up.Clear();
+            int f;
+            return d.TryGetValue(key, out f) && f == Time.frameCount;
         }
 
         public static void Reset()
         {
-            NextFrame();
+            downAt.Clear();
+            upAt.Clear();
             held.Clear();
             axes.Clear();
             touchList = new Touch[0];

@@ -89,11 +89,15 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position)
+        public Vector3 ViewportToScreenPoint(Vector3 v)
         {
-            Vector3 v = WorldToViewportPoint(position);
             Rect r = pixelRect;
             return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 position)

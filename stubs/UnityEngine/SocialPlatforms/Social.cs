@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.dll): Social (Game Center / Play Games): never signed in unless a test signs in.
+using System;
+using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.Impl;
 
@@ -8,11 +10,33 @@ namespace UnityEngine
     {
         private static LocalUser user = new LocalUser();
 
+        public static readonly List<KeyValuePair<string, double>> ReportedProgress = new List<KeyValuePair<string, double>>();
+        public static readonly List<KeyValuePair<string, long>> ReportedScores = new List<KeyValuePair<string, long>>();
+        public static int AchievementsUIShown, LeaderboardUIShown;
+
         public static ILocalUser localUser { get { return user; } }
+
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
+        {
+            ReportedProgress.Add(new KeyValuePair<string, double>(achievementID, progress));
+            if (callback != null) callback(user.authenticated);
+        }
+
+        public static void ReportScore(long score, string board, Action<bool> callback)
+        {
+            ReportedScores.Add(new KeyValuePair<string, long>(board, score));
+            if (callback != null) callback(user.authenticated);
+        }
+
+        public static void ShowAchievementsUI() { AchievementsUIShown++; }
+        public static void ShowLeaderboardUI() { LeaderboardUIShown++; }
 
         public static void Reset()
         {
             user = new LocalUser();
+            ReportedProgress.Clear();
+            ReportedScores.Clear();
+            AchievementsUIShown = LeaderboardUIShown = 0;
         }
     }
 }

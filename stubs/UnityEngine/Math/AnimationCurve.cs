@@ -41,8 +41,6 @@ namespace UnityEngine
             }
         }
 
-        public int length { get { return k.Length; } }
-
         public float Evaluate(float t)
         {
             if (k.Length == 0) return 0f;

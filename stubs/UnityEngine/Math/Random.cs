@@ -3,14 +3,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random rng = new System.Random();
-
-        public static void InitState(int seed)
-        {
-            rng = new System.Random(seed);
-        }
-
-        public static float value { get { return (float)rng.NextDouble(); } }
+        private static readonly System.Random rng = new System.Random();
 
         public static int Range(int min, int max)
         {

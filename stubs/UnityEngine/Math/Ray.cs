@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.dll): Ray and Ray2D.
+// Stand-in for the Unity engine (UnityEngine.dll): Ray.
 namespace UnityEngine
 {
     public struct Ray
@@ -17,21 +17,5 @@ namespace UnityEngine
         public Vector3 GetPoint(float distance) { return o + d * distance; }
 
         public override string ToString() { return "Origin: " + o + ", Dir: " + d; }
-    }
-
-    public struct Ray2D
-    {
-        private Vector2 o;
-        private Vector2 d;
-
-        public Ray2D(Vector2 origin, Vector2 direction)
-        {
-            o = origin; d = direction.normalized;
-        }
-
-        public Vector2 origin { get { return o; } set { o = value; } }
-        public Vector2 direction { get { return d; } set { d = value.normalized; } }
-
-        public Vector2 GetPoint(float distance) { return o + d * distance; }
     }
 }

@@ -3,17 +3,13 @@ using System;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         public AndroidJavaObject(string className, params object[] args)
         {
         }
 
-        public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return Blank<T>(); }
-        public T Get<T>(string fieldName) { return Blank<T>(); }
         public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return Blank<T>(); }
         public T GetStatic<T>(string fieldName) { return Blank<T>(); }
 
         private static T Blank<T>()
@@ -22,7 +18,6 @@ namespace UnityEngine
         }
 
         public IntPtr GetRawObject() { return IntPtr.Zero; }
-        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

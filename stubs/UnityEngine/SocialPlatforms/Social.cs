@@ -11,7 +11,6 @@ namespace UnityEngine
         private static LocalUser user = new LocalUser();
 
         public static readonly List<KeyValuePair<string, double>> ReportedProgress = new List<KeyValuePair<string, double>>();
-        public static readonly List<KeyValuePair<string, long>> ReportedScores = new List<KeyValuePair<string, long>>();
         public static int AchievementsUIShown, LeaderboardUIShown;
 
         public static ILocalUser localUser { get { return user; } }
@@ -22,12 +21,6 @@ namespace UnityEngine
             if (callback != null) callback(user.authenticated);
         }
 
-        public static void ReportScore(long score, string board, Action<bool> callback)
-        {
-            ReportedScores.Add(new KeyValuePair<string, long>(board, score));
-            if (callback != null) callback(user.authenticated);
-        }
-
         public static void ShowAchievementsUI() { AchievementsUIShown++; }
         public static void ShowLeaderboardUI() { LeaderboardUIShown++; }
 
@@ -35,7 +28,6 @@ namespace UnityEngine
         {
             user = new LocalUser();
             ReportedProgress.Clear();
-            ReportedScores.Clear();
             AchievementsUIShown = LeaderboardUIShown = 0;
         }
     }

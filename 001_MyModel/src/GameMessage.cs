@@ -141,7 +141,20 @@ namespace GameMessage
             TARGETED_HIT = CHARGE,
             SUSTAINED_DAMAGE_OVER_TIME = MULTISHOT,
             REGEN_OVER_TIME = DRONE,
-            ROOM_BUFF_OVER_TIME = STUN
+            ROOM_BUFF_OVER_TIME = STUN,
+            DRONE_FIRE = DRONE,
+            DRONE_BURNING = BURNING,
+            DRONE_STUNNED = STUN,
+            FIRST_SHOT = CHARGE,
+            SHOOT = MULTISHOT,
+            DRONE_DESTROYED = DRONE,
+            CHARGING = CHARGE,
+            Burning = BURNING,
+            Shock = STUN,
+            NONE = SPECIAL,
+            SHIP = BURNING,
+            WORLD = SPECIAL,
+            SPECIAL_STUN = STUN
         }
   }
     [global::System.Serializable, ProtoContract(Name=@"Delta")]
@@ -361,7 +374,8 @@ namespace GameMessage
             WIN = WINNER,
             DRAW = TIME_OUT,
             INTERNAL_ERROR = DISCONNECTED,
-            INVALID_BATTLE_STATE_TYPE = RETREAT
+            INVALID_BATTLE_STATE_TYPE = RETREAT,
+            DEFEAT = WINNER
         }
   
         [global::System.Serializable, ProtoContract(Name=@"RankingOutcome")]
@@ -482,7 +496,8 @@ namespace GameMessage
             END = 2,
             USE_INVENTORY = START,
             PURCHASE_INVENTORY = ACTIVITY,
-            PURCHASE_ROTATION = END
+            PURCHASE_ROTATION = END,
+            ACTION = ACTIVITY
         }
   
     }
@@ -645,7 +660,15 @@ namespace GameMessage
             DELTA = START_BATTLE,
             TAUNT = LOAD_PLAYER,
             ACHIEVEMENT = SEARCH,
-            RANKINGS = PING
+            RANKINGS = PING,
+            NquestPing = PING,
+            NquestAuth = AUTH,
+            NquestSearch = SEARCH,
+            NquestSync = SYNC,
+            MATCH_FOUND = VERSUS,
+            START_FIGHT = START_BATTLE,
+            SCENE_READY = READY,
+            DELAYED_ACTION = DELAYED
         }
   
     }

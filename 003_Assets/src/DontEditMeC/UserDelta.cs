@@ -192,10 +192,6 @@ public class UserDelta {
 		}
 		
 		nextSpecial = data.nextSpecial;
-		
-		if(data.cloak >= 0) {
-			SetCloakFromBool(data.cloak == 0 ? false : true);
-		}
 	}
 	
 	public void Dump() {

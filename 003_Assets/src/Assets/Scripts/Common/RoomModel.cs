@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MyModel;
+using DelayedOrigin = GameMessage.Delayed.DelayedOrigin;
 using GameMessage;
 using GameLog;
 

@@ -15,6 +15,7 @@ public class BaseModel
     public enum ModelMode
     {
         MASTER,
-        SLAVE
+        SLAVE,
+        SERVER = MASTER
     };
 }

@@ -65,7 +65,7 @@ public class SpecialRoomView : RoomView
 			}
 			parentSlot.parentShip.model.nextSpecialEffect = _deltaState.usersDelta[model.owner].nextSpecial;
 			
-			if(_deltaState.usersDelta[model.owner].Cloak != UserDelta.CloakState.no_change)
+			if(_deltaState.usersDelta[model.owner].Cloak != UserDelta.EBool.None)
 			{
 				parentSlot.parentShip.model.Cloaked = _deltaState.usersDelta[model.owner].GetCloakAsBool();
 			}

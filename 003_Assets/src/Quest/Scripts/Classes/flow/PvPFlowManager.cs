@@ -559,7 +559,7 @@ public class PvPFlowManager : MonoBehaviour, EventListener
 		if (!IsFakePvP && lastBattleReason == 0 && InstanceManager.MyUserData != null && InstanceManager.MyUserData.featManager != null)
 		{
 			text = text + " featManager.BattleEnd  victory = " + WasLastBattleAVictory() + " user sku = " + InstanceManager.MyUserData.currentShip.sku + " enemy sku = " + enemyPlayerConfig.ship.sku;
-			InstanceManager.MyUserData.featManager.NotifyBattleEnd(_pvp: false, WasLastBattleAVictory(), InstanceManager.MyUserData.currentShip.sku, enemyPlayerConfig.ship.sku);
+			InstanceManager.MyUserData.featManager.NotifyBattleEnd(_pve: false, WasLastBattleAVictory(), InstanceManager.MyUserData.currentShip.sku, enemyPlayerConfig.ship.sku);
 		}
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary["IsFakePvP"] = IsFakePvP.ToString();

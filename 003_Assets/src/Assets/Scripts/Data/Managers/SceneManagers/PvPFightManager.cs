@@ -2873,7 +2873,7 @@ public class PvPFightManager : SceneManager {
 								stunTime = delta.stunned[pair2.Key];
 								delta.stunned.Remove(pair2.Key);
 							}
-							room.parentSlot.SlotDamage( -pair2.Value, stunTime, 0, Weapon.EPiercingSource.NORMAL );
+							room.parentSlot.SlotDamage( -pair2.Value, stunTime, 0, 0 );
 						}
 					}
 					foreach (KeyValuePair<int, int> pair2 in delta.dronesHP) {
@@ -3483,7 +3483,7 @@ public class PvPFightManager : SceneManager {
 					SlotView slot = owner.view.GetSlotFromRoomId( slotdelta.Key );
 					if( slot != null ) {
 						int damage = delta.roomsHP[ slotdelta.Key ];
-						slot.SlotDamage( -damage, 0, 0, Weapon.EPiercingSource.NORMAL );
+						slot.SlotDamage( -damage, 0, 0, 0 );
                     }
                 }
             }

@@ -125,7 +125,7 @@ public class RealTimeNetwork : MonoBehaviour {
         }
     }
 
-    public void Send(GameMessage.Message message, bool setUser = true) {
+    public void Send(GameMessage.Message message, bool setUser = true, bool displayLoading = true) {
         if (!socketReady) return;
         try {
             if (setUser) { 

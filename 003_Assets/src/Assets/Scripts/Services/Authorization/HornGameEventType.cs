@@ -1,0 +1,1 @@
+public enum HornGameEventType { KILL = 0, RETREAT = 2 }

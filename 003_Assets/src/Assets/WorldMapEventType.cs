@@ -1,0 +1,4 @@
+public class WorldMapEventType
+{
+    public enum EType { None, Battle, BattleOrPenalty, BattleAndReward, BattleOrBack, Explore }
+}

@@ -1,0 +1,1 @@
+public enum EBookmarkMode { Hidden, Normal, PlayPresentation }

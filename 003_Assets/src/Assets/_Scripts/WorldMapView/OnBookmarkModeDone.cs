@@ -1,0 +1,1 @@
+public delegate void OnBookmarkModeDone(Mission mission);

@@ -1,4 +1,16 @@
+// The 2D world-map view: the access colours its widgets use.
 using UnityEngine;
-public class WorldMap2DView : MonoBehaviour
+
+public class WorldMap2DView : WorldMapView
 {
+    public static Color accessibleColor = Color.white;
+    public Color inaccessible = Color.gray;
+    public Color accessible = Color.white;
+    public Color selected = Color.yellow;
+
+    private void Awake()
+    {
+        accessibleColor = accessible;
+        WorldMap2DSetAccessView.SetColors(inaccessible, accessible, selected);
+    }
 }

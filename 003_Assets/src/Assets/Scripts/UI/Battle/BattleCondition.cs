@@ -1,3 +1,4 @@
+// The results of the epic-battle grading (PvPFightManager.EpicBattleConditionState.GetResult).
 public static class BattleCondition
 {
     public static class eResult

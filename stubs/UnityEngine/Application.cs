@@ -29,6 +29,11 @@ namespace UnityEngine
             get { return Host.Language; }
         }
 
+        public static NetworkReachability internetReachability
+        {
+            get { return Host.Reachability; }
+        }
+
         public static bool isEditor
         {
             get { return false; }
@@ -59,7 +64,7 @@ namespace UnityEngine
 
         public static AsyncOperation LoadLevelAsync(int index)
         {
-            return SceneManagement.SceneManager.LoadSceneAsync(index);
+            return SceneManagement.SceneManager.LoadSceneAsync(Host.SceneName(index));
         }
     }
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DelayedOrigin = GameMessage.Delayed.DelayedOrigin;
+using MyModel;
 using GameMessage;
 using GameLog;
 

@@ -203,7 +203,7 @@ public class DefinitionsManager
         foreach (DefinitionNode node in list)
         {
             int i = sorted.Count;
-            while (i > 0 && sorted[i - 1].GetAsInt("level") > node.GetAsInt("level"))
+            while (i > 0 && sorted[i - 1].GetAsInt("levelId") > node.GetAsInt("levelId"))
             {
                 i--;
             }

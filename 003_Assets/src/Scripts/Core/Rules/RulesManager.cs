@@ -7,7 +7,7 @@ public class RulesManager : IRulesManager
 {
     public enum EPower { None, Low, Mid, High }
     public enum ESpeechPage { P1, P2, Success, Fail, CompletedSuccess }
-    public enum EItemType { NONE, SOFT_CURRENCY, PREMIUM_CURRENCY, R_1, R_2, R_3, ROOM_PACK_VOUCHER, SHIP, ROOM, OTHER }
+    public enum EItemType { NONE, SOFT_CURRENCY, PREMIUM_CURRENCY, R_1, R_2, R_3, ROOM_PACK_VOUCHER }
     public enum EShopTutorialType { None, Rooms, RoomsPackages }
     public enum ESeasonConditionType { None, RoomName }
 
@@ -539,7 +539,7 @@ public class RulesManager : IRulesManager
     public string GetItemSkuFromShipSku(string shipSku) { return GetSkuFromItemUseAction(shipSku); }
     public string GetItemSkuFromRoomSku(string roomSku) { return GetSkuFromItemUseAction(roomSku); }
     public long Items_GetUseActionAsLong(DefinitionNode def) { return def != null ? def.GetAsLong("useAction") : 0; }
-    public EItemType Items_GetEItemType(DefinitionNode def) { return E(S(def, "type"), EItemType.OTHER); }
+    public EItemType Items_GetEItemType(DefinitionNode def) { return E(S(def, "type"), EItemType.NONE); }
 
     public bool Items_IsTypeAutoConsumable(EItemType type)
     {
@@ -574,8 +574,8 @@ public class RulesManager : IRulesManager
     public float Rooms_GetDamage(DefinitionNode def) { return def != null ? def.GetAsFloat("damage") : 0f; }
     public int Rooms_GetDamageAsInt(DefinitionNode def) { return Mathf.RoundToInt(Rooms_GetDamage(def)); }
     public string Rooms_GetDamageAsString(DefinitionNode def) { return Rooms_GetDamageAsInt(def).ToString(); }
-    public RoomData.ERoomCategory Rooms_GetCategory(DefinitionNode def) { return E(S(def, "category"), default(RoomData.ERoomCategory)); }
-    public RoomData.ERoomType Rooms_GetType(DefinitionNode def) { return E(S(def, "type"), default(RoomData.ERoomType)); }
+    public RoomData.ERoomCategory Rooms_GetCategory(DefinitionNode def) { return RoomData.GetCategoryFromString(S(def, "category")); }
+    public RoomData.ERoomType Rooms_GetType(DefinitionNode def) { return RoomData.GetTypeFromString(S(def, "type")); }
     public string Rooms_GetNextUpgradeSku(string sku) { return S(DM.GetDefinitionFromCategory("rooms", sku), "upgradeTo"); }
     public int Rooms_GetUpgradePriceSC(DefinitionNode def) { return def != null ? def.GetAsInt("upgradePriceSC") : 0; }
     public int Rooms_GetUpgradePriceR1(DefinitionNode def) { return def != null ? def.GetAsInt("upgradePriceR1") : 0; }

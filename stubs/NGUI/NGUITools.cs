@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 
 public static class NGUITools
@@ -104,9 +103,9 @@ public static class NGUITools
         return null;
     }
 
-    public static T FindActive<T>() where T : Component
+    public static T[] FindActive<T>() where T : Component
     {
-        return UnityEngine.Object.FindObjectOfType(typeof(T)) as T;
+        return UnityEngine.Object.FindObjectsOfType<T>();
     }
 
     public static Camera FindCameraForLayer(int layer)
@@ -162,28 +161,6 @@ public static class NGUITools
 
     public static void Broadcast(GameObject root, string method)
     {
-        foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>(true)) Invoke(mb, method, null, false);
-    }
-
-    public static void Call(GameObject go, string method, object arg)
-    {
-        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) Invoke(mb, method, arg, true);
-    }
-
-    static void Invoke(MonoBehaviour mb, string method, object arg, bool withArg)
-    {
-        if (mb == null) return;
-        for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-        {
-            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (m.Name != method) continue;
-                ParameterInfo[] ps = m.GetParameters();
-                if (ps.Length == 0) m.Invoke(mb, null);
-                else if (ps.Length == 1 && withArg) m.Invoke(mb, new object[] { arg });
-                else continue;
-                return;
-            }
-        }
+        root.BroadcastMessage(method, null, SendMessageOptions.DontRequireReceiver);
     }
 }

@@ -39,8 +39,8 @@ public class UIButtonMessage : MonoBehaviour
         GameObject t = target != null ? target : gameObject;
         if (includeChildren)
         {
-            foreach (Transform c in t.GetComponentsInChildren<Transform>(true)) NGUITools.Call(c.gameObject, functionName, gameObject);
+            foreach (Transform c in t.GetComponentsInChildren<Transform>(true)) c.gameObject.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
         }
-        else NGUITools.Call(t, functionName, gameObject);
+        else t.SendMessage(functionName, gameObject, SendMessageOptions.DontRequireReceiver);
     }
 }

@@ -54,6 +54,11 @@ public abstract class UIRect : MonoBehaviour
     {
     }
 
+    public void ResetAndUpdateAnchors()
+    {
+        UpdateAnchors();
+    }
+
     public virtual void ParentHasChanged()
     {
     }

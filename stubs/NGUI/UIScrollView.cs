@@ -46,6 +46,11 @@ public class UIScrollView : MonoBehaviour
         get { return NGUIMath.CalculateRelativeWidgetBounds(transform, transform); }
     }
 
+    public void SetBoundsDirty()
+    {
+        // bounds are measured afresh on each use
+    }
+
     Vector4 ClipRect()
     {
         UIPanel p = panel;

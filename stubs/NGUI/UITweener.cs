@@ -15,7 +15,7 @@ public abstract class UITweener : MonoBehaviour
         Once, Loop, PingPong
     }
 
-    public delegate void OnUpdate(float factor);
+    public delegate void OnUpdateCallback(float factor);
 
     public static UITweener current;
 
@@ -27,7 +27,7 @@ public abstract class UITweener : MonoBehaviour
     public float duration = 1f;
     public int tweenGroup;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
-    [NonSerialized] public OnUpdate OnUpdateDelegate;
+    [NonSerialized] public OnUpdateCallback OnUpdateDelegate;
 
     [NonSerialized] bool mStarted;
     [NonSerialized] float mWait;

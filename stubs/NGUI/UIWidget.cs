@@ -117,18 +117,19 @@ public class UIWidget : UIRect
 
     public override void UpdateAnchors()
     {
-        Transform t = leftAnchor.target ?? rightAnchor.target ?? bottomAnchor.target ?? topAnchor.target;
-        if (t == null || transform.parent == null) return;
-        Vector3[] c = NGUIMath.GetSides(t, transform.parent);
-        if (c == null) return;
-        float l = Mathf.Lerp(c[0].x, c[2].x, leftAnchor.relative) + leftAnchor.absolute;
-        float r = Mathf.Lerp(c[0].x, c[2].x, rightAnchor.relative) + rightAnchor.absolute;
-        float b = Mathf.Lerp(c[0].y, c[2].y, bottomAnchor.relative) + bottomAnchor.absolute;
-        float tp = Mathf.Lerp(c[0].y, c[2].y, topAnchor.relative) + topAnchor.absolute;
+        Transform parent = transform.parent;
+        if (parent == null) return;
         Vector2 po = pivotOffset;
-        SetDimensions(Mathf.RoundToInt(r - l), Mathf.RoundToInt(tp - b));
         Vector3 lp = transform.localPosition;
-        transform.localPosition = new Vector3(Mathf.Lerp(l, r, po.x), Mathf.Lerp(b, tp, po.y), lp.z);
+        float l = lp.x - po.x * mWidth, b = lp.y - po.y * mHeight;
+        float r = l + mWidth, t = b + mHeight;
+        Vector3[] c;
+        if (leftAnchor.target && (c = NGUIMath.GetSides(leftAnchor.target, parent)) != null) l = Mathf.Lerp(c[0].x, c[2].x, leftAnchor.relative) + leftAnchor.absolute;
+        if (rightAnchor.target && (c = NGUIMath.GetSides(rightAnchor.target, parent)) != null) r = Mathf.Lerp(c[0].x, c[2].x, rightAnchor.relative) + rightAnchor.absolute;
+        if (bottomAnchor.target && (c = NGUIMath.GetSides(bottomAnchor.target, parent)) != null) b = Mathf.Lerp(c[0].y, c[2].y, bottomAnchor.relative) + bottomAnchor.absolute;
+        if (topAnchor.target && (c = NGUIMath.GetSides(topAnchor.target, parent)) != null) t = Mathf.Lerp(c[0].y, c[2].y, topAnchor.relative) + topAnchor.absolute;
+        SetDimensions(Mathf.RoundToInt(r - l), Mathf.RoundToInt(t - b));
+        transform.localPosition = new Vector3(Mathf.Lerp(l, r, po.x), Mathf.Lerp(b, t, po.y), lp.z);
     }
 
     public override void ParentHasChanged()

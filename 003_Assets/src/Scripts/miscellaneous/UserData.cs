@@ -47,7 +47,6 @@ public class UserData
     private int hpBeforePvP;
     private FlowManager.EScene pvpSceneTriggeredBattle;
     private bool pvpOpenMapAfterBattle;
-    private RequestNetwork.EPvPMatchFinishReason lastPvPFinishReason;
 
     private DefinitionNode currentReward;
 
@@ -178,7 +177,6 @@ public class UserData
     {
         if (pvpPrepared)
         {
-            lastPvPFinishReason = _reason;
             Debug.Log("UserData: PvP match finished (" + _reason + ", tutorial " + pvpIsTutorial + ")");
         }
         pvpPrepared = false;
@@ -213,7 +211,7 @@ public class UserData
     public bool MeetsRequirement(string _category, string _sku)
     {
         DefinitionNode def = DefinitionsManager.Instance.GetDefinitionFromCategory(_category, _sku);
-        return def != null && MeetsRequirement(def.Get("requirement"));
+        return def != null && MeetsRequirement(RulesManager.Instance.GetRequirement(def));
     }
 
     public bool IsItemUnlocked(string _itemSku)
@@ -225,7 +223,7 @@ public class UserData
     {
         DefinitionNode def = DefinitionsManager.Instance.GetDefinitionFromCategory("items", _itemSku);
         string next = missionData.GetNextCurrentMainMissionSku();
-        return def != null && !string.IsNullOrEmpty(next) && def.Get("requirement") == "mission:" + next;
+        return def != null && !string.IsNullOrEmpty(next) && RulesManager.Instance.GetRequirement(def) == "mission:" + next;
     }
 
     // Reward table of the player's progress: the last one of its category whose requirement is met.
@@ -244,7 +242,7 @@ public class UserData
 
     public string CurrentRewardSku
     {
-        get { return CurrentReward != null ? CurrentReward.Get("sku") : null; }
+        get { return RulesManager.Instance.GetSku(CurrentReward); }
     }
 
     public void UpdateCurrentReward(string _lastMainMissionCompletedSku)
@@ -257,7 +255,7 @@ public class UserData
         }
         foreach (DefinitionNode def in defs.Values)
         {
-            string req = def.Get("requirement");
+            string req = RulesManager.Instance.GetRequirement(def);
             if (MeetsRequirement(req) || req == "mission:" + _lastMainMissionCompletedSku)
             {
                 currentReward = def;

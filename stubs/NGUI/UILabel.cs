@@ -169,7 +169,9 @@ public class UILabel : UIWidget
         get { return mSS != null ? mSS.Tid : null; }
         set
         {
-            OwnSSString().Tid = value;
+            SSString ss = OwnSSString();
+            ss.Clear();
+            ss.Tid = value;
             UpdateSSString();
         }
     }

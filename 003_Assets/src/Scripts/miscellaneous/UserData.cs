@@ -169,7 +169,7 @@ public class UserData
     {
         if (pvpPrepared && currentShip != null)
         {
-            currentShip.SetHP(hpBeforePvP, true);
+            currentShip.SetHP(hpBeforePvP, false);
         }
     }
 

@@ -31,7 +31,7 @@ public class RequestNetworkOnline : RequestNetwork
 
     public override bool HasConnection()
     {
-        return !connectionFailed && Application.internetReachability != NetworkReachability.NotReachable;
+        return !connectionFailed;
     }
 
     public string GetServerName()

@@ -133,7 +133,8 @@ public class FlowManager : EventListener
             if (d["missions"] != null && d["missions"].AsObject != null) u.missionData.LoadData(d["missions"]);
             if (d["featLog"] != null && d["featLog"].AsObject != null) u.featManager.LoadData(d["featLog"]);
         }
-        u.FlagsData.LoadData(_response["flags"]);
+        JSONNode flags = _response["flags"];
+        u.FlagsData.LoadData(flags != null && flags.AsObject != null ? flags : new JSONClass());
         playIntroPending = _playIntro && InstanceManager.Config.IsIntroEnabled() && !u.FlagsData.GetFlagAsBool(FlagsData.DEFAULT_CATEGORY, FLAG_INTRO);
         landPending = true;
     }
@@ -358,7 +359,7 @@ public class FlowManager : EventListener
     public EProcessBackButtonResult ProcessBackButtonResult()
     {
         if (currentScene == EScene.None || currentScene == EScene.PvPLoading || Session.Instance.loadingLevel != null) return EProcessBackButtonResult.DO_NOTHING;
-        if (IsATutorialRunning() && PopupManager.GetLastPopup() == null) return EProcessBackButtonResult.DO_NOTHING;
+        if (IsATutorialRunning() && InstanceManager.PopupManager.GetLastPopup() == null) return EProcessBackButtonResult.DO_NOTHING;
         if (currentScene == EScene.WorldMapAndNavigation)
         {
             WorldMapAndNavigationController map = UnityEngine.Object.FindObjectOfType(typeof(WorldMapAndNavigationController)) as WorldMapAndNavigationController;

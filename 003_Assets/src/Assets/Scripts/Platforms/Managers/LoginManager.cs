@@ -55,10 +55,10 @@ public class LoginManager
 
     public static void RemoveKeys()
     {
-        PlayerPrefs.DeleteKey(KEY_ANONYMOUS_ID);
-        PlayerPrefs.DeleteKey(KEY_ANONYMOUS_KEY);
-        PlayerPrefs.DeleteKey(KEY_MERGED);
-        PlayerPrefs.DeleteKey(KEY_MERGE_REJECTED);
+        PlayerPrefs.SetString(KEY_ANONYMOUS_ID, "");
+        PlayerPrefs.SetString(KEY_ANONYMOUS_KEY, "");
+        PlayerPrefs.SetString(KEY_MERGED, "");
+        PlayerPrefs.SetString(KEY_MERGE_REJECTED, "");
         PlayerPrefs.Save();
     }
 
@@ -238,7 +238,7 @@ public class LoginManager
     public void onMergeConfirmYes()
     {
         PlayerPrefs.SetString(KEY_MERGED, SocialPlatform);
-        PlayerPrefs.DeleteKey(KEY_ANONYMOUS_KEY);
+        PlayerPrefs.SetString(KEY_ANONYMOUS_KEY, "");
         PlayerPrefs.Save();
         InstanceManager.RequestNetwork.Merge(SocialPlatform, Social.localUser.id, GCSignature, true);
     }

@@ -239,7 +239,7 @@ namespace UnityEngine
             foreach (Component c in comps.ToArray())
             {
                 MonoBehaviour mb = c as MonoBehaviour;
-                if (Alive(mb) && Host.Message(mb, methodName, value)) got = true;
+                if (Alive(mb) && Host.Message(mb, methodName, value, true)) got = true;
             }
             if (!got && options == SendMessageOptions.RequireReceiver)
             {
@@ -254,7 +254,7 @@ namespace UnityEngine
             bool got = false;
             foreach (MonoBehaviour mb in list)
             {
-                if (Alive(mb) && Host.Message(mb, methodName, parameter)) got = true;
+                if (Alive(mb) && Host.Message(mb, methodName, parameter, true)) got = true;
             }
             if (!got && options == SendMessageOptions.RequireReceiver)
             {

@@ -91,6 +91,7 @@ public class DefinitionsManager
             }
         }
         ready = true;
+        RulesManager.Instance.LoadRules();
     }
 
     private static List<string> GetRulesFiles()

@@ -414,3 +414,13 @@ public class UINoButton : CustomEvent
         type = EventManager.EventName.UINoButton;
     }
 }
+
+public class UICameraEvent : CustomEvent
+{
+    public UICamera UICamera;
+
+    public UICameraEvent()
+    {
+        type = EventManager.EventName.UIRegisterCamera;
+    }
+}

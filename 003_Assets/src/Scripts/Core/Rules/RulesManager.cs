@@ -480,19 +480,22 @@ public class RulesManager : IRulesManager
         {
             return null;
         }
+        List<string> options = L(def, p + "_options");
+        List<string> iconSkus = L(def, p + "_icons");
+        List<string> answerSkus = L(def, p + "_answers");
         List<SpeechOption.EIconType> icons = new List<SpeechOption.EIconType>();
-        foreach (string s in L(def, p + "_icons"))
-        {
-            icons.Add(E(s, SpeechOption.EIconType.None));
-        }
         List<SpeechTask.EAnswer> answers = new List<SpeechTask.EAnswer>();
-        foreach (string s in L(def, p + "_answers"))
+        for (int i = 0; i < options.Count; i++)
         {
+            icons.Add(i < iconSkus.Count ? E(iconSkus[i], SpeechOption.EIconType.None) : SpeechOption.EIconType.None);
             SpeechTask.EAnswer a;
-            Enum.TryParse(s, true, out a);
+            if (!Enum.TryParse(i < answerSkus.Count ? answerSkus[i] : string.Empty, true, out a))
+            {
+                a = SpeechTask.EAnswer.None;
+            }
             answers.Add(a);
         }
-        return SpeechDef.GetSpeechOptionsSetDef(def.Get(p + "_character"), L(def, p + "_descs"), L(def, p + "_options"), icons, answers, true, def.Get("faction"));
+        return SpeechDef.GetSpeechOptionsSetDef(def.Get(p + "_character"), L(def, p + "_descs"), options, icons, answers, true, def.Get("faction"));
     }
 
     public string GetIntroType(DefinitionNode def) { return S(def, "introType"); }

@@ -55,11 +55,6 @@ public static class Localization
         return asset != null ? asset.text : null;
     }
 
-    public static bool Exists(string key)
-    {
-        return key != null && mDict.ContainsKey(key);
-    }
-
     public static string Get(string key)
     {
         string val;

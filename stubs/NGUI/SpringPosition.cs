@@ -3,21 +3,14 @@ using UnityEngine;
 
 public class SpringPosition : MonoBehaviour
 {
-    public delegate void OnFinished();
-
     public Vector3 target = Vector3.zero;
     public float strength = 10f;
-    public OnFinished onFinished;
 
     protected virtual void Update()
     {
         Vector3 p = Vector3.Lerp(transform.localPosition, target, 1f - Mathf.Exp(-strength * Time.deltaTime));
         bool done = (p - target).sqrMagnitude < 0.01f;
         transform.localPosition = done ? target : p;
-        if (done)
-        {
-            enabled = false;
-            if (onFinished != null) onFinished();
-        }
+        if (done) enabled = false;
     }
 }

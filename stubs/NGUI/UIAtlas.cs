@@ -18,11 +18,6 @@ public class UIAtlas : MonoBehaviour
     [SerializeField] List<UISpriteData> mSprites = new List<UISpriteData>();
     [SerializeField] UIAtlas mReplacement;
 
-    public List<UISpriteData> spriteList
-    {
-        get { return mReplacement != null ? mReplacement.spriteList : mSprites; }
-    }
-
     public UIAtlas replacement
     {
         get { return mReplacement; }

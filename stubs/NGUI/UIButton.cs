@@ -20,12 +20,6 @@ public class UIButtonColor : MonoBehaviour
     [NonSerialized] protected bool mInitDone;
     [NonSerialized] protected State mState = State.Normal;
 
-    public State state
-    {
-        get { return mState; }
-        set { SetState(value, false); }
-    }
-
     public Color defaultColor
     {
         get

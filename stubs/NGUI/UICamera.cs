@@ -7,12 +7,8 @@ public class UICamera : MonoBehaviour
 {
     public class MouseOrTouch
     {
-        public Vector2 pos;
-        public Vector2 delta;
         public Vector2 totalDelta;
         public float pressure;
-        public GameObject current;
-        public GameObject pressed;
     }
 
     public static List<UICamera> list = new List<UICamera>();

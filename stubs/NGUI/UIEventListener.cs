@@ -7,10 +7,8 @@ public class UIEventListener : MonoBehaviour
     public delegate void BoolDelegate(GameObject go, bool state);
     public delegate void VectorDelegate(GameObject go, Vector2 delta);
 
-    public object parameter;
     public VoidDelegate onClick;
     public VoidDelegate onDoubleClick;
-    public BoolDelegate onHover;
     public BoolDelegate onPress;
     public VectorDelegate onDrag;
 
@@ -22,11 +20,6 @@ public class UIEventListener : MonoBehaviour
     void OnDoubleClick()
     {
         if (onDoubleClick != null) onDoubleClick(gameObject);
-    }
-
-    void OnHover(bool isOver)
-    {
-        if (onHover != null) onHover(gameObject, isOver);
     }
 
     void OnPress(bool isPressed)

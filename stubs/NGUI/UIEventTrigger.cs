@@ -8,11 +8,8 @@ public class UIEventTrigger : MonoBehaviour
 
     public List<EventDelegate> onHoverOver = new List<EventDelegate>();
     public List<EventDelegate> onHoverOut = new List<EventDelegate>();
-    public List<EventDelegate> onPress = new List<EventDelegate>();
-    public List<EventDelegate> onRelease = new List<EventDelegate>();
     public List<EventDelegate> onClick = new List<EventDelegate>();
     public List<EventDelegate> onDragOver = new List<EventDelegate>();
-    public List<EventDelegate> onDragOut = new List<EventDelegate>();
 
     void Run(List<EventDelegate> list)
     {
@@ -33,11 +30,6 @@ public class UIEventTrigger : MonoBehaviour
         Run(isOver ? onHoverOver : onHoverOut);
     }
 
-    void OnPress(bool pressed)
-    {
-        Run(pressed ? onPress : onRelease);
-    }
-
     void OnClick()
     {
         Run(onClick);
@@ -46,10 +38,5 @@ public class UIEventTrigger : MonoBehaviour
     void OnDragOver(GameObject go)
     {
         Run(onDragOver);
-    }
-
-    void OnDragOut(GameObject go)
-    {
-        Run(onDragOut);
     }
 }

@@ -15,8 +15,6 @@ public class UIGrid : MonoBehaviour
         None, Alphabetic, Horizontal, Vertical, Custom
     }
 
-    public delegate void OnReposition();
-
     public Arrangement arrangement = Arrangement.Horizontal;
     public Sorting sorting = Sorting.None;
     public UIWidget.Pivot pivot = UIWidget.Pivot.TopLeft;
@@ -25,7 +23,6 @@ public class UIGrid : MonoBehaviour
     public float cellHeight = 200f;
     public bool hideInactive = true;
     public bool keepWithinPanel;
-    public OnReposition onReposition;
     public Comparison<Transform> onCustomSort;
     [NonSerialized] public bool repositionNow;
 
@@ -39,7 +36,7 @@ public class UIGrid : MonoBehaviour
         if (repositionNow) Reposition();
     }
 
-    public List<Transform> GetChildList()
+    List<Transform> GetChildList()
     {
         List<Transform> list = new List<Transform>();
         Transform t = transform;
@@ -86,6 +83,5 @@ public class UIGrid : MonoBehaviour
             UIScrollView sv = NGUITools.FindInParents<UIScrollView>(gameObject);
             if (sv != null) sv.RestrictWithinBounds(true);
         }
-        if (onReposition != null) onReposition();
     }
 }

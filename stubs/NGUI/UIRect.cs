@@ -26,7 +26,7 @@ public abstract class UIRect : MonoBehaviour
 
     public abstract float alpha { get; set; }
 
-    public bool isAnchored
+    bool isAnchored
     {
         get { return leftAnchor.target || rightAnchor.target || bottomAnchor.target || topAnchor.target; }
     }

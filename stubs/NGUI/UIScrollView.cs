@@ -22,7 +22,6 @@ public class UIScrollView : MonoBehaviour
     public float momentumAmount = 35f;
     public float scrollWheelFactor = 0.25f;
     public Vector2 customMovement = new Vector2(1f, 0f);
-    public OnDragNotification onDragStarted;
     public OnDragNotification onDragFinished;
 
     [NonSerialized] public Vector3 currentMomentum = Vector3.zero;
@@ -65,12 +64,6 @@ public class UIScrollView : MonoBehaviour
         transform.localPosition += relative;
         UIPanel p = panel;
         if (p != null) p.clipOffset = p.clipOffset - new Vector2(relative.x, relative.y);
-    }
-
-    public void MoveAbsolute(Vector3 absolute)
-    {
-        Transform t = transform;
-        MoveRelative(t.parent != null ? t.parent.InverseTransformPoint(absolute) - t.parent.InverseTransformPoint(Vector3.zero) : absolute);
     }
 
     Vector3 ConstrainOffset()
@@ -146,11 +139,7 @@ public class UIScrollView : MonoBehaviour
     public void Drag(Vector2 delta)
     {
         if (!mPressed) return;
-        if (!mDragStarted)
-        {
-            mDragStarted = true;
-            if (onDragStarted != null) onDragStarted();
-        }
+        mDragStarted = true;
         UIRoot root = NGUITools.FindInParents<UIRoot>(gameObject);
         float adj = root != null ? root.pixelSizeAdjustment : 1f;
         Vector3 offset = new Vector3(delta.x, delta.y, 0f) * adj;

@@ -25,7 +25,6 @@ public abstract class UITweener : MonoBehaviour
     public bool ignoreTimeScale = true;
     public float delay;
     public float duration = 1f;
-    public int tweenGroup;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
     [NonSerialized] public OnUpdateCallback OnUpdateDelegate;
 
@@ -40,7 +39,7 @@ public abstract class UITweener : MonoBehaviour
         set { mFactor = Mathf.Clamp01(value); }
     }
 
-    public float amountPerDelta
+    float amountPerDelta
     {
         get { return (duration > 0f ? 1f / duration : 1000f) * mDirection; }
     }
@@ -131,11 +130,6 @@ public abstract class UITweener : MonoBehaviour
     public void SetOnFinished(EventDelegate del)
     {
         EventDelegate.Set(onFinished, del);
-    }
-
-    public void RemoveOnFinished(EventDelegate del)
-    {
-        EventDelegate.Remove(onFinished, del);
     }
 
     public void PlayForward()

@@ -16,7 +16,7 @@ public class UIWidget : UIRect
     [SerializeField] protected int mDepth;
     public bool autoResizeBoxCollider;
     [NonSerialized] public UIDrawCall drawCall;
-    [NonSerialized] public bool isDirty;
+    [NonSerialized] internal bool isDirty;
 
     public Color color
     {
@@ -82,7 +82,7 @@ public class UIWidget : UIRect
 
     public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
 
-    public Vector3[] localCorners
+    internal Vector3[] localCorners
     {
         get
         {

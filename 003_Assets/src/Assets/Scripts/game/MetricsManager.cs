@@ -6,20 +6,75 @@ using SimpleJSON;
 
 public class MetricsManager
 {
-    public enum ELoadingFunnelStep { START, PREPROCESS, ASSETS_LUT, END }
-    public enum EAdsStateStep { Clicked, Shown, Success, Abandoned, Error, VideoLoadedEvent, VideoFailedEvent, VideoExpiredEvent, VideoShownEvent, VideoFailedToPlayEvent, VideoReceivedRewardEvent, VideoClosedEvent, VideoLeavingApplicationEvent }
-    public enum EAdsReadyStep { Started, Done, Error }
-    public enum FactionInWar { no, late, yes }
-    public enum EStarterPackAction { Icon, Shown, Clicked, Purchased, Ignored }
-    public enum ETeaserPopupAction { closed, notOpennedByLock, notOpennedByNoInfo, notOpennedByNoNewThings, openFleet, openPirateArena, openSystemPack, openTavern }
-    public enum ERewardType { other, dailyMission, main_mission, side_mission }
-    public enum EGainCurrency { other, dailyMission, faction_war, fleet_exploration, league_reward, mm_reward, plunder, purchased, sm_reward, unbolt }
-    public enum ESpentCurrency { other, craft, nec_popup, pack, pc_plunder, sc_pack, sc_plunder, ship_part, ship_premium_upgrade, ship_repair, ship_upgrade, ships, systems_pack }
-    public enum EItemAction { crafted, faction_war, free_plunder, pc_plunder, sc_plunder, systems_pack, unbolt }
-    public enum EResource { R1, R2, R3 }
-    public enum EFleetMngResult { canceled, done }
-    public enum EGameState { PvE_Battle, PvP_Battle }
-    public enum StoreId { currency, ships }
+    public enum ELoadingFunnelStep
+    {
+        START, PREPROCESS, ASSETS_LUT, END
+    }
+
+    public enum EAdsStateStep
+    {
+        Clicked, Shown, Success, Abandoned, Error, VideoLoadedEvent, VideoFailedEvent, VideoExpiredEvent, VideoShownEvent, VideoFailedToPlayEvent, VideoReceivedRewardEvent, VideoClosedEvent, VideoLeavingApplicationEvent
+    }
+
+    public enum EAdsReadyStep
+    {
+        Started, Done, Error
+    }
+
+    public enum FactionInWar
+    {
+        no, late, yes
+    }
+
+    public enum EStarterPackAction
+    {
+        Icon, Shown, Clicked, Purchased, Ignored
+    }
+
+    public enum ETeaserPopupAction
+    {
+        closed, notOpennedByLock, notOpennedByNoInfo, notOpennedByNoNewThings, openFleet, openPirateArena, openSystemPack, openTavern
+    }
+
+    public enum ERewardType
+    {
+        other, dailyMission, main_mission, side_mission
+    }
+
+    public enum EGainCurrency
+    {
+        other, dailyMission, faction_war, fleet_exploration, league_reward, mm_reward, plunder, purchased, sm_reward, unbolt
+    }
+
+    public enum ESpentCurrency
+    {
+        other, craft, nec_popup, pack, pc_plunder, sc_pack, sc_plunder, ship_part, ship_premium_upgrade, ship_repair, ship_upgrade, ships, systems_pack
+    }
+
+    public enum EItemAction
+    {
+        crafted, faction_war, free_plunder, pc_plunder, sc_plunder, systems_pack, unbolt
+    }
+
+    public enum EResource
+    {
+        R1, R2, R3
+    }
+
+    public enum EFleetMngResult
+    {
+        canceled, done
+    }
+
+    public enum EGameState
+    {
+        PvE_Battle, PvP_Battle
+    }
+
+    public enum StoreId
+    {
+        currency, ships
+    }
 
     public TutorialFunnel tutorialFunnel;
     public SessionParameters parameters;

@@ -114,6 +114,26 @@ public class UILabel : UIWidget
         }
     }
 
+    public override int width
+    {
+        get
+        {
+            if (mShouldProcess) ProcessText();
+            return mWidth;
+        }
+        set { base.width = value; }
+    }
+
+    public override int height
+    {
+        get
+        {
+            if (mShouldProcess) ProcessText();
+            return mHeight;
+        }
+        set { base.height = value; }
+    }
+
     public override void MarkAsChanged()
     {
         mShouldProcess = true;
@@ -128,20 +148,24 @@ public class UILabel : UIWidget
     public void ProcessText()
     {
         mShouldProcess = false;
-        int lineHeight = Math.Max(mFontSize, 1);
         bool wrap = mOverflow != Overflow.ResizeFreely;
-        List<string> lines = NGUIText.Wrap(mText, wrap ? mWidth : 0f, mFontSize);
-        int maxLines = mMaxLineCount;
-        if (mOverflow == Overflow.ClampContent || mOverflow == Overflow.ShrinkContent)
+        int size = Math.Max(mFontSize, 1);
+        List<string> lines = NGUIText.Wrap(mText, wrap ? mWidth : 0f, size);
+        if (mOverflow == Overflow.ShrinkContent)
         {
-            int fit = Math.Max(1, mHeight / lineHeight);
-            maxLines = maxLines > 0 ? Math.Min(maxLines, fit) : fit;
+            while (size > 1 && (lines.Count * size > mHeight || (mMaxLineCount > 0 && lines.Count > mMaxLineCount)))
+            {
+                size--;
+                lines = NGUIText.Wrap(mText, mWidth, size);
+            }
         }
+        int maxLines = mMaxLineCount;
+        if (mOverflow == Overflow.ClampContent) maxLines = Math.Min(maxLines > 0 ? maxLines : int.MaxValue, Math.Max(1, mHeight / size));
         if (maxLines > 0 && lines.Count > maxLines) lines.RemoveRange(maxLines, lines.Count - maxLines);
         float w = 0f;
-        foreach (string l in lines) w = Math.Max(w, NGUIText.StripSymbols(l).Length * NGUIText.CharWidth(mFontSize));
+        foreach (string l in lines) w = Math.Max(w, NGUIText.StripSymbols(l).Length * NGUIText.CharWidth(size));
         mProcessedText = string.Join("\n", lines);
-        mPrintedSize = new Vector2(w, lines.Count * lineHeight);
+        mPrintedSize = new Vector2(w, lines.Count * size);
         if (mOverflow == Overflow.ResizeFreely)
         {
             mWidth = Math.Max(2, Mathf.CeilToInt(mPrintedSize.x));

@@ -222,7 +222,8 @@ public class UserData
     public bool IsItemUnlockedWithTheNextMission(string _itemSku)
     {
         DefinitionNode def = DefinitionsManager.Instance.GetDefinitionFromCategory("items", _itemSku);
-        string next = missionData.GetNextCurrentMainMissionSku();
+        Mission main = missionData.GetMainMission();
+        string next = main == null ? null : main.State == Mission.EState.Completed ? missionData.GetNextCurrentMainMissionSku() : main.Sku;
         return def != null && !string.IsNullOrEmpty(next) && RulesManager.Instance.GetRequirement(def) == "mission:" + next;
     }
 

@@ -91,6 +91,7 @@ public class DefinitionsManager
             }
         }
         ready = true;
+        RulesManager.Instance.LoadRules();
     }
 
     private static List<string> GetRulesFiles()
@@ -203,7 +204,7 @@ public class DefinitionsManager
         foreach (DefinitionNode node in list)
         {
             int i = sorted.Count;
-            while (i > 0 && sorted[i - 1].GetAsInt("level") > node.GetAsInt("level"))
+            while (i > 0 && sorted[i - 1].GetAsInt("levelId") > node.GetAsInt("levelId"))
             {
                 i--;
             }

@@ -7,7 +7,7 @@ public class RulesManager : IRulesManager
 {
     public enum EPower { None, Low, Mid, High }
     public enum ESpeechPage { P1, P2, Success, Fail, CompletedSuccess }
-    public enum EItemType { NONE, SOFT_CURRENCY, PREMIUM_CURRENCY, R_1, R_2, R_3, ROOM_PACK_VOUCHER, SHIP, ROOM, OTHER }
+    public enum EItemType { NONE, SOFT_CURRENCY, PREMIUM_CURRENCY, R_1, R_2, R_3, ROOM_PACK_VOUCHER }
     public enum EShopTutorialType { None, Rooms, RoomsPackages }
     public enum ESeasonConditionType { None, RoomName }
 
@@ -480,19 +480,22 @@ public class RulesManager : IRulesManager
         {
             return null;
         }
+        List<string> options = L(def, p + "_options");
+        List<string> iconSkus = L(def, p + "_icons");
+        List<string> answerSkus = L(def, p + "_answers");
         List<SpeechOption.EIconType> icons = new List<SpeechOption.EIconType>();
-        foreach (string s in L(def, p + "_icons"))
-        {
-            icons.Add(E(s, SpeechOption.EIconType.None));
-        }
         List<SpeechTask.EAnswer> answers = new List<SpeechTask.EAnswer>();
-        foreach (string s in L(def, p + "_answers"))
+        for (int i = 0; i < options.Count; i++)
         {
+            icons.Add(i < iconSkus.Count ? E(iconSkus[i], SpeechOption.EIconType.None) : SpeechOption.EIconType.None);
             SpeechTask.EAnswer a;
-            Enum.TryParse(s, true, out a);
+            if (!Enum.TryParse(i < answerSkus.Count ? answerSkus[i] : string.Empty, true, out a))
+            {
+                a = SpeechTask.EAnswer.None;
+            }
             answers.Add(a);
         }
-        return SpeechDef.GetSpeechOptionsSetDef(def.Get(p + "_character"), L(def, p + "_descs"), L(def, p + "_options"), icons, answers, true, def.Get("faction"));
+        return SpeechDef.GetSpeechOptionsSetDef(def.Get(p + "_character"), L(def, p + "_descs"), options, icons, answers, true, def.Get("faction"));
     }
 
     public string GetIntroType(DefinitionNode def) { return S(def, "introType"); }
@@ -539,7 +542,7 @@ public class RulesManager : IRulesManager
     public string GetItemSkuFromShipSku(string shipSku) { return GetSkuFromItemUseAction(shipSku); }
     public string GetItemSkuFromRoomSku(string roomSku) { return GetSkuFromItemUseAction(roomSku); }
     public long Items_GetUseActionAsLong(DefinitionNode def) { return def != null ? def.GetAsLong("useAction") : 0; }
-    public EItemType Items_GetEItemType(DefinitionNode def) { return E(S(def, "type"), EItemType.OTHER); }
+    public EItemType Items_GetEItemType(DefinitionNode def) { return E(S(def, "type"), EItemType.NONE); }
 
     public bool Items_IsTypeAutoConsumable(EItemType type)
     {
@@ -574,8 +577,8 @@ public class RulesManager : IRulesManager
     public float Rooms_GetDamage(DefinitionNode def) { return def != null ? def.GetAsFloat("damage") : 0f; }
     public int Rooms_GetDamageAsInt(DefinitionNode def) { return Mathf.RoundToInt(Rooms_GetDamage(def)); }
     public string Rooms_GetDamageAsString(DefinitionNode def) { return Rooms_GetDamageAsInt(def).ToString(); }
-    public RoomData.ERoomCategory Rooms_GetCategory(DefinitionNode def) { return E(S(def, "category"), default(RoomData.ERoomCategory)); }
-    public RoomData.ERoomType Rooms_GetType(DefinitionNode def) { return E(S(def, "type"), default(RoomData.ERoomType)); }
+    public RoomData.ERoomCategory Rooms_GetCategory(DefinitionNode def) { return RoomData.GetCategoryFromString(S(def, "category")); }
+    public RoomData.ERoomType Rooms_GetType(DefinitionNode def) { return RoomData.GetTypeFromString(S(def, "type")); }
     public string Rooms_GetNextUpgradeSku(string sku) { return S(DM.GetDefinitionFromCategory("rooms", sku), "upgradeTo"); }
     public int Rooms_GetUpgradePriceSC(DefinitionNode def) { return def != null ? def.GetAsInt("upgradePriceSC") : 0; }
     public int Rooms_GetUpgradePriceR1(DefinitionNode def) { return def != null ? def.GetAsInt("upgradePriceR1") : 0; }

@@ -41,6 +41,20 @@ public class WorldMapManager
         sectors = new Dictionary<string, DefinitionNode>(dm.GetDefinitions("sectors"));
         nodes = new Dictionary<string, DefinitionNode>(dm.GetDefinitions("worldMapNodes"));
         edges = new List<DefinitionNode>(dm.GetDefinitions("worldMapEdges").Values);
+        foreach (DefinitionNode n in nodes.Values)
+        {
+            foreach (string link in n.Get("links").Split(';'))
+            {
+                if (link.Length > 0 && Edge(n.sku, link) == null)
+                {
+                    DefinitionNode e = new DefinitionNode();
+                    e.SetValue("sku", n.sku + "-" + link);
+                    e.SetValue("from", n.sku);
+                    e.SetValue("to", link);
+                    edges.Add(e);
+                }
+            }
+        }
         graphsBySector.Clear();
         wholeMap = new Graph(false);
         foreach (DefinitionNode n in nodes.Values)
@@ -139,6 +153,10 @@ public class WorldMapManager
     {
         DefinitionNode n = Node(_nodeSku);
         ENodeType t;
+        if (n != null && n.Get("type") == "hangar")
+        {
+            return ENodeType.City;
+        }
         return n != null && Enum.TryParse(n.Get("type"), true, out t) ? t : ENodeType.Spot;
     }
 
@@ -151,19 +169,19 @@ public class WorldMapManager
     public string GetNodeSceneName(string _nodeSku)
     {
         DefinitionNode n = Node(_nodeSku);
-        return n != null ? n.Get("scene") : null;
+        return n != null ? n.Get("sceneName") : null;
     }
 
     public bool HasTavern(string _nodeSku)
     {
         DefinitionNode n = Node(_nodeSku);
-        return n != null && n.GetAsBool("tavern");
+        return n != null && (n.Has("tavern") ? n.GetAsBool("tavern") : n.Get("type") == "town" || n.Get("type") == "city");
     }
 
     public bool HasHangar(string _nodeSku)
     {
         DefinitionNode n = Node(_nodeSku);
-        return n != null && n.GetAsBool("hangar");
+        return n != null && (n.Has("hangar") ? n.GetAsBool("hangar") : n.Get("type") == "city" || n.Get("type") == "hangar");
     }
 
     public bool IsATown(string _nodeSku)
@@ -279,7 +297,7 @@ public class WorldMapManager
     {
         foreach (DefinitionNode n in nodes.Values)
         {
-            if (n.GetAsBool("hangar"))
+            if (HasHangar(n.sku))
             {
                 return n.sku;
             }
@@ -290,6 +308,11 @@ public class WorldMapManager
     public string GetShipCurrentNodeSku()
     {
         string n = GetFlag(FLAGS, "node");
+        if (Node(n) == null)
+        {
+            DefinitionNode first = DefinitionsManager.Instance.GetDefinition(RulesManager.Instance.GetFirstMainMissionSku());
+            n = first != null ? RulesManager.Instance.GetMissionNodeStartSku(first) : null;
+        }
         return Node(n) != null ? n : GetLatestHangarNodeSku();
     }
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using GameMessage;
+using DelayedOrigin = GameMessage.Delayed.DelayedOrigin;
 
 public class RoomModel : BaseModel
 {

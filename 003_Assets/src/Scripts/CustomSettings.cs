@@ -288,7 +288,7 @@ public class CustomSettings
 
 #region settings by level
 	public void SelectSettingsLevel(){
-		string scene = SceneManager.GetActiveScene ().name;
+		string scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene ().name;
 		if (sceneSettings.ContainsKey (scene)) {
 			currentLevel = sceneSettings [scene];
 		} else {

@@ -106,11 +106,11 @@ public class EmptyScene : MonoBehaviour
             bool async = false;
             if (async && InstanceManager.Config.IsUnityProEnabled())
             {
-                Session.Instance.loadingLevel = SceneManager.LoadSceneAsync(name);
+                Session.Instance.loadingLevel = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(name);
             }
             else
             {
-                SceneManager.LoadScene(name);
+                UnityEngine.SceneManagement.SceneManager.LoadScene(name);
             }
         }
     }

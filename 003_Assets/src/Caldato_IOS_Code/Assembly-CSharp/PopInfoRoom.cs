@@ -555,7 +555,7 @@ public class PopInfoRoom : Popup
 		{
 			this.blackCurtain.SetActive(false);
 		}
-		float time = this.DEFAULT_ANIM_DURATION;
+		float time = DEFAULT_ANIM_DURATION;
 		TweenPosition.Begin(this.root, time, Vector3.zero);
 		TweenScale tweenScale = TweenScale.Begin(this.root, time, Vector3.one);
 		tweenScale.AddOnFinished(new EventDelegate.Callback(this.OnOpenAnimationDone));

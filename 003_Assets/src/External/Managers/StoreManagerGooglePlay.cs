@@ -25,7 +25,7 @@ public class StoreManagerGooglePlay : StoreManager
             initialized = true;
         };
 
-        if (BuildSettings.TARGET_ENVIRONMENT == BuildSettings.Target.Android_Production)
+        if (BuildSettings.TARGET_ENVIRONMENT == BuildSettings.ETargetEnvironment.PROD)
         {
             GoogleIAB.init("YOUR_GOOGLE_PLAY_LICENSE_KEY_PRODUCTION");
         }

@@ -7,7 +7,7 @@ public class SpriteFromAtlas : MonoBehaviour {
 	
 	private void Awake () {}
 	
-	public void Setup(string _spriteName, bool _makePixePerfect)
+	public void Setup(string _spriteName, bool _makePixePerfect = false)
 	{
 		if (sprites != null)
 		{

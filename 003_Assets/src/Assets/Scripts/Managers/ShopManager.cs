@@ -379,7 +379,7 @@ public class ShopManager
                 currentTransaction.Metrics_NotifySpentCurrency (MetricsManager.ESpentCurrency.ship_part, itemBought);
                 PerformBuyTransaction();
                 InstanceManager.MetricsManager.ShipPartObtained(itemBought, "purchase");
-                InstanceManager.MyUserData.inventoryData.AddAmount(InventoryData.EItemType.TUNING, itemBought);
+                InstanceManager.MyUserData.inventoryData.AddAmount(InventoryData.EItemType.TUNING, itemBought, 1);
                 break;
         }
 
@@ -597,6 +597,11 @@ public class ShopManager
             InstanceManager.LackOfResourcesController.ProcessTransaction(transaction, this.OnBuyProcessTransaction, MetricsManager.ESpentCurrency.ships, itemReferenceObject);
         }
     }
+
+	void OnBuyProcessTransaction(Transaction tr, bool success)
+	{
+		OnBuyProcessTransaction(tr, success, false);
+	}
 
 	void OnBuyProcessTransaction(Transaction tr, bool success, bool skipConfirmation = false)
 	{

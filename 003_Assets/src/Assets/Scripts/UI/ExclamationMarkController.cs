@@ -72,7 +72,7 @@ public class ExclamationMarkController : MonoBehaviour
 		UserData ud = InstanceManager.MyUserData;
 		if (ud != null)
 		{
-			Inventory inv = ud.inventoryData;
+			InventoryData inv = ud.inventoryData;
 			ShopManager sm = InstanceManager.ShopManager;
 			if(inv != null && ud.missionData != null)
 			{

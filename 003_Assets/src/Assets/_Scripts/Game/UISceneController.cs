@@ -1172,7 +1172,7 @@ public class UISceneController : MonoBehaviour, EventListener {
                 topUI.SetCurrencyDepth(topUIDepth);
             }
 
-            speechPlayerMission.Play(speechTask, onPlaySequenceDone, _offsetZ:-500f, _renderDepth:topUIDepth);
+            speechPlayerMission.Play(speechTask, onPlaySequenceDone, _depth:-500f, panelDepth:topUIDepth);
 
             popupsOpenWhenOpeningSpeech = InstanceManager.PopupManager.GetPopupsCount();
 

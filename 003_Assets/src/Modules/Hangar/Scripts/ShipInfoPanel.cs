@@ -209,7 +209,7 @@ public class ShipInfoPanel : MonoBehaviour, EventListener {
             }
 
             if (shipInfo != null)
-                shipInfo.SetShip(currentShip);
+                shipInfo.SetShip(currentShip, currentShip.shipDefinition.Get<int>("levelId") < maxShipLevel.GetAsInt("levelId", 0) ? currentShip.shipDefinition.Get<int>("levelId") + 1 : -1);
 
             if (shipLevel != null) {
 				shipLevel.Tid = "TID_HANGAR_SHIP_LEVEL";

@@ -64,7 +64,7 @@ public class LeaguesBody : RankingsPopupTabBody
 						{
 							LeaguesManager.ELeagueChange leagueChanged = InstanceManager.LeaguesManager.IsLeagueChanged();
 
-							if ( leagueChanged == LeaguesManager.ELeagueChange.NOTHING )
+							if ( leagueChanged == LeaguesManager.ELeagueChange.NO_CHANGE )
 							{
 								popupLeagues.Populate_Ranking(leagueData);
 							}

@@ -506,7 +506,7 @@ public class WorldMapAndMissionsController : UIMonoBehaviour, EventListener
 							SetIsPresentingMissions(true);
 						}
 
-						mapController.AddMission(mission);
+						mapController.AddMission(mission, iMission + 1);
 
 						if(needsToBePresented || mission==highlightMission)
 						{	// Present missions
@@ -526,7 +526,7 @@ public class WorldMapAndMissionsController : UIMonoBehaviour, EventListener
 
 				if(missionsLog!=null)
 				{
-					missionsLog.AddMission(mission);
+					missionsLog.AddMission(mission, iMission + 1);
 				}
 			}
 

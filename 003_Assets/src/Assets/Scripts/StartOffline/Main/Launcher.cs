@@ -25,7 +25,7 @@ public class Launcher : MonoBehaviour
         if (GUI.Button(new Rect(40*2, 40*2, 200, 32), "LAUNCH!"))
         {
             this.enabled = false;
-            SceneManager.LoadScene("LoadingScene");
+            UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
         }
 
         toggle = GUI.Toggle(new Rect(40*2, 90*2, 200, 100), toggle, " New user");

@@ -277,7 +277,7 @@ public class RankingsPopup : Popup, PopupTabsContainer
 		if( useLeagues )
 		{
 			if( InstanceManager.LeaguesManager.GetState() == LeaguesManager.EState.LEAGUE_EXPIRED ||
-				InstanceManager.LeaguesManager.IsLeagueChanged() != LeaguesManager.EChangeLeague.NOT_CHANGED )
+				InstanceManager.LeaguesManager.IsLeagueChanged() != LeaguesManager.ELeagueChange.NO_CHANGE )
 			{
                 launchedFromPVPEvent = true;
 			}

@@ -231,7 +231,7 @@ public class ArenaVSPopup : Popup, EventListener {
     void IntroFinished() {
         vsRoot.SetActive(true);
         timerRoot.SetActive(true);
-        player1.StartShowing();
+        player1.StartShowing(true);
         player2.StartRandom();
         TweenPosition.Begin(topLight, 0.5f, new Vector3(75f, 0f, 0f));
         TweenPosition.Begin(bottomLight, 0.5f, new Vector3(-75f, 0f, 0f));

@@ -1455,7 +1455,7 @@ public class EditShipUI : MonoBehaviour, EventListener
 
 	private void OpenRoomInfoOrUpgradeRoom(RoomButton roomButton, bool goToUpgrade) {
 		if (this.roomButtonShowingShortCutsIsFromShip) {
-			PopInfoRoom.EOrigin origin = roomButton.EncourageUpgrade_IsEffectOn ? PopInfoRoom.EOrigin.ShipUpgradePossible : PopInfoRoom.EOrigin.Ship;
+			PopInfoRoom.EOrigin origin = roomButton.EncourageUpgrade_IsEffectOn ? PopInfoRoom.EOrigin.CurrentShipUpgradeable : PopInfoRoom.EOrigin.CurrentShip;
 			this.CreatePopInfoRoom(roomButton.data, 1, roomButton.gameObject, origin, this, goToUpgrade);
 		}
 		else {

@@ -189,7 +189,7 @@ public class SpeechMissionSceneTest : UIMonoBehaviour
             Transaction rewards = Transaction.GetTransactionTemp();
             rewards.JoinRaw(reward, false);
 
-            SpeechTask speechTask = InstanceManager.TaskManager.GetSpeechTaskEventRewardFromContent(SpeechStep.EBody.ShowMissionReward, speechSku, RulesManager.ESpeechPage.CompletedSuccess, rewards);
+            SpeechTask speechTask = InstanceManager.TaskManager.GetSpeechTaskEventRewardFromContent(SpeechStep.EBody.ShowMissionReward, speechSku, RulesManager.ESpeechPage.CompletedSuccess, rewards, false);
             ShowTask(speechTask);
         }
     }

@@ -110,7 +110,7 @@ public class TavernUI : UIMonoBehaviour
 					exitBtn.IsEnabled = false;
 				}
 				
-				exitBtn.SetFollow3D(exitBtnAnchor, uiCamera : camera);
+				exitBtn.SetFollow3D(exitBtnAnchor, _camera : camera);
 				exitBtn.SetOnClickDelegate(OnExitBtn);
 
 			}
@@ -119,7 +119,7 @@ public class TavernUI : UIMonoBehaviour
 		
 		if (runningLogBtn != null) {
 			RegisterButtonScene(EButtonSceneId.Map, runningLogBtn);
-			runningLogBtn.SetFollow3D(logBtnAnchor, uiCamera : camera);
+			runningLogBtn.SetFollow3D(logBtnAnchor, _camera : camera);
 			runningLogBtn.SetOnClickDelegate(OnLogBtn);
 			RegisterButtonScene(EButtonSceneId.RunningLogMissions, runningLogBtn);
 			
@@ -132,7 +132,7 @@ public class TavernUI : UIMonoBehaviour
 
 		if (adBtn != null)
 		{
-			adBtn.SetFollow3D(adBtnAnchor, uiCamera: camera);
+			adBtn.SetFollow3D(adBtnAnchor, _camera: camera);
 			adBtn.SetOnClickDelegate(Ad_OnBtnClicked);
 			adBtn.SetIsVisible(false);
 		}

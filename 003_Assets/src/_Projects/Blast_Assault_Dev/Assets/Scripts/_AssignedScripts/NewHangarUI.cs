@@ -3038,7 +3038,7 @@ public class NewHangarUI : UIMonoBehaviour
 			case AdsManager.EZone.ShipRepair:
 				if (this.infoPanel != null && this.infoPanel.shipOptions != null)
 				{
-					ShipOptionButtons.ESpeedUpMode mode = _isAvailable ? ShipOptionButtons.ESpeedUpMode.Ad01 : ShipOptionButtons.ESpeedUpMode.AdOff;
+					ShipOptionButtons.ESpeedUpMode mode = _isAvailable ? ShipOptionButtons.ESpeedUpMode.NormalAndAd : ShipOptionButtons.ESpeedUpMode.Normal;
 					this.infoPanel.shipOptions.SetSpeedUpMode(mode);
 				}
 				break;

@@ -273,7 +273,7 @@ public class TeaserPopupManager
 
             foreach (var item in list)
             {
-                if (item.state == DailyMission.EState.NEW)
+                if (item.state == DailyMission.EState.running)
                     amount++;
             }
             return amount;

@@ -217,7 +217,7 @@ public class ShipOptionButtons : MonoBehaviour, EventListener {
 					if (buttonTarget != null) {
 						UISceneController ui_controller = UISceneController.Instance;
 						if (ui_controller != null) {
-							if (buttonTarget != null) { ui_controller.ShowTutorialArrow(UISceneController.E_TutorialArrowDirection.DIRECTION_UP); }
+							if (buttonTarget != null) { ui_controller.ShowTutorialArrow(); }
 							else { ui_controller.HideTutorialArrow(); }
 
 							if (buttonTarget != null) {

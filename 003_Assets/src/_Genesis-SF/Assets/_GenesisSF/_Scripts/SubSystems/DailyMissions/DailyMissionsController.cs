@@ -385,7 +385,7 @@ public class DailyMissionsController
     {
     }
 
-    public void Notify_PvPBattleDone(bool won, string opponentShipSku)
+    public void Notify_PvPBattleDone(bool won, string opponentShipSku = null)
     {
     }
 

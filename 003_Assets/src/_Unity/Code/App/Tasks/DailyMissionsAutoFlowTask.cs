@@ -1,0 +1,25 @@
+// Task of the daily missions auto flow: when the daily missions have news (an update, or a reward to collect) it opens them in the inbox,
+// and it is done when that popup closes.
+public class DailyMissionsAutoFlowTask : Task, EventListener {
+	private Popup popup = null;
+
+	protected override void ExtendedPerform() {
+		DailyMissionsController controller = InstanceManager.DailyMissionsController;
+		if (controller.IsThereAnyUpdatePending || controller.IsThereAnyDailyMissionsToReward()) {
+			controller.NotifyUserIsUpToDate();
+			popup = InstanceManager.PopupFactory.GetPopupInbox(PopupInbox.EdefaultTab.DailyMissions);
+			EventManager.Instance.AddEventListener(EventManager.EventName.PopupClosed, this, false);
+			InstanceManager.PopupManager.EnqueuePopup(popup);
+		} else {
+			NotifyTaskIsDone();
+		}
+	}
+
+	public void OnCustomEvent(EventManager.EventName _type, CustomEvent _ev) {
+		if (popup != null && ((PopupEvent)_ev).popup == popup) {
+			EventManager.Instance.RemoveEventListener(EventManager.EventName.PopupClosed, this);
+			popup = null;
+			NotifyTaskIsDone();
+		}
+	}
+}

@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine (UnityEngine.dll): Android Java bridge (no Java here: calls answer default values).
+using System;
+
+namespace UnityEngine
+{
+    public class AndroidJavaObject
+    {
+        public AndroidJavaObject(string className, params object[] args)
+        {
+        }
+
+        public void CallStatic(string methodName, params object[] args) { }
+        public T GetStatic<T>(string fieldName) { return Blank<T>(); }
+
+        private static T Blank<T>()
+        {
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject("") : default(T);
+        }
+
+        public IntPtr GetRawObject() { return IntPtr.Zero; }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className)
+        {
+        }
+    }
+
+    public static class AndroidJNI
+    {
+        public static IntPtr NewGlobalRef(IntPtr obj) { return obj; }
+    }
+}

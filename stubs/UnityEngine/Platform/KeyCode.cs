@@ -1,0 +1,47 @@
+// Stand-in for the Unity engine (UnityEngine.dll): KeyCode.
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        Escape = 27,
+        Space = 32,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
+        Alpha7 = 55,
+        Alpha8 = 56,
+        Alpha9 = 57,
+        A = 97,
+        B = 98,
+        C = 99,
+        E = 101,
+        F = 102,
+        G = 103,
+        H = 104,
+        I = 105,
+        M = 109,
+        O = 111,
+        P = 112,
+        S = 115,
+        T = 116,
+        V = 118,
+        X = 120,
+        Y = 121,
+        Keypad1 = 257,
+        Keypad2 = 258,
+        Keypad3 = 259,
+        Keypad4 = 260,
+        Keypad5 = 261,
+        Keypad6 = 262,
+        Keypad7 = 263,
+        Keypad8 = 264,
+        Keypad9 = 265,
+        RightArrow = 275,
+        LeftArrow = 276,
+        LeftControl = 306,
+        Mouse0 = 323
+    }
+}

@@ -37,9 +37,10 @@ public static class Localization
             }
         }
         mDict = dict;
-        foreach (UIRoot root in UIRoot.list.ToArray())
+        HashSet<GameObject> seen = new HashSet<GameObject>();
+        foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
         {
-            if (root != null) NGUITools.Broadcast(root.gameObject, "OnLocalize");
+            if (mb != null && seen.Add(mb.gameObject)) mb.gameObject.SendMessage("OnLocalize", null, SendMessageOptions.DontRequireReceiver);
         }
     }
 

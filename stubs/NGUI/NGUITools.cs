@@ -158,9 +158,4 @@ public static class NGUITools
         UIWidget[] list = go.GetComponentsInChildren<UIWidget>(includeInactive).OrderBy(w => w.depth).ToArray();
         for (int i = 0; i < list.Length; i++) list[i].depth = startDepth + i;
     }
-
-    public static void Broadcast(GameObject root, string method)
-    {
-        root.BroadcastMessage(method, null, SendMessageOptions.DontRequireReceiver);
-    }
 }

@@ -1,12 +1,9 @@
 // Stand-in for NGUI's UIPanel: depth, alpha and clip region of a group of widgets.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIPanel : UIRect
 {
-    public static List<UIPanel> list = new List<UIPanel>();
-
     [SerializeField] float mAlpha = 1f;
     [SerializeField] int mDepth;
     [SerializeField] Vector4 mClipRange = Vector4.zero;
@@ -53,15 +50,5 @@ public class UIPanel : UIRect
         if (a == null) return -1;
         if (b == null) return 1;
         return a.mDepth.CompareTo(b.mDepth);
-    }
-
-    protected virtual void OnEnable()
-    {
-        if (!list.Contains(this)) list.Add(this);
-    }
-
-    protected virtual void OnDisable()
-    {
-        list.Remove(this);
     }
 }

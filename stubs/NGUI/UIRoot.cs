@@ -1,12 +1,9 @@
 // Stand-in for NGUI's UIRoot: the virtual screen height the UI is laid out for.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class UIRoot : MonoBehaviour
 {
-    public static List<UIRoot> list = new List<UIRoot>();
-
     public int manualHeight = 720;
 
     public int activeHeight { get { return manualHeight; } }
@@ -22,15 +19,5 @@ public class UIRoot : MonoBehaviour
     {
         float s = 2f / activeHeight;
         transform.localScale = new Vector3(s, s, s);
-    }
-
-    protected virtual void OnEnable()
-    {
-        if (!list.Contains(this)) list.Add(this);
-    }
-
-    protected virtual void OnDisable()
-    {
-        list.Remove(this);
     }
 }

@@ -13,7 +13,7 @@ public class UICamera : MonoBehaviour
 
     public static List<UICamera> list = new List<UICamera>();
     public static Camera currentCamera;
-    public static MouseOrTouch currentTouch;
+    public static MouseOrTouch currentTouch = new MouseOrTouch();
     public static int currentTouchID = -100;
     public static GameObject hoveredObject;
     public static Vector2 lastTouchPosition = Vector2.zero;

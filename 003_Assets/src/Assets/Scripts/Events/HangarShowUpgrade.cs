@@ -1,0 +1,11 @@
+// EventManager payload: HangarShowUpgrade.
+
+public class HangarShowUpgrade : CustomEvent
+{
+    public ShipData shipUpgrade;
+
+    public HangarShowUpgrade()
+    {
+        type = EventManager.EventName.HangarShowUpgrade;
+    }
+}

@@ -1,0 +1,11 @@
+// EventManager payload: HangarUpgradeShip.
+
+public class HangarUpgradeShip : CustomEvent
+{
+    public ShipData upgrade;
+
+    public HangarUpgradeShip()
+    {
+        type = EventManager.EventName.HangarUpgradeShip;
+    }
+}

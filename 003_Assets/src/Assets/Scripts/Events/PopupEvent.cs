@@ -1,0 +1,11 @@
+// EventManager payload: PopupEvent.
+
+public class PopupEvent : CustomEvent
+{
+    public Popup popup;
+
+    public PopupEvent()
+    {
+        type = EventManager.EventName.PopupOpen;
+    }
+}

@@ -1,0 +1,11 @@
+// EventManager payload: PrepareEncounterEvent.
+
+public class PrepareEncounterEvent : CustomEvent
+{
+    public bool front;
+
+    public PrepareEncounterEvent()
+    {
+        type = EventManager.EventName.PrepareEncounter;
+    }
+}

@@ -1,0 +1,12 @@
+// EventManager payload: RepairRoom.
+
+public class RepairRoom : CustomEvent
+{
+    public RoomView rv;
+    public int repairValue;
+
+    public RepairRoom()
+    {
+        type = EventManager.EventName.RepairRoom;
+    }
+}

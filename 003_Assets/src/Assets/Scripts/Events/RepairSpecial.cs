@@ -1,0 +1,12 @@
+// EventManager payload: RepairSpecial.
+
+public class RepairSpecial : CustomEvent
+{
+    public long owner;
+    public int repairValue;
+
+    public RepairSpecial()
+    {
+        type = EventManager.EventName.RepairSpecial;
+    }
+}

@@ -1,0 +1,11 @@
+// EventManager payload: RoomDestroyed.
+
+public class RoomDestroyed : CustomEvent
+{
+    public RoomView room;
+
+    public RoomDestroyed()
+    {
+        type = EventManager.EventName.RoomDestroyed;
+    }
+}

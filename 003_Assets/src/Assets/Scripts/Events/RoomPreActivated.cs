@@ -1,0 +1,11 @@
+// EventManager payload: RoomPreActivated.
+
+public class RoomPreActivated : CustomEvent
+{
+    public RoomView room;
+
+    public RoomPreActivated()
+    {
+        type = EventManager.EventName.RoomPreActivated;
+    }
+}

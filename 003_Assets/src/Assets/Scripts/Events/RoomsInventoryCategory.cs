@@ -1,0 +1,12 @@
+// EventManager payload: RoomsInventoryCategory.
+
+public class RoomsInventoryCategory : CustomEvent
+{
+    public RoomData.ERoomCategory selectedCategory;
+    public bool flipped;
+
+    public RoomsInventoryCategory()
+    {
+        type = EventManager.EventName.RoomsInventoryCategory;
+    }
+}

@@ -1,0 +1,12 @@
+// EventManager payload: ShieldEvent.
+
+public class ShieldEvent : CustomEvent
+{
+    public ShipView ship;
+    public int ammount;
+
+    public ShieldEvent()
+    {
+        type = EventManager.EventName.ShieldEvent;
+    }
+}

@@ -1,0 +1,11 @@
+// EventManager payload: ShipSlotLoaded.
+
+public class ShipSlotLoaded : CustomEvent
+{
+    public ShipView sv;
+
+    public ShipSlotLoaded()
+    {
+        type = EventManager.EventName.ShipSlotLoaded;
+    }
+}

@@ -1,0 +1,13 @@
+// EventManager payload: ShipSlotSelected.
+
+public class ShipSlotSelected : CustomEvent
+{
+    public ShipData ship;
+    public bool setShipToUserData = true;
+    public bool forceReload;
+
+    public ShipSlotSelected()
+    {
+        type = EventManager.EventName.ShipSlotSelected;
+    }
+}

@@ -1,0 +1,12 @@
+// EventManager payload: SpecialReplaced.
+
+public class SpecialReplaced : CustomEvent
+{
+    public ShipView ship;
+    public RoomModel room;
+
+    public SpecialReplaced()
+    {
+        type = EventManager.EventName.SpecialReplaced;
+    }
+}

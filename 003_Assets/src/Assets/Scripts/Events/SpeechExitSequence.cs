@@ -1,0 +1,11 @@
+// EventManager payload: SpeechExitSequence.
+
+public class SpeechExitSequence : CustomEvent
+{
+    public SpeechPlayer.OnPlaySequenceDone onPlaySequenceDone;
+
+    public SpeechExitSequence()
+    {
+        type = EventManager.EventName.SpeechExitSequence;
+    }
+}

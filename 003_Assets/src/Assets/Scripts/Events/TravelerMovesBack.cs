@@ -1,0 +1,11 @@
+// EventManager payload: TravelerMovesBack.
+
+public class TravelerMovesBack : CustomEvent
+{
+    public float distance;
+
+    public TravelerMovesBack()
+    {
+        type = EventManager.EventName.TravelerMovesBack;
+    }
+}

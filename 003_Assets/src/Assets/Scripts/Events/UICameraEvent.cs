@@ -1,0 +1,11 @@
+// EventManager payload: UICameraEvent.
+
+public class UICameraEvent : CustomEvent
+{
+    public UICamera UICamera;
+
+    public UICameraEvent()
+    {
+        type = EventManager.EventName.UIRegisterCamera;
+    }
+}

@@ -1,0 +1,11 @@
+// EventManager payload: WorldMapClickOnNode.
+
+public class WorldMapClickOnNode : CustomEvent
+{
+    public string nodeSku;
+
+    public WorldMapClickOnNode()
+    {
+        type = EventManager.EventName.WorldMapClickOnNode;
+    }
+}

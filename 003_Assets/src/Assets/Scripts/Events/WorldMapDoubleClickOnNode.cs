@@ -1,0 +1,11 @@
+// EventManager payload: WorldMapDoubleClickOnNode.
+
+public class WorldMapDoubleClickOnNode : CustomEvent
+{
+    public string nodeSku;
+
+    public WorldMapDoubleClickOnNode()
+    {
+        type = EventManager.EventName.WorldMapDoubleClickOnNode;
+    }
+}

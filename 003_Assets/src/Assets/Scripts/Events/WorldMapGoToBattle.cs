@@ -1,0 +1,12 @@
+// EventManager payload: WorldMapGoToBattle.
+
+public class WorldMapGoToBattle : CustomEvent
+{
+    public string shipSku;
+    public string aiSku;
+
+    public WorldMapGoToBattle()
+    {
+        type = EventManager.EventName.WorldMapGoToBattle;
+    }
+}

@@ -1,0 +1,11 @@
+// EventManager payload: WorldMapGoToNode.
+
+public class WorldMapGoToNode : CustomEvent
+{
+    public string nodeSku;
+
+    public WorldMapGoToNode()
+    {
+        type = EventManager.EventName.WorldMapGoToNode;
+    }
+}

@@ -173,7 +173,7 @@ public abstract class RequestNetwork : MonoBehaviour
     public void SetLanguage(string _iso) { Send("user/language", P("language", _iso)); }
     public void SaveUserName(string _name) { Send("user/name", P("name", _name)); }
     public void AddSocialApi(string _platform, string _id, string _token) { Send("/api/social/add", P("platform", _platform, "id", _id, "token", _token)); }
-    public void GetSocialMapping(JSONClass _ids) { Send("/api/social/mappings", P("ids", _ids)); }
+    public void GetSocialMapping(JSONNode _ids) { Send("/api/social/mappings", P("ids", _ids)); }
     public void PendingTransactions(bool _fromWelcome) { Send("purchase/pending", P("welcome", _fromWelcome)); }
     public void SimulatePurchaseTransaction(string _productId) { Send("purchase/simulate", P("productId", _productId)); }
     public void VerifyPurchase(string _json, string _signature) { Send("purchase/verify", P("receipt", _json, "signature", _signature)); }
@@ -247,7 +247,7 @@ public abstract class RequestNetwork : MonoBehaviour
     public void DailyMissions_NotifyHasExpired() { Send("daily/expired", P()); }
     public void DailyMissions_SetDailyMissionRewarded(string _sku, object _reward) { Send("daily/rewarded", P("sku", _sku, "reward", _reward)); }
     public void LeaguesRequest() { Send("leagues/get", P()); }
-    public void LeaguesApplyBonusWhenBattleWon(string _leagueSku, Transaction _tr) { Send("leagues/bonus", P("league", _leagueSku, "transaction", _tr)); }
+    public void LeaguesApplyBonusWhenBattleWon(string _leagueSku, string _rawTransaction) { Send("leagues/bonus", P("league", _leagueSku, "transaction", _rawTransaction)); }
     public void Ads_Get() { Send("ads/get", P()); }
     public void Ads_OnAdPlayed(string _provider, string _zone, string _adSku, string _itemSku) { Send("ads/played", P("provider", _provider, "zone", _zone, "ad", _adSku, "item", _itemSku)); }
     public void RequestPvPMatch(int _hp, int _sid, string _seasonSku) { Send("pvp/match", P("hp", _hp, "sid", _sid, "season", _seasonSku)); }

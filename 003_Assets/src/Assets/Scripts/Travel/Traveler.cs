@@ -1,4 +1,5 @@
-// The travelling convoy of a battle scene: the two players' ships and the speed they travel at.
+// The travelling convoy of a battle scene: the two players' ships, the speed they travel at, and the move back
+// to the origin (TravelerMovesBack) when it has gone far.
 using System;
 using UnityEngine;
 
@@ -13,6 +14,8 @@ public class Traveler : MonoBehaviour, EventListener
     protected ShipView player1Ship;
     protected ShipView player2Ship;
     protected bool paused;
+    private const float MAX_DISTANCE = 1000f;
+    private TravelerMovesBack movesBack = new TravelerMovesBack();
 
     protected virtual void Awake()
     {
@@ -34,6 +37,13 @@ public class Traveler : MonoBehaviour, EventListener
         }
         float step = Mathf.Abs(acceleration) * Time.deltaTime;
         speed = Mathf.MoveTowards(speed, speedTarget, step > 0 ? step : Mathf.Abs(speedTarget - speed));
+        transform.position += Vector3.right * speed * Time.deltaTime;
+        if (transform.position.x > MAX_DISTANCE)
+        {
+            movesBack.distance = transform.position.x;
+            transform.position += Vector3.left * movesBack.distance;
+            EventManager.Instance.DispatchEvent(movesBack);
+        }
         ExtendedUpdate();
     }
 

@@ -1,2 +1,6 @@
-// Why a battle ended, as EndFight's reason (the values of GameMessage.EndBattle.BattleStateType).
-public enum HornGameEventType { KILL = 0, RETREAT = 2 }
+// Why a battle ended, as EndFight's reason: the values of the protocol's EndBattle.BattleStateType.
+public enum HornGameEventType
+{
+    KILL = (int)GameMessage.EndBattle.BattleStateType.WINNER,
+    RETREAT = (int)GameMessage.EndBattle.BattleStateType.RETREAT
+}

@@ -6,6 +6,7 @@ using UnityEngine;
 public class WorldMapView : MonoBehaviour
 {
     public WorldMap2DScroll scroll;
+    public Transform nodesRoot;
     public Transform playerShip;
     public GameObject arrow;
 
@@ -40,6 +41,18 @@ public class WorldMapView : MonoBehaviour
             }
         }
         edgeViews.AddRange(GetComponentsInChildren<PathFollowView>(true));
+        if (scroll != null && nodesRoot != null)
+        {
+            Rect r = new Rect();
+            bool first = true;
+            foreach (WorldMap2DNodeView v in nodes.Values)
+            {
+                Vector3 p = v.GetPosition();
+                r = first ? new Rect(p.x, p.y, 0f, 0f) : Rect.MinMaxRect(Mathf.Min(r.xMin, p.x), Mathf.Min(r.yMin, p.y), Mathf.Max(r.xMax, p.x), Mathf.Max(r.yMax, p.y));
+                first = false;
+            }
+            scroll.SetMapRoot(nodesRoot, (int)r.xMin, (int)r.xMax, (int)r.yMax, (int)r.yMin);
+        }
     }
 
     private WorldMap2DNodeView Node(string _nodeSku)

@@ -36,7 +36,8 @@ public class Traveler : MonoBehaviour, EventListener
             return;
         }
         float step = Mathf.Abs(acceleration) * Time.deltaTime;
-        speed = Mathf.MoveTowards(speed, speedTarget, step > 0 ? step : Mathf.Abs(speedTarget - speed));
+        float diff = speedTarget - speed;
+        speed = step <= 0 || Mathf.Abs(diff) <= step ? speedTarget : speed + Mathf.Sign(diff) * step;
         transform.position += Vector3.right * speed * Time.deltaTime;
         if (transform.position.x > MAX_DISTANCE)
         {

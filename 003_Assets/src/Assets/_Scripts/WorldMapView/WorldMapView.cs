@@ -43,15 +43,18 @@ public class WorldMapView : MonoBehaviour
         edgeViews.AddRange(GetComponentsInChildren<PathFollowView>(true));
         if (scroll != null && nodesRoot != null)
         {
-            Rect r = new Rect();
+            float minX = 0f, maxX = 0f, minY = 0f, maxY = 0f;
             bool first = true;
             foreach (WorldMap2DNodeView v in nodes.Values)
             {
                 Vector3 p = v.GetPosition();
-                r = first ? new Rect(p.x, p.y, 0f, 0f) : Rect.MinMaxRect(Mathf.Min(r.xMin, p.x), Mathf.Min(r.yMin, p.y), Mathf.Max(r.xMax, p.x), Mathf.Max(r.yMax, p.y));
+                minX = first ? p.x : Mathf.Min(minX, p.x);
+                maxX = first ? p.x : Mathf.Max(maxX, p.x);
+                minY = first ? p.y : Mathf.Min(minY, p.y);
+                maxY = first ? p.y : Mathf.Max(maxY, p.y);
                 first = false;
             }
-            scroll.SetMapRoot(nodesRoot, (int)r.xMin, (int)r.xMax, (int)r.yMax, (int)r.yMin);
+            scroll.SetMapRoot(nodesRoot, (int)minX, (int)maxX, (int)maxY, (int)minY);
         }
     }
 

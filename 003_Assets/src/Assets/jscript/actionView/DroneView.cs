@@ -39,7 +39,7 @@ public class DroneView : MonoBehaviour
         if (center != null)
         {
             Vector3 dest = center.position + Quaternion.AngleAxis(Time.time * 30f, Vector3.right) * startDirection * orbitRadius;
-            transform.position = Vector3.MoveTowards(transform.position, dest, flySpeed * Time.deltaTime);
+            transform.position += Vector3.ClampMagnitude(dest - transform.position, flySpeed * Time.deltaTime);
         }
     }
 

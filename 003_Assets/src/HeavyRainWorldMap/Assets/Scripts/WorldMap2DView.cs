@@ -6,7 +6,7 @@ public class WorldMap2DView : WorldMapView
     public static Color accessibleColor = Color.white;
     public Color inaccessible = Color.gray;
     public Color accessible = Color.white;
-    public Color selected = Color.yellow;
+    public Color selected = new Color(1f, 0.8f, 0f);
 
     private void Awake()
     {

@@ -6,6 +6,7 @@ using UnityEngine;
 public class WorldMapView : MonoBehaviour
 {
     public WorldMap2DScroll scroll;
+    public Transform nodesRoot;
     public Transform playerShip;
     public GameObject arrow;
 
@@ -40,6 +41,21 @@ public class WorldMapView : MonoBehaviour
             }
         }
         edgeViews.AddRange(GetComponentsInChildren<PathFollowView>(true));
+        if (scroll != null && nodesRoot != null)
+        {
+            float minX = 0f, maxX = 0f, minY = 0f, maxY = 0f;
+            bool first = true;
+            foreach (WorldMap2DNodeView v in nodes.Values)
+            {
+                Vector3 p = v.GetPosition();
+                minX = first ? p.x : Mathf.Min(minX, p.x);
+                maxX = first ? p.x : Mathf.Max(maxX, p.x);
+                minY = first ? p.y : Mathf.Min(minY, p.y);
+                maxY = first ? p.y : Mathf.Max(maxY, p.y);
+                first = false;
+            }
+            scroll.SetMapRoot(nodesRoot, (int)minX, (int)maxX, (int)maxY, (int)minY);
+        }
     }
 
     private WorldMap2DNodeView Node(string _nodeSku)

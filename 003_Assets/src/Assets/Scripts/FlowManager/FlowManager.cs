@@ -78,6 +78,10 @@ public class FlowManager : EventListener
 
     public void Update()
     {
+        if (Session.Instance.loadingLevel != null && Session.Instance.loadingLevel.progress >= 1f)
+        {
+            Session.Instance.loadingLevel = null;
+        }
         WorldMapManager map = InstanceManager.WorldMapManager;
         if (landPending && map != null && !map.NeedsToLoadRules())
         {
@@ -529,7 +533,7 @@ public class FlowManager : EventListener
     public bool IsTavernUnlocked() { return IsFeatureUnlocked("unlockTavernMission", ETutorialType.TeachTavern); }
     public bool IsArenaUnlocked() { return InstanceManager.Config.IsArenaEnabled() && IsFeatureUnlocked("unlockArenaMission", ETutorialType.TeachArena); }
     public bool IsFleetUnlocked() { return IsFeatureUnlocked("unlockFleetMission", ETutorialType.TeachFleet); }
-    public bool IsFactionsWarsUnlocked() { return InstanceManager.Config.IsFactionsEnabled() && IsFeatureUnlocked("unlockFactionsWarsMission", ETutorialType.TeachFactionsWars); }
+    public bool IsFactionsWarsUnlocked() { return InstanceManager.Config.IsFactionsEnabled() && IsFeatureUnlocked("unlockFactionWars", ETutorialType.TeachFactionsWars); }
     public bool IsStarterPackUnlocked() { return IsFeatureUnlocked("unlockStarterPackMission", ETutorialType.None) && !IsATutorialRunning(); }
     public bool IsShowEveryPlayUnlocked() { return IsFeatureUnlocked("unlockEveryplayMission", ETutorialType.None); }
     public bool IsCustomizeShipAllowed() { return HasTutorialTypeBeenPlayed(ETutorialType.EditShip); }

@@ -7,17 +7,13 @@ public class UICamera : MonoBehaviour
 {
     public class MouseOrTouch
     {
-        public Vector2 pos;
-        public Vector2 delta;
         public Vector2 totalDelta;
         public float pressure;
-        public GameObject current;
-        public GameObject pressed;
     }
 
     public static List<UICamera> list = new List<UICamera>();
     public static Camera currentCamera;
-    public static MouseOrTouch currentTouch;
+    public static MouseOrTouch currentTouch = new MouseOrTouch();
     public static int currentTouchID = -100;
     public static GameObject hoveredObject;
     public static Vector2 lastTouchPosition = Vector2.zero;

@@ -15,6 +15,7 @@ namespace UnityEngine
         public static List<string> SceneNames = new List<string>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
+        public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static List<string> OpenedUrls = new List<string>();
         public static bool QuitRequested;
 
@@ -150,21 +151,18 @@ namespace UnityEngine
             Call("FixedUpdate");
             Resume(1);
             Call("Update");
-            foreach (Invocation inv in invokes.ToArray())
+            List<Invocation> due = invokes.FindAll(v => v.at <= Time.time);
+            invokes.RemoveAll(v => v.at <= Time.time);
+            foreach (Invocation inv in due)
             {
-                if (inv.at > Time.time) continue;
-                invokes.Remove(inv);
                 if (Object.Alive(inv.target)) Message(inv.target, inv.method, null);
             }
             Resume(0);
             Call("LateUpdate");
             Resume(2);
-            foreach (KeyValuePair<Object, float> d in destroyQueue.ToArray())
-            {
-                if (d.Value > Time.time) continue;
-                destroyQueue.Remove(d);
-                DestroyNow(d.Key);
-            }
+            List<KeyValuePair<Object, float>> dead = destroyQueue.FindAll(d => d.Value <= Time.time);
+            destroyQueue.RemoveAll(d => d.Value <= Time.time);
+            foreach (KeyValuePair<Object, float> d in dead) DestroyNow(d.Key);
             coroutines.RemoveAll(c => c.done);
             behaviours.RemoveAll(b => b.destroyed);
             objects.RemoveAll(g => g.destroyed);
@@ -182,7 +180,7 @@ namespace UnityEngine
                     if (mb.destroyed || mb.started || !mb.onEnabled) continue;
                     mb.started = true;
                     MethodInfo m = FindMethod(mb.GetType(), "Start");
-                    if (m == null) continue;
+                    if (m == null || m.GetParameters().Length > 0) continue;
                     if (typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
                     {
                         IEnumerator e = (IEnumerator)Invoke(m, mb, null);
@@ -249,7 +247,7 @@ namespace UnityEngine
             {
                 Debug.LogException(e.InnerException ?? e);
             }
-            catch (ArgumentException e)
+            catch (Exception e)
             {
                 Debug.LogException(e);
             }

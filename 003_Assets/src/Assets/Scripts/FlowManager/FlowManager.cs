@@ -133,14 +133,18 @@ public class FlowManager : EventListener
                 if (ship.sid == d["currentShip"].AsInt) u.currentShip = ship;
             }
             if (u.currentShip == null && u.availableShips.Count > 0) u.currentShip = u.availableShips[0];
-            if (d["inventory"] != null && d["inventory"].AsObject != null) u.inventoryData.LoadData(d["inventory"]);
-            if (d["missions"] != null && d["missions"].AsObject != null) u.missionData.LoadData(d["missions"]);
-            if (d["featLog"] != null && d["featLog"].AsObject != null) u.featManager.LoadData(d["featLog"]);
+            u.inventoryData.LoadData(Obj(d["inventory"]));
+            u.missionData.LoadData(Obj(d["missions"]));
+            u.featManager.LoadData(Obj(d["featLog"]));
         }
-        JSONNode flags = _response["flags"];
-        u.FlagsData.LoadData(flags != null && flags.AsObject != null ? flags : new JSONClass());
+        u.FlagsData.LoadData(Obj(_response["flags"]));
         playIntroPending = _playIntro && InstanceManager.Config.IsIntroEnabled() && !u.FlagsData.GetFlagAsBool(FlagsData.DEFAULT_CATEGORY, FLAG_INTRO);
         landPending = true;
+    }
+
+    private static JSONNode Obj(JSONNode _n)
+    {
+        return _n != null && _n.AsObject != null ? _n : new JSONClass();
     }
 
     public virtual void LandUser()

@@ -317,7 +317,7 @@ public class FlowManager : EventListener
     {
         latestHangarReason = _reason;
         Session.Instance.NodeSku = InstanceManager.WorldMapManager.GetLatestHangarNodeSku();
-        GoToCurrentCity(false);
+        GoToCurrentCity(true);
     }
 
     public void GoToWorldMapAndNavigation()
@@ -682,7 +682,9 @@ public class FlowManager : EventListener
 
     public virtual string GetPvPFakeEnemySku()
     {
-        return RulesManager.Instance.settings.Get("pvpTutorialEnemySku");
+        string sku = RulesManager.Instance.settings.Get("pvpTutorialEnemySku");
+        List<string> enemies = string.IsNullOrEmpty(sku) ? DefinitionsManager.Instance.GetSkuList("enemyShips") : null;
+        return enemies != null && enemies.Count > 0 ? enemies[0] : sku;
     }
 
     public virtual bool GetPvPFakeEnemyHasToLose()

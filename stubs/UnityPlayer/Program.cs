@@ -1,0 +1,57 @@
+// Stand-in for the Unity player: starts the game from scene 0 of BuildSettings.scenes and runs frames, printing the game's log.
+// Usage: UnityPlayer [frames] [--offline] [--data <folder>] [--port <port>]
+extern alias server;
+using System;
+using System.IO;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        int frames = 900;
+        bool offline = false;
+        int port = 7780;
+        string data = Path.Combine(Path.GetTempPath(), "sandstorm-player");
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--offline") offline = true;
+            else if (args[i] == "--data") data = args[++i];
+            else if (args[i] == "--port") port = int.Parse(args[++i]);
+            else frames = int.Parse(args[i]);
+        }
+        server::GameServer gameServer = offline ? null : new server::GameServer(port, port + 1, ResourcesRoot());
+        if (gameServer != null) gameServer.Start();
+        Start(data, offline, "http://127.0.0.1:" + port);
+        Host.Tick(frames);
+        Console.WriteLine("[UnityPlayer] " + Host.FrameCount + " frames, scene " + Host.ActiveScene);
+        if (gameServer != null) gameServer.Stop();
+        Environment.Exit(0);
+        return 0;
+    }
+
+    // The game's shipped Resources folder, found upwards from the program.
+    public static string ResourcesRoot()
+    {
+        for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        {
+            string path = Path.Combine(dir.FullName, "003_Assets", "Resources");
+            if (Directory.Exists(path)) return path;
+        }
+        throw new DirectoryNotFoundException("003_Assets/Resources");
+    }
+
+    // Loads scene 0 as the player does, with the game's server setting pointed at the given address.
+    public static void Start(string dataPath, bool offline, string serverUrl)
+    {
+        Host.Reset();
+        Host.ResourcesRoots.Clear();
+        Host.ResourcesRoots.Add(ResourcesRoot());
+        Host.PersistentDataPath = dataPath;
+        Directory.CreateDirectory(dataPath);
+        PlayerPrefs.SetString(RequestNetworkOnline.KEY_SERVER_URL, serverUrl);
+        SceneList.Register();
+        if (offline) InstanceManager.SetRequestNetwork(false);
+        Host.LoadScene(BuildSettings.GetSceneByIndex(0));
+    }
+}

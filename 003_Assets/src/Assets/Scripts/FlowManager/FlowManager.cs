@@ -19,7 +19,7 @@ public class FlowManager : EventListener
     public enum EBattleBackground { Suburbs, Dunes, Ashlands }
     public enum EGoToLatestHangarReason { None, Defeat, Retreat }
     public enum EProcessBackButtonResult { CHECK_OTHERS, CAN_PROCEED, QUIT_APPLICATION, DO_NOTHING }
-    public enum EEmptySceneReason { None, LoadCustomScene, ShowMergePopup, Action }
+    public enum EEmptySceneReason { None, LoadCustomScene, ShowMergePopup }
 
     // What the Empty scene has to do when it starts.
     public class EEmptySceneData
@@ -40,11 +40,11 @@ public class FlowManager : EventListener
     }
 
     public const EScene SCENE_CITY = EScene.City;
-    public const string SCENE_LOADING = "LoadingScene";
-    public const string SCENE_LOGIN = "LoginScene";
-    public const string SCENE_MOVIE = "MoviePlayer";
-    public const string SCENE_EMPTY = "Empty";
-    public const string SCENE_PVP_LOADING = "PvPLoading";
+    private const string SCENE_LOADING = "LoadingScene";
+    private const string SCENE_LOGIN = "LoginScene";
+    private const string SCENE_MOVIE = "MoviePlayer";
+    private const string SCENE_EMPTY = "Empty";
+    private const string SCENE_PVP_LOADING = "PvPLoading";
     private const string FLAG_INTRO = "introPlayed";
 
     private EScene currentScene = EScene.None;

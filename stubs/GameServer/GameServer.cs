@@ -137,9 +137,11 @@ public class GameServer
     private string AssetsTable()
     {
         JsonObject lut = JsonNode.Parse(File.ReadAllText(Path.Combine(root, "assetsLUT.json"))) as JsonObject;
-        JsonNode files = lut.First().Value;
+        JsonObject files = lut.First().Value.DeepClone() as JsonObject;
+        // The server's data is one version newer than the data shipped with the game, so the game downloads it.
+        foreach (KeyValuePair<string, JsonNode> file in files) file.Value["version"] = (int)file.Value["version"] + 1;
         JsonObject res = new JsonObject();
-        res["http://127.0.0.1:" + Port + "/files/"] = files.DeepClone();
+        res["http://127.0.0.1:" + Port + "/files/"] = files;
         return res.ToJsonString();
     }
 
@@ -179,7 +181,10 @@ public class GameServer
 
     private JsonObject NewUser()
     {
-        JsonObject u = new JsonObject { ["userName"] = "", ["softCurrency"] = 0, ["premiumCurrency"] = 0, ["R1"] = 0, ["R2"] = 0, ["R3"] = 0, ["elo"] = 1000, ["totalWins"] = 0, ["totalLosses"] = 0 };
+        JsonNode game = Rules("settings.json")["settings"]?["gameSettings"];
+        long soft = game?["initialSoftCurrency"] == null ? 0 : (long)game["initialSoftCurrency"];
+        long premium = game?["initialPremiumCurrency"] == null ? 0 : (long)game["initialPremiumCurrency"];
+        JsonObject u = new JsonObject { ["userName"] = "", ["softCurrency"] = soft, ["premiumCurrency"] = premium, ["R1"] = 0, ["R2"] = 0, ["R3"] = 0, ["elo"] = 1000, ["totalWins"] = 0, ["totalLosses"] = 0 };
         JsonArray ships = new JsonArray();
         List<string> skus = Skus("ships.json", "ships");
         if (skus.Count > 0)

@@ -379,6 +379,7 @@ namespace UnityEngine
             }
             activeScene = name;
             activeIndex = SceneList.IndexOf(name);
+            Debug.Log("[Host] frame " + Time.frameCount + ": scene " + name);
             Time.levelStart = Time.time;
             List<GameObject> made = new List<GameObject>();
             foreach (Type t in roots)
@@ -391,7 +392,8 @@ namespace UnityEngine
             Broadcast("OnLevelWasLoaded", activeIndex);
         }
 
-        internal static void Wire(Component c)
+        // Serialized fields get blank placeholders, whose own fields are wired too, down to a few levels.
+        internal static void Wire(Component c, int depth = 0)
         {
             for (Type k = c.GetType(); k != null && k.Assembly != typeof(Host).Assembly; k = k.BaseType)
             {
@@ -400,7 +402,7 @@ namespace UnityEngine
                     if (!Serialized(f)) continue;
                     object v = f.GetValue(c);
                     if (v != null && !(v is Object && !Object.Alive((Object)v))) continue;
-                    object nv = Blank(f.FieldType, f.Name, c.go);
+                    object nv = Blank(f.FieldType, f.Name, c.go, depth);
                     if (nv != null) f.SetValue(c, nv);
                 }
             }
@@ -417,7 +419,9 @@ namespace UnityEngine
             return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters);
         }
 
-        static object Blank(Type ft, string name, GameObject owner)
+        const int WireDepth = 2;
+
+        static object Blank(Type ft, string name, GameObject owner, int depth)
         {
             try
             {
@@ -426,21 +430,24 @@ namespace UnityEngine
                 {
                     if (!Placeable(ft)) return null;
                     GameObject g = Child(owner, name);
-                    return ft == typeof(Transform) ? g.tr : g.AddRaw(ft);
+                    if (ft == typeof(Transform)) return g.tr;
+                    Component nc = g.AddRaw(ft);
+                    if (depth < WireDepth) Wire(nc, depth + 1);
+                    return nc;
                 }
                 if (ft == typeof(string)) return "";
                 if (ft.IsArray && ft.GetArrayRank() == 1)
                 {
                     Type et = ft.GetElementType();
                     Array a = Array.CreateInstance(et, Placeable(et) ? 1 : 0);
-                    if (a.Length == 1) a.SetValue(Blank(et, name, owner), 0);
+                    if (a.Length == 1) a.SetValue(Blank(et, name, owner, depth), 0);
                     return a;
                 }
                 if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                 {
                     IList list = (IList)Activator.CreateInstance(ft);
                     Type et = ft.GetGenericArguments()[0];
-                    if (Placeable(et)) list.Add(Blank(et, name, owner));
+                    if (Placeable(et)) list.Add(Blank(et, name, owner, depth));
                     return list;
                 }
                 if (ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)

@@ -24,7 +24,9 @@ public static class Program
         if (gameServer != null) gameServer.Start();
         Start(data, offline, "http://127.0.0.1:" + port);
         Host.Tick(frames);
-        Console.WriteLine("[UnityPlayer] " + Host.FrameCount + " frames, scene " + Host.ActiveScene);
+        UserData user = InstanceManager.MyUserData;
+        Console.WriteLine("[UnityPlayer] " + Host.FrameCount + " frames, scene " + Host.ActiveScene + ", landed " + (InstanceManager.FlowManager != null && InstanceManager.FlowManager.IsReady)
+            + (user == null ? "" : ", ship " + (user.currentShip == null ? "none" : user.currentShip.sku) + " of " + user.availableShips.Count + ", soft " + user.softCurrency + ", premium " + user.premiumCurrency));
         if (gameServer != null) gameServer.Stop();
         Environment.Exit(0);
         return 0;

@@ -4,10 +4,20 @@ using UnityEngine;
 
 public static class SceneList
 {
-    static readonly Type[] flowScene = { typeof(UISceneController) };
-    static readonly Type[] worldMap = { typeof(UISceneController), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
-    static readonly Type[] tavern = { typeof(UISceneController), typeof(TavernUI) };
-    static readonly Type[] city = { typeof(UISceneController), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
+    static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
+    static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(TavernUI) };
+    static readonly Type[] city = { typeof(MainCamera), typeof(UISceneController), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
+
+    // The scene's main camera (tagged MainCamera, as Camera.main looks for).
+    public class MainCamera : MonoBehaviour
+    {
+        void Awake()
+        {
+            gameObject.tag = "MainCamera";
+            gameObject.AddComponent<Camera>();
+        }
+    }
 
     public static void Register()
     {
@@ -25,11 +35,11 @@ public static class SceneList
         switch (name)
         {
             case "LaunchScene": return new[] { typeof(LaunchPermissionController) };
-            case FlowManager.SCENE_LOADING: return new[] { typeof(LoadingScene) };
-            case FlowManager.SCENE_LOGIN: return new[] { typeof(LoginUI) };
-            case FlowManager.SCENE_MOVIE: return new[] { typeof(UISceneController), typeof(MoviePlayer) };
-            case FlowManager.SCENE_EMPTY: return new[] { typeof(EmptyScene) };
-            case FlowManager.SCENE_PVP_LOADING: return flowScene;
+            case "LoadingScene": return new[] { typeof(LoadingScene) };
+            case "LoginScene": return new[] { typeof(LoginUI) };
+            case "MoviePlayer": return new[] { typeof(MainCamera), typeof(UISceneController), typeof(MoviePlayer) };
+            case "Empty": return new[] { typeof(EmptyScene) };
+            case "PvPLoading": return flowScene;
             case "Profiler": return new[] { typeof(ProfilerSceneManager) };
         }
         if (path.Contains("/WorldMap/")) return worldMap;

@@ -56,11 +56,14 @@ public class RequestNetworkOffline : RequestNetwork
         return state;
     }
 
-    // A new player: the first ship of the definitions, no currencies.
+    // A new player: the first ship of the definitions and the starting currencies of the settings.
     private static JSONClass NewUser()
     {
         JSONClass u = new JSONClass();
         u.Add("userName", "");
+        DefinitionNode game = DefinitionsManager.Instance != null ? DefinitionsManager.Instance.GetDefinitionFromCategory("settings", "gameSettings") : null;
+        u.Add("softCurrency", (game == null ? 0 : game.GetAsLong("initialSoftCurrency", 0)).ToString());
+        u.Add("premiumCurrency", (game == null ? 0 : game.GetAsLong("initialPremiumCurrency", 0)).ToString());
         JSONArray ships = new JSONArray();
         List<string> skus = DefinitionsManager.Instance != null && DefinitionsManager.Instance.IsReady() ? DefinitionsManager.Instance.GetSkuList("ships") : null;
         if (skus != null && skus.Count > 0)

@@ -98,6 +98,8 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // The application quits first, as Unity's does, then everything is destroyed.
+            Broadcast("OnApplicationQuit", null);
             foreach (GameObject go in objects.ToArray())
             {
                 if (Object.Alive(go) && (object)go.tr.parentT == null) DestroyGO(go);

@@ -32,11 +32,12 @@ public class DefinitionsManager
     public void LoadDefinitions()
     {
         categories.Clear();
-        foreach (string file in GetRulesFiles())
+        HashSet<string> downloaded = new HashSet<string>();
+        foreach (string file in GetRulesFiles(downloaded))
         {
             string text = null;
             string path = Application.persistentDataPath + "/" + file;
-            if (File.Exists(path))
+            if (downloaded.Contains(file) && File.Exists(path))
             {
                 text = File.ReadAllText(path);
             }
@@ -94,7 +95,8 @@ public class DefinitionsManager
         RulesManager.Instance.LoadRules();
     }
 
-    private static List<string> GetRulesFiles()
+    // The rules files of the shipped and the saved assets tables; those of the saved one (a finished download) go into downloaded.
+    private static List<string> GetRulesFiles(HashSet<string> downloaded)
     {
         List<string> files = new List<string>();
         List<string> luts = new List<string>();
@@ -127,6 +129,10 @@ public class DefinitionsManager
                     if (key.StartsWith("rules/") && !files.Contains(key))
                     {
                         files.Add(key);
+                    }
+                    if (luts.Count > 1 && lut == luts[1])
+                    {
+                        downloaded.Add(key);
                     }
                 }
             }

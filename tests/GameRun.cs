@@ -1,0 +1,46 @@
+extern alias server;
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using UnityEngine;
+
+// Runs the program as the player does: a fresh data folder, the server stand-in on 127.0.0.1 when online, scene 0, frames.
+public static class GameRun
+{
+    static server::GameServer gameServer;
+    public static string DataPath;
+
+    public static void Start(bool online, string serverResources = null)
+    {
+        if (gameServer != null) gameServer.Stop();
+        gameServer = null;
+        // The previous run quits (Host.Reset sends OnApplicationQuit); a new process starts with its shutdown flags down.
+        Host.Reset();
+        foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
+            t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
+        DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        if (online)
+        {
+            gameServer = new server::GameServer(port, port + 1, serverResources ?? Program.ResourcesRoot());
+            gameServer.Start();
+        }
+        Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
+    }
+
+    public static bool TickUntil(Func<bool> done, int maxFrames = 3000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) Host.Tick();
+        return done();
+    }
+
+    public static bool Landed
+    {
+        get { return InstanceManager.FlowManager != null && InstanceManager.FlowManager.IsReady && UISceneController.Instance != null; }
+    }
+}

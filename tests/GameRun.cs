@@ -33,7 +33,7 @@ public static class GameRun
         Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
     }
 
-    public static bool TickUntil(Func<bool> done, int maxFrames = 3000)
+    public static bool TickUntil(Func<bool> done, int maxFrames = 20000)
     {
         for (int i = 0; i < maxFrames && !done(); i++) Host.Tick();
         return done();

@@ -9,7 +9,7 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        int frames = 900;
+        int frames = 600;
         bool offline = false;
         int port = 7780;
         string data = Path.Combine(Path.GetTempPath(), "sandstorm-player");
@@ -23,7 +23,14 @@ public static class Program
         server::GameServer gameServer = offline ? null : new server::GameServer(port, port + 1, ResourcesRoot());
         if (gameServer != null) gameServer.Start();
         Start(data, offline, "http://127.0.0.1:" + port);
-        Host.Tick(frames);
+        // Frames at the player's pace: one every FrameDelta of real time.
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int i = 1; i <= frames; i++)
+        {
+            Host.Tick();
+            int wait = (int)(i * Host.FrameDelta * 1000 - clock.ElapsedMilliseconds);
+            if (wait > 0) System.Threading.Thread.Sleep(wait);
+        }
         UserData user = InstanceManager.MyUserData;
         Console.WriteLine("[UnityPlayer] " + Host.FrameCount + " frames, scene " + Host.ActiveScene + ", landed " + (InstanceManager.FlowManager != null && InstanceManager.FlowManager.IsReady)
             + (user == null ? "" : ", ship " + (user.currentShip == null ? "none" : user.currentShip.sku) + " of " + user.availableShips.Count + ", soft " + user.softCurrency + ", premium " + user.premiumCurrency));

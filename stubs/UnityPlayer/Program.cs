@@ -28,15 +28,45 @@ public static class Program
         for (int i = 1; i <= frames; i++)
         {
             Host.Tick();
+            LogPath();
             int wait = (int)(i * Host.FrameDelta * 1000 - clock.ElapsedMilliseconds);
             if (wait > 0) System.Threading.Thread.Sleep(wait);
         }
-        UserData user = InstanceManager.MyUserData;
-        Console.WriteLine("[UnityPlayer] " + Host.FrameCount + " frames, scene " + Host.ActiveScene + ", landed " + (InstanceManager.FlowManager != null && InstanceManager.FlowManager.IsReady)
-            + (user == null ? "" : ", ship " + (user.currentShip == null ? "none" : user.currentShip.sku) + " of " + user.availableShips.Count + ", soft " + user.softCurrency + ", premium " + user.premiumCurrency));
+        Console.WriteLine("[UnityPlayer] " + Host.FrameCount + " frames, scene " + Host.ActiveScene);
         if (gameServer != null) gameServer.Stop();
         Environment.Exit(0);
         return 0;
+    }
+
+    // The steps of the start as they happen (the game's own log is silent in its release build).
+    static readonly string[] steps = { "managers", "data", "definitions", "policy", "login", "universe", "landed" };
+    static int step;
+
+    static void LogPath()
+    {
+        while (step < steps.Length)
+        {
+            string line = Step(steps[step]);
+            if (line == null) return;
+            Console.WriteLine("[UnityPlayer] frame " + Host.FrameCount + ": " + line);
+            step++;
+        }
+    }
+
+    static string Step(string name)
+    {
+        RequestNetwork rn = InstanceManager.RequestNetwork;
+        UserData user = InstanceManager.MyUserData;
+        switch (name)
+        {
+            case "managers": return InstanceManager.FlowManager == null || rn == null ? null : "InstanceManager created its managers, network " + (rn.IsOnline() ? "online" : "offline");
+            case "data": return !rn.IsOnline() ? "offline: the shipped data" : File.Exists(ResourceLoader.GetSavedAssetsLUTsFilePath()) ? "assets table and data downloaded and saved" : null;
+            case "definitions": return DefinitionsManager.Instance.IsReady() ? "definitions loaded, language " + Localization.language : null;
+            case "policy": return InstanceManager.SettingsManager.HasToShowNewPolicy() ? null : "policy accepted";
+            case "login": return rn.IsLogged() ? "logged in, user " + rn.i_uid : null;
+            case "universe": return user.currentShip == null ? null : "universe: ship " + user.currentShip.sku + " of " + user.availableShips.Count + ", soft " + user.softCurrency + ", premium " + user.premiumCurrency;
+            default: return InstanceManager.FlowManager.IsReady && UISceneController.Instance != null ? "landed in " + InstanceManager.FlowManager.GetCurrentScene() + " (" + Host.ActiveScene + ")" : null;
+        }
     }
 
     // The game's shipped Resources folder, found upwards from the program.

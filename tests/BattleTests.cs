@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Battles: PvE through OfflineAuthorizationService and the ship/room models, the PvP arena over the loopback socket, the battle rules.
+public class BattleTests
+{
+    // The scene's side of the battle: what the authorization service answers.
+    public class Fight : SceneManager
+    {
+        public long Winner = long.MinValue;
+        public int Reason = -1;
+        public PvPPlayerInfo Mine;
+        public readonly List<ErrorCode> Errors = new List<ErrorCode>();
+        public int Hits;
+
+        public override void ActivateSomethingOn(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState) { Hits++; }
+        public override void ActivateSomethingOnError(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState, ErrorCode error) { Errors.Add(error); }
+        public override void EndFight(long winnerID, int reason, PvPPlayerInfo pvpUserInfo = null, PvPPlayerInfo pvpRivalInfo = null)
+        {
+            if (Winner != long.MinValue) return;
+            Winner = winnerID;
+            Reason = reason;
+            Mine = pvpUserInfo;
+        }
+    }
+
+    const long ENEMY = -1;
+    static long me;
+
+    // A ship's models as ShipData.SetupRoom wires them: one RoomModel per room of the data, owned by the ship.
+    static ShipModel Ship(ShipData _data, long _owner)
+    {
+        ShipModel m = new ShipModel(_data);
+        m.owner = _owner;
+        for (int i = 0; i < _data.rooms.Count; i++)
+        {
+            RoomModel r = new RoomModel(_data.rooms[i]);
+            r.parentShip = m;
+            r.owner = _owner;
+            r.roomId = i;
+            m.rooms.Add(r);
+        }
+        return m;
+    }
+
+    static int Room(ShipModel _ship, RoomData.ERoomType _type)
+    {
+        return _ship.rooms.FindIndex(r => r.roomData.type == _type && !r.IsSpecial());
+    }
+
+    // Offline (PvE) battle of the landed player's ship against the enemy ship of the rules.
+    static OfflineAuthorizationService PvE(out Fight _fight, out ShipModel _mine, out ShipModel _enemy)
+    {
+        GameRun.Start(false);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        me = InstanceManager.RequestNetwork.i_uid;
+        _fight = new GameObject("fight").AddComponent<Fight>();
+        ShipData enemyData = ShipData.GetShipDataBySku("enemy_001");
+        // The new ship holds only its special: the player fits the rooms of the enemy's layout (blasters, shield).
+        InstanceManager.MyUserData.currentShip.ApplyRoomDistribution(enemyData);
+        _mine = Ship(InstanceManager.MyUserData.currentShip, me);
+        _enemy = Ship(enemyData, ENEMY);
+        OfflineAuthorizationService auth = new OfflineAuthorizationService();
+        auth.SetSceneManager(_fight);
+        auth.StartService();
+        auth.ComunicateConfiguration(me, _mine);
+        auth.ComunicateConfiguration(ENEMY, _enemy);
+        auth.SceneReady();
+        return auth;
+    }
+
+    // The attacker fires its first weapon (else its special strike) at the other ship each time it is free again and its energy (the special's loading) allows.
+    static void Fire(OfflineAuthorizationService _auth, Fight _fight, long _attacker, ShipModel _attackerShip, ShipModel _target)
+    {
+        int weapon = Room(_attackerShip, RoomData.ERoomType.WEAPON);
+        int room = weapon < 0 ? 0 : weapon;
+        float rate = weapon < 0 ? 1 : _attackerShip.shipData.shipDefinition.GetAsFloat("energyGenRate", 1);
+        float stock = 0;
+        int shots = 0;
+        for (int frame = 0; frame < 5000 && _fight.Winner == long.MinValue; frame++)
+        {
+            _auth.Update(0.1f);
+            stock += 0.1f * rate;
+            RoomData data = _attackerShip.rooms[room].roomData;
+            // A room is fired again once charged, unloaded and paid for.
+            if (stock < Mathf.Max(_attackerShip.rooms[room].cost, data.weapon.charge + data.unloading + 0.2f)) continue;
+            stock = 0;
+            if (weapon < 0) _auth.ActivateRoom(_attacker, 0);
+            else _auth.ActivateRoomOn(_attacker, weapon, _target.owner, shots++ % _target.rooms.Count);
+        }
+    }
+
+    [Fact]
+    public void PvEBattleToAWin()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        Fire(auth, fight, me, mine, enemy);
+        Assert.Equal(me, fight.Winner);
+        Assert.True(fight.Hits > 0);
+    }
+
+    [Fact]
+    public void PvEBattleToALoss()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        Fire(auth, fight, ENEMY, enemy, mine);
+        Assert.Equal(ENEMY, fight.Winner);
+    }
+}

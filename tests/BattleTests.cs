@@ -13,6 +13,17 @@ public class BattleTests
         public PvPPlayerInfo Mine;
         public readonly List<ErrorCode> Errors = new List<ErrorCode>();
         public int Hits;
+        public int Stunned;
+        public readonly List<long> Shooters = new List<long>();
+
+        public override void ActivateSomething(long who, int what, DeltaState _deltaState)
+        {
+            foreach (UserDelta d in _deltaState.usersDelta.Values) Stunned += d.stunned.Count;
+        }
+        public override void DelayedAction(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState, GameMessage.Delayed.DelayedOrigin origin)
+        {
+            if (origin == GameMessage.Delayed.DelayedOrigin.FIRST_SHOT) Shooters.Add(who);
+        }
 
         public override void ActivateSomethingOn(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState) { Hits++; }
         public override void ActivateSomethingOnError(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState, ErrorCode error) { Errors.Add(error); }
@@ -108,5 +119,38 @@ public class BattleTests
         OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
         Fire(auth, fight, ENEMY, enemy, mine);
         Assert.Equal(ENEMY, fight.Winner);
+    }
+
+    [Fact]
+    public void RulesInvalidTargetStunRoomDestroyed()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        int weapon = Room(mine, RoomData.ERoomType.WEAPON);
+        // A weapon aimed at a drone the enemy has not launched is refused.
+        auth.ActivateRoomOn(me, weapon, ENEMY, enemy.rooms.Count + 5);
+        Assert.Equal(new[] { SceneManager.ErrorCode.INVALID_TARGET }, fight.Errors);
+        // The special strike stuns the enemy's rooms: its weapon, fired now, is shut down before its first shot.
+        auth.ActivateRoom(me, 0);
+        Assert.True(fight.Stunned > 0);
+        auth.ActivateRoomOn(ENEMY, Room(enemy, RoomData.ERoomType.WEAPON), me, weapon);
+        for (int i = 0; i < 50; i++) auth.Update(0.1f);
+        Assert.DoesNotContain(ENEMY, fight.Shooters);
+        Assert.Equal(long.MinValue, fight.Winner);
+        // Every room of the enemy destroyed: the player wins.
+        for (int i = 1; i < enemy.rooms.Count; i++) auth.CheatDestroyRoom(ENEMY, i, null);
+        auth.Update(0.1f);
+        Assert.Equal(me, fight.Winner);
+        Assert.Equal((int)HornGameEventType.KILL, fight.Reason);
+    }
+
+    [Fact]
+    public void RetreatGivesTheBattleToTheEnemy()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        auth.Retreat(me);
+        Assert.Equal(ENEMY, fight.Winner);
+        Assert.Equal((int)HornGameEventType.RETREAT, fight.Reason);
     }
 }

@@ -37,6 +37,12 @@ public class BattleTests
     }
 
     const long ENEMY = -1;
+
+    // Frames with the server's threads given time to answer.
+    static bool Wait(System.Func<bool> _done)
+    {
+        return GameRun.TickUntil(() => { System.Threading.Thread.Sleep(2); return _done(); }, 2500);
+    }
     static long me;
 
     // A ship's models as ShipData.SetupRoom wires them: one RoomModel per room of the data, owned by the ship.
@@ -152,5 +158,20 @@ public class BattleTests
         auth.Retreat(me);
         Assert.Equal(ENEMY, fight.Winner);
         Assert.Equal((int)HornGameEventType.RETREAT, fight.Reason);
+    }
+
+    [Fact]
+    public void PvPMatchOverTheLoopbackSocket()
+    {
+        GameRun.Start(true);
+        Assert.True(Wait(() => GameRun.Landed), "the user did not land");
+        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
+        pvp.StartOnlineMatch(FlowManager.EScene.Tavern, false);
+        // Matchmaking answers 127.0.0.1 and the PvP port; the socket's VERSUS names the bot flying a copy of the player's ship.
+        Assert.True(Wait(() => pvp.enemyPlayerConfig.ship != null), "no enemy found, state " + pvp.State);
+        Assert.True(RealTimeNetwork.Instance.IsConnected());
+        Assert.True(pvp.enemyPlayerConfig.isBot);
+        Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
+        pvp.CancelMatch();
     }
 }

@@ -13,6 +13,9 @@ public class BattleTests
         public PvPPlayerInfo Mine;
         public readonly List<ErrorCode> Errors = new List<ErrorCode>();
         public int Hits;
+        public bool Started;
+
+        public override void StartEvent() { Started = true; }
         public int Stunned;
         public readonly List<long> Shooters = new List<long>();
 
@@ -172,6 +175,26 @@ public class BattleTests
         Assert.True(RealTimeNetwork.Instance.IsConnected());
         Assert.True(pvp.enemyPlayerConfig.isBot);
         Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
+        // The battle through RealTimeAuthorizationService: ready, a shot, the end won, the league score from the server.
+        long me = InstanceManager.RequestNetwork.i_uid, bot = pvp.enemyPlayerConfig.id;
+        Fight fight = new GameObject("fight").AddComponent<Fight>();
+        Object.DontDestroyOnLoad(fight.gameObject);
+        RealTimeAuthorizationService auth = new RealTimeAuthorizationService();
+        auth.SetSceneManager(fight);
+        auth.StartService();
+        RealTimeNetwork.Instance.pauseProcessing = false;
+        auth.SceneReady();
+        Assert.True(Wait(() => fight.Started), "the battle did not start");
+        auth.ActivateRoomOn(me, 1, bot, 1);
+        Assert.True(Wait(() => fight.Hits == 1), "the shot was not answered");
+        auth.AuthEndGame(me);
+        Assert.True(Wait(() => fight.Winner != long.MinValue), "the battle did not end");
+        Assert.Equal(me, fight.Winner);
+        Assert.Equal(20, fight.Mine.deltaELO);
+        object server = typeof(GameRun).GetField("gameServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        System.Collections.IDictionary players = (System.Collections.IDictionary)server.GetType().GetField("players", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server);
+        foreach (dynamic p in players.Values) Assert.Equal("1020 1", p.User["elo"].ToString() + " " + p.User["totalWins"].ToString());
+        auth.StopService();
         pvp.CancelMatch();
     }
 }

@@ -197,4 +197,18 @@ public class BattleTests
         auth.StopService();
         pvp.CancelMatch();
     }
+
+    [Fact]
+    public void OfflineArenaMeetsTheFakeEnemy()
+    {
+        GameRun.Start(false);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
+        pvp.StartFakeMatch(FlowManager.EScene.Tavern, false);
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 2000), "no PvP loading, state " + pvp.State);
+        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
+        Assert.Equal(UserData.EFlowSite.PVP, InstanceManager.MyUserData.GetFlowSite());
+        Assert.Equal(ShipData.GetShipDataBySku(InstanceManager.FlowManager.GetPvPFakeEnemySku()).sku, pvp.enemyPlayerConfig.ship.sku);
+        Assert.False(RealTimeNetwork.Instance.IsConnected());
+    }
 }

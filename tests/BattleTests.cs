@@ -154,6 +154,22 @@ public class BattleTests
     }
 
     [Fact]
+    public void RoomIsReadyOnlyWithEnergyUnstunnedAndStanding()
+    {
+        Fight fight; ShipModel mine, enemy;
+        PvE(out fight, out mine, out enemy);
+        RoomModel weapon = mine.rooms[Room(mine, RoomData.ERoomType.WEAPON)];
+        Assert.False(mine.IsRoomReady(weapon));
+        mine.AdvanceTime(weapon.cost / mine.energyRenegerationRate, enemy);
+        Assert.True(mine.IsRoomReady(weapon));
+        weapon.SetStun(1);
+        Assert.False(mine.IsRoomReady(weapon));
+        weapon.ResetStun();
+        weapon.Damage(weapon.currentHP);
+        Assert.False(mine.IsRoomReady(weapon));
+    }
+
+    [Fact]
     public void RetreatGivesTheBattleToTheEnemy()
     {
         Fight fight; ShipModel mine, enemy;

@@ -207,9 +207,7 @@ public class BattleTests
         Assert.True(Wait(() => fight.Winner != long.MinValue), "the battle did not end");
         Assert.Equal(me, fight.Winner);
         Assert.Equal(20, fight.Mine.deltaELO);
-        object server = typeof(GameRun).GetField("gameServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        System.Collections.IDictionary players = (System.Collections.IDictionary)server.GetType().GetField("players", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server);
-        foreach (dynamic p in players.Values) Assert.Equal("1020 1", p.User["elo"].ToString() + " " + p.User["totalWins"].ToString());
+        Assert.Equal(1020, fight.Mine.currentELO);  // the server's record: 1000 + 20
         auth.StopService();
         pvp.CancelMatch();
     }

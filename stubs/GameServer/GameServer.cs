@@ -371,13 +371,14 @@ public class GameServer
     }
 
     // End of a PvP battle: elo and wins kept with the player.
-    public void RecordBattle(Player _p, bool _won, int _deltaElo)
+    public int RecordBattle(Player _p, bool _won, int _deltaElo)
     {
         lock (sync)
         {
             _p.User["elo"] = L(_p.User["elo"]) + _deltaElo;
             string k = _won ? "totalWins" : "totalLosses";
             _p.User[k] = L(_p.User[k]) + 1;
+            return (int)L(_p.User["elo"]);
         }
     }
 

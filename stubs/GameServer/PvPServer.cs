@@ -151,13 +151,13 @@ public class PvPServer
     private Message End(GameServer.Player _p, long _userId, EndBattle _sent)
     {
         bool won = _sent != null && _sent.winnerId == _userId && _sent.endBattleState == EndBattle.BattleStateType.WINNER;
-        server.RecordBattle(_p, won, won ? ELO_STEP : -ELO_STEP);
+        int elo = server.RecordBattle(_p, won, won ? ELO_STEP : -ELO_STEP);
         EndBattle e = new EndBattle
         {
             endBattleState = _sent != null ? _sent.endBattleState : EndBattle.BattleStateType.RETREAT,
             winnerId = won ? _userId : BOT_ID,
-            winnerOutcome = new EndBattle.RankingOutcome { deltaELO = ELO_STEP, currentLeague = "" },
-            loserOutcome = new EndBattle.RankingOutcome { deltaELO = -ELO_STEP, currentLeague = "" }
+            winnerOutcome = new EndBattle.RankingOutcome { deltaELO = ELO_STEP, currentELO = won ? elo : 0, currentLeague = "" },
+            loserOutcome = new EndBattle.RankingOutcome { deltaELO = -ELO_STEP, currentELO = won ? 0 : elo, currentLeague = "" }
         };
         return new Message { type = Message.MessageType.END_BATTLE, userId = _userId, endBattle = e };
     }

@@ -14,11 +14,10 @@ public class BattleTests
         public readonly List<ErrorCode> Errors = new List<ErrorCode>();
         public int Hits;
         public bool Started;
-
-        public override void StartEvent() { Started = true; }
         public int Stunned;
         public readonly List<long> Shooters = new List<long>();
 
+        public override void StartEvent() { Started = true; }
         public override void ActivateSomething(long who, int what, DeltaState _deltaState)
         {
             foreach (UserDelta d in _deltaState.usersDelta.Values) Stunned += d.stunned.Count;
@@ -27,7 +26,6 @@ public class BattleTests
         {
             if (origin == GameMessage.Delayed.DelayedOrigin.FIRST_SHOT) Shooters.Add(who);
         }
-
         public override void ActivateSomethingOn(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState) { Hits++; }
         public override void ActivateSomethingOnError(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState, ErrorCode error) { Errors.Add(error); }
         public override void EndFight(long winnerID, int reason, PvPPlayerInfo pvpUserInfo = null, PvPPlayerInfo pvpRivalInfo = null)
@@ -40,13 +38,13 @@ public class BattleTests
     }
 
     const long ENEMY = -1;
+    static long me;
 
     // Frames with the server's threads given time to answer.
     static bool Wait(System.Func<bool> _done)
     {
         return GameRun.TickUntil(() => { System.Threading.Thread.Sleep(2); return _done(); }, 2500);
     }
-    static long me;
 
     // A ship's models as ShipData.SetupRoom wires them: one RoomModel per room of the data, owned by the ship.
     static ShipModel Ship(ShipData _data, long _owner)

@@ -1,0 +1,226 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Battles: PvE through OfflineAuthorizationService and the ship/room models, the PvP arena over the loopback socket, the battle rules.
+public class BattleTests
+{
+    // The scene's side of the battle: what the authorization service answers.
+    public class Fight : SceneManager
+    {
+        public long Winner = long.MinValue;
+        public int Reason = -1;
+        public PvPPlayerInfo Mine;
+        public readonly List<ErrorCode> Errors = new List<ErrorCode>();
+        public int Hits;
+        public bool Started;
+        public int Stunned;
+        public readonly List<long> Shooters = new List<long>();
+
+        public override void StartEvent() { Started = true; }
+        public override void ActivateSomething(long who, int what, DeltaState _deltaState)
+        {
+            foreach (UserDelta d in _deltaState.usersDelta.Values) Stunned += d.stunned.Count;
+        }
+        public override void DelayedAction(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState, GameMessage.Delayed.DelayedOrigin origin)
+        {
+            if (origin == GameMessage.Delayed.DelayedOrigin.FIRST_SHOT) Shooters.Add(who);
+        }
+        public override void ActivateSomethingOn(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState) { Hits++; }
+        public override void ActivateSomethingOnError(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState, ErrorCode error) { Errors.Add(error); }
+        public override void EndFight(long winnerID, int reason, PvPPlayerInfo pvpUserInfo = null, PvPPlayerInfo pvpRivalInfo = null)
+        {
+            if (Winner != long.MinValue) return;
+            Winner = winnerID;
+            Reason = reason;
+            Mine = pvpUserInfo;
+        }
+    }
+
+    const long ENEMY = -1;
+    static long me;
+
+    // Frames with the server's threads given time to answer.
+    static bool Wait(System.Func<bool> _done)
+    {
+        return GameRun.TickUntil(() => { System.Threading.Thread.Sleep(2); return _done(); }, 2500);
+    }
+
+    // A ship's models as ShipData.SetupRoom wires them: one RoomModel per room of the data, owned by the ship.
+    static ShipModel Ship(ShipData _data, long _owner)
+    {
+        ShipModel m = new ShipModel(_data);
+        m.owner = _owner;
+        for (int i = 0; i < _data.rooms.Count; i++)
+        {
+            RoomModel r = new RoomModel(_data.rooms[i]);
+            r.parentShip = m;
+            r.owner = _owner;
+            r.roomId = i;
+            m.rooms.Add(r);
+        }
+        return m;
+    }
+
+    static int Room(ShipModel _ship, RoomData.ERoomType _type)
+    {
+        return _ship.rooms.FindIndex(r => r.roomData.type == _type && !r.IsSpecial());
+    }
+
+    // Offline (PvE) battle of the landed player's ship against the enemy ship of the rules.
+    static OfflineAuthorizationService PvE(out Fight _fight, out ShipModel _mine, out ShipModel _enemy)
+    {
+        GameRun.Start(false);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        me = InstanceManager.RequestNetwork.i_uid;
+        _fight = new GameObject("fight").AddComponent<Fight>();
+        ShipData enemyData = ShipData.GetShipDataBySku("enemy_001");
+        // The new ship holds only its special: the player fits the rooms of the enemy's layout (blasters, shield).
+        InstanceManager.MyUserData.currentShip.ApplyRoomDistribution(enemyData);
+        _mine = Ship(InstanceManager.MyUserData.currentShip, me);
+        _enemy = Ship(enemyData, ENEMY);
+        OfflineAuthorizationService auth = new OfflineAuthorizationService();
+        auth.SetSceneManager(_fight);
+        auth.StartService();
+        auth.ComunicateConfiguration(me, _mine);
+        auth.ComunicateConfiguration(ENEMY, _enemy);
+        auth.SceneReady();
+        return auth;
+    }
+
+    // The attacker fires its first weapon (else its special strike) at the other ship each time it is free again and its energy (the special's loading) allows.
+    static void Fire(OfflineAuthorizationService _auth, Fight _fight, long _attacker, ShipModel _attackerShip, ShipModel _target)
+    {
+        int weapon = Room(_attackerShip, RoomData.ERoomType.WEAPON);
+        int room = weapon < 0 ? 0 : weapon;
+        float rate = weapon < 0 ? 1 : _attackerShip.shipData.shipDefinition.GetAsFloat("energyGenRate", 1);
+        float stock = 0;
+        int shots = 0;
+        for (int frame = 0; frame < 5000 && _fight.Winner == long.MinValue; frame++)
+        {
+            _auth.Update(0.1f);
+            stock += 0.1f * rate;
+            RoomData data = _attackerShip.rooms[room].roomData;
+            // A room is fired again once charged, unloaded and paid for.
+            if (stock < Mathf.Max(_attackerShip.rooms[room].cost, data.weapon.charge + data.unloading + 0.2f)) continue;
+            stock = 0;
+            if (weapon < 0) _auth.ActivateRoom(_attacker, 0);
+            else _auth.ActivateRoomOn(_attacker, weapon, _target.owner, shots++ % _target.rooms.Count);
+        }
+    }
+
+    [Fact]
+    public void PvEBattleToAWin()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        Fire(auth, fight, me, mine, enemy);
+        Assert.Equal(me, fight.Winner);
+        Assert.True(fight.Hits > 0);
+    }
+
+    [Fact]
+    public void PvEBattleToALoss()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        Fire(auth, fight, ENEMY, enemy, mine);
+        Assert.Equal(ENEMY, fight.Winner);
+    }
+
+    [Fact]
+    public void RulesInvalidTargetStunRoomDestroyed()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        int weapon = Room(mine, RoomData.ERoomType.WEAPON);
+        // A weapon aimed at a drone the enemy has not launched is refused.
+        auth.ActivateRoomOn(me, weapon, ENEMY, enemy.rooms.Count + 5);
+        Assert.Equal(new[] { SceneManager.ErrorCode.INVALID_TARGET }, fight.Errors);
+        // The special strike stuns the enemy's rooms: its weapon, fired now, is shut down before its first shot.
+        auth.ActivateRoom(me, 0);
+        Assert.True(fight.Stunned > 0);
+        auth.ActivateRoomOn(ENEMY, Room(enemy, RoomData.ERoomType.WEAPON), me, weapon);
+        for (int i = 0; i < 50; i++) auth.Update(0.1f);
+        Assert.DoesNotContain(ENEMY, fight.Shooters);
+        Assert.Equal(long.MinValue, fight.Winner);
+        // Every room of the enemy destroyed: the player wins.
+        for (int i = 1; i < enemy.rooms.Count; i++) auth.CheatDestroyRoom(ENEMY, i, null);
+        auth.Update(0.1f);
+        Assert.Equal(me, fight.Winner);
+        Assert.Equal((int)HornGameEventType.KILL, fight.Reason);
+    }
+
+    [Fact]
+    public void RoomIsReadyOnlyWithEnergyUnstunnedAndStanding()
+    {
+        Fight fight; ShipModel mine, enemy;
+        PvE(out fight, out mine, out enemy);
+        RoomModel weapon = mine.rooms[Room(mine, RoomData.ERoomType.WEAPON)];
+        Assert.False(mine.IsRoomReady(weapon));
+        mine.AdvanceTime(weapon.cost / mine.energyRenegerationRate, enemy);
+        Assert.True(mine.IsRoomReady(weapon));
+        weapon.SetStun(1);
+        Assert.False(mine.IsRoomReady(weapon));
+        weapon.ResetStun();
+        weapon.Damage(weapon.currentHP);
+        Assert.False(mine.IsRoomReady(weapon));
+    }
+
+    [Fact]
+    public void RetreatGivesTheBattleToTheEnemy()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        auth.Retreat(me);
+        Assert.Equal(ENEMY, fight.Winner);
+        Assert.Equal((int)HornGameEventType.RETREAT, fight.Reason);
+    }
+
+    [Fact]
+    public void PvPMatchOverTheLoopbackSocket()
+    {
+        GameRun.Start(true);
+        Assert.True(Wait(() => GameRun.Landed), "the user did not land");
+        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
+        pvp.StartOnlineMatch(FlowManager.EScene.Tavern, false);
+        // Matchmaking answers 127.0.0.1 and the PvP port; the socket's VERSUS names the bot flying a copy of the player's ship.
+        Assert.True(Wait(() => pvp.enemyPlayerConfig.ship != null), "no enemy found, state " + pvp.State);
+        Assert.True(RealTimeNetwork.Instance.IsConnected());
+        Assert.True(pvp.enemyPlayerConfig.isBot);
+        Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
+        // The battle through RealTimeAuthorizationService: ready, a shot, the end won, the league score from the server.
+        long me = InstanceManager.RequestNetwork.i_uid, bot = pvp.enemyPlayerConfig.id;
+        Fight fight = new GameObject("fight").AddComponent<Fight>();
+        Object.DontDestroyOnLoad(fight.gameObject);
+        RealTimeAuthorizationService auth = new RealTimeAuthorizationService();
+        auth.SetSceneManager(fight);
+        auth.StartService();
+        RealTimeNetwork.Instance.pauseProcessing = false;
+        auth.SceneReady();
+        Assert.True(Wait(() => fight.Started), "the battle did not start");
+        auth.ActivateRoomOn(me, 1, bot, 1);
+        Assert.True(Wait(() => fight.Hits == 1), "the shot was not answered");
+        auth.AuthEndGame(me);
+        Assert.True(Wait(() => fight.Winner != long.MinValue), "the battle did not end");
+        Assert.Equal(me, fight.Winner);
+        Assert.Equal(20, fight.Mine.deltaELO);
+        Assert.Equal(1020, fight.Mine.currentELO);  // the server's record: 1000 + 20
+        auth.StopService();
+        pvp.CancelMatch();
+    }
+
+    [Fact]
+    public void OfflineArenaMeetsTheFakeEnemy()
+    {
+        GameRun.Start(false);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
+        pvp.StartFakeMatch(FlowManager.EScene.Tavern, false);
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 2000), "no PvP loading, state " + pvp.State);
+        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
+        Assert.Equal(UserData.EFlowSite.PVP, InstanceManager.MyUserData.GetFlowSite());
+        Assert.Equal(ShipData.GetShipDataBySku(InstanceManager.FlowManager.GetPvPFakeEnemySku()).sku, pvp.enemyPlayerConfig.ship.sku);
+        Assert.False(RealTimeNetwork.Instance.IsConnected());
+    }
+}

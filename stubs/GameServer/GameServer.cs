@@ -193,6 +193,8 @@ public class GameServer
             u["currentShip"] = 1;
         }
         u["ships"] = ships;
+        List<string> main = Skus("missions.json", "mainMissions");
+        if (main.Count > 0) u["missions"] = new JsonObject { ["mainMission"] = new JsonObject { ["sku"] = main[0], ["state"] = "UNLOCKED" } };
         return u;
     }
 
@@ -323,6 +325,16 @@ public class GameServer
                 JsonObject s = FindShip(u, L(_d["sid"]));
                 if (s != null) s["hp"] = L(_d["hp"]);
                 break;
+            case "missions/main/unlock":
+            case "missions/main/accept":
+            case "missions/main/run":
+            case "missions/main/complete":
+            case "missions/side/accept":
+            case "missions/side/run":
+            case "missions/side/complete":
+            case "missions/side/cancel":
+                KeepMissions(u, _action.Substring(9), _d);
+                break;
             case "roompack/open":
                 List<string> rooms = Skus("rooms.json", "rooms");
                 res["rooms"] = string.Join(",", Enumerable.Range(0, rooms.Count > 0 ? 3 : 0).Select(i => rooms[random.Next(rooms.Count)]));
@@ -354,6 +366,33 @@ public class GameServer
                 break;
         }
         return res;
+    }
+
+    // The player's missions as the universe answer carries them (MissionData.LoadData).
+    private static void KeepMissions(JsonObject _u, string _cmd, JsonObject _d)
+    {
+        JsonObject m = _u["missions"] as JsonObject;
+        if (m == null) _u["missions"] = m = new JsonObject();
+        JsonObject side = m["sideMissions"] as JsonObject;
+        if (side == null) m["sideMissions"] = side = new JsonObject();
+        string st = _cmd.EndsWith("unlock") ? "UNLOCKED" : _cmd.EndsWith("accept") ? "ACCEPTED" : _cmd.EndsWith("run") ? "RUNNING" : null;
+        if (_cmd.StartsWith("main/"))
+        {
+            if (_cmd == "main/complete")
+            {
+                m["lastCompletedMainMissionSku"] = S(_d, "sku");
+                if (_d["score"] != null) m["playerMissionScore"] = S(_d, "score");
+                m.Remove("mainMission");
+            }
+            else if (_cmd == "main/unlock" || m["mainMission"] == null) m["mainMission"] = new JsonObject { ["sku"] = S(_d, "sku"), ["state"] = st };
+            else m["mainMission"]["state"] = st;
+            return;
+        }
+        string id = S(_d, "id");
+        if (_cmd == "side/accept")
+            side[id] = new JsonObject { ["missionId"] = id, ["sku"] = S(_d, "sku"), ["state"] = st, ["nodeDestinationSku"] = S(_d, "node"), ["stepsToGo"] = S(_d, "steps"), ["speechSku"] = S(_d, "speech"), ["rewardSc"] = S(_d, "reward") };
+        else if (_cmd == "side/run" && side[id] != null) side[id]["state"] = st;
+        else side.Remove(id);
     }
 
     private static JsonObject FindShip(JsonObject _u, long _sid)

@@ -76,6 +76,9 @@ public class RequestNetworkOffline : RequestNetwork
             u.Add("currentShip", "1");
         }
         u.Add("ships", ships);
+        // The first main mission is unlocked for a new player.
+        string first = RulesManager.Instance != null && DefinitionsManager.Instance != null && DefinitionsManager.Instance.IsReady() ? RulesManager.Instance.GetFirstMainMissionSku() : null;
+        if (first != null) u.Add("missions", JSON.Parse("{\"mainMission\":{\"sku\":\"" + first + "\",\"state\":\"UNLOCKED\"}}"));
         return u;
     }
 

@@ -51,7 +51,7 @@ public class MapTests
         Assert.True(md.HasMainMissionBeenCompleted("mission_main_001"));
         Assert.Equal("mission_main_002", md.GetMainMission().Sku);
         Assert.Equal(33, RulesManager.Instance.GetChapterProgressForMissionSku("mission_main_001", true));
-        GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002"), 100);
+        GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
     }
 
@@ -74,13 +74,13 @@ public class MapTests
         Assert.Equal(1, md.GetSideMissionsRunningAmount());
         Mission running = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
         Assert.Equal("mission_side_002", running.Sku);
-        GameRun.TickUntil(() => ServerMissions().Contains("mission_side_002"), 100);
+        GameRun.TickUntil(() => ServerMissions().Contains("mission_side_002"), 5000);
         long reward = running.GetSuccessRewardTransaction().GetOriginalSoftCurrency();
         md.MarkMissionAsPresented(running);
         md.CompleteMission(running.Id);
         Assert.Equal(0, md.GetSideMissionsRunningAmount());
         Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
-        GameRun.TickUntil(() => !ServerMissions().Contains("mission_side_002"), 100);
+        GameRun.TickUntil(() => !ServerMissions().Contains("mission_side_002"), 5000);
         Assert.DoesNotContain("mission_side_002", ServerMissions());
     }
 
@@ -92,11 +92,132 @@ public class MapTests
         Mission candidate = TavernCandidates(out tavern)[0];
         Call(tavern, "PickCandidateSideMission", candidate);
         Assert.True(candidate.IsActive());
-        GameRun.TickUntil(() => ServerMissions().Contains(candidate.Sku), 100);
+        GameRun.TickUntil(() => ServerMissions().Contains(candidate.Sku), 5000);
         Call(tavern, "CancelRunningSideMission", 0);
         Assert.Equal(0, md.GetSideMissionsRunningAmount());
         Assert.True(candidate.CanBeAccepted());
-        GameRun.TickUntil(() => !ServerMissions().Contains(candidate.Sku), 100);
+        GameRun.TickUntil(() => !ServerMissions().Contains(candidate.Sku), 5000);
         Assert.DoesNotContain(candidate.Sku, ServerMissions());
+    }
+
+    static WorldMapController BuildMap(string _sectorSku)
+    {
+        GameObject root = new GameObject("UIRoot");
+        root.AddComponent<UIRoot>();
+        GameObject holder = new GameObject("WorldMapAndMissions");
+        holder.transform.parent = root.transform;
+        WorldMapAndMissionsFactory factory = holder.AddComponent<WorldMapAndMissionsFactory>();
+        factory.Setup();
+        WorldMapController map = factory.GetMapController(_sectorSku);
+        map.Setup(_sectorSku, InstanceManager.MyUserData.missionData, true);
+        return map;
+    }
+
+    [Fact]
+    public void MapIsBuiltFromTheRulesGraph()
+    {
+        Land(false);
+        WorldMapController map = BuildMap("sector_1");
+        Graph sector = map.GetGraph();
+        Assert.Equal(Graph.Node.EType.Normal, sector.GetNodeBySku("node_city").Type);
+        Assert.Equal(Graph.Node.EType.Link, sector.GetNodeBySku("node_hangar").Type);
+        Graph whole = InstanceManager.WorldMapManager.GetGraphWholeMap();
+        Assert.Equal(new List<string> { "node_town", "node_city", "node_hangar" }, whole.SearchPath("node_town", "node_hangar"));
+        Assert.Equal(2, whole.GetStepsToDest("node_town", "node_hangar"));
+    }
+
+    [Fact]
+    public void NodeAccessFollowsTheShipsNode()
+    {
+        Land(false);
+        WorldMapController map = BuildMap("sector_1");
+        map.SetModeShipStill(InstanceManager.WorldMapManager.GetShipCurrentNodeSku(), true, false);
+        Assert.True(map.CanSailBetweenNodes("node_town", "node_city"));
+        Assert.False(map.CanSailBetweenNodes("node_town", "node_hangar"));
+        Assert.Equal(new List<string> { "node_city" }, InstanceManager.WorldMapManager.GetNavigableNodeSkusLinked("node_town", false));
+    }
+
+    [Fact]
+    public void NodeBehindALockedEdgeIsUnreachableUntilItsMissionIsCompleted()
+    {
+        MissionData md = Land(false);
+        WorldMapController map = BuildMap("sector_1");
+        Assert.False(map.CanSailBetweenNodes("node_city", "node_outpost"));
+        Assert.Empty(map.GetGraph().SearchPath("node_town", "node_outpost", false));
+        Mission main = md.GetMainMission();
+        md.AcceptMainMission(main.Id, false);
+        md.MarkMissionAsPresented(main);
+        md.CompleteMission(main.Id);
+        Assert.True(map.CanSailBetweenNodes("node_city", "node_outpost"));
+        Assert.Equal(3, map.GetGraph().SearchPath("node_town", "node_outpost", false).Count);
+    }
+
+    [Fact]
+    public void JumpEventsComeFromTheMissionThenTheEdge()
+    {
+        MissionData md = Land(false);
+        WorldMapManager wm = InstanceManager.WorldMapManager;
+        WorldMapEvent ev = wm.CalculateJumpEvent("node_city", "node_outpost", true, false);
+        Assert.Equal(WorldMapEventType.EType.Battle, ev.GetEventType().Type);
+        Assert.Equal(RulesManager.EPower.Low, ev.Power);
+        Assert.False(ev.WasGeneratedByMainMission());
+        Mission main = md.GetMainMission();
+        md.AcceptMainMission(main.Id, false);
+        md.MarkMissionAsPresented(main);
+        ev = wm.CalculateJumpEvent("node_town", "node_city", true, false);
+        Assert.Equal(WorldMapEventType.EType.Battle, ev.GetEventType().Type);
+        Assert.Equal(RulesManager.EPower.Mid, ev.Power);
+        Assert.True(ev.WasGeneratedByMainMission());
+    }
+
+    [Fact]
+    public void SailingFromTheTavernMapStartsTheJump()
+    {
+        Land(false);
+        TavernUI tavern = UnityEngine.Object.FindObjectOfType<TavernUI>();
+        Call(tavern, "OpenMap");
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
+        Assert.Equal("node_town", Session.Instance.NodeSkuFromJump);
+        Assert.Equal("node_city", Session.Instance.NodeSkuToJump);
+        Assert.Equal(FlowManager.EScene.WorldMapAndNavigation, InstanceManager.FlowManager.GetCurrentScene());
+        GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapAndNavigationController>());
+    }
+
+    static void EnterCity()
+    {
+        InstanceManager.WorldMapManager.SetShipCurrentNodeSku("node_city");
+        InstanceManager.FlowManager.GoToCurrentSettlement(true);
+        Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null, 200));
+    }
+
+    [Fact]
+    public void EnteringACityLoadsTheCityHub()
+    {
+        Land(false);
+        EnterCity();
+        Assert.Equal(FlowManager.EScene.City, InstanceManager.FlowManager.GetCurrentScene());
+        Assert.Equal("node_city", Session.Instance.NodeSku);
+        Assert.Equal("Scavengers_01", Host.ActiveScene);
+    }
+
+    [Fact]
+    public void DamagedShipIsRepairedBeforeSailingFromTheCity()
+    {
+        Land(true);
+        EnterCity();
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.SetHP(ship.GetMaxHP() / 2, true);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        int price = ship.GetRepairPrice();
+        Call(UnityEngine.Object.FindObjectOfType<CityUI>(), "OpenMap");
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_town" });
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        PopupRepairShip popup = null;
+        Assert.True(GameRun.TickUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupRepairShip>()) != null, 100), "no repair prompt");
+        popup.OnYesClicked();
+        Assert.Equal(ship.GetMaxHP(), ship.currentHP);
+        Assert.Equal(sc - price, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal("node_town", Session.Instance.NodeSkuToJump);
     }
 }

@@ -71,7 +71,8 @@ public class WorldMapView : MonoBehaviour
 
     public void SetWindowSize(float _screenWidth, float _screenHeight, float _x, float _y, float _width, float _height, float _ratio, float _missionsLogWidth)
     {
-        if (scroll != null)
+        // The scroll sizes its window through its panel's scroll view.
+        if (scroll != null && scroll.ScrollView != null)
         {
             scroll.SetWindow(_x - _screenWidth / 2f, _screenHeight / 2f - _y, (int)_width, (int)_height, _missionsLogWidth);
         }

@@ -51,8 +51,22 @@ public class MapTests
         Assert.True(md.HasMainMissionBeenCompleted("mission_main_001"));
         Assert.Equal("mission_main_002", md.GetMainMission().Sku);
         Assert.Equal(33, RulesManager.Instance.GetChapterProgressForMissionSku("mission_main_001", true));
-        GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002"), 5000);
+        GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
+    }
+
+    [Fact]
+    public void SideMissionWhoseRequirementIsNotMetIsNotOffered()
+    {
+        MissionData md = Land(false);
+        TavernUI tavern;
+        Assert.DoesNotContain(TavernCandidates(out tavern), m => m.Sku == "mission_side_map");
+        Mission main = md.GetMainMission();
+        md.AcceptMainMission(main.Id, false);
+        md.MarkMissionAsPresented(main);
+        md.CompleteMission(main.Id);
+        InstanceManager.TavernController.ClearCandidateSideMissions();
+        Assert.Contains(InstanceManager.TavernController.GetCandidateSideMissions("node_town", false, true), m => m.Sku == "mission_side_map");
     }
 
     static List<Mission> TavernCandidates(out TavernUI _tavern)
@@ -219,5 +233,8 @@ public class MapTests
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
         Assert.Equal(sc - price, InstanceManager.MyUserData.softCurrency);
         Assert.Equal("node_town", Session.Instance.NodeSkuToJump);
+        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Func<string> hp = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).User["ships"][0]["hp"].ToString();
+        Assert.True(GameRun.TickUntil(() => hp() == ship.GetMaxHP().ToString(), 5000), "the server holds hp " + hp());
     }
 }

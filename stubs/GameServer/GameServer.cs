@@ -382,7 +382,7 @@ public class GameServer
             {
                 m["lastCompletedMainMissionSku"] = S(_d, "sku");
                 if (_d["score"] != null) m["playerMissionScore"] = S(_d, "score");
-                m.Remove("mainMission");
+                if (m["mainMission"]?["sku"]?.ToString() == S(_d, "sku")) m.Remove("mainMission");
             }
             else if (_cmd == "main/unlock" || m["mainMission"] == null) m["mainMission"] = new JsonObject { ["sku"] = S(_d, "sku"), ["state"] = st };
             else m["mainMission"]["state"] = st;

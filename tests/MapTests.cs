@@ -237,4 +237,35 @@ public class MapTests
         Func<string> hp = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).User["ships"][0]["hp"].ToString();
         Assert.True(GameRun.TickUntil(() => hp() == ship.GetMaxHP().ToString(), 5000), "the server holds hp " + hp());
     }
+
+    // The map-and-missions prefab (a placeholder carrying its script); its log's mission rows carry their view, as the prefab's do.
+    static WorldMapAndMissionsController OpenMapAndMissions(MissionData _md)
+    {
+        GameObject root = new GameObject("UIRoot");
+        root.AddComponent<UIRoot>();
+        GameObject ob = NGUITools.AddChild(root, Resources.Load("WorldMapAndMissionsController") as GameObject);
+        WorldMapAndMissionsController c = ob.GetComponent<WorldMapAndMissionsController>();
+        MissionsLog log = c.factory.missionsLog;
+        log.mainMissionInfoPrefab.AddComponent<MissionInfoInLogView>();
+        log.sideMissionInfoPrefab.AddComponent<MissionInfoInLogView>();
+        c.factory.Setup();
+        c.Setup("sector_1", _md, WorldMapAndMissionsController.EMode.WorldMapAndNavigation, false);
+        c.Open();
+        return c;
+    }
+
+    [Fact]
+    public void MissionLogListsTheMissionsAndRunsAnAccumulativeOne()
+    {
+        MissionData md = Land(true);
+        TavernUI tavern;
+        Mission candidate = TavernCandidates(out tavern).Find(m => m.IsAccumulative);
+        Call(tavern, "PickCandidateSideMission", candidate);
+        Mission accum = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
+        WorldMapAndMissionsController map = OpenMapAndMissions(md);
+        MissionsLog log = map.factory.GetMissionsLog();
+        Assert.NotNull(log.GetMissionInfoViewByIndex(1));
+        Assert.Equal(Mission.EState.Running, accum.State);
+        Assert.True(GameRun.TickUntil(() => ServerMissions().Contains("RUNNING"), 5000));
+    }
 }

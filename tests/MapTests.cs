@@ -27,11 +27,16 @@ public class MapTests
         return InstanceManager.MyUserData.missionData;
     }
 
-    // What the server stand-in holds of the player's missions.
-    static string ServerMissions()
+    // What the server stand-in holds of the player.
+    static System.Text.Json.Nodes.JsonObject ServerUser()
     {
         server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return s.GetPlayer(InstanceManager.RequestNetwork.uid).User["missions"].ToJsonString();
+        return s.GetPlayer(InstanceManager.RequestNetwork.uid).User;
+    }
+
+    static string ServerMissions()
+    {
+        return ServerUser()["missions"].ToJsonString();
     }
 
     [Fact]
@@ -53,6 +58,7 @@ public class MapTests
         Assert.Equal(33, RulesManager.Instance.GetChapterProgressForMissionSku("mission_main_001", true));
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
+        Assert.Equal(sc + 100, (long)ServerUser()["softCurrency"]);
     }
 
     [Fact]
@@ -96,6 +102,7 @@ public class MapTests
         Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
         GameRun.TickUntil(() => !ServerMissions().Contains("mission_side_002"), 5000);
         Assert.DoesNotContain("mission_side_002", ServerMissions());
+        Assert.Equal(sc + reward, (long)ServerUser()["softCurrency"]);
     }
 
     [Fact]
@@ -233,8 +240,7 @@ public class MapTests
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
         Assert.Equal(sc - price, InstanceManager.MyUserData.softCurrency);
         Assert.Equal("node_town", Session.Instance.NodeSkuToJump);
-        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        Func<string> hp = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).User["ships"][0]["hp"].ToString();
+        Func<string> hp = () => ServerUser()["ships"][0]["hp"].ToString();
         Assert.True(GameRun.TickUntil(() => hp() == ship.GetMaxHP().ToString(), 5000), "the server holds hp " + hp());
     }
 

@@ -381,6 +381,8 @@ public class GameServer
             if (_cmd == "main/complete")
             {
                 m["lastCompletedMainMissionSku"] = S(_d, "sku");
+                JsonObject reward = Clone(_d["reward"]) as JsonObject;
+                if (reward?["sc"] != null) _u["softCurrency"] = L(_u["softCurrency"]) + L(reward["sc"]);
                 if (_d["score"] != null) m["playerMissionScore"] = S(_d, "score");
                 if (m["mainMission"]?["sku"]?.ToString() == S(_d, "sku")) m.Remove("mainMission");
             }
@@ -389,6 +391,7 @@ public class GameServer
             return;
         }
         string id = S(_d, "id");
+        if (_cmd == "side/complete") _u["softCurrency"] = L(_u["softCurrency"]) + L(_d["reward"]);
         if (_cmd == "side/accept")
             side[id] = new JsonObject { ["missionId"] = id, ["sku"] = S(_d, "sku"), ["state"] = st, ["nodeDestinationSku"] = S(_d, "node"), ["stepsToGo"] = S(_d, "steps"), ["speechSku"] = S(_d, "speech"), ["rewardSc"] = S(_d, "reward") };
         else if (_cmd == "side/run" && side[id] != null) side[id]["state"] = st;

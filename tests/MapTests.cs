@@ -55,7 +55,7 @@ public class MapTests
         Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
         Assert.True(md.HasMainMissionBeenCompleted("mission_main_001"));
         Assert.Equal("mission_main_002", md.GetMainMission().Sku);
-        Assert.Equal(33, RulesManager.Instance.GetChapterProgressForMissionSku("mission_main_001", true));
+        Assert.Equal(33, md.GetProgressInCurrentChapter(false));
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
         Assert.Equal(sc + 100, (long)ServerUser()["softCurrency"]);

@@ -45,4 +45,39 @@ public class EconomyTests
         Assert.Equal(19, User.premiumCurrency);
         Assert.NotNull(User.GetAvailableShipByType("cruiser"));
     }
+
+    [Fact]
+    public void ShopBuysAShipSoftCurrencyAndARoomPackThatOpens()
+    {
+        Land(true);
+        ShopManager shop = InstanceManager.ShopManager;
+        shop.BuyItem("item_ship_cruiser_1", false);
+        Ticks(30);
+        Assert.NotNull(User.GetAvailableShipByType("cruiser"));
+        Assert.Equal(0, User.softCurrency);
+        shop.BuyItem("item_sc_shop", false);
+        Ticks(30);
+        Assert.Equal(500, User.softCurrency);
+        Assert.Equal(15, User.premiumCurrency);
+        shop.BuyItem("item_pack_rooms", false);
+        PopupOpenPack open = Popup<PopupOpenPack>();
+        Assert.NotNull(open);
+        Assert.Equal(400, User.softCurrency);
+        Assert.Equal(3, DefinitionsManager.Instance.GetSkuList("rooms").Sum(r => User.inventoryData.GetAmount(InventoryData.EItemType.ROOM, r)));
+        JsonObject su = ServerUser();
+        Assert.Equal(400, (long)su["softCurrency"]);
+        Assert.Equal(15, (long)su["premiumCurrency"]);
+        Assert.Contains(su["ships"].AsArray(), s => s.ToJsonString().Contains("ship_cruiser_1"));
+    }
+
+    [Fact]
+    public void FreePackWaitsForItsTimerOnceTaken()
+    {
+        Land(false);
+        Assert.True(InstanceManager.ShopManager.IsFreePack());
+        InstanceManager.ShopManager.BuyItem("item_pack_free", false);
+        Assert.NotNull(Popup<PopupOpenPack>());
+        Assert.False(InstanceManager.ShopManager.IsFreePack());
+        Assert.Equal(500, User.softCurrency);
+    }
 }

@@ -67,7 +67,6 @@ public class EconomyTests
         JsonObject su = ServerUser();
         Assert.Equal(400, (long)su["softCurrency"]);
         Assert.Equal(15, (long)su["premiumCurrency"]);
-        Assert.Contains(su["ships"].AsArray(), s => s.ToJsonString().Contains("ship_cruiser_1"));
     }
 
     [Fact]

@@ -64,6 +64,9 @@ public class EconomyTests
         Assert.NotNull(open);
         Assert.Equal(400, User.softCurrency);
         Assert.Equal(3, DefinitionsManager.Instance.GetSkuList("rooms").Sum(r => User.inventoryData.GetAmount(InventoryData.EItemType.ROOM, r)));
+        open.OnBackPressed();
+        UISceneController.Instance.OpenPopupPackRewards(); // the box animation's event
+        Assert.NotNull(Popup<PopupRewardsPack>());
         JsonObject su = ServerUser();
         Assert.Equal(400, (long)su["softCurrency"]);
         Assert.Equal(15, (long)su["premiumCurrency"]);
@@ -78,5 +81,35 @@ public class EconomyTests
         Assert.NotNull(Popup<PopupOpenPack>());
         Assert.False(InstanceManager.ShopManager.IsFreePack());
         Assert.Equal(500, User.softCurrency);
+    }
+
+    [Fact]
+    public void PaidStorePurchaseGrantsThePremiumCurrency()
+    {
+        Land(true);
+        GoogleIAB.TestPurchase("sandstorm.gems.100");
+        Ticks(30);
+        Assert.Equal(120, User.premiumCurrency);
+    }
+
+    [Fact]
+    public void NotEnoughCurrencyOffersPCWhoseUnpaidPurchaseGrantsNothing()
+    {
+        Land(true);
+        User.softCurrency = 0;
+        User.premiumCurrency = 0;
+        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
+        Popup<PopupBuySC>().OnBuy();
+        PopupBuyPC buyPC = Popup<PopupBuyPC>();
+        Assert.NotNull(buyPC);
+        bool failed = false;
+        System.Action<string, int> onFailed = (e, c) => failed = true;
+        GoogleIABManager.purchaseFailedEvent += onFailed;
+        buyPC.OnBuy();
+        Ticks(30);
+        GoogleIABManager.purchaseFailedEvent -= onFailed;
+        Assert.True(failed);
+        Assert.Equal(0, User.premiumCurrency);
+        Assert.Null(User.GetAvailableShipByType("cruiser"));
     }
 }

@@ -13,6 +13,8 @@ namespace UnityEngine
         public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "sandstorm-player");
         public static float FrameDelta = 1f / 30f;
         public static List<string> SceneNames = new List<string>();
+        // Prefabs whose script is named otherwise than the prefab (set by the player, as the game's code shows them).
+        public static Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
         public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;

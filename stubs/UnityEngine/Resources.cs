@@ -151,7 +151,8 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 GameObject go = new GameObject(name, false);
-                Type script = Script(name);
+                Type script;
+                if (!Host.PrefabScripts.TryGetValue(name, out script)) script = Script(name);
                 if (script != null) Host.Wire(go.AddRaw(script));
                 if (type == typeof(GameObject)) return go;
                 if (type == typeof(Transform)) return go.tr;

@@ -22,6 +22,8 @@ public static class SceneList
     public static void Register()
     {
         Host.SceneNames.Clear();
+        Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
+        Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);

@@ -125,9 +125,30 @@ public abstract class StoreManager
         }
         if (InstanceManager.RequestNetwork.IsLogged())
         {
-            InstanceManager.RequestNetwork.VerifyPurchase(json ?? (jsonObject == null ? "" : jsonObject.ToString()), signature);
+            string receipt = json ?? (jsonObject == null ? "" : jsonObject.ToString());
+            verifying.Add(JSONNode.Parse(receipt)["productId"]);
+            InstanceManager.RequestNetwork.onGameResponse -= OnVerified;
+            InstanceManager.RequestNetwork.onGameResponse += OnVerified;
+            InstanceManager.RequestNetwork.VerifyPurchase(receipt, signature);
             InstanceManager.RequestNetwork.PendingTransactions(false);
         }
+    }
+
+    private readonly List<string> verifying = new List<string>();
+
+    // The server vouched for a receipt: its product (premium currency or a starter pack's items) is granted.
+    private void OnVerified(string _action, JSONNode _response)
+    {
+        if (_action != "purchase/verify" || verifying.Count == 0) return;
+        string productId = verifying[0];
+        verifying.RemoveAt(0);
+        string field = GetStoreDefinitionsID();
+        DefinitionNode credits = DefinitionsManager.Instance.GetDefinitionsListByVariable("credits", field, productId).Find(d => true);
+        DefinitionNode starter = DefinitionsManager.Instance.GetDefinitionsListByVariable("starterPackDefinitions", field, productId).Find(d => true);
+        Transaction t = Transaction.GetTransaction();
+        if (credits != null) t.JoinRaw(Transaction.GetPremiumCurrencyRawTransaction(credits.GetAsLong("useAction")));
+        if (starter != null) t.JoinRaw(starter.Get("itemList"));
+        t.Perform();
     }
 
     protected IEnumerator CloseWaitingPopup()

@@ -13,7 +13,7 @@ public class EconomyTests
     static void Land(bool online)
     {
         GameRun.Start(online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 9000), "the user did not land");
     }
 
     static JsonObject ServerUser()
@@ -111,5 +111,40 @@ public class EconomyTests
         Assert.True(failed);
         Assert.Equal(0, User.premiumCurrency);
         Assert.Null(User.GetAvailableShipByType("cruiser"));
+    }
+
+    static void WatchAd(AdsManager.EZone zone)
+    {
+        AdFlowController flow = new AdFlowController();
+        flow.Setup(zone, ok => { }, ok => { });
+        flow.OnAdClicked();
+        Ticks(60);
+    }
+
+    [Fact]
+    public void RewardedAdGrantsItsItemThenCoolsDown()
+    {
+        Land(true);
+        MoPub.TestFill = true;
+        InstanceManager.AdsManager.Init();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 300));
+        WatchAd(AdsManager.EZone.ShipRepair);
+        MoPub.TestFill = false;
+        Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_sc_100"));
+        Assert.False(InstanceManager.AdsManager.Zones_IsEntitledToAd(AdsManager.EZone.ShipRepair));
+    }
+
+    [Fact]
+    public void AdCapReachedRefusesTheNextAd()
+    {
+        Land(true);
+        MoPub.TestFill = true;
+        InstanceManager.AdsManager.Init();
+        GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 300);
+        WatchAd(AdsManager.EZone.ScPlunder);
+        WatchAd(AdsManager.EZone.ScPlunder);
+        MoPub.TestFill = false;
+        Assert.Equal(1, InstanceManager.AdsManager.Zones_GetTotalAdsWatched(AdsManager.EZone.ScPlunder));
+        Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_sc_100"));
     }
 }

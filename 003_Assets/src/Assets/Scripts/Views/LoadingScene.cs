@@ -97,6 +97,7 @@ public class LoadingScene : MonoBehaviour
         }
 
         DefinitionsManager.Instance.LoadDefinitions();
+        InstanceManager.AssetLoader.Initialize();
 
 		SettingsManager sm = InstanceManager.SettingsManager;
 		if(sm != null)

@@ -88,7 +88,7 @@ public class EconomyTests
     {
         Land(true);
         GoogleIAB.TestPurchase("sandstorm.gems.100");
-        Ticks(30);
+        GameRun.TickUntil(() => User.premiumCurrency != 20, 600);
         Assert.Equal(120, User.premiumCurrency);
     }
 
@@ -146,5 +146,24 @@ public class EconomyTests
         MoPub.TestFill = false;
         Assert.Equal(1, InstanceManager.AdsManager.Zones_GetTotalAdsWatched(AdsManager.EZone.ScPlunder));
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_sc_100"));
+    }
+
+    [Fact]
+    public void StarterPackOfferIsBoughtThroughTheStoreAndGranted()
+    {
+        Land(true);
+        StarterPackManager spm = InstanceManager.StarterPackManager;
+        spm.SetCampaignData("test", 24, null, new System.Collections.Generic.List<string>(), new System.Collections.Generic.List<string>());
+        spm.Init();
+        Assert.NotNull(spm.GetShowPopupTask());
+        Assert.True(spm.ShouldSeeStarterPack());
+        Popup<PopupStarterPack>().OnPackAClick();
+        Ticks(10);
+        Assert.Equal(20, User.premiumCurrency);
+        GoogleIAB.TestPurchase("sandstorm.starter.01");
+        GameRun.TickUntil(() => User.premiumCurrency != 20, 600);
+        Assert.False(spm.ShouldSeeStarterPack());
+        Assert.Equal(30, User.premiumCurrency);
+        Assert.Equal(600, User.softCurrency);
     }
 }

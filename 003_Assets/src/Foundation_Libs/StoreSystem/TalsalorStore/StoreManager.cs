@@ -147,7 +147,7 @@ public abstract class StoreManager
         DefinitionNode starter = DefinitionsManager.Instance.GetDefinitionsListByVariable("starterPackDefinitions", field, productId).Find(d => true);
         Transaction t = Transaction.GetTransaction();
         if (credits != null) t.JoinRaw(Transaction.GetPremiumCurrencyRawTransaction(credits.GetAsLong("useAction")));
-        if (starter != null) t.JoinRaw(starter.Get("itemList"));
+        if (starter != null) foreach (string item in starter.Get("itemList").Split(',')) t.JoinRaw(Transaction.GetItemRawTransaction(item, 1));
         t.Perform();
     }
 

@@ -16,6 +16,16 @@ public class EconomyTests
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 9000), "the user did not land");
     }
 
+    // The player starts the program again offline on the same data folder.
+    static void RelaunchOffline()
+    {
+        Host.Reset();
+        foreach (System.Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
+            t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
+        Program.Start(GameRun.DataPath, true, "http://127.0.0.1:1");
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 9000), "the user did not land again");
+    }
+
     static JsonObject ServerUser()
     {
         var gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
@@ -165,5 +175,19 @@ public class EconomyTests
         Assert.False(spm.ShouldSeeStarterPack());
         Assert.Equal(30, User.premiumCurrency);
         Assert.Equal(600, User.softCurrency);
+    }
+
+    [Fact]
+    public void InventoryKeepsItsItemsAndOpensAHeldPackOnLoad()
+    {
+        Land(false);
+        Transaction.GetItemTransaction("item_pack_rooms", 1).Perform();
+        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
+        Ticks(10);
+        RelaunchOffline();
+        Assert.NotNull(User.GetAvailableShipByType("cruiser"));
+        Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
+        GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 300);
+        Assert.Equal(3, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
     }
 }

@@ -112,6 +112,7 @@ public class EconomyTests
         Popup<PopupBuySC>().OnBuy();
         PopupBuyPC buyPC = Popup<PopupBuyPC>();
         Assert.NotNull(buyPC);
+        Assert.Null(User.GetAvailableShipByType("cruiser"));
         bool failed = false;
         System.Action<string, int> onFailed = (e, c) => failed = true;
         GoogleIABManager.purchaseFailedEvent += onFailed;
@@ -189,5 +190,19 @@ public class EconomyTests
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 300);
         Assert.Equal(3, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
+    }
+
+    [Fact]
+    public void PlunderBoughtWithSoftCurrencyGivesBothRewards()
+    {
+        Land(true);
+        PopupPlunder popup = InstanceManager.PopupFactory.GetPopupPlunder();
+        popup.SetupPlunder(true, false, "1");
+        PlunderBox[] boxes = (PlunderBox[])typeof(PopupPlunder).GetField("plunderBoxes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup);
+        popup.OnPlunderButtonClickedEvent(boxes[1].gameObject);
+        Ticks(30);
+        PlunderManager.RewardData[] rewards = InstanceManager.PlunderManager.rewardData;
+        Assert.InRange(rewards[1].amount, 50, 150);
+        Assert.Equal(500 - 200 + rewards[0].amount + rewards[1].amount, User.softCurrency);
     }
 }

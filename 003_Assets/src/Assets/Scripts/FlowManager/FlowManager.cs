@@ -134,6 +134,7 @@ public class FlowManager : EventListener
             }
             if (u.currentShip == null && u.availableShips.Count > 0) u.currentShip = u.availableShips[0];
             u.inventoryData.LoadData(Obj(d["inventory"]));
+            InstanceManager.PlunderManager.Init(d["junkyard"].Count > 0 ? d["junkyard"] : null);
             u.missionData.LoadData(Obj(d["missions"]));
             u.featManager.LoadData(Obj(d["featLog"]));
         }

@@ -556,7 +556,7 @@ public class RulesManager : IRulesManager
     public List<DefinitionNode> GetJunkyardDefinitions() { return DM.GetDefinitionsListByVariable("items", "type", "junkyard"); }
     public bool IsJunkyardSC(DefinitionNode def) { return S(def, "currency") == Transaction.CURRENCY_SOFT_CURRENCY; }
     public bool IsJunkyardPC(DefinitionNode def) { return S(def, "currency") == Transaction.CURRENCY_PREMIUM_CURRENCY; }
-    public string GetSequenceContext(DefinitionNode def) { return S(def, "context"); }
+    public string GetSequenceContext(DefinitionNode def) { return S(def, "sequenceContext"); }
 
     public List<string> GetSequenceSkusOfContext(string context, bool onlyFirst)
     {

@@ -168,12 +168,17 @@ public class EconomyTests
         spm.Init();
         Assert.NotNull(spm.GetShowPopupTask());
         Assert.True(spm.ShouldSeeStarterPack());
+        StarterPackButton button = new GameObject("StarterPackButton").AddComponent<StarterPackButton>();
+        button.timerLabel = button.gameObject.AddComponent<UILabel>();
+        Ticks(2);
+        Assert.False(string.IsNullOrEmpty(button.timerLabel.text));
         Popup<PopupStarterPack>().OnPackAClick();
         Ticks(10);
         Assert.Equal(20, User.premiumCurrency);
         GoogleIAB.TestPurchase("sandstorm.starter.01");
         GameRun.TickUntil(() => User.premiumCurrency != 20, 600);
         Assert.False(spm.ShouldSeeStarterPack());
+        Assert.True(button == null);
         Assert.Equal(30, User.premiumCurrency);
         Assert.Equal(600, User.softCurrency);
     }

@@ -100,6 +100,7 @@ public class EconomyTests
         GoogleIAB.TestPurchase("sandstorm.gems.100");
         GameRun.TickUntil(() => User.premiumCurrency != 20, 600);
         Assert.Equal(120, User.premiumCurrency);
+        Assert.Equal(120, (long)ServerUser()["premiumCurrency"]);
     }
 
     [Fact]

@@ -327,6 +327,12 @@ public class GameServer
                 List<string> rooms = Skus("rooms.json", "rooms");
                 res["rooms"] = string.Join(",", Enumerable.Range(0, rooms.Count > 0 ? 3 : 0).Select(i => rooms[random.Next(rooms.Count)]));
                 break;
+            case "purchase/verify":
+                // A paid receipt grants the premium currency of its credits pack.
+                string product = S(JsonNode.Parse(S(_d, "receipt")) as JsonObject ?? new JsonObject(), "productId");
+                JsonObject pack = (Rules("items.json")["credits"] as JsonObject)?.Select(kv => kv.Value as JsonObject).FirstOrDefault(c => S(c, "googleID") == product);
+                if (pack != null) u["premiumCurrency"] = L(u["premiumCurrency"]) + L(pack["useAction"]);
+                break;
             case "fleet/accept":
                 res["shipSku"] = S(_d, "shipSku");
                 break;

@@ -32,6 +32,8 @@ public class EconomyTests
         return gs.GetPlayer(InstanceManager.RequestNetwork.uid).User;
     }
 
+    static long Server(string key) { return long.Parse(ServerUser()[key].ToString()); }
+
     static T Popup<T>() where T : Component
     {
         T p = null;
@@ -46,6 +48,7 @@ public class EconomyTests
     {
         Land(true);
         User.softCurrency = 400;
+        ServerUser()["softCurrency"] = 400L;
         InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
         PopupBuySC popup = Popup<PopupBuySC>();
         Assert.NotNull(popup);
@@ -54,6 +57,9 @@ public class EconomyTests
         Assert.Equal(0, User.softCurrency);
         Assert.Equal(19, User.premiumCurrency);
         Assert.NotNull(User.GetAvailableShipByType("cruiser"));
+        GameRun.TickUntil(() => Server("premiumCurrency") == 19, 300);
+        Assert.Equal(0, Server("softCurrency"));
+        Assert.Equal(19, Server("premiumCurrency"));
     }
 
     [Fact]
@@ -77,9 +83,8 @@ public class EconomyTests
         open.OnBackPressed();
         UISceneController.Instance.OpenPopupPackRewards(); // the box animation's event
         Assert.NotNull(Popup<PopupRewardsPack>());
-        JsonObject su = ServerUser();
-        Assert.Equal(400, (long)su["softCurrency"]);
-        Assert.Equal(15, (long)su["premiumCurrency"]);
+        Assert.Equal(400, Server("softCurrency"));
+        Assert.Equal(15, Server("premiumCurrency"));
     }
 
     [Fact]
@@ -100,7 +105,7 @@ public class EconomyTests
         GoogleIAB.TestPurchase("sandstorm.gems.100");
         GameRun.TickUntil(() => User.premiumCurrency != 20, 600);
         Assert.Equal(120, User.premiumCurrency);
-        Assert.Equal(120, (long)ServerUser()["premiumCurrency"]);
+        Assert.Equal(120, Server("premiumCurrency"));
     }
 
     [Fact]

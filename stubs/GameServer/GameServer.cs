@@ -265,6 +265,16 @@ public class GameServer
             {
                 if (tr[c.Item1] != null) u[c.Item2] = L(u[c.Item2]) + L(tr[c.Item1]);
             }
+            // What the player lacks is paid in premium currency at the settings' rates, as the client converts it.
+            JsonNode rates = Rules("settings.json")["settings"]?["gameSettings"];
+            foreach (var c in new[] { ("softCurrency", "softPerPC"), ("R1", "r1PerPC"), ("R2", "r2PerPC"), ("R3", "r3PerPC") })
+            {
+                long lack = -L(u[c.Item1]);
+                double per = rates?[c.Item2] == null ? 1 : (double)rates[c.Item2];
+                if (lack <= 0 || per <= 0) continue;
+                u[c.Item1] = 0;
+                u["premiumCurrency"] = L(u["premiumCurrency"]) - (long)Math.Ceiling(lack / per);
+            }
         }
         switch (_action)
         {

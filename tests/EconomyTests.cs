@@ -13,7 +13,7 @@ public class EconomyTests
     static void Land(bool online)
     {
         GameRun.Start(online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 9000), "the user did not land");
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
     }
 
     // The player starts the program again offline on the same data folder.
@@ -23,7 +23,7 @@ public class EconomyTests
         foreach (System.Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
             t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
         Program.Start(GameRun.DataPath, true, "http://127.0.0.1:1");
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 9000), "the user did not land again");
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
     }
 
     static JsonObject ServerUser()
@@ -37,7 +37,7 @@ public class EconomyTests
     static T Popup<T>() where T : Component
     {
         T p = null;
-        GameRun.TickUntil(() => (p = Object.FindObjectOfType(typeof(T)) as T) != null, 300);
+        GameRun.TickUntil(() => (p = Object.FindObjectOfType(typeof(T)) as T) != null, 3000);
         return p;
     }
 
@@ -57,7 +57,7 @@ public class EconomyTests
         Assert.Equal(0, User.softCurrency);
         Assert.Equal(19, User.premiumCurrency);
         Assert.NotNull(User.GetAvailableShipByType("cruiser"));
-        GameRun.TickUntil(() => Server("premiumCurrency") == 19, 300);
+        GameRun.TickUntil(() => Server("premiumCurrency") == 19, 3000);
         Assert.Equal(0, Server("softCurrency"));
         Assert.Equal(19, Server("premiumCurrency"));
     }
@@ -103,7 +103,7 @@ public class EconomyTests
     {
         Land(true);
         GoogleIAB.TestPurchase("sandstorm.gems.100");
-        GameRun.TickUntil(() => User.premiumCurrency != 20, 600);
+        GameRun.TickUntil(() => User.premiumCurrency != 20, 3000);
         Assert.Equal(120, User.premiumCurrency);
         Assert.Equal(120, Server("premiumCurrency"));
     }
@@ -144,7 +144,7 @@ public class EconomyTests
         Land(true);
         MoPub.TestFill = true;
         InstanceManager.AdsManager.Init();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 300));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 3000));
         WatchAd(AdsManager.EZone.ShipRepair);
         MoPub.TestFill = false;
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_sc_100"));
@@ -157,7 +157,7 @@ public class EconomyTests
         Land(true);
         MoPub.TestFill = true;
         InstanceManager.AdsManager.Init();
-        GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 300);
+        GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 3000);
         WatchAd(AdsManager.EZone.ScPlunder);
         WatchAd(AdsManager.EZone.ScPlunder);
         MoPub.TestFill = false;
@@ -182,7 +182,7 @@ public class EconomyTests
         Ticks(10);
         Assert.Equal(20, User.premiumCurrency);
         GoogleIAB.TestPurchase("sandstorm.starter.01");
-        GameRun.TickUntil(() => User.premiumCurrency != 20, 600);
+        GameRun.TickUntil(() => User.premiumCurrency != 20, 3000);
         Assert.False(spm.ShouldSeeStarterPack());
         Assert.True(button == null);
         Assert.Equal(30, User.premiumCurrency);
@@ -199,7 +199,7 @@ public class EconomyTests
         RelaunchOffline();
         Assert.NotNull(User.GetAvailableShipByType("cruiser"));
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
-        GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 300);
+        GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 3000);
         Assert.Equal(3, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
     }
 

@@ -267,6 +267,16 @@ public class GameServer
             {
                 if (tr[c.Item1] != null) u[c.Item2] = L(u[c.Item2]) + L(tr[c.Item1]);
             }
+            // What the player lacks is paid in premium currency at the settings' rates, as the client converts it.
+            JsonNode rates = Rules("settings.json")["settings"]?["gameSettings"];
+            foreach (var c in new[] { ("softCurrency", "softPerPC"), ("R1", "r1PerPC"), ("R2", "r2PerPC"), ("R3", "r3PerPC") })
+            {
+                long lack = -L(u[c.Item1]);
+                double per = rates?[c.Item2] == null ? 1 : (double)rates[c.Item2];
+                if (lack <= 0 || per <= 0) continue;
+                u[c.Item1] = 0;
+                u["premiumCurrency"] = L(u["premiumCurrency"]) - (long)Math.Ceiling(lack / per);
+            }
         }
         switch (_action)
         {
@@ -338,6 +348,12 @@ public class GameServer
             case "roompack/open":
                 List<string> rooms = Skus("rooms.json", "rooms");
                 res["rooms"] = string.Join(",", Enumerable.Range(0, rooms.Count > 0 ? 3 : 0).Select(i => rooms[random.Next(rooms.Count)]));
+                break;
+            case "purchase/verify":
+                // A paid receipt grants the premium currency of its credits pack.
+                string product = S(JsonNode.Parse(S(_d, "receipt")) as JsonObject ?? new JsonObject(), "productId");
+                JsonObject pack = (Rules("items.json")["credits"] as JsonObject)?.Select(kv => kv.Value as JsonObject).FirstOrDefault(c => S(c, "googleID") == product);
+                if (pack != null) u["premiumCurrency"] = L(u["premiumCurrency"]) + L(pack["useAction"]);
                 break;
             case "fleet/accept":
                 res["shipSku"] = S(_d, "shipSku");

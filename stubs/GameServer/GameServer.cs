@@ -21,6 +21,8 @@ public class GameServer
     private readonly Dictionary<string, Player> byLogin = new Dictionary<string, Player>();
     private readonly Random random = new Random();
     private long nextUid = 1000;
+    public long ClockOffset; // seconds the server's clock is ahead of this machine's
+    private long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset; } }
 
     public class Player
     {
@@ -129,7 +131,7 @@ public class GameServer
         {
             res = Handle(path, data);
         }
-        res["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        res["serverTime"] = Now;
         Reply(_ctx, res.ContainsKey("error") ? 400 : 200, Encoding.UTF8.GetBytes(res.ToJsonString()));
     }
 
@@ -329,6 +331,20 @@ public class GameServer
                 break;
             case "fleet/accept":
                 res["shipSku"] = S(_d, "shipSku");
+                int slot = (int)L(_d["index"]);
+                JsonNode fr = Rules("social.json")["fleetRewards"]?[S(_d, "sku")];
+                res["lootSC"] = fr == null ? 0 : long.Parse(fr["lootSC"].ToString().Split(';')[slot]);
+                long end = Now + (fr == null ? 0 : long.Parse(fr["timer"].ToString().Split(';')[slot]));
+                if (!(u["fleet"] is JsonObject)) u["fleet"] = new JsonObject();
+                u["fleet"][slot.ToString()] = new JsonObject { ["shipSku"] = S(_d, "shipSku"), ["fleetRewardsSku"] = S(_d, "sku"), ["timeOver"] = end * 1000, ["lootSC"] = res["lootSC"].DeepClone(), ["state"] = "RUNNING" };
+                break;
+            case "fleet/completed":
+                JsonObject done = u["fleet"]?[S(_d, "index")] as JsonObject;
+                if (done != null) done["state"] = "COMPLETED";
+                break;
+            case "fleet/cancel":
+            case "fleet/collect":
+                (u["fleet"] as JsonObject)?.Remove(S(_d, "index"));
                 break;
             case "feats/sync":
                 res["featLog"] = Clone(_d["new"]);

@@ -136,6 +136,7 @@ public class FlowManager : EventListener
             u.inventoryData.LoadData(Obj(d["inventory"]));
             u.missionData.LoadData(Obj(d["missions"]));
             u.featManager.LoadData(Obj(d["featLog"]));
+            InstanceManager.FleetManager.Init(d["fleet"]);
         }
         u.FlagsData.LoadData(Obj(_response["flags"]));
         playIntroPending = _playIntro && InstanceManager.Config.IsIntroEnabled() && !u.FlagsData.GetFlagAsBool(FlagsData.DEFAULT_CATEGORY, FLAG_INTRO);

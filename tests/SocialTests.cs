@@ -1,0 +1,74 @@
+extern alias server;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// Factions, leagues and rankings, daily missions, feats and achievements, fleet explorations.
+public class SocialTests
+{
+    static server::GameServer Server
+    {
+        get { return (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
+    }
+
+    static JsonObject ServerUser
+    {
+        get { return Server.GetPlayer(InstanceManager.RequestNetwork.uid).User; }
+    }
+
+    static void Land(bool _online)
+    {
+        System.Console.SetOut(new System.IO.StreamWriter("/tmp/social.log") { AutoFlush = true });
+        GameRun.Start(_online);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
+        // Scene content is not written: the popup curtain is a widget, the tutorial arrow has its root.
+        UISceneController.Instance.popupsCurtainTop.AddComponent<UIWidget>();
+        new GameObject("root").transform.parent = UISceneController.Instance.tutorialArrowPrefab.transform;
+    }
+
+    // Prefab content is not written: a template carries its script, wired as a prefab's would be.
+    static void Holds<T>(GameObject _go) where T : Component
+    {
+        typeof(Host).GetMethod("Wire", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { _go.AddComponent<T>(), 0 });
+    }
+
+    static void Ticks(int _n)
+    {
+        for (int i = 0; i < _n; i++) Host.Tick();
+    }
+
+    // The server's clock moves on; the next answer carries its time to the game.
+    static void TimePasses(long _seconds)
+    {
+        Server.ClockOffset += _seconds;
+        InstanceManager.RequestNetwork.Login();
+        Ticks(10);
+    }
+
+    [Fact]
+    public void FleetSendsAnIdleShipAndCollectsTheLoot()
+    {
+        Land(true);
+        FleetUI ui = InstanceManager.PopupFactory.OpenPopupFleet();
+        Holds<FleetExploreWidget>(ui.exploreWidgetGO);
+        ui.exploreWidgetGO.AddComponent<VALLARAButton>();
+        Holds<UIGrid>(ui.exploreGridGO);
+        Holds<UIScrollView>(ui.exploreScrollGO);
+        Ticks(10);
+        string ship = InstanceManager.MyUserData.currentShip.sku;
+        ui.OnAcceptExploration(0);
+        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 200));
+        Assert.Equal(ship, ServerUser["fleet"]["0"]["shipSku"].ToString());
+        Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));
+        TimePasses(3601);
+        Assert.Equal(FleetManager.EExplorationState.COMPLETED, InstanceManager.FleetManager.GetExplorationState(0));
+        long sc = InstanceManager.MyUserData.softCurrency;
+        ui.OnCollectExplorationReward(0);
+        Ticks(10);
+        Assert.Equal(sc + 50, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
+        Assert.Null(ServerUser["fleet"]["0"]);
+        Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+    }
+}

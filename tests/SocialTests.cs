@@ -41,9 +41,11 @@ public class SocialTests
     // The server's clock moves on; the next answer carries its time to the game.
     static void TimePasses(long _seconds)
     {
+        long then = InstanceManager.RequestNetwork.GetServerTime() + _seconds;
         Server.ClockOffset += _seconds;
         InstanceManager.RequestNetwork.Login();
-        Ticks(10);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.RequestNetwork.GetServerTime() >= then, 300));
+        Ticks(2);
     }
 
     [Fact]
@@ -70,5 +72,61 @@ public class SocialTests
         Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
         Assert.Null(ServerUser["fleet"]["0"]);
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+    }
+
+    // A PvP battle ends on the server; the game then overwrites its daily missions from the server, as PvPFlowManager does.
+    static void PvPBattleEnds(bool _won)
+    {
+        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _won ? 10 : -10);
+        InstanceManager.DailyMissionsController.ServerOverwriteSync();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.IsInformationReady(), 300));
+    }
+
+    static DailyMission Mission(string _sku)
+    {
+        return InstanceManager.DailyMissionsController.GetDailyMissions().Find(m => m.sku == _sku);
+    }
+
+    static JsonNode ServerMission(string _sku)
+    {
+        foreach (JsonNode m in ServerUser["daily"]["missions"].AsArray()) if (m["sku"].ToString() == _sku) return m;
+        return null;
+    }
+
+    [Fact]
+    public void DailyMissionsProgressFromPvPWinsAndAreRewardedAndRenewed()
+    {
+        Land(true);
+        DailyMissionsController dm = InstanceManager.DailyMissionsController;
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.empty, 300));
+        dm.OnPopupOpened();
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
+        for (int i = 0; i < 3; i++) PvPBattleEnds(true);
+        Assert.Equal(DailyMission.EState.completed, Mission("dm_001").state);
+        Assert.Equal(3, Mission("dm_002").progressStep);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        dm.OnDailyMissionRewarded("dm_001");
+        Ticks(10);
+        Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
+        Assert.Equal("COLLECTED", ServerMission("dm_001")["status"].ToString());
+        dm.OnRenovateDailyMissions();
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
+        Assert.Equal(DailyMission.EState.running, Mission("dm_001").state);
+    }
+
+    [Fact]
+    public void ADailyMissionExpiresADayAfterItStarted()
+    {
+        Land(true);
+        DailyMissionsController dm = InstanceManager.DailyMissionsController;
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.empty, 300));
+        dm.OnPopupOpened();
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
+        TimePasses(24 * 3600 + 1);
+        Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
+        Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 300));
+        PvPBattleEnds(true);
+        Assert.Equal(0, Mission("dm_001").progressStep);
     }
 }

@@ -250,7 +250,7 @@ public class GameServer
             p.Token = Guid.NewGuid().ToString("N");
             res["uid"] = p.Uid;
             res["token"] = p.Token;
-            res["config"] = new JsonObject();
+            res["config"] = new JsonObject { ["dailyMissionsEnabled"] = "true" };
             return res;
         }
         Player me = GetPlayer(S(_d, "uid"));
@@ -267,6 +267,12 @@ public class GameServer
             {
                 if (tr[c.Item1] != null) u[c.Item2] = L(u[c.Item2]) + L(tr[c.Item1]);
             }
+        }
+        if (_action.StartsWith("daily/"))
+        {
+            Daily(_action, _d, u);
+            foreach (var kv in (u["daily"] as JsonObject) ?? new JsonObject { ["status"] = "EMPTY" }) res[kv.Key] = kv.Value?.DeepClone();
+            return res;
         }
         switch (_action)
         {
@@ -372,6 +378,35 @@ public class GameServer
         return res;
     }
 
+    // Daily missions: the state the game gets, renews, syncs, rewards; PvP battles progress it here.
+    private void Daily(string _action, JsonObject _d, JsonObject u)
+    {
+        switch (_action)
+        {
+            case "daily/renew":
+                JsonArray dms = new JsonArray();
+                foreach (string sku in Skus("social.json", "dailyMissions")) dms.Add(new JsonObject { ["sku"] = sku, ["status"] = "RUNNING", ["progress"] = "0" });
+                u["daily"] = new JsonObject { ["status"] = "RUNNING", ["startingTime"] = Now * 1000, ["missions"] = dms };
+                break;
+            case "daily/sync":
+                if (_d["missions"]?["missions"] is JsonArray synced && u["daily"] is JsonObject) u["daily"]["missions"] = synced.DeepClone();
+                break;
+            case "daily/expired":
+                if (u["daily"] is JsonObject) u["daily"]["status"] = "EXPIRED";
+                break;
+            case "daily/rewarded":
+                JsonObject dm = (u["daily"]?["missions"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(x => S(x, "sku") == S(_d, "sku"));
+                if (dm != null && S(dm, "status") == "COMPLETED")
+                {
+                    dm["status"] = "COLLECTED";
+                    string[] rw = (S(_d, "reward") ?? "").Split(':');
+                    string key = rw[0] == "sc" ? "softCurrency" : rw[0] == "pc" ? "premiumCurrency" : rw[0];
+                    if (rw.Length == 2 && u[key] != null) u[key] = L(u[key]) + L(JsonValue.Create(rw[1]));
+                }
+                break;
+        }
+    }
+
     private static JsonObject FindShip(JsonObject _u, long _sid)
     {
         JsonArray ships = _u["ships"] as JsonArray;
@@ -394,6 +429,15 @@ public class GameServer
             _p.User["elo"] = L(_p.User["elo"]) + _deltaElo;
             string k = _won ? "totalWins" : "totalLosses";
             _p.User[k] = L(_p.User[k]) + 1;
+            JsonArray dms = S(_p.User["daily"] as JsonObject ?? new JsonObject(), "status") == "RUNNING" ? _p.User["daily"]["missions"] as JsonArray : null;
+            foreach (JsonObject m in dms?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+            {
+                JsonNode def = Rules("social.json")["dailyMissions"]?[S(m, "sku")];
+                string goal = def?["goal"]?.ToString();
+                if (S(m, "status") != "RUNNING" || !(goal == "PvpFinish" || (_won && goal == "PvpWin"))) continue;
+                m["progress"] = (L(m["progress"]) + 1).ToString();
+                if (L(m["progress"]) >= L(def["goalAmount"])) m["status"] = "COMPLETED";
+            }
         }
     }
 

@@ -138,6 +138,7 @@ public class LoginManager
         {
             loggingIn = false;
             InstanceManager.FlowManager.OnRequestUniverseResponse(_response);
+            InstanceManager.DailyMissionsController.OnLogin();
             if (PlayerPrefs.GetInt(KEY_EXTERNAL_DISABLED, 0) == 0 && InstanceManager.Config.UseSocialPlatforms())
             {
                 InitializeExternalPlatform();

@@ -48,8 +48,8 @@ public class SocialTests
         Ticks(2);
     }
 
-    [Fact]
-    public void FleetSendsAnIdleShipAndCollectsTheLoot()
+    // The fleet popup opened, the current ship sent on the first exploration.
+    static FleetUI SendShipExploring()
     {
         Land(true);
         FleetUI ui = InstanceManager.PopupFactory.OpenPopupFleet();
@@ -58,9 +58,16 @@ public class SocialTests
         Holds<UIGrid>(ui.exploreGridGO);
         Holds<UIScrollView>(ui.exploreScrollGO);
         Ticks(10);
-        string ship = InstanceManager.MyUserData.currentShip.sku;
         ui.OnAcceptExploration(0);
         Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 200));
+        return ui;
+    }
+
+    [Fact]
+    public void FleetSendsAnIdleShipAndCollectsTheLoot()
+    {
+        FleetUI ui = SendShipExploring();
+        string ship = InstanceManager.MyUserData.currentShip.sku;
         Assert.Equal(ship, ServerUser["fleet"]["0"]["shipSku"].ToString());
         Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));
         TimePasses(3601);
@@ -72,6 +79,25 @@ public class SocialTests
         Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
         Assert.Null(ServerUser["fleet"]["0"]);
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+    }
+
+    [Fact]
+    public void CancellingAnExplorationFreesTheShipWithoutLoot()
+    {
+        FleetUI ui = SendShipExploring();
+        long sc = InstanceManager.MyUserData.softCurrency;
+        ui.OnAskForCancelExploration(0);
+        Ticks(10);
+        FleetCancelConfirmationPopup popup = InstanceManager.PopupManager.GetLastPopup() as FleetCancelConfirmationPopup;
+        popup.OnAcceptButton();
+        Ticks(10);
+        Assert.False(InstanceManager.FleetManager.IsShipExploring(InstanceManager.MyUserData.currentShip.sku));
+        Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+        Assert.Null(ServerUser["fleet"]["0"]);
+        TimePasses(3601);
+        Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+        Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc, (long)ServerUser["softCurrency"]);
     }
 
     // A PvP battle ends on the server; the game then overwrites its daily missions from the server, as PvPFlowManager does.

@@ -1,4 +1,5 @@
 extern alias server;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -154,5 +155,22 @@ public class SocialTests
         Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 300));
         PvPBattleEnds(true);
         Assert.Equal(0, Mission("dm_001").progressStep);
+    }
+
+    [Fact]
+    public void PvPWinsUnlockAFeatPricedTuningItem()
+    {
+        Land(true);
+        FeatManager feats = InstanceManager.MyUserData.featManager;
+        InventoryData inventory = InstanceManager.MyUserData.inventoryData;
+        for (int i = 1; i <= 2; i++)
+        {
+            // As PvPFlowManager does at the end of a battle.
+            feats.NotifyBattleEnd(false, true, InstanceManager.MyUserData.currentShip.sku, InstanceManager.MyUserData.currentShip.sku);
+            Assert.True(GameRun.TickUntil(() => ServerUser["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 300));
+            Ticks(30);
+        }
+        Assert.Equal(1, inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat"));
+        Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
     }
 }

@@ -353,7 +353,16 @@ public class GameServer
                 (u["fleet"] as JsonObject)?.Remove(S(_d, "index"));
                 break;
             case "feats/sync":
-                res["featLog"] = Clone(_d["new"]);
+                // The game sends each feat path before ("new") and after ("old") its progress; the server adds the difference.
+                JsonObject feats = u["feats"] as JsonObject ?? new JsonObject();
+                u["feats"] = feats;
+                JsonObject log = new JsonObject();
+                foreach (var kv in (Clone(_d["new"]) as JsonObject) ?? new JsonObject())
+                {
+                    feats[kv.Key] = (feats[kv.Key] == null ? L(kv.Value) : L(feats[kv.Key])) + L(_d["old"]?[kv.Key]) - L(kv.Value);
+                    log[kv.Key] = feats[kv.Key].ToString();
+                }
+                res["featLog"] = log;
                 break;
             case "pvp/match":
                 res["host"] = "127.0.0.1";

@@ -173,4 +173,34 @@ public class SocialTests
         Assert.Equal(1, inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat"));
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
     }
+
+    // A PvP battle ends on the server with the given score change; the game asks for its league again, as PvPFightManager does.
+    static LeaguesManager.LeagueData LeagueAfterBattle(bool _won, int _score)
+    {
+        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _score);
+        InstanceManager.LeaguesManager.OnNewBattleFinished();
+        InstanceManager.LeaguesManager.RequestInfo();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable(), 300));
+        return InstanceManager.LeaguesManager.GetLeagueData();
+    }
+
+    [Fact]
+    public void PvPScorePromotesAndDemotesBetweenLeagues()
+    {
+        Land(true);
+        LeaguesManager leagues = InstanceManager.LeaguesManager;
+        leagues.RequestInfo();
+        Assert.True(GameRun.TickUntil(() => leagues.IsInfoAvailable(), 300));
+        Assert.Equal(LeaguesManager.EState.YOU_NEED_TO_FIGHT_PVP, leagues.GetState());
+        LeaguesManager.LeagueData data = LeagueAfterBattle(true, 100);
+        Assert.Equal(LeaguesManager.EState.FIGHTING_IN_A_LEAGUE, data.state);
+        Assert.Equal("league_1", data.leagueSku);
+        Assert.Equal(100, data.myScore);
+        Assert.Equal("league_2", data.nextLeagueSku);
+        Assert.Equal(500, leagues.GetAmountOfScoreNeededToPromote(data.nextLeagueSku));
+        Assert.Equal("league_2", LeagueAfterBattle(true, 450).leagueSku);
+        Assert.Equal(LeaguesManager.ELeagueChange.PROMOTED, leagues.IsLeagueChanged());
+        Assert.Equal("league_1", LeagueAfterBattle(false, -200).leagueSku);
+        Assert.Equal(LeaguesManager.ELeagueChange.DEVOTED, leagues.IsLeagueChanged());
+    }
 }

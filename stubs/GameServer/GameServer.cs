@@ -372,6 +372,14 @@ public class GameServer
             case "leagues/get":
                 res["seasonSku"] = "";
                 res["seasonTimeLeft"] = 7L * 24 * 3600 * 1000;
+                // In a league once the player has fought in PvP: the league of the highest lower bound the score reaches.
+                JsonObject bounds = new JsonObject();
+                foreach (var kv in (Rules("social.json")["leagues"] as JsonObject) ?? new JsonObject()) bounds[kv.Key] = L(kv.Value["minScore"]);
+                Func<JsonObject, string> league = x => L(x["totalWins"]) + L(x["totalLosses"]) == 0 ? "" : bounds.Where(b => L(b.Value) <= L(x["leagueScore"])).OrderBy(b => L(b.Value)).Select(b => b.Key).LastOrDefault();
+                res["lowerBounds"] = bounds;
+                res["league"] = league(u);
+                res["current"] = new JsonArray(players.Values.Where(p => league(p.User) == league(u)).OrderByDescending(p => L(p.User["leagueScore"]))
+                    .Select(p => (JsonNode)new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["score"] = L(p.User["leagueScore"]), ["win"] = L(p.User["totalWins"]), ["loss"] = L(p.User["totalLosses"]) }).ToArray());
                 break;
             case "leaderboard/global":
             case "leaderboard/region":
@@ -438,6 +446,7 @@ public class GameServer
             _p.User["elo"] = L(_p.User["elo"]) + _deltaElo;
             string k = _won ? "totalWins" : "totalLosses";
             _p.User[k] = L(_p.User[k]) + 1;
+            _p.User["leagueScore"] = Math.Max(0, L(_p.User["leagueScore"]) + _deltaElo);
             JsonArray dms = S(_p.User["daily"] as JsonObject ?? new JsonObject(), "status") == "RUNNING" ? _p.User["daily"]["missions"] as JsonArray : null;
             foreach (JsonObject m in dms?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
             {

@@ -1,4 +1,5 @@
 extern alias server;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -202,5 +203,56 @@ public class SocialTests
         Assert.Equal(LeaguesManager.ELeagueChange.PROMOTED, leagues.IsLeagueChanged());
         Assert.Equal("league_1", LeagueAfterBattle(false, -200).leagueSku);
         Assert.Equal(LeaguesManager.ELeagueChange.DEVOTED, leagues.IsLeagueChanged());
+    }
+
+    static FactionsManager FactionWarAsked()
+    {
+        FactionsManager factions = InstanceManager.FactionsManager;
+        factions.NextAvailableWar_Request();
+        Assert.True(GameRun.TickUntil(() => factions.NextAvailableWar_IsReady, 300));
+        return factions;
+    }
+
+    [Fact]
+    public void AFactionWarScoresPvPWinsAndRewardsTheLeadingFaction()
+    {
+        Land(true);
+        FactionsManager factions = FactionWarAsked();
+        factions.NextAvailableWar_RequestJoinWar("faction_1");
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 300));
+        Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
+        for (int i = 0; i < 10; i++)
+        {
+            // As PvPFightManager does when a battle is won.
+            Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
+            factions.UserWar_NotifyPvPResult(true);
+        }
+        Assert.Equal(100, factions.UserWar_GetWar().UserScore);
+        Assert.Equal(100, (long)ServerUser["war"]["score"]);
+        Assert.Equal(1, factions.Profile_GetFactionRankLevel("faction_1"));
+        TimePasses(7 * 24 * 3600);
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsExpired, 300));
+        List<string> rewards = factions.UserWar_GetWar().GetRewardsPerScore("faction_1", 100);
+        Assert.Equal(new List<string> { "item_sc_100" }, rewards);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        factions.UserWar_CollectRewardById(0, true);
+        factions.UserWar_NotifyAllRewardsCollected();
+        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 300));
+        Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
+    }
+
+    [Fact]
+    public void JoiningAFactionWarAfterItsDeadlineIsRefused()
+    {
+        Land(true);
+        FactionWarAsked();
+        TimePasses(7 * 24 * 3600 - 1800);
+        FactionsManager factions = FactionWarAsked();
+        Assert.False(factions.NextAvailableWar_JoinWarIsAllowed());
+        factions.NextAvailableWar_RequestJoinWar("faction_1");
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsReady, 300));
+        Assert.True(factions.UserWar_IsNone);
+        Assert.Null(ServerUser["war"]);
     }
 }

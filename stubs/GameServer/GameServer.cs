@@ -268,6 +268,7 @@ public class GameServer
                 if (tr[c.Item1] != null) u[c.Item2] = L(u[c.Item2]) + L(tr[c.Item1]);
             }
         }
+        if (_action.StartsWith("factions/")) return Factions(_action, _d, u);
         if (_action.StartsWith("daily/"))
         {
             Daily(_action, _d, u);
@@ -395,6 +396,81 @@ public class GameServer
         return res;
     }
 
+    // Faction wars: one war of the rules, running from the first time it is asked for; its factions' scores and members.
+    private JsonObject war;
+    private JsonObject War()
+    {
+        JsonObject wars = Rules("social.json")["factionWars"] as JsonObject;
+        if (war == null && wars != null && wars.Count > 0)
+        {
+            var def = wars.First();
+            war = new JsonObject { ["id"] = "1", ["sku"] = def.Key, ["timeOver"] = (Now + L(def.Value["duration"])) * 1000, ["participants"] = new JsonArray(def.Value["participants"].ToString().Split(';').Select(f => (JsonNode)new JsonObject { ["sku"] = f, ["score"] = 0, ["members"] = 0 }).ToArray()) };
+        }
+        return war;
+    }
+
+    private long GameSetting(string _key, long _default)
+    {
+        JsonNode n = Rules("settings.json")["settings"]?["gameSettings"]?[_key];
+        return n == null ? _default : L(n);
+    }
+
+    private JsonObject Factions(string _action, JsonObject _d, JsonObject u)
+    {
+        JsonObject w = War();
+        JsonObject mine = u["war"] as JsonObject;
+        bool running = w != null && L(w["timeOver"]) / 1000 > Now;
+        switch (_action)
+        {
+            case "factions/currentWar":
+                return w == null ? new JsonObject() : (JsonObject)w.DeepClone();
+            case "factions/join":
+                JsonObject team = (w?["participants"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(x => S(x, "sku") == S(_d, "faction"));
+                if (mine == null && team != null && S(_d, "warId") == S(w, "id") && L(w["timeOver"]) / 1000 - Now > GameSetting("factionTimeLeftToJoinWar", 3600))
+                {
+                    team["members"] = L(team["members"]) + 1;
+                    u["war"] = mine = new JsonObject { ["factionSku"] = S(_d, "faction"), ["score"] = 0, ["scoreForFaction"] = 0 };
+                }
+                break;
+            case "factions/collect":
+                if (mine != null && !running)
+                {
+                    u.Remove("war");
+                    foreach (string sku in (S(_d, "rewards") ?? "").Split(',').Where(x => x != ""))
+                    {
+                        JsonNode item = Rules("items.json")["items"]?[sku];
+                        string key = item?["type"]?.ToString() == "SOFT_CURRENCY" ? "softCurrency" : item?["type"]?.ToString() == "PREMIUM_CURRENCY" ? "premiumCurrency" : null;
+                        if (key != null) u[key] = L(u[key]) + L(item["useAction"]) * Math.Max(1, L(_d["multiplier"]));
+                    }
+                    return new JsonObject();
+                }
+                break;
+        }
+        if (mine == null || w == null) return new JsonObject();
+        JsonObject res = (JsonObject)w.DeepClone();
+        foreach (var kv in mine) res[kv.Key] = kv.Value?.DeepClone();
+        return res;
+    }
+
+    // A PvP win scores for the player's faction in a running war.
+    private void FactionWarWin(JsonObject u)
+    {
+        JsonObject w = War();
+        JsonObject mine = u["war"] as JsonObject;
+        if (mine == null || w == null || L(w["timeOver"]) / 1000 <= Now) return;
+        JsonArray teams = (JsonArray)w["participants"];
+        JsonObject team = teams.OfType<JsonObject>().First(x => S(x, "sku") == S(mine, "factionSku"));
+        long perBattle = GameSetting("factionScorePerBattle", 10);
+        long forFaction = (long)Math.Ceiling(perBattle * (double)teams.Max(x => L(x["members"])) / Math.Max(1, L(team["members"])));
+        mine["score"] = L(mine["score"]) + perBattle;
+        mine["scoreForFaction"] = L(mine["scoreForFaction"]) + forFaction;
+        team["score"] = L(team["score"]) + forFaction;
+        if (!(u["factions"] is JsonArray)) u["factions"] = new JsonArray();
+        JsonObject profile = u["factions"].AsArray().OfType<JsonObject>().FirstOrDefault(x => S(x, "sku") == S(mine, "factionSku"));
+        if (profile == null) u["factions"].AsArray().Add(profile = new JsonObject { ["sku"] = S(mine, "factionSku"), ["score"] = 0 });
+        profile["score"] = L(profile["score"]) + perBattle;
+    }
+
     // Daily missions: the state the game gets, renews, syncs, rewards; PvP battles progress it here.
     private void Daily(string _action, JsonObject _d, JsonObject u)
     {
@@ -447,6 +523,7 @@ public class GameServer
             string k = _won ? "totalWins" : "totalLosses";
             _p.User[k] = L(_p.User[k]) + 1;
             _p.User["leagueScore"] = Math.Max(0, L(_p.User["leagueScore"]) + _deltaElo);
+            if (_won) FactionWarWin(_p.User);
             JsonArray dms = S(_p.User["daily"] as JsonObject ?? new JsonObject(), "status") == "RUNNING" ? _p.User["daily"]["missions"] as JsonArray : null;
             foreach (JsonObject m in dms?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
             {

@@ -137,6 +137,7 @@ public class FlowManager : EventListener
             u.missionData.LoadData(Obj(d["missions"]));
             u.featManager.LoadData(Obj(d["featLog"]));
             InstanceManager.FleetManager.Init(d["fleet"]);
+            InstanceManager.FactionsManager.Profile_LoadData(d["factions"]);
         }
         u.FlagsData.LoadData(Obj(_response["flags"]));
         playIntroPending = _playIntro && InstanceManager.Config.IsIntroEnabled() && !u.FlagsData.GetFlagAsBool(FlagsData.DEFAULT_CATEGORY, FLAG_INTRO);

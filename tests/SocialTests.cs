@@ -255,4 +255,23 @@ public class SocialTests
         Assert.True(factions.UserWar_IsNone);
         Assert.Null(ServerUser["war"]);
     }
+
+    [Fact]
+    public void RankingsAnswerGlobalRegionAndFriendsBoardsToThePopupsListener()
+    {
+        Land(true);
+        Dictionary<string, SimpleJSON.JSONNode> boards = new Dictionary<string, SimpleJSON.JSONNode>();
+        // RankingsPopup listens so, and its bodies ask as below.
+        InstanceManager.RequestNetwork.onLeaderboardResponse += (action, result) => boards[action] = result;
+        InstanceManager.RequestNetwork.RequestGlobalLeaderboard();
+        InstanceManager.RequestNetwork.RequestRegionLeaderboard(string.Empty);
+        InstanceManager.RequestNetwork.RequestFriendsLeadeboard(new List<string>());
+        Assert.True(GameRun.TickUntil(() => boards.Count == 3, 300));
+        string me = InstanceManager.RequestNetwork.uid;
+        foreach (string board in new[] { "/api/leaderboard/global", "/api/leaderboard/local", "/api/leaderboard/friends" })
+        {
+            Assert.Equal(me, (string)boards[board]["current"][0]["uid"]);
+            Assert.Equal("1", (string)boards[board]["rank"]);
+        }
+    }
 }

@@ -382,15 +382,16 @@ public class GameServer
                 res["current"] = new JsonArray(players.Values.Where(p => league(p.User) == league(u)).OrderByDescending(p => L(p.User["leagueScore"]))
                     .Select(p => (JsonNode)new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["score"] = L(p.User["leagueScore"]), ["win"] = L(p.User["totalWins"]), ["loss"] = L(p.User["totalLosses"]) }).ToArray());
                 break;
-            case "leaderboard/global":
-            case "leaderboard/region":
-            case "leaderboard/friends":
-                JsonArray board = new JsonArray();
-                foreach (Player p in players.Values.OrderByDescending(x => L(x.User["elo"])).Take(50))
-                {
-                    board.Add(new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["elo"] = L(p.User["elo"]) });
-                }
-                res["leaderboard"] = board;
+            case "api/leaderboard/global":
+            case "api/leaderboard/local":
+            case "api/leaderboard/friends":
+                // By elo: everyone, the player's country, or the player and the friends whose ids are given.
+                List<string> ids = (_d["ids"] as JsonArray)?.Select(x => x.ToString()).ToList() ?? new List<string>();
+                List<Player> board = players.Values.Where(p => _action.EndsWith("global") || (_action.EndsWith("local") ? S(p.User, "country") == S(u, "country") : p == me || ids.Contains(p.Uid)))
+                    .OrderByDescending(x => L(x.User["elo"])).Take(50).ToList();
+                res["current"] = new JsonArray(board.Select(p => (JsonNode)new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["score"] = L(p.User["elo"]), ["totalWin"] = L(p.User["totalWins"]), ["totalLoss"] = L(p.User["totalLosses"]), ["countryCode"] = S(p.User, "country") }).ToArray());
+                res["starting"] = new JsonArray();
+                res["rank"] = (board.IndexOf(me) + 1).ToString();
                 break;
         }
         return res;

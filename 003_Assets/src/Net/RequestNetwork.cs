@@ -100,7 +100,7 @@ public abstract class RequestNetwork : MonoBehaviour
             Debug.Log("RequestNetwork error " + _action + ": " + _res.ToString());
             if (_onDone != null) _onDone(_action, null);
             if (_action == "auth/merge") { if (onMergeResponseError != null) onMergeResponseError(_res); }
-            else if (_action.StartsWith("leaderboard")) { if (onLeaderboardResponseError != null) onLeaderboardResponseError(_action, _res); }
+            else if (_action.Contains("leaderboard")) { if (onLeaderboardResponseError != null) onLeaderboardResponseError(_action, _res); }
             else if (_action.StartsWith("/api/social")) { if (onSocialResponseError != null) onSocialResponseError(_action, _res); }
             else if (onGameResponseError != null) onGameResponseError(_action, _res);
             return;
@@ -150,7 +150,7 @@ public abstract class RequestNetwork : MonoBehaviour
                 if (InstanceManager.MyUserData != null && InstanceManager.MyUserData.featManager != null) InstanceManager.MyUserData.featManager.OnSyncFeatLog(_res["featLog"]);
                 break;
         }
-        if (_action.StartsWith("leaderboard")) { if (onLeaderboardResponse != null) onLeaderboardResponse(_action, _res); }
+        if (_action.Contains("leaderboard")) { if (onLeaderboardResponse != null) onLeaderboardResponse(_action, _res); }
         else if (_action.StartsWith("/api/social")) { if (onSocialResponse != null) onSocialResponse(_action, _res); }
         else if (onGameResponse != null) onGameResponse(_action, _res);
     }
@@ -252,7 +252,7 @@ public abstract class RequestNetwork : MonoBehaviour
     public void Ads_OnAdPlayed(string _provider, string _zone, string _adSku, string _itemSku) { Send("ads/played", P("provider", _provider, "zone", _zone, "ad", _adSku, "item", _itemSku)); }
     public void RequestPvPMatch(int _hp, int _sid, string _seasonSku) { Send("pvp/match", P("hp", _hp, "sid", _sid, "season", _seasonSku)); }
     public void CleanLeaderboardCache() { Send("leaderboard/clean", P()); }
-    public void RequestGlobalLeaderboard() { Send("leaderboard/global", P()); }
-    public void RequestRegionLeaderboard(string _region) { Send("leaderboard/region", P("region", string.IsNullOrEmpty(_region) ? Country : _region)); }
-    public void RequestFriendsLeadeboard(List<string> _ids) { Send("leaderboard/friends", P("ids", _ids)); }
+    public void RequestGlobalLeaderboard() { Send("/api/leaderboard/global", P()); }
+    public void RequestRegionLeaderboard(string _region) { Send("/api/leaderboard/local", P("region", string.IsNullOrEmpty(_region) ? Country : _region)); }
+    public void RequestFriendsLeadeboard(List<string> _ids) { Send("/api/leaderboard/friends", P("ids", _ids)); }
 }

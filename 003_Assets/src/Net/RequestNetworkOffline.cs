@@ -174,10 +174,10 @@ public class RequestNetworkOffline : RequestNetwork
             case "feats/sync":
                 res.Add("featLog", _data["new"]);
                 break;
-            case "leaderboard/global":
-            case "leaderboard/region":
-            case "leaderboard/friends":
-                res.Add("leaderboard", new JSONArray());
+            case "/api/leaderboard/global":
+            case "/api/leaderboard/local":
+            case "/api/leaderboard/friends":
+                res.Add("current", new JSONArray());
                 return res;
         }
         if (InstanceManager.MyUserData != null && InstanceManager.MyUserData.availableShips != null && InstanceManager.MyUserData.availableShips.Count > 0)

@@ -21,7 +21,6 @@ public class SocialTests
 
     static void Land(bool _online)
     {
-        System.Console.SetOut(new System.IO.StreamWriter("/tmp/social.log") { AutoFlush = true });
         GameRun.Start(_online);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
         // Scene content is not written: the popup curtain is a widget, the tutorial arrow has its root.
@@ -273,5 +272,17 @@ public class SocialTests
             Assert.Equal(me, (string)boards[board]["current"][0]["uid"]);
             Assert.Equal("1", (string)boards[board]["rank"]);
         }
+    }
+
+    [Fact]
+    public void ShipLevelsReportAchievementProgressToThePlatform()
+    {
+        Land(true);
+        Social.Reset();
+        ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // the player signed in to the platform
+        // As ShopManager does once a ship is bought: the level 1 fighter is half way to the level 2 achievement.
+        EventManager.Instance.DispatchEvent(EventManager.EventName.HangarRefreshShips);
+        Assert.Contains(new KeyValuePair<string, double>("ach_fighter_2_google", 50.0), Social.ReportedProgress);
+        Social.Reset();
     }
 }

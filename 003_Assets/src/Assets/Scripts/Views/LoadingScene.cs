@@ -97,6 +97,7 @@ public class LoadingScene : MonoBehaviour
         }
 
         DefinitionsManager.Instance.LoadDefinitions();
+        InstanceManager.AchievementsManager.AdquireDefinitions();
 
 		SettingsManager sm = InstanceManager.SettingsManager;
 		if(sm != null)

@@ -120,41 +120,57 @@ public class SocialTests
         return null;
     }
 
+    // The daily missions body shown (as the inbox shows it), its widget template wired as the prefab's.
+    static DailyMissionsBody ShowDailyMissions()
+    {
+        GameObject go = new GameObject("DailyMissionsBody");
+        Holds<DailyMissionsBody>(go);
+        DailyMissionsBody body = go.GetComponent<DailyMissionsBody>();
+        Holds<DailyMissionWidget>(body.missionWidgetPrefab);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.empty, 300));
+        body.Show(null);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
+        Ticks(5);
+        return body;
+    }
+
     [Fact]
     public void DailyMissionsProgressFromPvPWinsAndAreRewardedAndRenewed()
     {
         Land(true);
+        DailyMissionsBody body = ShowDailyMissions();
         DailyMissionsController dm = InstanceManager.DailyMissionsController;
-        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.empty, 300));
-        dm.OnPopupOpened();
-        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
         for (int i = 0; i < 3; i++) PvPBattleEnds(true);
         Assert.Equal(DailyMission.EState.completed, Mission("dm_001").state);
         Assert.Equal(3, Mission("dm_002").progressStep);
+        Ticks(5);
         long sc = InstanceManager.MyUserData.softCurrency;
-        dm.OnDailyMissionRewarded("dm_001");
+        body.Show(null); // the inbox opened again after the battles
+        Ticks(5);
+        FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
+        System.Array.Find(body.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_001").OnClick();
         Ticks(10);
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
         Assert.Equal("COLLECTED", ServerMission("dm_001")["status"].ToString());
-        dm.OnRenovateDailyMissions();
-        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
-        Assert.Equal(DailyMission.EState.running, Mission("dm_001").state);
+        Assert.Equal(DailyMission.EState.rewarded, Mission("dm_001").state);
     }
 
     [Fact]
-    public void ADailyMissionExpiresADayAfterItStarted()
+    public void ADailyMissionExpiresADayAfterItStartedAndIsRenewed()
     {
         Land(true);
+        DailyMissionsBody body = ShowDailyMissions();
         DailyMissionsController dm = InstanceManager.DailyMissionsController;
-        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.empty, 300));
-        dm.OnPopupOpened();
-        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
         TimePasses(24 * 3600 + 1);
         Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
         Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 300));
         PvPBattleEnds(true);
         Assert.Equal(0, Mission("dm_001").progressStep);
+        body.OnRenewButton();
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
+        Assert.Equal("RUNNING", ServerUser["daily"]["status"].ToString());
+        Assert.True(dm.GetTimeLeft() > 24 * 3600 - 60);
     }
 
     [Fact]

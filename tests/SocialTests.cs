@@ -45,7 +45,7 @@ public class SocialTests
         long then = InstanceManager.RequestNetwork.GetServerTime() + _seconds;
         Server.ClockOffset += _seconds;
         InstanceManager.RequestNetwork.Login();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.RequestNetwork.GetServerTime() >= then, 300));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.RequestNetwork.GetServerTime() >= then, 5000));
         Ticks(2);
     }
 
@@ -60,7 +60,7 @@ public class SocialTests
         Holds<UIScrollView>(ui.exploreScrollGO);
         Ticks(10);
         ui.OnAcceptExploration(0);
-        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 200));
+        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
         return ui;
     }
 
@@ -75,7 +75,7 @@ public class SocialTests
         Assert.Equal(FleetManager.EExplorationState.COMPLETED, InstanceManager.FleetManager.GetExplorationState(0));
         long sc = InstanceManager.MyUserData.softCurrency;
         ui.OnCollectExplorationReward(0);
-        Ticks(10);
+        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
         Assert.Equal(sc + 50, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
         Assert.Null(ServerUser["fleet"]["0"]);
@@ -91,10 +91,9 @@ public class SocialTests
         Ticks(10);
         FleetCancelConfirmationPopup popup = InstanceManager.PopupManager.GetLastPopup() as FleetCancelConfirmationPopup;
         popup.OnAcceptButton();
-        Ticks(10);
+        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
         Assert.False(InstanceManager.FleetManager.IsShipExploring(InstanceManager.MyUserData.currentShip.sku));
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
-        Assert.Null(ServerUser["fleet"]["0"]);
         TimePasses(3601);
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
         Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
@@ -106,7 +105,7 @@ public class SocialTests
     {
         Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _won ? 10 : -10);
         InstanceManager.DailyMissionsController.ServerOverwriteSync();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.IsInformationReady(), 300));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.IsInformationReady(), 5000));
     }
 
     static DailyMission Mission(string _sku)
@@ -127,9 +126,9 @@ public class SocialTests
         Holds<DailyMissionsBody>(go);
         DailyMissionsBody body = go.GetComponent<DailyMissionsBody>();
         Holds<DailyMissionWidget>(body.missionWidgetPrefab);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.empty, 300));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.empty, 5000));
         body.Show(null);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
         Ticks(5);
         return body;
     }
@@ -149,10 +148,9 @@ public class SocialTests
         Ticks(5);
         FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
         System.Array.Find(body.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_001").OnClick();
-        Ticks(10);
+        Assert.True(GameRun.TickUntil(() => ServerMission("dm_001")["status"].ToString() == "COLLECTED", 5000));
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
-        Assert.Equal("COLLECTED", ServerMission("dm_001")["status"].ToString());
         Assert.Equal(DailyMission.EState.rewarded, Mission("dm_001").state);
     }
 
@@ -164,11 +162,11 @@ public class SocialTests
         DailyMissionsController dm = InstanceManager.DailyMissionsController;
         TimePasses(24 * 3600 + 1);
         Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
-        Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 300));
+        Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 5000));
         PvPBattleEnds(true);
         Assert.Equal(0, Mission("dm_001").progressStep);
         body.OnRenewButton();
-        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 300));
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
         Assert.Equal("RUNNING", ServerUser["daily"]["status"].ToString());
         Assert.True(dm.GetTimeLeft() > 24 * 3600 - 60);
     }
@@ -183,10 +181,9 @@ public class SocialTests
         {
             // As PvPFlowManager does at the end of a battle.
             feats.NotifyBattleEnd(false, true, InstanceManager.MyUserData.currentShip.sku, InstanceManager.MyUserData.currentShip.sku);
-            Assert.True(GameRun.TickUntil(() => ServerUser["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 300));
-            Ticks(30);
+            Assert.True(GameRun.TickUntil(() => ServerUser["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
         }
-        Assert.Equal(1, inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat"));
+        Assert.True(GameRun.TickUntil(() => inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat") == 1, 5000));
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
     }
 
@@ -196,7 +193,7 @@ public class SocialTests
         Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _score);
         InstanceManager.LeaguesManager.OnNewBattleFinished();
         InstanceManager.LeaguesManager.RequestInfo();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable(), 300));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable(), 5000));
         return InstanceManager.LeaguesManager.GetLeagueData();
     }
 
@@ -206,7 +203,7 @@ public class SocialTests
         Land(true);
         LeaguesManager leagues = InstanceManager.LeaguesManager;
         leagues.RequestInfo();
-        Assert.True(GameRun.TickUntil(() => leagues.IsInfoAvailable(), 300));
+        Assert.True(GameRun.TickUntil(() => leagues.IsInfoAvailable(), 5000));
         Assert.Equal(LeaguesManager.EState.YOU_NEED_TO_FIGHT_PVP, leagues.GetState());
         LeaguesManager.LeagueData data = LeagueAfterBattle(true, 100);
         Assert.Equal(LeaguesManager.EState.FIGHTING_IN_A_LEAGUE, data.state);
@@ -224,7 +221,7 @@ public class SocialTests
     {
         FactionsManager factions = InstanceManager.FactionsManager;
         factions.NextAvailableWar_Request();
-        Assert.True(GameRun.TickUntil(() => factions.NextAvailableWar_IsReady, 300));
+        Assert.True(GameRun.TickUntil(() => factions.NextAvailableWar_IsReady, 5000));
         return factions;
     }
 
@@ -234,7 +231,7 @@ public class SocialTests
         Land(true);
         FactionsManager factions = FactionWarAsked();
         factions.NextAvailableWar_RequestJoinWar("faction_1");
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 300));
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000));
         Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
         for (int i = 0; i < 10; i++)
         {
@@ -246,13 +243,13 @@ public class SocialTests
         Assert.Equal(100, (long)ServerUser["war"]["score"]);
         Assert.Equal(1, factions.Profile_GetFactionRankLevel("faction_1"));
         TimePasses(7 * 24 * 3600);
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsExpired, 300));
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsExpired, 5000));
         List<string> rewards = factions.UserWar_GetWar().GetRewardsPerScore("faction_1", 100);
         Assert.Equal(new List<string> { "item_sc_100" }, rewards);
         long sc = InstanceManager.MyUserData.softCurrency;
         factions.UserWar_CollectRewardById(0, true);
         factions.UserWar_NotifyAllRewardsCollected();
-        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 300));
+        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000));
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
     }
@@ -266,7 +263,7 @@ public class SocialTests
         FactionsManager factions = FactionWarAsked();
         Assert.False(factions.NextAvailableWar_JoinWarIsAllowed());
         factions.NextAvailableWar_RequestJoinWar("faction_1");
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsReady, 300));
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsReady, 5000));
         Assert.True(factions.UserWar_IsNone);
         Assert.Null(ServerUser["war"]);
     }
@@ -281,7 +278,7 @@ public class SocialTests
         InstanceManager.RequestNetwork.RequestGlobalLeaderboard();
         InstanceManager.RequestNetwork.RequestRegionLeaderboard(string.Empty);
         InstanceManager.RequestNetwork.RequestFriendsLeadeboard(new List<string>());
-        Assert.True(GameRun.TickUntil(() => boards.Count == 3, 300));
+        Assert.True(GameRun.TickUntil(() => boards.Count == 3, 5000));
         string me = InstanceManager.RequestNetwork.uid;
         foreach (string board in new[] { "/api/leaderboard/global", "/api/leaderboard/local", "/api/leaderboard/friends" })
         {

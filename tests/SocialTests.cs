@@ -134,7 +134,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void DailyMissionsProgressFromPvPWinsAndAreRewardedAndRenewed()
+    public void DailyMissionsProgressFromPvPWinsAndAreRewardedFromTheirWidget()
     {
         Land(true);
         DailyMissionsBody body = ShowDailyMissions();

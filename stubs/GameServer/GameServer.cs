@@ -21,6 +21,8 @@ public class GameServer
     private readonly Dictionary<string, Player> byLogin = new Dictionary<string, Player>();
     private readonly Random random = new Random();
     private long nextUid = 1000;
+    public long ClockOffset; // seconds the server's clock is ahead of this machine's
+    private long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset; } }
 
     public class Player
     {
@@ -129,7 +131,7 @@ public class GameServer
         {
             res = Handle(path, data);
         }
-        res["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        res["serverTime"] = Now;
         Reply(_ctx, res.ContainsKey("error") ? 400 : 200, Encoding.UTF8.GetBytes(res.ToJsonString()));
     }
 
@@ -250,7 +252,7 @@ public class GameServer
             p.Token = Guid.NewGuid().ToString("N");
             res["uid"] = p.Uid;
             res["token"] = p.Token;
-            res["config"] = new JsonObject();
+            res["config"] = new JsonObject { ["dailyMissionsEnabled"] = "true" };
             return res;
         }
         Player me = GetPlayer(S(_d, "uid"));
@@ -277,6 +279,13 @@ public class GameServer
                 u[c.Item1] = 0;
                 u["premiumCurrency"] = L(u["premiumCurrency"]) - (long)Math.Ceiling(lack / per);
             }
+        }
+        if (_action.StartsWith("factions/")) return Factions(_action, _d, u);
+        if (_action.StartsWith("daily/"))
+        {
+            Daily(_action, _d, u);
+            foreach (var kv in (u["daily"] as JsonObject) ?? new JsonObject { ["status"] = "EMPTY" }) res[kv.Key] = kv.Value?.DeepClone();
+            return res;
         }
         switch (_action)
         {
@@ -357,9 +366,32 @@ public class GameServer
                 break;
             case "fleet/accept":
                 res["shipSku"] = S(_d, "shipSku");
+                int slot = (int)L(_d["index"]);
+                JsonNode fr = Rules("social.json")["fleetRewards"]?[S(_d, "sku")];
+                res["lootSC"] = fr == null ? 0 : long.Parse(fr["lootSC"].ToString().Split(';')[slot]);
+                long end = Now + (fr == null ? 0 : long.Parse(fr["timer"].ToString().Split(';')[slot]));
+                if (!(u["fleet"] is JsonObject)) u["fleet"] = new JsonObject();
+                u["fleet"][slot.ToString()] = new JsonObject { ["shipSku"] = S(_d, "shipSku"), ["fleetRewardsSku"] = S(_d, "sku"), ["timeOver"] = end * 1000, ["lootSC"] = res["lootSC"].DeepClone(), ["state"] = "RUNNING" };
+                break;
+            case "fleet/completed":
+                JsonObject done = u["fleet"]?[S(_d, "index")] as JsonObject;
+                if (done != null) done["state"] = "COMPLETED";
+                break;
+            case "fleet/cancel":
+            case "fleet/collect":
+                (u["fleet"] as JsonObject)?.Remove(S(_d, "index"));
                 break;
             case "feats/sync":
-                res["featLog"] = Clone(_d["new"]);
+                // The game sends each feat path before ("new") and after ("old") its progress; the server adds the difference.
+                JsonObject feats = u["feats"] as JsonObject ?? new JsonObject();
+                u["feats"] = feats;
+                JsonObject log = new JsonObject();
+                foreach (var kv in (Clone(_d["new"]) as JsonObject) ?? new JsonObject())
+                {
+                    feats[kv.Key] = (feats[kv.Key] == null ? L(kv.Value) : L(feats[kv.Key])) + L(_d["old"]?[kv.Key]) - L(kv.Value);
+                    log[kv.Key] = feats[kv.Key].ToString();
+                }
+                res["featLog"] = log;
                 break;
             case "pvp/match":
                 res["host"] = "127.0.0.1";
@@ -369,16 +401,25 @@ public class GameServer
             case "leagues/get":
                 res["seasonSku"] = "";
                 res["seasonTimeLeft"] = 7L * 24 * 3600 * 1000;
+                // In a league once the player has fought in PvP: the league of the highest lower bound the score reaches.
+                JsonObject bounds = new JsonObject();
+                foreach (var kv in (Rules("social.json")["leagues"] as JsonObject) ?? new JsonObject()) bounds[kv.Key] = L(kv.Value["minScore"]);
+                Func<JsonObject, string> league = x => L(x["totalWins"]) + L(x["totalLosses"]) == 0 ? "" : bounds.Where(b => L(b.Value) <= L(x["leagueScore"])).OrderBy(b => L(b.Value)).Select(b => b.Key).LastOrDefault();
+                res["lowerBounds"] = bounds;
+                res["league"] = league(u);
+                res["current"] = new JsonArray(players.Values.Where(p => league(p.User) == league(u)).OrderByDescending(p => L(p.User["leagueScore"]))
+                    .Select(p => (JsonNode)new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["score"] = L(p.User["leagueScore"]), ["win"] = L(p.User["totalWins"]), ["loss"] = L(p.User["totalLosses"]) }).ToArray());
                 break;
-            case "leaderboard/global":
-            case "leaderboard/region":
-            case "leaderboard/friends":
-                JsonArray board = new JsonArray();
-                foreach (Player p in players.Values.OrderByDescending(x => L(x.User["elo"])).Take(50))
-                {
-                    board.Add(new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["elo"] = L(p.User["elo"]) });
-                }
-                res["leaderboard"] = board;
+            case "api/leaderboard/global":
+            case "api/leaderboard/local":
+            case "api/leaderboard/friends":
+                // By elo: everyone, the player's country, or the player and the friends whose ids are given.
+                List<string> ids = (_d["ids"] as JsonArray)?.Select(x => x.ToString()).ToList() ?? new List<string>();
+                List<Player> board = players.Values.Where(p => _action.EndsWith("global") || (_action.EndsWith("local") ? S(p.User, "country") == S(u, "country") : p == me || ids.Contains(p.Uid)))
+                    .OrderByDescending(x => L(x.User["elo"])).Take(50).ToList();
+                res["current"] = new JsonArray(board.Select(p => (JsonNode)new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["score"] = L(p.User["elo"]), ["totalWin"] = L(p.User["totalWins"]), ["totalLoss"] = L(p.User["totalLosses"]), ["countryCode"] = S(p.User, "country") }).ToArray());
+                res["starting"] = new JsonArray();
+                res["rank"] = (board.IndexOf(me) + 1).ToString();
                 break;
         }
         return res;
@@ -414,6 +455,110 @@ public class GameServer
         else side.Remove(id);
     }
 
+    // Faction wars: one war of the rules, running from the first time it is asked for; its factions' scores and members.
+    private JsonObject war;
+    private JsonObject War()
+    {
+        JsonObject wars = Rules("social.json")["factionWars"] as JsonObject;
+        if (war == null && wars != null && wars.Count > 0)
+        {
+            var def = wars.First();
+            war = new JsonObject { ["id"] = "1", ["sku"] = def.Key, ["timeOver"] = (Now + L(def.Value["duration"])) * 1000, ["participants"] = new JsonArray(def.Value["participants"].ToString().Split(';').Select(f => (JsonNode)new JsonObject { ["sku"] = f, ["score"] = 0, ["members"] = 0 }).ToArray()) };
+        }
+        return war;
+    }
+
+    private long GameSetting(string _key, long _default)
+    {
+        JsonNode n = Rules("settings.json")["settings"]?["gameSettings"]?[_key];
+        return n == null ? _default : L(n);
+    }
+
+    private JsonObject Factions(string _action, JsonObject _d, JsonObject u)
+    {
+        JsonObject w = War();
+        JsonObject mine = u["war"] as JsonObject;
+        bool running = w != null && L(w["timeOver"]) / 1000 > Now;
+        switch (_action)
+        {
+            case "factions/currentWar":
+                return w == null ? new JsonObject() : (JsonObject)w.DeepClone();
+            case "factions/join":
+                JsonObject team = (w?["participants"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(x => S(x, "sku") == S(_d, "faction"));
+                if (mine == null && team != null && S(_d, "warId") == S(w, "id") && L(w["timeOver"]) / 1000 - Now > GameSetting("factionTimeLeftToJoinWar", 3600))
+                {
+                    team["members"] = L(team["members"]) + 1;
+                    u["war"] = mine = new JsonObject { ["factionSku"] = S(_d, "faction"), ["score"] = 0, ["scoreForFaction"] = 0 };
+                }
+                break;
+            case "factions/collect":
+                if (mine != null && !running)
+                {
+                    u.Remove("war");
+                    foreach (string sku in (S(_d, "rewards") ?? "").Split(',').Where(x => x != ""))
+                    {
+                        JsonNode item = Rules("items.json")["items"]?[sku];
+                        string key = item?["type"]?.ToString() == "SOFT_CURRENCY" ? "softCurrency" : item?["type"]?.ToString() == "PREMIUM_CURRENCY" ? "premiumCurrency" : null;
+                        if (key != null) u[key] = L(u[key]) + L(item["useAction"]) * Math.Max(1, L(_d["multiplier"]));
+                    }
+                    return new JsonObject();
+                }
+                break;
+        }
+        if (mine == null || w == null) return new JsonObject();
+        JsonObject res = (JsonObject)w.DeepClone();
+        foreach (var kv in mine) res[kv.Key] = kv.Value?.DeepClone();
+        return res;
+    }
+
+    // A PvP win scores for the player's faction in a running war.
+    private void FactionWarWin(JsonObject u)
+    {
+        JsonObject w = War();
+        JsonObject mine = u["war"] as JsonObject;
+        if (mine == null || w == null || L(w["timeOver"]) / 1000 <= Now) return;
+        JsonArray teams = (JsonArray)w["participants"];
+        JsonObject team = teams.OfType<JsonObject>().First(x => S(x, "sku") == S(mine, "factionSku"));
+        long perBattle = GameSetting("factionScorePerBattle", 10);
+        long forFaction = (long)Math.Ceiling(perBattle * (double)teams.Max(x => L(x["members"])) / Math.Max(1, L(team["members"])));
+        mine["score"] = L(mine["score"]) + perBattle;
+        mine["scoreForFaction"] = L(mine["scoreForFaction"]) + forFaction;
+        team["score"] = L(team["score"]) + forFaction;
+        if (!(u["factions"] is JsonArray)) u["factions"] = new JsonArray();
+        JsonObject profile = u["factions"].AsArray().OfType<JsonObject>().FirstOrDefault(x => S(x, "sku") == S(mine, "factionSku"));
+        if (profile == null) u["factions"].AsArray().Add(profile = new JsonObject { ["sku"] = S(mine, "factionSku"), ["score"] = 0 });
+        profile["score"] = L(profile["score"]) + perBattle;
+    }
+
+    // Daily missions: the state the game gets, renews, syncs, rewards; PvP battles progress it here.
+    private void Daily(string _action, JsonObject _d, JsonObject u)
+    {
+        switch (_action)
+        {
+            case "daily/renew":
+                JsonArray dms = new JsonArray();
+                foreach (string sku in Skus("social.json", "dailyMissions")) dms.Add(new JsonObject { ["sku"] = sku, ["status"] = "RUNNING", ["progress"] = "0" });
+                u["daily"] = new JsonObject { ["status"] = "RUNNING", ["startingTime"] = Now * 1000, ["missions"] = dms };
+                break;
+            case "daily/sync":
+                if (_d["missions"]?["missions"] is JsonArray synced && u["daily"] is JsonObject) u["daily"]["missions"] = synced.DeepClone();
+                break;
+            case "daily/expired":
+                if (u["daily"] is JsonObject) u["daily"]["status"] = "EXPIRED";
+                break;
+            case "daily/rewarded":
+                JsonObject dm = (u["daily"]?["missions"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(x => S(x, "sku") == S(_d, "sku"));
+                if (dm != null && S(dm, "status") == "COMPLETED")
+                {
+                    dm["status"] = "COLLECTED";
+                    string[] rw = (S(_d, "reward") ?? "").Split(':');
+                    string key = rw[0] == "sc" ? "softCurrency" : rw[0] == "pc" ? "premiumCurrency" : rw[0];
+                    if (rw.Length == 2 && u[key] != null) u[key] = L(u[key]) + L(JsonValue.Create(rw[1]));
+                }
+                break;
+        }
+    }
+
     private static JsonObject FindShip(JsonObject _u, long _sid)
     {
         JsonArray ships = _u["ships"] as JsonArray;
@@ -436,6 +581,17 @@ public class GameServer
             _p.User["elo"] = L(_p.User["elo"]) + _deltaElo;
             string k = _won ? "totalWins" : "totalLosses";
             _p.User[k] = L(_p.User[k]) + 1;
+            _p.User["leagueScore"] = Math.Max(0, L(_p.User["leagueScore"]) + _deltaElo);
+            if (_won) FactionWarWin(_p.User);
+            JsonArray dms = S(_p.User["daily"] as JsonObject ?? new JsonObject(), "status") == "RUNNING" ? _p.User["daily"]["missions"] as JsonArray : null;
+            foreach (JsonObject m in dms?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+            {
+                JsonNode def = Rules("social.json")["dailyMissions"]?[S(m, "sku")];
+                string goal = def?["goal"]?.ToString();
+                if (S(m, "status") != "RUNNING" || !(goal == "PvpFinish" || (_won && goal == "PvpWin"))) continue;
+                m["progress"] = (L(m["progress"]) + 1).ToString();
+                if (L(m["progress"]) >= L(def["goalAmount"])) m["status"] = "COMPLETED";
+            }
             return (int)L(_p.User["elo"]);
         }
     }

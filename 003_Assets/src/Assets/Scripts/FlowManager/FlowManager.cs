@@ -137,6 +137,8 @@ public class FlowManager : EventListener
             InstanceManager.PlunderManager.Init(d["junkyard"].Count > 0 ? d["junkyard"] : null);
             u.missionData.LoadData(Obj(d["missions"]));
             u.featManager.LoadData(Obj(d["featLog"]));
+            InstanceManager.FleetManager.Init(d["fleet"]);
+            InstanceManager.FactionsManager.Profile_LoadData(d["factions"]);
         }
         u.FlagsData.LoadData(Obj(_response["flags"]));
         playIntroPending = _playIntro && InstanceManager.Config.IsIntroEnabled() && !u.FlagsData.GetFlagAsBool(FlagsData.DEFAULT_CATEGORY, FLAG_INTRO);

@@ -98,6 +98,7 @@ public class LoadingScene : MonoBehaviour
 
         DefinitionsManager.Instance.LoadDefinitions();
         InstanceManager.AssetLoader.Initialize();
+        InstanceManager.AchievementsManager.AdquireDefinitions();
 
 		SettingsManager sm = InstanceManager.SettingsManager;
 		if(sm != null)

@@ -1,0 +1,301 @@
+extern alias server;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// Factions, leagues and rankings, daily missions, feats and achievements, fleet explorations.
+public class SocialTests
+{
+    static server::GameServer Server
+    {
+        get { return (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
+    }
+
+    static JsonObject ServerUser
+    {
+        get { return Server.GetPlayer(InstanceManager.RequestNetwork.uid).User; }
+    }
+
+    static void Land(bool _online)
+    {
+        GameRun.Start(_online);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
+        // Scene content is not written: the popup curtain is a widget, the tutorial arrow has its root.
+        UISceneController.Instance.popupsCurtainTop.AddComponent<UIWidget>();
+        new GameObject("root").transform.parent = UISceneController.Instance.tutorialArrowPrefab.transform;
+    }
+
+    // Prefab content is not written: a template carries its script, wired as a prefab's would be.
+    static void Holds<T>(GameObject _go) where T : Component
+    {
+        typeof(Host).GetMethod("Wire", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { _go.AddComponent<T>(), 0 });
+    }
+
+    static void Ticks(int _n)
+    {
+        for (int i = 0; i < _n; i++) Host.Tick();
+    }
+
+    // The server's clock moves on; the next answer carries its time to the game.
+    static void TimePasses(long _seconds)
+    {
+        long then = InstanceManager.RequestNetwork.GetServerTime() + _seconds;
+        Server.ClockOffset += _seconds;
+        InstanceManager.RequestNetwork.Login();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.RequestNetwork.GetServerTime() >= then, 5000));
+        Ticks(2);
+    }
+
+    // The fleet popup opened, the current ship sent on the first exploration.
+    static FleetUI SendShipExploring()
+    {
+        Land(true);
+        FleetUI ui = InstanceManager.PopupFactory.OpenPopupFleet();
+        Holds<FleetExploreWidget>(ui.exploreWidgetGO);
+        ui.exploreWidgetGO.AddComponent<VALLARAButton>();
+        Holds<UIGrid>(ui.exploreGridGO);
+        Holds<UIScrollView>(ui.exploreScrollGO);
+        Ticks(10);
+        ui.OnAcceptExploration(0);
+        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
+        return ui;
+    }
+
+    [Fact]
+    public void FleetSendsAnIdleShipAndCollectsTheLoot()
+    {
+        FleetUI ui = SendShipExploring();
+        string ship = InstanceManager.MyUserData.currentShip.sku;
+        Assert.Equal(ship, ServerUser["fleet"]["0"]["shipSku"].ToString());
+        Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));
+        TimePasses(3601);
+        Assert.Equal(FleetManager.EExplorationState.COMPLETED, InstanceManager.FleetManager.GetExplorationState(0));
+        long sc = InstanceManager.MyUserData.softCurrency;
+        ui.OnCollectExplorationReward(0);
+        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
+        Assert.Equal(sc + 50, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
+        Assert.Null(ServerUser["fleet"]["0"]);
+        Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+    }
+
+    [Fact]
+    public void CancellingAnExplorationFreesTheShipWithoutLoot()
+    {
+        FleetUI ui = SendShipExploring();
+        long sc = InstanceManager.MyUserData.softCurrency;
+        ui.OnAskForCancelExploration(0);
+        Ticks(10);
+        FleetCancelConfirmationPopup popup = InstanceManager.PopupManager.GetLastPopup() as FleetCancelConfirmationPopup;
+        popup.OnAcceptButton();
+        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
+        Assert.False(InstanceManager.FleetManager.IsShipExploring(InstanceManager.MyUserData.currentShip.sku));
+        Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+        TimePasses(3601);
+        Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
+        Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc, (long)ServerUser["softCurrency"]);
+    }
+
+    // A PvP battle ends on the server; the game then overwrites its daily missions from the server, as PvPFlowManager does.
+    static void PvPBattleEnds(bool _won)
+    {
+        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _won ? 10 : -10);
+        InstanceManager.DailyMissionsController.ServerOverwriteSync();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.IsInformationReady(), 5000));
+    }
+
+    static DailyMission Mission(string _sku)
+    {
+        return InstanceManager.DailyMissionsController.GetDailyMissions().Find(m => m.sku == _sku);
+    }
+
+    static JsonNode ServerMission(string _sku)
+    {
+        foreach (JsonNode m in ServerUser["daily"]["missions"].AsArray()) if (m["sku"].ToString() == _sku) return m;
+        return null;
+    }
+
+    // The daily missions body shown (as the inbox shows it), its widget template wired as the prefab's.
+    static DailyMissionsBody ShowDailyMissions()
+    {
+        GameObject go = new GameObject("DailyMissionsBody");
+        Holds<DailyMissionsBody>(go);
+        DailyMissionsBody body = go.GetComponent<DailyMissionsBody>();
+        Holds<DailyMissionWidget>(body.missionWidgetPrefab);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.empty, 5000));
+        body.Show(null);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
+        Ticks(5);
+        return body;
+    }
+
+    [Fact]
+    public void DailyMissionsProgressFromPvPWinsAndAreRewardedFromTheirWidget()
+    {
+        Land(true);
+        DailyMissionsBody body = ShowDailyMissions();
+        DailyMissionsController dm = InstanceManager.DailyMissionsController;
+        for (int i = 0; i < 3; i++) PvPBattleEnds(true);
+        Assert.Equal(DailyMission.EState.completed, Mission("dm_001").state);
+        Assert.Equal(3, Mission("dm_002").progressStep);
+        Ticks(5);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        body.Show(null); // the inbox opened again after the battles
+        Ticks(5);
+        FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
+        System.Array.Find(body.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_001").OnClick();
+        Assert.True(GameRun.TickUntil(() => ServerMission("dm_001")["status"].ToString() == "COLLECTED", 5000));
+        Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
+        Assert.Equal(DailyMission.EState.rewarded, Mission("dm_001").state);
+    }
+
+    [Fact]
+    public void ADailyMissionExpiresADayAfterItStartedAndIsRenewed()
+    {
+        Land(true);
+        DailyMissionsBody body = ShowDailyMissions();
+        DailyMissionsController dm = InstanceManager.DailyMissionsController;
+        TimePasses(24 * 3600 + 1);
+        Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
+        Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 5000));
+        PvPBattleEnds(true);
+        Assert.Equal(0, Mission("dm_001").progressStep);
+        body.OnRenewButton();
+        Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
+        Assert.Equal("RUNNING", ServerUser["daily"]["status"].ToString());
+        Assert.True(dm.GetTimeLeft() > 24 * 3600 - 60);
+    }
+
+    [Fact]
+    public void PvPWinsUnlockAFeatPricedTuningItem()
+    {
+        Land(true);
+        FeatManager feats = InstanceManager.MyUserData.featManager;
+        InventoryData inventory = InstanceManager.MyUserData.inventoryData;
+        for (int i = 1; i <= 2; i++)
+        {
+            // As PvPFlowManager does at the end of a battle.
+            feats.NotifyBattleEnd(false, true, InstanceManager.MyUserData.currentShip.sku, InstanceManager.MyUserData.currentShip.sku);
+            Assert.True(GameRun.TickUntil(() => ServerUser["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
+        }
+        Assert.True(GameRun.TickUntil(() => inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat") == 1, 5000));
+        Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
+    }
+
+    // A PvP battle ends on the server with the given score change; the game asks for its league again, as PvPFightManager does.
+    static LeaguesManager.LeagueData LeagueAfterBattle(bool _won, int _score)
+    {
+        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _score);
+        InstanceManager.LeaguesManager.OnNewBattleFinished();
+        InstanceManager.LeaguesManager.RequestInfo();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable(), 5000));
+        return InstanceManager.LeaguesManager.GetLeagueData();
+    }
+
+    [Fact]
+    public void PvPScorePromotesAndDemotesBetweenLeagues()
+    {
+        Land(true);
+        LeaguesManager leagues = InstanceManager.LeaguesManager;
+        leagues.RequestInfo();
+        Assert.True(GameRun.TickUntil(() => leagues.IsInfoAvailable(), 5000));
+        Assert.Equal(LeaguesManager.EState.YOU_NEED_TO_FIGHT_PVP, leagues.GetState());
+        LeaguesManager.LeagueData data = LeagueAfterBattle(true, 100);
+        Assert.Equal(LeaguesManager.EState.FIGHTING_IN_A_LEAGUE, data.state);
+        Assert.Equal("league_1", data.leagueSku);
+        Assert.Equal(100, data.myScore);
+        Assert.Equal("league_2", data.nextLeagueSku);
+        Assert.Equal(500, leagues.GetAmountOfScoreNeededToPromote(data.nextLeagueSku));
+        Assert.Equal("league_2", LeagueAfterBattle(true, 450).leagueSku);
+        Assert.Equal(LeaguesManager.ELeagueChange.PROMOTED, leagues.IsLeagueChanged());
+        Assert.Equal("league_1", LeagueAfterBattle(false, -200).leagueSku);
+        Assert.Equal(LeaguesManager.ELeagueChange.DEVOTED, leagues.IsLeagueChanged());
+    }
+
+    static FactionsManager FactionWarAsked()
+    {
+        FactionsManager factions = InstanceManager.FactionsManager;
+        factions.NextAvailableWar_Request();
+        Assert.True(GameRun.TickUntil(() => factions.NextAvailableWar_IsReady, 5000));
+        return factions;
+    }
+
+    [Fact]
+    public void AFactionWarScoresPvPWinsAndRewardsTheLeadingFaction()
+    {
+        Land(true);
+        FactionsManager factions = FactionWarAsked();
+        factions.NextAvailableWar_RequestJoinWar("faction_1");
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000));
+        Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
+        for (int i = 0; i < 10; i++)
+        {
+            // As PvPFightManager does when a battle is won.
+            Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
+            factions.UserWar_NotifyPvPResult(true);
+        }
+        Assert.Equal(100, factions.UserWar_GetWar().UserScore);
+        Assert.Equal(100, (long)ServerUser["war"]["score"]);
+        Assert.Equal(1, factions.Profile_GetFactionRankLevel("faction_1"));
+        TimePasses(7 * 24 * 3600);
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsExpired, 5000));
+        List<string> rewards = factions.UserWar_GetWar().GetRewardsPerScore("faction_1", 100);
+        Assert.Equal(new List<string> { "item_sc_100" }, rewards);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        factions.UserWar_CollectRewardById(0, true);
+        factions.UserWar_NotifyAllRewardsCollected();
+        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000));
+        Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
+    }
+
+    [Fact]
+    public void JoiningAFactionWarAfterItsDeadlineIsRefused()
+    {
+        Land(true);
+        FactionWarAsked();
+        TimePasses(7 * 24 * 3600 - 1800);
+        FactionsManager factions = FactionWarAsked();
+        Assert.False(factions.NextAvailableWar_JoinWarIsAllowed());
+        factions.NextAvailableWar_RequestJoinWar("faction_1");
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsReady, 5000));
+        Assert.True(factions.UserWar_IsNone);
+        Assert.Null(ServerUser["war"]);
+    }
+
+    [Fact]
+    public void RankingsAnswerGlobalRegionAndFriendsBoardsToThePopupsListener()
+    {
+        Land(true);
+        Dictionary<string, SimpleJSON.JSONNode> boards = new Dictionary<string, SimpleJSON.JSONNode>();
+        // RankingsPopup listens so, and its bodies ask as below.
+        InstanceManager.RequestNetwork.onLeaderboardResponse += (action, result) => boards[action] = result;
+        InstanceManager.RequestNetwork.RequestGlobalLeaderboard();
+        InstanceManager.RequestNetwork.RequestRegionLeaderboard(string.Empty);
+        InstanceManager.RequestNetwork.RequestFriendsLeadeboard(new List<string>());
+        Assert.True(GameRun.TickUntil(() => boards.Count == 3, 5000));
+        string me = InstanceManager.RequestNetwork.uid;
+        foreach (string board in new[] { "/api/leaderboard/global", "/api/leaderboard/local", "/api/leaderboard/friends" })
+        {
+            Assert.Equal(me, (string)boards[board]["current"][0]["uid"]);
+            Assert.Equal("1", (string)boards[board]["rank"]);
+        }
+    }
+
+    [Fact]
+    public void ShipLevelsReportAchievementProgressToThePlatform()
+    {
+        Land(true);
+        Social.Reset();
+        ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // the player signed in to the platform
+        // As ShopManager does once a ship is bought: the level 1 fighter is half way to the level 2 achievement.
+        EventManager.Instance.DispatchEvent(EventManager.EventName.HangarRefreshShips);
+        Assert.Contains(new KeyValuePair<string, double>("ach_fighter_2_google", 50.0), Social.ReportedProgress);
+        Social.Reset();
+    }
+}

@@ -35,7 +35,12 @@ public static class GameRun
 
     public static bool TickUntil(Func<bool> done, int maxFrames = 20000)
     {
-        for (int i = 0; i < maxFrames && !done(); i++) Host.Tick();
+        // A frame takes at least a millisecond, so that answers of real HTTP come within a number of frames.
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            Host.Tick();
+            System.Threading.Thread.Sleep(1);
+        }
         return done();
     }
 

@@ -389,7 +389,7 @@ public class UISceneController : MonoBehaviour, EventListener {
             popupsCurtainTopCollider.SetActive(false);
 
             // Widget changes (global depth)
-            UIWidget widget = popupsCurtainTop.GetComponent<UIWidget>() ?? popupsCurtainTop.AddComponent<UIWidget>();
+            UIWidget widget = popupsCurtainTop.GetComponent<UIWidget>();
             widget.depth = -1000;
             widget.enabled = true;
             
@@ -1337,7 +1337,7 @@ public class UISceneController : MonoBehaviour, EventListener {
                 Transform tutorialArrowTransform = tutorialArrow.transform;
                 tutorialArrowTransform.parent = this.transform;
                 tutorialArrowTransform.localScale = Vector3.one;
-                tutorialArrowRoot = tutorialArrowTransform.childCount > 0 ? tutorialArrowTransform.GetChild(0) : null;
+                tutorialArrowRoot = tutorialArrowTransform.GetChild(0);
             }
             return tutorialArrow;
         }

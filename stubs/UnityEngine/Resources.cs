@@ -226,7 +226,8 @@ namespace UnityEngine
                 }
             }
             Type found;
-            return scripts.TryGetValue(name, out found) ? found : null;
+            // A popup prefab named after its script less the "UI" ending (PopupWelcome: PopupWelcomeUI).
+            return scripts.TryGetValue(name, out found) || scripts.TryGetValue(name + "UI", out found) ? found : null;
         }
     }
 }

@@ -4,10 +4,10 @@ using UnityEngine;
 
 public static class SceneList
 {
-    static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController) };
-    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
-    static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(TavernUI) };
-    static readonly Type[] city = { typeof(MainCamera), typeof(UISceneController), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
+    static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
+    static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(TavernUI) };
+    static readonly Type[] city = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
 
     // The scene's main camera (tagged MainCamera, as Camera.main looks for).
     public class MainCamera : MonoBehaviour
@@ -16,6 +16,17 @@ public static class SceneList
         {
             gameObject.tag = "MainCamera";
             gameObject.AddComponent<Camera>();
+        }
+    }
+
+    // The scene UI's pieces as UISceneController reads them: the popups curtain is a widget, the tutorial arrow has a root.
+    public class PopupsCurtain : MonoBehaviour
+    {
+        void Awake()
+        {
+            UISceneController ui = UISceneController.Instance;
+            if (ui.popupsCurtainTop.GetComponent<UIWidget>() == null) ui.popupsCurtainTop.AddComponent<UISprite>();
+            if (ui.tutorialArrowPrefab.transform.childCount == 0) new GameObject("root").transform.parent = ui.tutorialArrowPrefab.transform;
         }
     }
 
@@ -37,7 +48,7 @@ public static class SceneList
             case "LaunchScene": return new[] { typeof(LaunchPermissionController) };
             case "LoadingScene": return new[] { typeof(LoadingScene) };
             case "LoginScene": return new[] { typeof(LoginUI) };
-            case "MoviePlayer": return new[] { typeof(MainCamera), typeof(UISceneController), typeof(MoviePlayer) };
+            case "MoviePlayer": return new[] { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(MoviePlayer) };
             case "Empty": return new[] { typeof(EmptyScene) };
             case "PvPLoading": return flowScene;
             case "Profiler": return new[] { typeof(ProfilerSceneManager) };

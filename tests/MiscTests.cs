@@ -1,56 +1,109 @@
-using System;
+extern alias server;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+// Popups and top bar, speech and tasks, settings and languages, profile and rename, social, notifications, demo and profiler.
 public class MiscTests
 {
-    readonly ITestOutputHelper o;
-    public MiscTests(ITestOutputHelper o) { this.o = o; }
-
-    void Try(string what, Action a)
+    static void Land(bool online)
     {
-        try { a(); o.WriteLine("OK " + what); }
-        catch (Exception e) { o.WriteLine("FAIL " + what + ": " + e.GetType().Name + " " + e.Message + "\n" + e.StackTrace); }
+        GameRun.Start(online);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
     }
 
-    static SSString S(string text) { SSString s = SSString.GetSSString(); s.Text = text; return s; }
+    static PopupManager Popups
+    {
+        get { return InstanceManager.PopupManager; }
+    }
+
+    static server::GameServer.Player ServerPlayer()
+    {
+        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        return gs.GetPlayer(InstanceManager.RequestNetwork.uid);
+    }
+
+    static SSString Text(string text)
+    {
+        SSString s = SSString.GetSSString();
+        s.Text = text;
+        return s;
+    }
+
+    // The prefab author's part: a child of each name carrying a widget of the given type.
+    static void Dress<T>(GameObject prefab, params string[] children) where T : Component
+    {
+        foreach (string name in children) new GameObject(name, typeof(T)).transform.parent = prefab.transform;
+    }
+
+    static SettingsUI OpenSettingsFromTopBar()
+    {
+        UISceneController.Instance.GetTopUI().OnSettingsButton();
+        Host.Tick(10);
+        return Assert.IsType<SettingsUI>(Popups.GetLastPopup());
+    }
 
     [Fact]
-    public void Explore()
+    public void TopBarOpensSettingsAndBackClosesIt()
     {
-        GameRun.Start(false);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed));
-        TopUI top = null;
-        Try("topui", () => { top = UISceneController.Instance.GetTopUI(); o.WriteLine("top " + (top != null)); });
-        Try("settings", () => { InstanceManager.PopupFactory.GetSettings(); });
-        SettingsUI s = null;
-        Try("settings open", () => { s = InstanceManager.PopupFactory.GetSettings(); InstanceManager.PopupManager.EnqueuePopup(s); Host.Tick(5); o.WriteLine("count " + InstanceManager.PopupManager.GetPopupsCount()); });
-        Try("music", () => { s.OnChangeMusic(); Host.Tick(2); o.WriteLine("music " + InstanceManager.SettingsManager.IsMusicEnabled()); });
-        Try("lang", () => { s.OnLanguage(); Host.Tick(5); });
-        Try("credits", () => { s.OnCreditsClicked(); Host.Tick(5); });
-        Try("notif", () => { s.OnNotifications(); Host.Tick(5); });
-        Try("profile", () => { InstanceManager.PopupManager.OpenPopupProfile(); Host.Tick(5); });
-        Try("inbox", () => { InstanceManager.PopupManager.OpenPopupInbox(); Host.Tick(5); });
-        Try("friends", () => { InstanceManager.PopupManager.OpenInviteFriendsPopup(); Host.Tick(5); });
-        Try("insertname", () => { var p = InstanceManager.PopupFactory.GetPopupInsertName(); InstanceManager.PopupManager.EnqueuePopup(p); Host.Tick(5); });
-        Try("crosspromo", () => { var p = InstanceManager.PopupFactory.GetPopupCrossPromo(); InstanceManager.PopupManager.EnqueuePopup(p); Host.Tick(5); });
-        Try("welcome", () => { var p = InstanceManager.PopupFactory.GetWelcome(); o.WriteLine("welcome " + (p != null)); });
-        Try("back", () => { int n = InstanceManager.PopupManager.GetPopupsCount(); InstanceManager.PopupManager.OnBackPressed(); Host.Tick(30); o.WriteLine("back " + n + "->" + InstanceManager.PopupManager.GetPopupsCount()); });
-        SpeechTask.EAnswer ans = SpeechTask.EAnswer.None; bool done = false;
-        Try("speech", () => {
-            SpeechTask t = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { S("hi") }, new List<SSString> { S("yes"), S("no") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.None, SpeechOption.EIconType.None });
-            t.SetOptionAnswers(new List<SpeechTask.EAnswer> { SpeechTask.EAnswer.Yes, SpeechTask.EAnswer.No });
-            t.Perform(() => done = true, (id, a) => ans = a);
-            Host.Tick(60);
-            SpeechBodyOptionView[] views = UnityEngine.Object.FindObjectsOfType<SpeechBodyOptionView>();
-            o.WriteLine("views " + views.Length + " playing " + UISceneController.Instance.IsASpeechMissionBeingPlayed());
-            foreach (var v in views) o.WriteLine(" v " + v.name);
-            if (views.Length > 0) views[views.Length - 1].OnSelect();
-            Host.Tick(120);
-            o.WriteLine("done " + done + " ans " + ans);
-        });
-        o.WriteLine("tasks " + (InstanceManager.TaskManager != null));
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        Assert.Equal(1, Popups.GetPopupsCount());
+        Popups.OnBackPressed();
+        Host.Tick(30);
+        Assert.Equal(0, Popups.GetPopupsCount());
+        Assert.True(settings == null, "the closed popup was not destroyed");
+    }
+
+    [Fact]
+    public void MusicSwitchIsKeptInTheSettings()
+    {
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        settings.musicSwitch.value = false;
+        settings.OnChangeMusic();
+        Assert.False(InstanceManager.SettingsManager.IsMusicEnabled());
+    }
+
+    [Fact]
+    public void SpeechOptionAnswersTheTask()
+    {
+        Land(false);
+        GameObject body = (GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView");
+        SpeechBodyOptionsSetView view = body.GetComponent<SpeechBodyOptionsSetView>();
+        view.optionViewPrefab.AddComponent<SpeechBodyOptionView>();
+        view.background.gameObject.AddComponent<TweenPosition>();
+        SpeechTask task = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
+            new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
+        task.SetOptionAnswers(new List<SpeechTask.EAnswer> { SpeechTask.EAnswer.Yes, SpeechTask.EAnswer.No });
+        bool done = false;
+        SpeechTask.EAnswer answer = SpeechTask.EAnswer.None;
+        task.Perform(() => done = true, (id, a) => answer = a);
+        SpeechBodyOptionView[] options = null;
+        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == 2, 300), "the options were not shown");
+        Host.Tick(60); // the body slides in before a player can pick
+        options[1].OnSelect();
+        Assert.True(GameRun.TickUntil(() => done, 600), "the speech did not end");
+        Assert.Equal(SpeechTask.EAnswer.No, answer);
+        Assert.False(UISceneController.Instance.IsASpeechMissionBeingPlayed());
+    }
+
+    [Fact]
+    public void RenameFromTheProfileTabReachesTheServer()
+    {
+        Land(true);
+        UISceneController.Instance.GetTopUI().OnProfileButton();
+        Host.Tick(10);
+        PopupInbox inbox = Assert.IsType<PopupInbox>(Popups.GetLastPopup());
+        inbox.popupProfile.OnEditNameClicked();
+        Host.Tick(10);
+        PopupInsertName rename = Assert.IsType<PopupInsertName>(Popups.GetLastPopup());
+        rename.inputText.value = "Captain Nemo";
+        rename.OnInsertText();
+        Assert.True(rename.confirmButton.isEnabled);
+        rename.OnConfirm();
+        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 300), "the server did not get the name");
+        Assert.Equal("Captain Nemo", inbox.popupProfile.playerName.text);
     }
 }

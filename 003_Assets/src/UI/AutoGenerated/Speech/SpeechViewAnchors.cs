@@ -48,7 +48,7 @@ public class SpeechViewAnchors : MonoBehaviour
 	
 	public SpeechView GetSpeechView(string _speechViewSku, SpeechStep.EAnchor _from)
 	{
-		UnityEngine.Object obj = Resources.Load("Prefabs/Speech/" + _speechViewSku);
+		SpeechView obj = Resources.Load("Prefabs/Speech/" + _speechViewSku, typeof(SpeechView)) as SpeechView;
 		
 		// Screen
 		UIRoot root = NGUITools.FindInParents<UIRoot>(gameObject);
@@ -60,7 +60,7 @@ public class SpeechViewAnchors : MonoBehaviour
 		Transform _from_ = GetTransformFromAnchor(_from);
 		
 		// Add view
-		GameObject speechView = NGUITools.AddChild(_from_.gameObject, (GameObject)obj);
+		GameObject speechView = NGUITools.AddChild(_from_.gameObject, obj.gameObject);
 		
 		// Set as child
 		speechView.transform.parent = _from_.transform;

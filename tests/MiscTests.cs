@@ -10,7 +10,8 @@ public class MiscTests
     static void Land(bool online)
     {
         GameRun.Start(online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        // Online, frames run while the server answers on its own time.
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
     }
 
     static PopupManager Popups
@@ -67,6 +68,26 @@ public class MiscTests
     }
 
     [Fact]
+    public void LanguageChosenInTheSettingsIsUsedAndToldToTheServer()
+    {
+        Land(true);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        settings.OnLanguage();
+        LanguagesUI languages = Assert.IsType<LanguagesUI>(Popups.GetLastPopup());
+        languages.flagPrefab.AddComponent<UIEventTrigger>();
+        Dress<UISprite>(languages.flagPrefab, "Background", "Image");
+        Dress<UILabel>(languages.flagPrefab, "Label");
+        Host.Tick(10);
+        Transform flags = languages.languagesTable.transform;
+        Assert.Equal(2, flags.childCount);
+        EventDelegate.Execute(flags.GetChild(1).GetComponent<UIEventTrigger>().onClick);
+        Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
+        Assert.Equal("Desierto Rojo", Localization.Get("TID_SECTOR_1"));
+        languages.OnClosePopup();
+        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["language"] == "es", 30000), "the server was not told the language");
+    }
+
+    [Fact]
     public void SpeechOptionAnswersTheTask()
     {
         Land(false);
@@ -103,7 +124,7 @@ public class MiscTests
         rename.OnInsertText();
         Assert.True(rename.confirmButton.isEnabled);
         rename.OnConfirm();
-        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 300), "the server did not get the name");
+        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
         Assert.Equal("Captain Nemo", inbox.popupProfile.playerName.text);
     }
 }

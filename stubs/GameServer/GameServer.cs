@@ -308,6 +308,9 @@ public class GameServer
             case "user/name":
                 u["userName"] = S(_d, "name");
                 break;
+            case "user/language":
+                u["language"] = S(_d, "language");
+                break;
             case "ship/select":
                 u["currentShip"] = L(_d["sid"]);
                 break;

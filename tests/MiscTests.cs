@@ -127,4 +127,55 @@ public class MiscTests
         Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
         Assert.Equal("Captain Nemo", inbox.popupProfile.playerName.text);
     }
+
+    [Fact]
+    public void NotificationSwitchTurnsItsNotificationsOff()
+    {
+        Land(false);
+        OpenSettingsFromTopBar().OnNotifications();
+        NotificationsUI ui = Assert.IsType<NotificationsUI>(Popups.GetLastPopup());
+        GameObject item = ui.notificationItemPrefab;
+        Dress<UILabel>(item, "Label");
+        Dress<UISwitch>(item, "Switch");
+        item.AddComponent<NotificationItem>().notificationSwitch = item.transform.FindChild("Switch").GetComponent<UISwitch>();
+        ui.notificationsGrid.AddComponent<UIGrid>();
+        Dress<UILabel>(ui.gameObject, "TitleLabel", "Description");
+        Host.Tick(10);
+        NotificationItem[] items = ui.notificationsGrid.GetComponentsInChildren<NotificationItem>(true);
+        Assert.Equal(9, items.Length);
+        NotificationItem repair = System.Array.Find(items, i => i.notificationKey == "NOTIFICATION_TYPE_SHIP_REPAIR");
+        Assert.True(repair.notificationSwitch.value);
+        repair.notificationSwitch.value = false;
+        repair.OnChange();
+        Assert.False(NotificationsManager.Instance.IsNotificationEnabled("NOTIFICATION_TYPE_SHIP_REPAIR"));
+        Assert.True(NotificationsManager.Instance.IsNotificationEnabled("NOTIFICATION_TYPE_SHIP_UPGRADE"));
+    }
+
+    [Fact]
+    public void FacebookSignInFromTheSettings()
+    {
+        Land(true);
+        Facebook.Unity.FB.TestAccount = new Facebook.Unity.AccessToken("fb_1001", "token");
+        try
+        {
+            OpenSettingsFromTopBar().OnFacebook();
+            Assert.True(GameRun.TickUntil(() => InstanceManager.SocialPlatfomsManager.IsLoggedIn(), 300), "not signed in");
+            Assert.True(GameRun.TickUntil(() => InstanceManager.SocialPlatfomsManager.GetUserName() == "fb_1001", 300), "the profile was not read");
+        }
+        finally
+        {
+            Facebook.Unity.FB.TestAccount = null;
+            Facebook.Unity.FB.LogOut();
+        }
+    }
+
+    [Fact]
+    public void CancelledFacebookSignInLeavesThePlayerSignedOut()
+    {
+        Land(true);
+        OpenSettingsFromTopBar().OnFacebook();
+        Host.Tick(60);
+        Assert.Contains("login", Facebook.Unity.FB.Calls);
+        Assert.False(InstanceManager.SocialPlatfomsManager.IsLoggedIn());
+    }
 }

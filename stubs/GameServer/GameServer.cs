@@ -248,7 +248,8 @@ public class GameServer
             p.Token = Guid.NewGuid().ToString("N");
             res["uid"] = p.Uid;
             res["token"] = p.Token;
-            res["config"] = new JsonObject();
+            // The game's config: a Facebook app id, so that the sign-in stand-in is used.
+            res["config"] = new JsonObject { ["facebookAppId"] = "1000000000" };
             return res;
         }
         Player me = GetPlayer(S(_d, "uid"));

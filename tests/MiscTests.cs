@@ -9,6 +9,9 @@ public class MiscTests
 {
     static void Land(bool online)
     {
+        // A new process: the social platforms manager (kept across game restarts) and the sign-in record start afresh.
+        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Facebook.Unity.FB.Calls.Clear();
         GameRun.Start(online);
         // Online, frames run while the server answers on its own time.
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
@@ -177,5 +180,31 @@ public class MiscTests
         Host.Tick(60);
         Assert.Contains("login", Facebook.Unity.FB.Calls);
         Assert.False(InstanceManager.SocialPlatfomsManager.IsLoggedIn());
+    }
+
+    [Fact]
+    public void BackClosesOnlyTheTopPopup()
+    {
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        settings.OnCreditsClicked();
+        Host.Tick(10);
+        Assert.IsType<PopupCredits>(Popups.GetLastPopup());
+        Popups.OnBackPressed();
+        Host.Tick(30);
+        Assert.Equal(1, Popups.GetPopupsCount());
+        Assert.Same(settings, Popups.GetLastPopup());
+    }
+
+    [Fact]
+    public void RenameRefusesAnEmptyName()
+    {
+        Land(false);
+        PopupInsertName rename = InstanceManager.PopupFactory.GetPopupInsertName();
+        Popups.EnqueuePopup(rename);
+        Host.Tick(10);
+        rename.inputText.value = "";
+        rename.OnInsertText();
+        Assert.False(rename.confirmButton.isEnabled);
     }
 }

@@ -207,4 +207,13 @@ public class MiscTests
         rename.OnInsertText();
         Assert.False(rename.confirmButton.isEnabled);
     }
+
+    [Fact]
+    public void PolicyIsAcceptedAtTheStartAndItsLinkOpensFromTheSettings()
+    {
+        Land(false);
+        Assert.False(InstanceManager.SettingsManager.HasToShowNewPolicy());
+        OpenSettingsFromTopBar().OnLegalPolicy();
+        Assert.Single(Host.OpenedUrls);
+    }
 }

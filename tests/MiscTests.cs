@@ -41,6 +41,20 @@ public class MiscTests
         foreach (string name in children) new GameObject(name, typeof(T)).transform.parent = prefab.transform;
     }
 
+    // Performs a speech of two options and returns their views once a player can pick one.
+    static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform)
+    {
+        GameObject body = (GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView");
+        SpeechBodyOptionsSetView view = body.GetComponent<SpeechBodyOptionsSetView>();
+        if (view.optionViewPrefab.GetComponent<SpeechBodyOptionView>() == null) view.optionViewPrefab.AddComponent<SpeechBodyOptionView>();
+        if (view.background.GetComponent<TweenPosition>() == null) view.background.gameObject.AddComponent<TweenPosition>();
+        perform();
+        SpeechBodyOptionView[] options = null;
+        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == 2, 300), "the options were not shown");
+        Host.Tick(60); // the body slides in before a player can pick
+        return options;
+    }
+
     static SettingsUI OpenSettingsFromTopBar()
     {
         UISceneController.Instance.GetTopUI().OnSettingsButton();
@@ -94,19 +108,12 @@ public class MiscTests
     public void SpeechOptionAnswersTheTask()
     {
         Land(false);
-        GameObject body = (GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView");
-        SpeechBodyOptionsSetView view = body.GetComponent<SpeechBodyOptionsSetView>();
-        view.optionViewPrefab.AddComponent<SpeechBodyOptionView>();
-        view.background.gameObject.AddComponent<TweenPosition>();
         SpeechTask task = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
             new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
         task.SetOptionAnswers(new List<SpeechTask.EAnswer> { SpeechTask.EAnswer.Yes, SpeechTask.EAnswer.No });
         bool done = false;
         SpeechTask.EAnswer answer = SpeechTask.EAnswer.None;
-        task.Perform(() => done = true, (id, a) => answer = a);
-        SpeechBodyOptionView[] options = null;
-        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == 2, 300), "the options were not shown");
-        Host.Tick(60); // the body slides in before a player can pick
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => task.Perform(() => done = true, (id, a) => answer = a));
         options[1].OnSelect();
         Assert.True(GameRun.TickUntil(() => done, 600), "the speech did not end");
         Assert.Equal(SpeechTask.EAnswer.No, answer);
@@ -215,5 +222,17 @@ public class MiscTests
         Assert.False(InstanceManager.SettingsManager.HasToShowNewPolicy());
         OpenSettingsFromTopBar().OnLegalPolicy();
         Assert.Single(Host.OpenedUrls);
+    }
+
+    [Fact]
+    public void RatingTheAppOpensTheStoreAndIsRemembered()
+    {
+        Land(false);
+        Task rate = PopupRateManager.Instance.GetShowPopupTask();
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => rate.Perform());
+        options[0].OnSelect();
+        Assert.True(GameRun.TickUntil(() => !rate.IsPerforming, 600), "the speech did not end");
+        Assert.Contains("market://details?id=com.example.game", Host.OpenedUrls);
+        Assert.Equal(1, PlayerPrefs.GetInt("RATE_GAME_RATED", 0));
     }
 }

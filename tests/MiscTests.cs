@@ -235,4 +235,20 @@ public class MiscTests
         Assert.Contains("market://details?id=com.example.game", Host.OpenedUrls);
         Assert.Equal(1, PlayerPrefs.GetInt("RATE_GAME_RATED", 0));
     }
+
+    [Fact]
+    public void LoadingShowsTipsWithoutRepeatingThem()
+    {
+        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        GameRun.Start(false);
+        LoadingScene loading = null;
+        Assert.True(GameRun.TickUntil(() => (loading = Object.FindObjectOfType<LoadingScene>()) != null, 300), "no loading scene");
+        string first = loading.loadingTipLabel.Tid;
+        Assert.StartsWith("TID_TIP_", first);
+        // Two tips in the data: the other comes next, then they start over.
+        string second = InstanceManager.LoadingTipsManager.GetTip();
+        Assert.StartsWith("TID_TIP_", second);
+        Assert.NotEqual(first, second);
+        Assert.StartsWith("TID_TIP_", InstanceManager.LoadingTipsManager.GetTip());
+    }
 }

@@ -97,11 +97,18 @@ public class MiscTests
         Host.Tick(10);
         Transform flags = languages.languagesTable.transform;
         Assert.Equal(2, flags.childCount);
-        EventDelegate.Execute(flags.GetChild(1).GetComponent<UIEventTrigger>().onClick);
-        Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
-        Assert.Equal("Desierto Rojo", Localization.Get("TID_SECTOR_1"));
-        languages.OnClosePopup();
-        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["language"] == "es", 30000), "the server was not told the language");
+        try
+        {
+            EventDelegate.Execute(flags.GetChild(1).GetComponent<UIEventTrigger>().onClick);
+            Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
+            Assert.Equal("Desierto Rojo", Localization.Get("TID_SECTOR_1"));
+            languages.OnClosePopup();
+            Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["language"] == "es", 30000), "the server was not told the language");
+        }
+        finally
+        {
+            Localization.language = null; // the next process starts with no language chosen
+        }
     }
 
     [Fact]

@@ -4,10 +4,10 @@ using UnityEngine;
 
 public static class SceneList
 {
-    static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI) };
-    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
-    static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(TavernUI) };
-    static readonly Type[] city = { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
+    static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
+    static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernUI) };
+    static readonly Type[] city = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
 
     // The scene's main camera (tagged MainCamera, as Camera.main looks for).
     public class MainCamera : MonoBehaviour
@@ -20,7 +20,7 @@ public static class SceneList
     }
 
     // The scene UI's pieces as UISceneController reads them: under a UIRoot, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
-    public class PopupsCurtain : MonoBehaviour
+    public class SceneUI : MonoBehaviour
     {
         void Awake()
         {
@@ -52,7 +52,7 @@ public static class SceneList
             case "LaunchScene": return new[] { typeof(LaunchPermissionController) };
             case "LoadingScene": return new[] { typeof(LoadingScene) };
             case "LoginScene": return new[] { typeof(LoginUI) };
-            case "MoviePlayer": return new[] { typeof(MainCamera), typeof(UISceneController), typeof(PopupsCurtain), typeof(TopUI), typeof(MoviePlayer) };
+            case "MoviePlayer": return new[] { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(MoviePlayer) };
             case "Empty": return new[] { typeof(EmptyScene) };
             case "PvPLoading": return flowScene;
             case "Profiler": return new[] { typeof(ProfilerSceneManager) };

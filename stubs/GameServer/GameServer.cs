@@ -252,7 +252,8 @@ public class GameServer
             p.Token = Guid.NewGuid().ToString("N");
             res["uid"] = p.Uid;
             res["token"] = p.Token;
-            res["config"] = new JsonObject { ["dailyMissionsEnabled"] = "true" };
+            // The game's config: daily missions on, and a Facebook app id, so that the sign-in stand-in is used.
+            res["config"] = new JsonObject { ["dailyMissionsEnabled"] = "true", ["facebookAppId"] = "1000000000" };
             return res;
         }
         Player me = GetPlayer(S(_d, "uid"));
@@ -328,6 +329,9 @@ public class GameServer
                 break;
             case "user/name":
                 u["userName"] = S(_d, "name");
+                break;
+            case "user/language":
+                u["language"] = S(_d, "language");
                 break;
             case "ship/select":
                 u["currentShip"] = L(_d["sid"]);

@@ -1,0 +1,261 @@
+extern alias server;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// Popups and top bar, speech and tasks, settings and languages, profile and rename, social, notifications, demo and profiler.
+public class MiscTests
+{
+    static void Land(bool online)
+    {
+        // A new process: the social platforms manager (kept across game restarts) and the sign-in record start afresh.
+        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Facebook.Unity.FB.Calls.Clear();
+        GameRun.Start(online);
+        // Online, frames run while the server answers on its own time.
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+    }
+
+    static PopupManager Popups
+    {
+        get { return InstanceManager.PopupManager; }
+    }
+
+    static server::GameServer.Player ServerPlayer()
+    {
+        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        return gs.GetPlayer(InstanceManager.RequestNetwork.uid);
+    }
+
+    static SSString Text(string text)
+    {
+        SSString s = SSString.GetSSString();
+        s.Text = text;
+        return s;
+    }
+
+    // The prefab author's part: a child of each name carrying a widget of the given type.
+    static void Dress<T>(GameObject prefab, params string[] children) where T : Component
+    {
+        foreach (string name in children) new GameObject(name, typeof(T)).transform.parent = prefab.transform;
+    }
+
+    // Performs a speech of two options and returns their views once a player can pick one.
+    static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform)
+    {
+        GameObject body = (GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView");
+        SpeechBodyOptionsSetView view = body.GetComponent<SpeechBodyOptionsSetView>();
+        if (view.optionViewPrefab.GetComponent<SpeechBodyOptionView>() == null) view.optionViewPrefab.AddComponent<SpeechBodyOptionView>();
+        if (view.background.GetComponent<TweenPosition>() == null) view.background.gameObject.AddComponent<TweenPosition>();
+        perform();
+        SpeechBodyOptionView[] options = null;
+        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == 2, 300), "the options were not shown");
+        Host.Tick(60); // the body slides in before a player can pick
+        return options;
+    }
+
+    static SettingsUI OpenSettingsFromTopBar()
+    {
+        UISceneController.Instance.GetTopUI().OnSettingsButton();
+        Host.Tick(10);
+        return Assert.IsType<SettingsUI>(Popups.GetLastPopup());
+    }
+
+    [Fact]
+    public void TopBarOpensSettingsAndBackClosesIt()
+    {
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        Assert.Equal(1, Popups.GetPopupsCount());
+        Popups.OnBackPressed();
+        Host.Tick(30);
+        Assert.Equal(0, Popups.GetPopupsCount());
+        Assert.True(settings == null, "the closed popup was not destroyed");
+    }
+
+    [Fact]
+    public void MusicSwitchIsKeptInTheSettings()
+    {
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        settings.musicSwitch.value = false;
+        settings.OnChangeMusic();
+        Assert.False(InstanceManager.SettingsManager.IsMusicEnabled());
+    }
+
+    [Fact]
+    public void LanguageChosenInTheSettingsIsUsedAndToldToTheServer()
+    {
+        Land(true);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        settings.OnLanguage();
+        LanguagesUI languages = Assert.IsType<LanguagesUI>(Popups.GetLastPopup());
+        languages.flagPrefab.AddComponent<UIEventTrigger>();
+        Dress<UISprite>(languages.flagPrefab, "Background", "Image");
+        Dress<UILabel>(languages.flagPrefab, "Label");
+        Host.Tick(10);
+        Transform flags = languages.languagesTable.transform;
+        Assert.Equal(2, flags.childCount);
+        try
+        {
+            EventDelegate.Execute(flags.GetChild(1).GetComponent<UIEventTrigger>().onClick);
+            Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
+            Assert.Equal("Desierto Rojo", Localization.Get("TID_SECTOR_1"));
+            languages.OnClosePopup();
+            Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["language"] == "es", 30000), "the server was not told the language");
+        }
+        finally
+        {
+            Localization.language = null; // the next process starts with no language chosen
+        }
+    }
+
+    [Fact]
+    public void SpeechOptionAnswersTheTask()
+    {
+        Land(false);
+        SpeechTask task = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
+            new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
+        task.SetOptionAnswers(new List<SpeechTask.EAnswer> { SpeechTask.EAnswer.Yes, SpeechTask.EAnswer.No });
+        bool done = false;
+        SpeechTask.EAnswer answer = SpeechTask.EAnswer.None;
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => task.Perform(() => done = true, (id, a) => answer = a));
+        options[1].OnSelect();
+        Assert.True(GameRun.TickUntil(() => done, 600), "the speech did not end");
+        Assert.Equal(SpeechTask.EAnswer.No, answer);
+        Assert.False(UISceneController.Instance.IsASpeechMissionBeingPlayed());
+    }
+
+    [Fact]
+    public void RenameFromTheProfileTabReachesTheServer()
+    {
+        Land(true);
+        UISceneController.Instance.GetTopUI().OnProfileButton();
+        Host.Tick(10);
+        PopupInbox inbox = Assert.IsType<PopupInbox>(Popups.GetLastPopup());
+        inbox.popupProfile.OnEditNameClicked();
+        Host.Tick(10);
+        PopupInsertName rename = Assert.IsType<PopupInsertName>(Popups.GetLastPopup());
+        rename.inputText.value = "Captain Nemo";
+        rename.OnInsertText();
+        Assert.True(rename.confirmButton.isEnabled);
+        rename.OnConfirm();
+        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
+        Assert.Equal("Captain Nemo", inbox.popupProfile.playerName.text);
+    }
+
+    [Fact]
+    public void NotificationSwitchTurnsItsNotificationsOff()
+    {
+        Land(false);
+        OpenSettingsFromTopBar().OnNotifications();
+        NotificationsUI ui = Assert.IsType<NotificationsUI>(Popups.GetLastPopup());
+        GameObject item = ui.notificationItemPrefab;
+        Dress<UILabel>(item, "Label");
+        Dress<UISwitch>(item, "Switch");
+        item.AddComponent<NotificationItem>().notificationSwitch = item.transform.FindChild("Switch").GetComponent<UISwitch>();
+        ui.notificationsGrid.AddComponent<UIGrid>();
+        Dress<UILabel>(ui.gameObject, "TitleLabel", "Description");
+        Host.Tick(10);
+        NotificationItem[] items = ui.notificationsGrid.GetComponentsInChildren<NotificationItem>(true);
+        Assert.Equal(9, items.Length);
+        NotificationItem repair = System.Array.Find(items, i => i.notificationKey == "NOTIFICATION_TYPE_SHIP_REPAIR");
+        Assert.True(repair.notificationSwitch.value);
+        repair.notificationSwitch.value = false;
+        repair.OnChange();
+        Assert.False(NotificationsManager.Instance.IsNotificationEnabled("NOTIFICATION_TYPE_SHIP_REPAIR"));
+        Assert.True(NotificationsManager.Instance.IsNotificationEnabled("NOTIFICATION_TYPE_SHIP_UPGRADE"));
+    }
+
+    [Fact]
+    public void FacebookSignInFromTheSettings()
+    {
+        Land(true);
+        Facebook.Unity.FB.TestAccount = new Facebook.Unity.AccessToken("fb_1001", "token");
+        try
+        {
+            OpenSettingsFromTopBar().OnFacebook();
+            Assert.True(GameRun.TickUntil(() => InstanceManager.SocialPlatfomsManager.IsLoggedIn(), 300), "not signed in");
+            Assert.True(GameRun.TickUntil(() => InstanceManager.SocialPlatfomsManager.GetUserName() == "fb_1001", 300), "the profile was not read");
+        }
+        finally
+        {
+            Facebook.Unity.FB.TestAccount = null;
+            Facebook.Unity.FB.LogOut();
+        }
+    }
+
+    [Fact]
+    public void CancelledFacebookSignInLeavesThePlayerSignedOut()
+    {
+        Land(true);
+        OpenSettingsFromTopBar().OnFacebook();
+        Host.Tick(60);
+        Assert.Contains("login", Facebook.Unity.FB.Calls);
+        Assert.False(InstanceManager.SocialPlatfomsManager.IsLoggedIn());
+    }
+
+    [Fact]
+    public void BackClosesOnlyTheTopPopup()
+    {
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        settings.OnCreditsClicked();
+        Host.Tick(10);
+        Assert.IsType<PopupCredits>(Popups.GetLastPopup());
+        Popups.OnBackPressed();
+        Host.Tick(30);
+        Assert.Equal(1, Popups.GetPopupsCount());
+        Assert.Same(settings, Popups.GetLastPopup());
+    }
+
+    [Fact]
+    public void RenameRefusesAnEmptyName()
+    {
+        Land(false);
+        PopupInsertName rename = InstanceManager.PopupFactory.GetPopupInsertName();
+        Popups.EnqueuePopup(rename);
+        Host.Tick(10);
+        rename.inputText.value = "";
+        rename.OnInsertText();
+        Assert.False(rename.confirmButton.isEnabled);
+    }
+
+    [Fact]
+    public void PolicyIsAcceptedAtTheStartAndItsLinkOpensFromTheSettings()
+    {
+        Land(false);
+        Assert.False(InstanceManager.SettingsManager.HasToShowNewPolicy());
+        OpenSettingsFromTopBar().OnLegalPolicy();
+        Assert.Single(Host.OpenedUrls);
+    }
+
+    [Fact]
+    public void RatingTheAppOpensTheStoreAndIsRemembered()
+    {
+        Land(false);
+        Task rate = PopupRateManager.Instance.GetShowPopupTask();
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => rate.Perform());
+        options[0].OnSelect();
+        Assert.True(GameRun.TickUntil(() => !rate.IsPerforming, 600), "the speech did not end");
+        Assert.Contains("market://details?id=com.example.game", Host.OpenedUrls);
+        Assert.Equal(1, PlayerPrefs.GetInt("RATE_GAME_RATED", 0));
+    }
+
+    [Fact]
+    public void LoadingShowsTipsWithoutRepeatingThem()
+    {
+        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        GameRun.Start(false);
+        LoadingScene loading = null;
+        Assert.True(GameRun.TickUntil(() => (loading = Object.FindObjectOfType<LoadingScene>()) != null, 300), "no loading scene");
+        string first = loading.loadingTipLabel.Tid;
+        Assert.StartsWith("TID_TIP_", first);
+        // Two tips in the data: the other comes next, then they start over.
+        string second = InstanceManager.LoadingTipsManager.GetTip();
+        Assert.StartsWith("TID_TIP_", second);
+        Assert.NotEqual(first, second);
+        Assert.StartsWith("TID_TIP_", InstanceManager.LoadingTipsManager.GetTip());
+    }
+}

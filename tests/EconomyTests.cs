@@ -211,8 +211,9 @@ public class EconomyTests
         popup.SetupPlunder(true, false, "1");
         PlunderBox[] boxes = (PlunderBox[])typeof(PopupPlunder).GetField("plunderBoxes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup);
         popup.OnPlunderButtonClickedEvent(boxes[1].gameObject);
-        Ticks(30);
-        PlunderManager.RewardData[] rewards = InstanceManager.PlunderManager.rewardData;
+        PlunderManager.RewardData[] rewards = null;
+        GameRun.TickUntil(() => (rewards = InstanceManager.PlunderManager.rewardData) != null && rewards[1].amount > 0
+            && User.softCurrency == 500 - 200 + rewards[0].amount + rewards[1].amount, 3000);
         Assert.InRange(rewards[1].amount, 50, 150);
         Assert.Equal(500 - 200 + rewards[0].amount + rewards[1].amount, User.softCurrency);
     }

@@ -62,7 +62,7 @@ public class UILabel : UIWidget
 
     public Font trueTypeFont
     {
-        get { return mTrueTypeFont; }
+        get { return mTrueTypeFont ?? (mTrueTypeFont = new Font()); }
         set { mTrueTypeFont = value; MarkAsChanged(); }
     }
 

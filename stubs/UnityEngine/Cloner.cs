@@ -32,6 +32,7 @@ namespace UnityEngine
             go.tag = src.tag;
             go.layer = src.layer;
             go.activeFlag = src.activeFlag;
+            go.blank = src.blank;
             go.hideFlags = src.hideFlags;
             map[src] = go;
             map[src.tr] = go.tr;

@@ -12,6 +12,7 @@ namespace UnityEngine
         internal bool activeFlag = true;
         internal bool inScene;
         internal bool dontDestroy;
+        internal bool blank;
 
         public string tag = "Untagged";
         public int layer;
@@ -101,7 +102,7 @@ namespace UnityEngine
             {
                 foreach (Type need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                 {
-                    if (need != null && !need.IsAbstract && GetComponent(need) == null) AddRaw(need);
+                    if (need != null && !need.IsAbstract && comps.Find(x => need.IsInstanceOfType(x)) == null) AddRaw(need);
                 }
             }
             Component c = (Component)Activator.CreateInstance(t, true);
@@ -121,7 +122,11 @@ namespace UnityEngine
             {
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             }
-            return null;
+            // A blank placeholder stands for a scene object that carries the component the game asks of it.
+            if (!blank || !inScene || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || Array.Exists(Object.FindObjectsOfType(type), o => !((Component)o).go.blank)) return null;
+            Component made = AddComponent(type);
+            Host.Wire(made, Host.WireDepth);
+            return made;
         }
 
         public Component GetComponent(string type)

@@ -384,12 +384,16 @@ namespace UnityEngine
             Debug.Log("[Host] frame " + Time.frameCount + ": scene " + name);
             Time.levelStart = Time.time;
             List<GameObject> made = new List<GameObject>();
+            sceneRoots.Clear();
             foreach (Type t in roots)
             {
                 GameObject go = new GameObject(t.Name, false);
-                Wire(go.AddRaw(t));
+                sceneRoots.Add(go.AddRaw(t));
                 made.Add(go);
             }
+            // A field of the type of one of the scene's root scripts links to it, as the scene does.
+            foreach (Component c in sceneRoots.ToArray()) Wire(c);
+            sceneRoots.Clear();
             foreach (GameObject go in made) Enter(go);
             Broadcast("OnLevelWasLoaded", activeIndex);
         }
@@ -421,7 +425,8 @@ namespace UnityEngine
             return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters);
         }
 
-        const int WireDepth = 2;
+        internal const int WireDepth = 3;
+        static readonly List<Component> sceneRoots = new List<Component>();
 
         static object Blank(Type ft, string name, GameObject owner, int depth)
         {
@@ -431,6 +436,8 @@ namespace UnityEngine
                 if (typeof(Component).IsAssignableFrom(ft))
                 {
                     if (!Placeable(ft)) return null;
+                    Component root = sceneRoots.Find(r => ft.IsInstanceOfType(r));
+                    if (root != null) return root;
                     GameObject g = Child(owner, name);
                     if (ft == typeof(Transform)) return g.tr;
                     Component nc = g.AddRaw(ft);
@@ -469,6 +476,7 @@ namespace UnityEngine
         static GameObject Child(GameObject owner, string name)
         {
             GameObject g = new GameObject(name, false);
+            g.blank = true;
             g.tr.parentT = owner.tr;
             owner.tr.children.Add(g.tr);
             return g;

@@ -7,7 +7,7 @@ public static class SceneList
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController) };
     static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(TavernUI) };
-    static readonly Type[] city = { typeof(MainCamera), typeof(UISceneController), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
+    static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(CityUI), typeof(NewHangarUI) };
 
     // The scene's main camera (tagged MainCamera, as Camera.main looks for).
     public class MainCamera : MonoBehaviour
@@ -17,6 +17,13 @@ public static class SceneList
             gameObject.tag = "MainCamera";
             gameObject.AddComponent<Camera>();
         }
+    }
+
+    // The city's main camera is the CityCamera.
+    [RequireComponent(typeof(Camera))]
+    public class CityMainCamera : CityCamera
+    {
+        void OnEnable() { gameObject.tag = "MainCamera"; }
     }
 
     public static void Register()

@@ -93,6 +93,9 @@ public class DefinitionsManager
         }
         ready = true;
         RulesManager.Instance.LoadRules();
+        // The asset loader's table of local resources comes from the definitions.
+        InstanceManager.AssetLoader.Initialize();
+        InstanceManager.AssetLoader.ResourcesChecker();
     }
 
     // The rules files of the shipped and the saved assets tables; those of the saved one (a finished download) go into downloaded.

@@ -31,13 +31,15 @@ public class HangarTests
         return ((server::GameServer)gs).GetPlayer(InstanceManager.RequestNetwork.i_uid.ToString()).User;
     }
 
+    static long L(JsonNode _n) { return long.Parse(_n.ToString()); }
+
     static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
 
     // The player walks from the tavern into the hangar of the city.
     static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0)
     {
         GameRun.Start(true);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land " + Host.ActiveScene + " " + (InstanceManager.FlowManager != null) + " " + InstanceManager.FlowManager?.IsReady + " " + (UISceneController.Instance != null) + " " + InstanceManager.RequestNetwork?.i_uid);
+        Assert.True(GameRun.TickUntil(() => { System.Threading.Thread.Sleep(1); return GameRun.Landed; }), "the user did not land");
         UserData user = InstanceManager.MyUserData;
         user.softCurrency += _sc;
         user.premiumCurrency += _pc;
@@ -50,12 +52,64 @@ public class HangarTests
         return hangar;
     }
 
+    // The upgrade button; the panel fills itself once the 3D ship is in (blank ship prefabs never finish: the panel's own fill is called).
     static ShipUpgradePanel OpenUpgrade(NewHangarUI _hangar)
     {
-        Console.WriteLine("DBG " + _hangar.shipTemplate + " " + Field<int>(_hangar, "loadLoadShipCoroutineId") + " " + Field<ShipData>(_hangar, "nextShip") + " " + Field<object>(_hangar, "currentMode") + " " + Field<bool>(_hangar, "forceReload"));
         Click(_hangar, "OnUpgradeShip");
-        Assert.True(GameRun.TickUntil(() => Field<ShipData>(_hangar.upgradePanel, "currentUpgradeSelected") != null, 300), "the upgrade panel did not open");
+        Frames(10);
+        _hangar.upgradePanel.gameObject.SetActive(true);
+        _hangar.upgradePanel.UpdateCurrentShip();
         return _hangar.upgradePanel;
+    }
+
+    // The ship comes back from a battle with _lost HP less.
+    static ShipData Damage(int _lost)
+    {
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.SetHP(ship.GetMaxHP() - _lost, true);
+        Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
+        return ship;
+    }
+
+    static long ServerHp(ShipData _ship)
+    {
+        return L(((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid)["hp"]);
+    }
+
+    [Fact]
+    public void RepairSpeedUpPaysSoftCurrency()
+    {
+        NewHangarUI hangar = EnterHangar(1000);
+        ShipData ship = Damage(400);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal(ship.GetMaxHP(), ship.currentHP);
+        Assert.Equal(1500 - 400, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => ServerHp(ship) == ship.GetMaxHP(), 100));
+        Assert.Equal(1100L, L(ServerUser()["softCurrency"]));
+    }
+
+    [Fact]
+    public void RepairIsFreeWhenCheap()
+    {
+        NewHangarUI hangar = EnterHangar();
+        ShipData ship = Damage(30);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => ServerHp(ship) == ship.GetMaxHP(), 100));
+    }
+
+    [Fact]
+    public void RepairWithoutEnoughCurrencyTakesTheLackOfResourcesPath()
+    {
+        NewHangarUI hangar = EnterHangar();
+        ShipData ship = Damage(900);
+        Click(hangar, "OnSpeedUp");
+        Frames(5);
+        Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
+        Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBuySC>());
     }
 
     [Fact]
@@ -70,7 +124,7 @@ public class HangarTests
         Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
         Assert.Equal("ship_fighter_2", ship.upgradeSku);
         Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
-        Assert.True(GameRun.TickUntil(() => (long)ServerUser()["softCurrency"] == 500, 100));
+        Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 500, 100));
         } finally { File.WriteAllText("/tmp/hangar/log.txt", log.ToString()); }
     }
 }

@@ -124,8 +124,12 @@ namespace UnityEngine
             }
             // A blank placeholder stands for a scene object that carries the component the game asks of it.
             if (!blank || !inScene || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || Array.Exists(Object.FindObjectsOfType(type), o => !((Component)o).go.blank)) return null;
-            Component made = AddComponent(type);
+            int before = tr.children.Count;
+            Component made = AddRaw(type);
             Host.Wire(made, Host.WireDepth);
+            for (int i = before; i < tr.children.Count; i++) Host.Enter(tr.children[i].go);
+            Host.Register(made);
+            Host.Sync(this);
             return made;
         }
 
@@ -171,7 +175,7 @@ namespace UnityEngine
         {
             List<Component> list = new List<Component>();
             Collect(type, list, includeInactive, true, true);
-            return list.Count > 0 ? list[0] : null;
+            return list.Count > 0 ? list[0] : blank && inScene ? Host.BlankChild(this, type.Name).GetComponent(type) : null;
         }
 
         public T[] GetComponentsInChildren<T>()

@@ -473,6 +473,13 @@ namespace UnityEngine
             return null;
         }
 
+        internal static GameObject BlankChild(GameObject owner, string name)
+        {
+            GameObject g = Child(owner, name);
+            Enter(g);
+            return g;
+        }
+
         static GameObject Child(GameObject owner, string name)
         {
             GameObject g = new GameObject(name, false);

@@ -151,6 +151,7 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 GameObject go = new GameObject(name, false);
+                go.blank = true;
                 Type script = Script(name);
                 if (script != null) Host.Wire(go.AddRaw(script));
                 if (type == typeof(GameObject)) return go;

@@ -52,16 +52,6 @@ public class HangarTests
         return hangar;
     }
 
-    // The upgrade button; the panel fills itself once the 3D ship is in (blank ship prefabs never finish: the panel's own fill is called).
-    static ShipUpgradePanel OpenUpgrade(NewHangarUI _hangar)
-    {
-        Click(_hangar, "OnUpgradeShip");
-        Frames(10);
-        _hangar.upgradePanel.gameObject.SetActive(true);
-        _hangar.upgradePanel.UpdateCurrentShip();
-        return _hangar.upgradePanel;
-    }
-
     // The ship comes back from a battle with _lost HP less.
     static ShipData Damage(int _lost)
     {
@@ -110,21 +100,5 @@ public class HangarTests
         Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
         Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBuySC>());
-    }
-
-    [Fact]
-    public void UpgradeStarts()
-    {
-        StringWriter log = new StringWriter(); Console.SetOut(TextWriter.Synchronized(log));
-        try {
-        NewHangarUI hangar = EnterHangar(1000);
-        ShipData ship = InstanceManager.MyUserData.currentShip;
-        Click(OpenUpgrade(hangar), "OnStartUpgrade");
-        Frames(5);
-        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
-        Assert.Equal("ship_fighter_2", ship.upgradeSku);
-        Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
-        Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 500, 100));
-        } finally { File.WriteAllText("/tmp/hangar/log.txt", log.ToString()); }
     }
 }

@@ -1,19 +1,14 @@
 extern alias server;
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 // The hangar: ship selection, upgrade, repair, ship editing, customisation, from the landed user.
 public class HangarTests
 {
-    readonly ITestOutputHelper output;
-    public HangarTests(ITestOutputHelper o) { output = o; }
-
     // A player's click on a button wired in the scene to a handler of the script.
     static object Click(object _target, string _handler, params object[] _args)
     {
@@ -100,5 +95,40 @@ public class HangarTests
         Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
         Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBuySC>());
+    }
+
+    // An upgrade to fighter_2 runs (started as the upgrade panel does once paid).
+    static ShipData Upgrading()
+    {
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.StartUpgrade("ship_fighter_2", 120);
+        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
+        return ship;
+    }
+
+    [Fact]
+    public void UpgradeSpeedUpPaysPremiumCurrency()
+    {
+        NewHangarUI hangar = EnterHangar(0, 100);
+        ShipData ship = Upgrading();
+        int price = RulesManager.Instance.TimeToPC((long)ship.GetTimeToChageState());
+        Assert.True(price > 0);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal("ship_fighter_2", ship.sku);
+        Assert.Equal(120 - price, InstanceManager.MyUserData.premiumCurrency);
+        Assert.True(GameRun.TickUntil(() => L(ServerUser()["premiumCurrency"]) == 120 - price, 100));
+    }
+
+    [Fact]
+    public void AnUpgradeAlreadyRunningIsNotRestarted()
+    {
+        EnterHangar();
+        ShipData ship = Upgrading();
+        double end = ship.endUpgradingTime;
+        Frames(30);
+        ship.StartUpgrade("ship_fighter_1", 500);
+        Assert.Equal("ship_fighter_2", ship.upgradeSku);
+        Assert.Equal(end, ship.endUpgradingTime);
     }
 }

@@ -189,7 +189,7 @@ public class GameServer
         List<string> skus = Skus("ships.json", "ships");
         if (skus.Count > 0)
         {
-            ships.Add(new JsonObject { ["sid"] = 1, ["sku"] = skus[0], ["hp"] = -1 });
+            ships.Add(new JsonObject { ["sid"] = 1, ["sku"] = skus[0], ["hp"] = -1, ["state"] = "IDLE" });
             u["currentShip"] = 1;
         }
         u["ships"] = ships;

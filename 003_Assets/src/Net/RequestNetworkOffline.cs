@@ -72,6 +72,7 @@ public class RequestNetworkOffline : RequestNetwork
             ship.Add("sid", "1");
             ship.Add("sku", skus[0]);
             ship.Add("hp", "-1");
+            ship.Add("state", "IDLE");
             ships.Add(ship);
             u.Add("currentShip", "1");
         }

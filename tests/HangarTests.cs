@@ -131,4 +131,18 @@ public class HangarTests
         Assert.Equal("ship_fighter_2", ship.upgradeSku);
         Assert.Equal(end, ship.endUpgradingTime);
     }
+
+    [Fact]
+    public void BuyingATuningItemPaysAndStocksIt()
+    {
+        EnterHangar();
+        // CustomizationUI's buy button asks the shop for the selected box's skin.
+        InstanceManager.ShopManager.BuyItem("skin_fighter_gold", true, false);
+        Frames(5);
+        PopupMessage confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy);
+        Click(confirm, "OnYes");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold") == 1, 300));
+        Assert.Equal(300, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 300, 100));
+    }
 }

@@ -227,7 +227,13 @@ namespace UnityEngine
                 }
             }
             Type found;
-            return scripts.TryGetValue(name, out found) ? found : null;
+            if (scripts.TryGetValue(name, out found)) return found;
+            // A prefab variant (PopupMessageShort) carries the script its name starts with.
+            foreach (KeyValuePair<string, Type> kv in scripts)
+            {
+                if (name.StartsWith(kv.Key) && (found == null || kv.Key.Length > found.Name.Length)) found = kv.Value;
+            }
+            return found;
         }
     }
 }

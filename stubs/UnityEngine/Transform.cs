@@ -89,6 +89,8 @@ namespace UnityEngine
                         break;
                     }
                 }
+                // A blank placeholder holds the children the game looks for.
+                if ((object)next == null && cur.go.blank && cur.go.inScene) next = Host.BlankChild(cur.go, part).tr;
                 if ((object)next == null) return null;
                 cur = next;
             }

@@ -1,5 +1,6 @@
 extern alias server;
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -31,9 +32,9 @@ public class HangarTests
     static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
 
     // The player walks from the tavern into the hangar of the city.
-    static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0)
+    static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null)
     {
-        GameRun.Start(true);
+        GameRun.Start(true, _serverResources);
         Assert.True(GameRun.TickUntil(() => { System.Threading.Thread.Sleep(1); return GameRun.Landed; }), "the user did not land");
         UserData user = InstanceManager.MyUserData;
         user.softCurrency += _sc;
@@ -144,5 +145,23 @@ public class HangarTests
         Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold") == 1, 300));
         Assert.Equal(300, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 300, 100));
+    }
+
+    [Fact]
+    public void CustomizerOverridesTheRulesTheHangarUses()
+    {
+        string copy = Path.Combine(Path.GetTempPath(), "sandstorm-customizer-" + Guid.NewGuid().ToString("N"));
+        foreach (string f in Directory.GetFiles(Program.ResourcesRoot(), "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(copy, Path.GetRelativePath(Program.ResourcesRoot(), f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        File.WriteAllText(Path.Combine(copy, "customizer.json"), "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
+        NewHangarUI hangar = EnterHangar(0, 0, copy);
+        Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
+        Damage(100);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(500 - 200, InstanceManager.MyUserData.softCurrency);
     }
 }

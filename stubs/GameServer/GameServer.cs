@@ -173,6 +173,13 @@ public class GameServer
         return File.Exists(p) ? JsonNode.Parse(File.ReadAllText(p)) as JsonObject : new JsonObject();
     }
 
+    // The customizer's experiments and customizations (auth response), from customizer.json beside the served data when there is one.
+    private JsonObject Customizer()
+    {
+        string p = Path.Combine(root, "customizer.json");
+        return File.Exists(p) ? JsonNode.Parse(File.ReadAllText(p)) as JsonObject : new JsonObject();
+    }
+
     private List<string> Skus(string _file, string _category)
     {
         JsonObject cat = Rules(_file)[_category] as JsonObject;
@@ -249,6 +256,7 @@ public class GameServer
             res["uid"] = p.Uid;
             res["token"] = p.Token;
             res["config"] = new JsonObject();
+            res["customizer"] = Customizer();
             return res;
         }
         Player me = GetPlayer(S(_d, "uid"));

@@ -122,6 +122,9 @@ public class LoginManager
     {
         if (!loggingIn) return;
         InstanceManager.Config.PopulateRewritableParamsFromServer(_response["config"]);
+        // The customizer comes in the auth response (as LoginUI's onAuth takes it).
+        JSONNode customizer = _response["customizer"];
+        if (customizer != null) InstanceManager.CustomizerManager.processCustomizer(customizer, false);
         if (InstanceManager.MetricsManager != null) InstanceManager.MetricsManager.Init();
         if (InstanceManager.SocialPlatfomsManager != null) InstanceManager.SocialPlatfomsManager.Init();
         InstanceManager.RequestNetwork.Login();

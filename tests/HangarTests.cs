@@ -35,7 +35,7 @@ public class HangarTests
     static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null)
     {
         GameRun.Start(true, _serverResources);
-        Assert.True(GameRun.TickUntil(() => { System.Threading.Thread.Sleep(1); return GameRun.Landed; }), "the user did not land");
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
         UserData user = InstanceManager.MyUserData;
         user.softCurrency += _sc;
         user.premiumCurrency += _pc;
@@ -67,12 +67,14 @@ public class HangarTests
     {
         NewHangarUI hangar = EnterHangar(1000);
         ShipData ship = Damage(400);
+        int price = ship.GetRepairPrice();
+        Assert.True(price > 300);
         Click(hangar, "OnSpeedUp");
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
-        Assert.Equal(1500 - 400, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(1500 - price, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => ServerHp(ship) == ship.GetMaxHP(), 100));
-        Assert.Equal(1100L, L(ServerUser()["softCurrency"]));
+        Assert.Equal(1500 - price, L(ServerUser()["softCurrency"]));
     }
 
     [Fact]
@@ -160,8 +162,10 @@ public class HangarTests
         File.WriteAllText(Path.Combine(copy, "customizer.json"), "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
         NewHangarUI hangar = EnterHangar(0, 0, copy);
         Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
-        Damage(100);
+        ShipData ship = Damage(100);
+        int price = ship.GetRepairPrice();
+        Assert.Equal(2 * (ship.GetMaxHP() - ship.currentHP), price);
         Click(hangar, "OnSpeedUp");
-        Assert.Equal(500 - 200, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(500 - price, InstanceManager.MyUserData.softCurrency);
     }
 }

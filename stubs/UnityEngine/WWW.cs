@@ -24,7 +24,16 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            Task.Run(() => Run(postData, headers));
+            task = Task.Run(() => Run(postData, headers));
+        }
+
+        Task task;
+
+        // A frame of the player lasts real time: a poll waits a little for the answer, as a frame would.
+        bool Done()
+        {
+            if (!done) task.Wait(20);
+            return done;
         }
 
         async Task Run(byte[] postData, Dictionary<string, string> headers)
@@ -76,12 +85,12 @@ namespace UnityEngine
 
         public override bool keepWaiting
         {
-            get { return !done; }
+            get { return !Done(); }
         }
 
         public bool isDone
         {
-            get { return done; }
+            get { return Done(); }
         }
 
         public string error

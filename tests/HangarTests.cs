@@ -7,18 +7,13 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// The hangar: ship selection, upgrade, repair, ship editing, customisation, from the landed user.
+// The hangar from the landed user: repair, upgrade speed-up, tuning purchase, customizer overrides, and their rules.
 public class HangarTests
 {
     // A player's click on a button wired in the scene to a handler of the script.
     static object Click(object _target, string _handler, params object[] _args)
     {
         return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
-    }
-
-    static T Field<T>(object _target, string _name)
-    {
-        return (T)_target.GetType().GetField(_name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(_target);
     }
 
     static JsonObject ServerUser()

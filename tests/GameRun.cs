@@ -20,6 +20,7 @@ public static class GameRun
         Host.Reset();
         foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
             t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
+        typeof(EventManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();

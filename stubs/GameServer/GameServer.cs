@@ -175,6 +175,13 @@ public class GameServer
         return File.Exists(p) ? JsonNode.Parse(File.ReadAllText(p)) as JsonObject : new JsonObject();
     }
 
+    // The customizer's experiments and customizations (auth response), from customizer.json beside the served data when there is one.
+    private JsonObject Customizer()
+    {
+        string p = Path.Combine(root, "customizer.json");
+        return File.Exists(p) ? JsonNode.Parse(File.ReadAllText(p)) as JsonObject : new JsonObject();
+    }
+
     private List<string> Skus(string _file, string _category)
     {
         JsonObject cat = Rules(_file)[_category] as JsonObject;
@@ -191,7 +198,7 @@ public class GameServer
         List<string> skus = Skus("ships.json", "ships");
         if (skus.Count > 0)
         {
-            ships.Add(new JsonObject { ["sid"] = 1, ["sku"] = skus[0], ["hp"] = -1 });
+            ships.Add(new JsonObject { ["sid"] = 1, ["sku"] = skus[0], ["hp"] = -1, ["state"] = "IDLE" });
             u["currentShip"] = 1;
         }
         u["ships"] = ships;
@@ -254,6 +261,7 @@ public class GameServer
             res["token"] = p.Token;
             // The game's config: daily missions on, and a Facebook app id, so that the sign-in stand-in is used.
             res["config"] = new JsonObject { ["dailyMissionsEnabled"] = "true", ["facebookAppId"] = "1000000000" };
+            res["customizer"] = Customizer();
             return res;
         }
         Player me = GetPlayer(S(_d, "uid"));

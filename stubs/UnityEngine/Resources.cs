@@ -151,6 +151,7 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 GameObject go = new GameObject(name, false);
+                go.blank = true;
                 Type script;
                 if (!Host.PrefabScripts.TryGetValue(name, out script)) script = Script(name);
                 if (script != null) Host.Wire(go.AddRaw(script));
@@ -227,8 +228,13 @@ namespace UnityEngine
                 }
             }
             Type found;
-            // A popup prefab named after its script less the "UI" ending (PopupWelcome: PopupWelcomeUI).
-            return scripts.TryGetValue(name, out found) || scripts.TryGetValue(name + "UI", out found) ? found : null;
+            if (scripts.TryGetValue(name, out found) || scripts.TryGetValue(name + "UI", out found)) return found;
+            // A prefab variant (PopupMessageShort) carries the script its name starts with.
+            foreach (KeyValuePair<string, Type> kv in scripts)
+            {
+                if (name.StartsWith(kv.Key) && (found == null || kv.Key.Length > found.Name.Length)) found = kv.Value;
+            }
+            return found;
         }
     }
 }

@@ -7,7 +7,7 @@ public static class SceneList
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
     static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernUI) };
-    static readonly Type[] city = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI), typeof(CityCamera) };
+    static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
 
     // The scene's main camera (tagged MainCamera, as Camera.main looks for).
     public class MainCamera : MonoBehaviour
@@ -19,7 +19,7 @@ public static class SceneList
         }
     }
 
-    // The scene UI's pieces as UISceneController reads them: under a UIRoot, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
+    // The scene UI's pieces as UISceneController reads them: under a UIRoot with a UICamera, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
     public class SceneUI : MonoBehaviour
     {
         void Awake()
@@ -31,7 +31,22 @@ public static class SceneList
             foreach (System.Reflection.FieldInfo f in typeof(SpeechViewAnchors).GetFields())
                 if (f.FieldType == typeof(Transform) && f.GetValue(anchors) == null) f.SetValue(anchors, new GameObject(f.Name) { transform = { parent = anchors.transform } }.transform);
             if (ui.tutorialArrowPrefab.transform.childCount == 0) new GameObject("root").transform.parent = ui.tutorialArrowPrefab.transform;
+            if (ui.GetComponent<UICamera>() == null) ui.gameObject.AddComponent<Camera>().gameObject.AddComponent<UICamera>();
         }
+
+        // The scene's screens stand under the UI root and its camera.
+        void OnLevelWasLoaded()
+        {
+            foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+                if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null) mb.transform.parent = UISceneController.Instance.transform;
+        }
+    }
+
+    // The city's main camera is the CityCamera.
+    [RequireComponent(typeof(Camera))]
+    public class CityMainCamera : CityCamera
+    {
+        void OnEnable() { gameObject.tag = "MainCamera"; }
     }
 
     public static void Register()

@@ -1,0 +1,166 @@
+extern alias server;
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// The hangar from the landed user: repair, upgrade speed-up, tuning purchase, customizer overrides, and their rules.
+public class HangarTests
+{
+    // A player's click on a button wired in the scene to a handler of the script.
+    static object Click(object _target, string _handler, params object[] _args)
+    {
+        return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
+    }
+
+    static JsonObject ServerUser()
+    {
+        object gs = typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        return ((server::GameServer)gs).GetPlayer(InstanceManager.RequestNetwork.i_uid.ToString()).User;
+    }
+
+    static long L(JsonNode _n) { return long.Parse(_n.ToString()); }
+
+    static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
+
+    // The player walks from the tavern into the hangar of the city.
+    static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null)
+    {
+        GameRun.Start(true, _serverResources);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        UserData user = InstanceManager.MyUserData;
+        user.softCurrency += _sc;
+        user.premiumCurrency += _pc;
+        ServerUser()["softCurrency"] = user.softCurrency;
+        ServerUser()["premiumCurrency"] = user.premiumCurrency;
+        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed && UnityEngine.Object.FindObjectOfType<NewHangarUI>() != null, 600));
+        NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
+        Frames(60);
+        return hangar;
+    }
+
+    // The ship comes back from a battle with _lost HP less.
+    static ShipData Damage(int _lost)
+    {
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.SetHP(ship.GetMaxHP() - _lost, true);
+        Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
+        return ship;
+    }
+
+    static long ServerHp(ShipData _ship)
+    {
+        return L(((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid)["hp"]);
+    }
+
+    [Fact]
+    public void RepairSpeedUpPaysSoftCurrency()
+    {
+        NewHangarUI hangar = EnterHangar(1000);
+        ShipData ship = Damage(400);
+        int price = ship.GetRepairPrice();
+        Assert.True(price > 300);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal(ship.GetMaxHP(), ship.currentHP);
+        Assert.Equal(1500 - price, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => ServerHp(ship) == ship.GetMaxHP(), 100));
+        Assert.Equal(1500 - price, L(ServerUser()["softCurrency"]));
+    }
+
+    [Fact]
+    public void RepairIsFreeWhenCheap()
+    {
+        NewHangarUI hangar = EnterHangar();
+        ShipData ship = Damage(30);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => ServerHp(ship) == ship.GetMaxHP(), 100));
+    }
+
+    [Fact]
+    public void RepairWithoutEnoughCurrencyTakesTheLackOfResourcesPath()
+    {
+        NewHangarUI hangar = EnterHangar();
+        ShipData ship = Damage(900);
+        Click(hangar, "OnSpeedUp");
+        Frames(5);
+        Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
+        Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBuySC>());
+    }
+
+    // An upgrade to fighter_2 runs (started as the upgrade panel does once paid).
+    static ShipData Upgrading()
+    {
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.StartUpgrade("ship_fighter_2", 120);
+        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
+        return ship;
+    }
+
+    [Fact]
+    public void UpgradeSpeedUpPaysPremiumCurrency()
+    {
+        NewHangarUI hangar = EnterHangar(0, 100);
+        ShipData ship = Upgrading();
+        int price = RulesManager.Instance.TimeToPC((long)ship.GetTimeToChageState());
+        Assert.True(price > 0);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal("ship_fighter_2", ship.sku);
+        Assert.Equal(120 - price, InstanceManager.MyUserData.premiumCurrency);
+        Assert.True(GameRun.TickUntil(() => L(ServerUser()["premiumCurrency"]) == 120 - price, 100));
+    }
+
+    [Fact]
+    public void AnUpgradeAlreadyRunningIsNotRestarted()
+    {
+        EnterHangar();
+        ShipData ship = Upgrading();
+        double end = ship.endUpgradingTime;
+        Frames(30);
+        ship.StartUpgrade("ship_fighter_1", 500);
+        Assert.Equal("ship_fighter_2", ship.upgradeSku);
+        Assert.Equal(end, ship.endUpgradingTime);
+    }
+
+    [Fact]
+    public void BuyingATuningItemPaysAndStocksIt()
+    {
+        EnterHangar();
+        // CustomizationUI's buy button asks the shop for the selected box's skin.
+        InstanceManager.ShopManager.BuyItem("skin_fighter_gold", true, false);
+        Frames(5);
+        PopupMessage confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy);
+        Click(confirm, "OnYes");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold") == 1, 300));
+        Assert.Equal(300, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 300, 100));
+    }
+
+    [Fact]
+    public void CustomizerOverridesTheRulesTheHangarUses()
+    {
+        string copy = Path.Combine(Path.GetTempPath(), "sandstorm-customizer-" + Guid.NewGuid().ToString("N"));
+        foreach (string f in Directory.GetFiles(Program.ResourcesRoot(), "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(copy, Path.GetRelativePath(Program.ResourcesRoot(), f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        File.WriteAllText(Path.Combine(copy, "customizer.json"), "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
+        NewHangarUI hangar = EnterHangar(0, 0, copy);
+        Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
+        ShipData ship = Damage(100);
+        int price = ship.GetRepairPrice();
+        Assert.Equal(2 * (ship.GetMaxHP() - ship.currentHP), price);
+        Click(hangar, "OnSpeedUp");
+        Assert.Equal(500 - price, InstanceManager.MyUserData.softCurrency);
+    }
+}

@@ -15,6 +15,8 @@ namespace UnityEngine
         public static List<string> SceneNames = new List<string>();
         // Prefabs whose script is named otherwise than the prefab (set by the player, as the game's code shows them).
         public static Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
+        // What a component made on a blank placeholder holds of its prefab's content (set by the player, as the game's code reads it).
+        public static Dictionary<Type, Action<Component>> BlankContent = new Dictionary<Type, Action<Component>>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
         public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;

@@ -54,11 +54,26 @@ public static class SceneList
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
+        Host.BlankContent[typeof(ShipView)] = ShipSlots;
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);
             Host.SceneNames.Add(name);
             Host.RegisterScene(name, RootScripts(name, path));
+        }
+    }
+
+    // A ship's view holds the slots ShipData.GetValidSlots takes: a special one, and attack and defense ones as many as a ship of the rules has.
+    static void ShipSlots(Component _view)
+    {
+        ShipView view = (ShipView)_view;
+        System.Collections.Generic.ICollection<DefinitionNode> ships = DefinitionsManager.Instance.GetDefinitions("ships").Values;
+        int attack = System.Linq.Enumerable.Max(ships, d => d.GetAsInt("maxAttackRooms", 0)), defense = System.Linq.Enumerable.Max(ships, d => d.GetAsInt("maxDefenseRooms", 0));
+        for (int i = 0; i < 1 + attack + defense; i++)
+        {
+            SlotView slot = new GameObject("slot" + i) { transform = { parent = view.transform } }.AddComponent<SlotView>();
+            slot.slotType = i == 0 ? SlotView.ESlotType.SPECIAL : i <= attack ? SlotView.ESlotType.ATTACK : SlotView.ESlotType.DEFENSE;
+            view.slots.Add(slot);
         }
     }
 

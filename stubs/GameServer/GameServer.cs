@@ -356,6 +356,13 @@ public class GameServer
                 JsonObject s = FindShip(u, L(_d["sid"]));
                 if (s != null) s["hp"] = L(_d["hp"]);
                 break;
+            case "ship/upgrade/start":
+            case "ship/upgrade/instant":
+                JsonObject up = FindShip(u, L(_d["sid"]));
+                if (up == null) break;
+                if (_action.EndsWith("start")) { up["state"] = "UPGRADING"; up["startUpgradeTime"] = Now * 1000; }
+                else up["sku"] = S(_d, "sku");
+                break;
             case "missions/main/unlock":
             case "missions/main/accept":
             case "missions/main/run":

@@ -52,10 +52,12 @@ public class HangarTests
         return ship;
     }
 
-    static long ServerHp(ShipData _ship)
+    static JsonObject ServerShip(ShipData _ship)
     {
-        return L(((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid)["hp"]);
+        return ((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid);
     }
+
+    static long ServerHp(ShipData _ship) { return L(ServerShip(_ship)["hp"]); }
 
     [Fact]
     public void RepairSpeedUpPaysSoftCurrency()
@@ -162,5 +164,60 @@ public class HangarTests
         Assert.Equal(2 * (ship.GetMaxHP() - ship.currentHP), price);
         Click(hangar, "OnSpeedUp");
         Assert.Equal(500 - price, InstanceManager.MyUserData.softCurrency);
+    }
+
+    [Fact]
+    public void SelectingTheOtherShipMakesItCurrentAndTellsTheServer()
+    {
+        NewHangarUI hangar = EnterHangar();
+        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
+        ShipData cruiser = null;
+        Assert.True(GameRun.TickUntil(() => (cruiser = InstanceManager.MyUserData.GetAvailableShipByType("cruiser")) != null, 1000));
+        Assert.Equal("ship_fighter_1", InstanceManager.MyUserData.currentShip.sku);
+        Click(hangar, "OnNextShip");
+        Assert.Same(cruiser, InstanceManager.MyUserData.currentShip);
+        Assert.Equal(cruiser.sid, InstanceManager.MyUserData.currentShipSid);
+        Assert.True(GameRun.TickUntil(hangar.IsLastSelectedShipLoaded, 1000));
+        Assert.Equal(cruiser.maxHP.ToString(), hangar.infoPanel.healthLabel.text);
+        // The player leaves the hangar: the game tells the server the ship selected.
+        Click(hangar, "OnBackFronHangarBtn");
+        Assert.True(GameRun.TickUntil(() => L(ServerUser()["currentShip"]) == cruiser.sid, 1000));
+    }
+
+    // The player opens the upgrade panel from the selected ship's options.
+    static ShipUpgradePanel OpenUpgrade(NewHangarUI _hangar)
+    {
+        Click(_hangar, "OnUpgradeShip");
+        Assert.True(GameRun.TickUntil(() => _hangar.upgradePanel.gameObject.activeSelf, 1000));
+        return _hangar.upgradePanel;
+    }
+
+    [Fact]
+    public void StartingAnUpgradePaysSoftCurrencyAndTellsTheServer()
+    {
+        NewHangarUI hangar = EnterHangar(500);
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        Click(OpenUpgrade(hangar), "OnStartUpgrade");
+        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
+        Assert.Equal("ship_fighter_2", ship.upgradeSku);
+        Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["state"].ToString() == "UPGRADING", 1000));
+        Assert.Equal(0, L(ServerUser()["softCurrency"]));
+    }
+
+    [Fact]
+    public void InstantUpgradePaysPremiumCurrencyAndLevelsUp()
+    {
+        NewHangarUI hangar = EnterHangar();
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ShipUpgradePanel panel = OpenUpgrade(hangar);
+        int price = RulesManager.Instance.SoftToPC(1000) + RulesManager.Instance.TimeToPC(120);
+        Click(panel, "OnInstantUpgrade");
+        Assert.Equal("ship_fighter_2", ship.sku);
+        Assert.Equal(2, ship.level);
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal(20 - price, InstanceManager.MyUserData.premiumCurrency);
+        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["sku"].ToString() == "ship_fighter_2", 1000));
+        Assert.Equal(20 - price, L(ServerUser()["premiumCurrency"]));
     }
 }

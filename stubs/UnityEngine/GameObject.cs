@@ -130,8 +130,7 @@ namespace UnityEngine
             for (int i = before; i < tr.children.Count; i++) Host.Enter(tr.children[i].go);
             Host.Register(made);
             Host.Sync(this);
-            Action<Component> content;
-            if (Host.BlankContent.TryGetValue(type, out content)) content(made);
+            Host.Content(made);
             return made;
         }
 

@@ -446,6 +446,7 @@ namespace UnityEngine
                     if (ft == typeof(Transform)) return g.tr;
                     Component nc = g.AddRaw(ft);
                     if (depth < WireDepth) Wire(nc, depth + 1);
+                    Content(nc);
                     return nc;
                 }
                 if (ft == typeof(string)) return "";
@@ -475,6 +476,12 @@ namespace UnityEngine
                 Debug.LogException(e);
             }
             return null;
+        }
+
+        internal static void Content(Component c)
+        {
+            Action<Component> content;
+            if (BlankContent.TryGetValue(c.GetType(), out content)) content(c);
         }
 
         internal static GameObject BlankChild(GameObject owner, string name)

@@ -55,6 +55,7 @@ public static class SceneList
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
         Host.BlankContent[typeof(ShipView)] = ShipSlots;
+        Host.BlankContent[typeof(CustomizationUI)] = CustomizationLinks;
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);
@@ -75,6 +76,17 @@ public static class SceneList
             slot.slotType = i == 0 ? SlotView.ESlotType.SPECIAL : i <= attack ? SlotView.ESlotType.ATTACK : SlotView.ESlotType.DEFENSE;
             view.slots.Add(slot);
         }
+    }
+
+    // The tuning screen's pages and scroll point back at it, and the pieces page scrolls the screen's scroll.
+    static void CustomizationLinks(Component _ui)
+    {
+        CustomizationUI ui = (CustomizationUI)_ui;
+        if (ui.scrollView == null || ui.scrollView.customizationUI == null) return;
+        foreach (CustomizationUI other in new[] { ui.scrollView.customizationUI, ui.skinsPage.customizationUI, ui.piecesPage.customizationUI }) UnityEngine.Object.DestroyImmediate(other.gameObject);
+        UnityEngine.Object.DestroyImmediate(ui.piecesPage.scrollPanel.gameObject);
+        ui.scrollView.customizationUI = ui.skinsPage.customizationUI = ui.piecesPage.customizationUI = ui;
+        ui.piecesPage.scrollPanel = ui.scrollView;
     }
 
     static Type[] RootScripts(string name, string path)

@@ -132,16 +132,21 @@ public class HangarTests
         Assert.Equal(end, ship.endUpgradingTime);
     }
 
+    // CustomizationUI's buy button asks the shop for the selected box's item; the player confirms.
+    static void BuyTuning(string _sku)
+    {
+        InstanceManager.ShopManager.BuyItem(_sku, true, false);
+        Frames(5);
+        PopupMessage confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy);
+        Click(confirm, "OnYes");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount(_sku) == 1, 1000));
+    }
+
     [Fact]
     public void BuyingATuningItemPaysAndStocksIt()
     {
         EnterHangar();
-        // CustomizationUI's buy button asks the shop for the selected box's skin.
-        InstanceManager.ShopManager.BuyItem("skin_fighter_gold", true, false);
-        Frames(5);
-        PopupMessage confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy);
-        Click(confirm, "OnYes");
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold") == 1, 300));
+        BuyTuning("skin_fighter_gold");
         Assert.Equal(300, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 300, 100));
     }
@@ -219,5 +224,23 @@ public class HangarTests
         Assert.Equal(20 - price, InstanceManager.MyUserData.premiumCurrency);
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["sku"].ToString() == "ship_fighter_2", 1000));
         Assert.Equal(20 - price, L(ServerUser()["premiumCurrency"]));
+    }
+
+    [Fact]
+    public void EquippingAnOwnedSkinSavesItOnTheShip()
+    {
+        NewHangarUI hangar = EnterHangar();
+        BuyTuning("skin_fighter_gold");
+        CustomizationUI ui = hangar.customizationUI;
+        Click(hangar, "OnTunningButtonClicked");
+        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Pieces && ui.scrollView.gameObject.activeSelf, 1000));
+        Click(ui, "OnButtonSkinsClicked");
+        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
+        GameObject gold = ui.scrollView.itemsContainer.GetComponentsInChildren<CustomizationItemBox>().First(b => b.GetSku() == "skin_fighter_gold").gameObject;
+        UIEventListener.Get(gold).onClick(gold);
+        Click(ui, "OnButtonOkClicked");
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        Assert.Equal("skin_fighter_gold", ship.GetSkin());
+        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold", 1000));
     }
 }

@@ -226,21 +226,34 @@ public class HangarTests
         Assert.Equal(20 - price, L(ServerUser()["premiumCurrency"]));
     }
 
+    static GameObject Box(CustomizationUI _ui, string _sku)
+    {
+        return _ui.scrollView.itemsContainer.GetComponentsInChildren<CustomizationItemBox>().First(b => b.GetSku() == _sku).gameObject;
+    }
+
     [Fact]
-    public void EquippingAnOwnedSkinSavesItOnTheShip()
+    public void EquippingAnOwnedPartAndSkinSavesThemOnTheShip()
     {
         NewHangarUI hangar = EnterHangar();
+        // Parts are shown from level 2: the ship has been upgraded.
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.StartUpgrade("ship_fighter_2", 1);
+        ship.EndUpgrade();
+        BuyTuning("part_fighter_red");
         BuyTuning("skin_fighter_gold");
         CustomizationUI ui = hangar.customizationUI;
         Click(hangar, "OnTunningButtonClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Pieces && ui.scrollView.gameObject.activeSelf, 1000));
+        GameObject part = Box(ui, "part_fighter_red");
+        UIEventListener.Get(part).onClick(part);
         Click(ui, "OnButtonSkinsClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
-        GameObject gold = ui.scrollView.itemsContainer.GetComponentsInChildren<CustomizationItemBox>().First(b => b.GetSku() == "skin_fighter_gold").gameObject;
-        UIEventListener.Get(gold).onClick(gold);
+        GameObject skin = Box(ui, "skin_fighter_gold");
+        UIEventListener.Get(skin).onClick(skin);
         Click(ui, "OnButtonOkClicked");
-        ShipData ship = InstanceManager.MyUserData.currentShip;
         Assert.Equal("skin_fighter_gold", ship.GetSkin());
+        Assert.Equal("part_fighter_red", ship.GetPartSku(0));
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold", 1000));
+        Assert.Equal("part_fighter_red", ServerShip(ship)["parts"][0].ToString());
     }
 }

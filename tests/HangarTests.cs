@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// The hangar from the landed user: repair, upgrade speed-up, tuning purchase, customizer overrides, and their rules.
+// The hangar from the landed user: ship selection, upgrades, repair, tuning (purchase, parts and skins), customizer overrides, and their rules.
 public class HangarTests
 {
     // A player's click on a button wired in the scene to a handler of the script.

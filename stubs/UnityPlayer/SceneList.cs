@@ -68,8 +68,12 @@ public static class SceneList
     static void ShipSlots(Component _view)
     {
         ShipView view = (ShipView)_view;
-        System.Collections.Generic.ICollection<DefinitionNode> ships = DefinitionsManager.Instance.GetDefinitions("ships").Values;
-        int attack = System.Linq.Enumerable.Max(ships, d => d.GetAsInt("maxAttackRooms", 0)), defense = System.Linq.Enumerable.Max(ships, d => d.GetAsInt("maxDefenseRooms", 0));
+        int attack = 0, defense = 0;
+        foreach (DefinitionNode d in DefinitionsManager.Instance.GetDefinitions("ships").Values)
+        {
+            attack = Math.Max(attack, d.GetAsInt("maxAttackRooms", 0));
+            defense = Math.Max(defense, d.GetAsInt("maxDefenseRooms", 0));
+        }
         for (int i = 0; i < 1 + attack + defense; i++)
         {
             SlotView slot = new GameObject("slot" + i) { transform = { parent = view.transform } }.AddComponent<SlotView>();

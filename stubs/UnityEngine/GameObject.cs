@@ -124,6 +124,11 @@ namespace UnityEngine
             }
             // A blank placeholder stands for a scene object that carries the component the game asks of it.
             if (!blank || !inScene || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || Array.Exists(Object.FindObjectsOfType(type), o => !((Component)o).go.blank)) return null;
+            // The placeholder's own script refers to the component the game finds on it (a child placeholder).
+            foreach (Component c in comps)
+                for (Type k = c.GetType(); k != null && k.Assembly != typeof(Host).Assembly; k = k.BaseType)
+                    foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (Host.Serialized(f) && f.GetValue(c) is Component v && type.IsInstanceOfType(v) && Alive(v) && v.go.blank && v.go.tr.parentT == tr) { Host.Wire(v, Host.WireDepth); return v; }
             int before = tr.children.Count;
             Component made = AddRaw(type);
             Host.Wire(made, Host.WireDepth);

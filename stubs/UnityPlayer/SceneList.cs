@@ -5,7 +5,7 @@ using UnityEngine;
 public static class SceneList
 {
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
-    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapScene), typeof(PvPFightManager), typeof(NavigationController), typeof(DefaultTraveler), typeof(WorldMapAndNavigationController) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernUI) };
     static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
 
@@ -39,6 +39,17 @@ public static class SceneList
         {
             foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
                 if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null) mb.transform.parent = UISceneController.Instance.transform;
+        }
+    }
+
+    // The world map scene's map-and-missions prefab field holds the game's prefab.
+    public class WorldMapScene : MonoBehaviour
+    {
+        public WorldMapAndNavigationController map;
+
+        void Awake()
+        {
+            map.mapAndMissionsPrefab = Resources.Load("WorldMapAndMissionsController") as GameObject;
         }
     }
 

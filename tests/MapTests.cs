@@ -205,6 +205,23 @@ public class MapTests
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapAndNavigationController>());
     }
 
+    [Fact]
+    public void SailedShipTravelsTheGraphPathAndArrives()
+    {
+        Land(true);
+        Call(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OpenMap");
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
+        DefaultTraveler traveler = UnityEngine.Object.FindObjectOfType<DefaultTraveler>();
+        float x = traveler.transform.position.x;
+        Assert.True(GameRun.TickUntil(() => InstanceManager.WorldMapManager.GetShipCurrentNodeSku() == "node_city", 1000), "the ship did not arrive");
+        Assert.True(traveler.transform.position.x > x + 10f);
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Func<string> node = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).Flags["worldMap"]?["node"]?.ToString();
+        Assert.True(GameRun.TickUntil(() => node() == "node_city", 5000), "the server holds node " + node());
+    }
+
     static void EnterCity()
     {
         InstanceManager.WorldMapManager.SetShipCurrentNodeSku("node_city");

@@ -6,7 +6,7 @@ public static class SceneList
 {
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
     static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapScene), typeof(PvPFightManager), typeof(NavigationController), typeof(DefaultTraveler), typeof(WorldMapAndNavigationController) };
-    static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernUI) };
+    static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernScene), typeof(TavernUI) };
     static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
 
     // The scene's main camera (tagged MainCamera, as Camera.main looks for).
@@ -50,6 +50,17 @@ public static class SceneList
         void Awake()
         {
             map.mapAndMissionsPrefab = Resources.Load("WorldMapAndMissionsController") as GameObject;
+        }
+    }
+
+    // The tavern's table button prefab field holds the game's prefab.
+    public class TavernScene : MonoBehaviour
+    {
+        public TavernUI tavern;
+
+        void Awake()
+        {
+            tavern.tableButtonPrefab = Resources.Load("TableButton") as GameObject;
         }
     }
 

@@ -291,4 +291,32 @@ public class MapTests
         Assert.Equal(Mission.EState.Running, accum.State);
         Assert.True(GameRun.TickUntil(() => ServerMissions().Contains("RUNNING"), 5000));
     }
+
+    [Fact]
+    public void ChapterInfoShowsTheRunningMissionAndTheChaptersProgress()
+    {
+        MissionData md = Land(false);
+        Mission main = md.GetMainMission();
+        md.AcceptMainMission(main.Id, false);
+        md.MarkMissionAsPresented(main);
+        md.CompleteMission(main.Id);
+        ChapterInfoView chapter = OpenMapAndMissions(md).factory.GetMissionsLog().chapterInfoView;
+        Assert.Equal("Chapter 1 - Mission 2", chapter.title.text);
+        Assert.Equal("Reach the city and fight the pirates.", chapter.subTitle.text);
+        Assert.Equal("33/100", chapter.progressionRoot.transform.FindChild("number").GetComponent<UILabel>().text);
+    }
+
+    [Fact]
+    public void TavernTablePointerShowsTheCandidatesDifficultyUntilPicked()
+    {
+        Land(false);
+        TavernUI tavern;
+        Mission candidate = TavernCandidates(out tavern)[0];
+        MissionPointerView pointer = Field<TableButton[]>(tavern, "tableButtons")[0].button;
+        Assert.Equal(candidate.DifficultyColor, pointer.difficultyIcon.color);
+        Assert.False(pointer.mainMissionIcon.gameObject.activeSelf);
+        Assert.True(pointer.IsEnabled);
+        Call(tavern, "PickCandidateSideMission", candidate);
+        Assert.False(pointer.IsEnabled);
+    }
 }

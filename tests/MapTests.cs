@@ -319,4 +319,26 @@ public class MapTests
         Call(tavern, "PickCandidateSideMission", candidate);
         Assert.False(pointer.IsEnabled);
     }
+
+    [Fact]
+    public void WreckedShipIsNotReadyToFightAndIsSentToTheHangar()
+    {
+        Land(false);
+        Session.Instance.ResetJump();
+        EnterCity();
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.SetHP(1, true);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        Call(UnityEngine.Object.FindObjectOfType<CityUI>(), "OpenMap");
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_town" });
+        PopupRepairShip popup = null;
+        Assert.True(GameRun.TickUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupRepairShip>()) != null, 100), "no repair prompt");
+        Assert.False(InstanceManager.FlowManager.IsInHangar);
+        popup.OnNoClicked();
+        Assert.True(InstanceManager.FlowManager.IsInHangar);
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        Assert.Equal(1, ship.currentHP);
+        Assert.False(ship.repairingPaused);
+        Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
+    }
 }

@@ -205,12 +205,19 @@ public class MapTests
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapAndNavigationController>());
     }
 
+    // Sails from the tavern's map; the world map's dice (seeded from the clock) roll a calm jump (no event on the town-city edge).
+    static void SailFromTheTavern(string _nodeSku)
+    {
+        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
+        Call(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OpenMap");
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = _nodeSku });
+    }
+
     [Fact]
     public void SailedShipTravelsTheGraphPathAndArrives()
     {
         Land(true);
-        Call(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OpenMap");
-        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
+        SailFromTheTavern("node_city");
         Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
         DefaultTraveler traveler = UnityEngine.Object.FindObjectOfType<DefaultTraveler>();
         float x = traveler.transform.position.x;
@@ -220,6 +227,18 @@ public class MapTests
         server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         Func<string> node = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).Flags["worldMap"]?["node"]?.ToString();
         Assert.True(GameRun.TickUntil(() => node() == "node_city", 5000), "the server holds node " + node());
+    }
+
+    [Fact]
+    public void SailingToANodeBehindALockedEdgeStartsNoJump()
+    {
+        Land(false);
+        SailFromTheTavern("node_city");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.WorldMapManager.GetShipCurrentNodeSku() == "node_city" && Session.Instance.NodeSkuToJump == null, 1000));
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_outpost" });
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        GameRun.TickUntil(() => false, 100);
+        Assert.Equal("node_city", InstanceManager.WorldMapManager.GetShipCurrentNodeSku());
     }
 
     static void EnterCity()

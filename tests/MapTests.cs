@@ -243,6 +243,7 @@ public class MapTests
 
     static void EnterCity()
     {
+        Session.Instance.ResetJump(); // the session outlives a test run
         InstanceManager.WorldMapManager.SetShipCurrentNodeSku("node_city");
         InstanceManager.FlowManager.GoToCurrentSettlement(true);
         Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null, 200));
@@ -343,7 +344,6 @@ public class MapTests
     public void WreckedShipIsNotReadyToFightAndIsSentToTheHangar()
     {
         Land(false);
-        Session.Instance.ResetJump();
         EnterCity();
         ShipData ship = InstanceManager.MyUserData.currentShip;
         ship.SetHP(1, true);

@@ -205,8 +205,45 @@ public class MapTests
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapAndNavigationController>());
     }
 
+    // Sails from the tavern's map; the world map's dice (seeded from the clock) roll a calm jump (no event on the town-city edge).
+    static void SailFromTheTavern(string _nodeSku)
+    {
+        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
+        Call(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OpenMap");
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = _nodeSku });
+    }
+
+    [Fact]
+    public void SailedShipTravelsTheGraphPathAndArrives()
+    {
+        Land(true);
+        SailFromTheTavern("node_city");
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
+        DefaultTraveler traveler = UnityEngine.Object.FindObjectOfType<DefaultTraveler>();
+        float x = traveler.transform.position.x;
+        Assert.True(GameRun.TickUntil(() => InstanceManager.WorldMapManager.GetShipCurrentNodeSku() == "node_city", 1000), "the ship did not arrive");
+        Assert.True(traveler.transform.position.x > x + 10f);
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Func<string> node = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).Flags["worldMap"]?["node"]?.ToString();
+        Assert.True(GameRun.TickUntil(() => node() == "node_city", 5000), "the server holds node " + node());
+    }
+
+    [Fact]
+    public void SailingToANodeBehindALockedEdgeStartsNoJump()
+    {
+        Land(false);
+        SailFromTheTavern("node_city");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.WorldMapManager.GetShipCurrentNodeSku() == "node_city" && Session.Instance.NodeSkuToJump == null, 1000));
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_outpost" });
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        GameRun.TickUntil(() => false, 100);
+        Assert.Equal("node_city", InstanceManager.WorldMapManager.GetShipCurrentNodeSku());
+    }
+
     static void EnterCity()
     {
+        Session.Instance.ResetJump(); // the session outlives a test run
         InstanceManager.WorldMapManager.SetShipCurrentNodeSku("node_city");
         InstanceManager.FlowManager.GoToCurrentSettlement(true);
         Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null, 200));
@@ -273,5 +310,54 @@ public class MapTests
         Assert.NotNull(log.GetMissionInfoViewByIndex(1));
         Assert.Equal(Mission.EState.Running, accum.State);
         Assert.True(GameRun.TickUntil(() => ServerMissions().Contains("RUNNING"), 5000));
+    }
+
+    [Fact]
+    public void ChapterInfoShowsTheRunningMissionAndTheChaptersProgress()
+    {
+        MissionData md = Land(false);
+        Mission main = md.GetMainMission();
+        md.AcceptMainMission(main.Id, false);
+        md.MarkMissionAsPresented(main);
+        md.CompleteMission(main.Id);
+        ChapterInfoView chapter = OpenMapAndMissions(md).factory.GetMissionsLog().chapterInfoView;
+        Assert.Equal("Chapter 1 - Mission 2", chapter.title.text);
+        Assert.Equal("Reach the city and fight the pirates.", chapter.subTitle.text);
+        Assert.Equal("33/100", chapter.progressionRoot.transform.FindChild("number").GetComponent<UILabel>().text);
+    }
+
+    [Fact]
+    public void TavernTablePointerShowsTheCandidatesDifficultyUntilPicked()
+    {
+        Land(false);
+        TavernUI tavern;
+        Mission candidate = TavernCandidates(out tavern)[0];
+        MissionPointerView pointer = Field<TableButton[]>(tavern, "tableButtons")[0].button;
+        Assert.Equal(candidate.DifficultyColor, pointer.difficultyIcon.color);
+        Assert.False(pointer.mainMissionIcon.gameObject.activeSelf);
+        Assert.True(pointer.IsEnabled);
+        Call(tavern, "PickCandidateSideMission", candidate);
+        Assert.False(pointer.IsEnabled);
+    }
+
+    [Fact]
+    public void WreckedShipIsNotReadyToFightAndIsSentToTheHangar()
+    {
+        Land(false);
+        EnterCity();
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.SetHP(1, true);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        Call(UnityEngine.Object.FindObjectOfType<CityUI>(), "OpenMap");
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_town" });
+        PopupRepairShip popup = null;
+        Assert.True(GameRun.TickUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupRepairShip>()) != null, 100), "no repair prompt");
+        Assert.False(InstanceManager.FlowManager.IsInHangar);
+        popup.OnNoClicked();
+        Assert.True(InstanceManager.FlowManager.IsInHangar);
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        Assert.Equal(1, ship.currentHP);
+        Assert.False(ship.repairingPaused);
+        Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
     }
 }

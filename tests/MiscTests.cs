@@ -258,4 +258,43 @@ public class MiscTests
         Assert.NotEqual(first, second);
         Assert.StartsWith("TID_TIP_", InstanceManager.LoadingTipsManager.GetTip());
     }
+
+    // Another player's game signs in to the server with a Facebook account.
+    static void OtherPlayerOnFacebook(string _facebookId)
+    {
+        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+            http.PostAsync("http://127.0.0.1:" + gs.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.EnsureSuccessStatusCode();
+    }
+
+    static void SignedInToFacebook(System.Action _test, params string[] _friends)
+    {
+        Facebook.Unity.FB.TestAccount = new Facebook.Unity.AccessToken("fb_1001", "token");
+        Facebook.Unity.FB.TestFriends.AddRange(_friends);
+        try
+        {
+            _test();
+        }
+        finally
+        {
+            Facebook.Unity.FB.TestAccount = null;
+            Facebook.Unity.FB.TestFriends.Clear();
+            Facebook.Unity.FB.LogOut();
+        }
+    }
+
+    [Fact]
+    public void InviteFriendsSignsInFindsTheFriendsWhoPlayAndSendsTheInvitation()
+    {
+        Land(true);
+        OtherPlayerOnFacebook("fb_2002");
+        SignedInToFacebook(() =>
+        {
+            Popups.OpenInviteFriendsPopup();
+            Host.Tick(10);
+            Assert.IsType<PopupFriends>(Popups.GetLastPopup()).OnButtonOkClick();
+            Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend who plays was not found");
+            Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
+        }, "fb_2002", "fb_3003");
+    }
 }

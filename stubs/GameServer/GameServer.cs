@@ -335,6 +335,14 @@ public class GameServer
                 me.User = NewUser();
                 me.Flags = new JsonObject();
                 break;
+            case "api/social/add":
+                byLogin[S(_d, "platform") + ":" + S(_d, "id")] = me;
+                break;
+            case "api/social/mappings":
+                // Each platform's given friend ids mapped to the uids of the players signed in with them.
+                foreach (var kv in (_d["ids"] as JsonObject) ?? new JsonObject())
+                    res[kv.Key] = new JsonArray(((kv.Value as JsonArray) ?? new JsonArray()).Select(x => byLogin.TryGetValue(kv.Key + ":" + x, out Player f) ? f.Uid : null).Where(x => x != null).Select(x => (JsonNode)x).ToArray());
+                break;
             case "user/name":
                 u["userName"] = S(_d, "name");
                 break;

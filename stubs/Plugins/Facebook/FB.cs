@@ -76,6 +76,8 @@ namespace Facebook.Unity
     {
         // Test hook: the account a sign-in succeeds with; null (default) means every sign-in is cancelled.
         public static AccessToken TestAccount;
+        // Test hook: the ids of the signed-in account's friends.
+        public static readonly List<string> TestFriends = new List<string>();
         // What the game asked for (API queries, shares, requests), in order.
         public static readonly List<string> Calls = new List<string>();
 
@@ -119,7 +121,8 @@ namespace Facebook.Unity
             if (r.Error == null && query.StartsWith("/me"))
             {
                 string id = AccessToken.CurrentAccessToken.UserId;
-                r.RawResult = "{\"id\":\"" + id + "\",\"name\":\"" + id + "\",\"friends\":{\"data\":[]}}";
+                string friends = string.Join(",", TestFriends.ConvertAll(f => "{\"id\":\"" + f + "\"}"));
+                r.RawResult = "{\"id\":\"" + id + "\",\"name\":\"" + id + "\",\"friends\":{\"data\":[" + friends + "]}}";
             }
             else if (r.Error == null)
             {

@@ -297,4 +297,18 @@ public class MiscTests
             Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
         }, "fb_2002", "fb_3003");
     }
+
+    [Fact]
+    public void SharingAVictorySignsInAndPostsItToTheFeed()
+    {
+        Land(true);
+        SignedInToFacebook(() =>
+        {
+            PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
+            plunder.SetupPlunder(true, false, "3");
+            plunder.ShareFacebook();
+            Assert.True(GameRun.TickUntil(() => Facebook.Unity.FB.Calls.Contains("share " + InstanceManager.NewsFeedManager.NewsfeedUrl), 600), "nothing was posted");
+            Assert.False(plunder.facebookButton.activeSelf);
+        });
+    }
 }

@@ -311,4 +311,25 @@ public class MiscTests
             Assert.False(plunder.facebookButton.activeSelf);
         });
     }
+
+    [Fact]
+    public void ABoughtSkinIsAnnouncedByAFastNotification()
+    {
+        Land(true);
+        UserData user = InstanceManager.MyUserData;
+        user.softCurrency += 1000;
+        ServerPlayer().User["softCurrency"] = user.softCurrency;
+        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFleet); // a player who has seen the fleet
+        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed, 600), "not in the city");
+        Host.Tick(60);
+        InstanceManager.ShopManager.BuyItem("skin_fighter_gold", true, false);
+        Host.Tick(5);
+        PopupMessage confirm = System.Array.Find(Object.FindObjectsOfType<PopupMessage>(), p => p.gameObject.activeInHierarchy);
+        typeof(PopupMessage).GetMethod("OnYes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(confirm, null);
+        FastNotificationView toast = null;
+        Assert.True(GameRun.TickUntil(() => (toast = System.Array.Find(Object.FindObjectsOfType<FastNotificationView>(), v => v.gameObject.activeInHierarchy)) != null, 600), "no notification");
+        Assert.Equal(Localization.Get("TID_UI_NOTIFICATION_SKIN_UNLOCKED_TITLE"), toast.titleLabel.text);
+        Assert.Equal(Localization.Get(DefinitionsManager.Instance.GetDefinition("skin_fighter_gold").Get("tidName")), toast.bodyLabel.text);
+    }
 }

@@ -332,4 +332,21 @@ public class MiscTests
         Assert.Equal(Localization.Get("TID_UI_NOTIFICATION_SKIN_UNLOCKED_TITLE"), toast.titleLabel.text);
         Assert.Equal(Localization.Get(DefinitionsManager.Instance.GetDefinition("skin_fighter_gold").Get("tidName")), toast.bodyLabel.text);
     }
+
+    [Fact]
+    public void TheCaptainsLogListsWhatIsOpenAndLocksItsButtonsOutOfTheCity()
+    {
+        Land(true);
+        UISceneController.Instance.GetTopUI().OnProfileButton();
+        Host.Tick(10);
+        PopupInbox inbox = Assert.IsType<PopupInbox>(Popups.GetLastPopup());
+        inbox.tabCaptainLog.value = true;
+        inbox.OnTabCaptainLogChange();
+        Assert.True(inbox.popupTeaserUI.gameObject.activeSelf);
+        TeaserLineWidget[] lines = inbox.popupTeaserUI.teaserGrid.GetComponentsInChildren<TeaserLineWidget>(true);
+        // One ship: no fleet line.
+        Assert.Equal(new[] { "TID_JOURNAL_SYSTEM_PACKS_TITLE", "TID_DAILY_MISSION_TAB_NAME", "TID_GENERAL_TAVERN" }, System.Array.ConvertAll(lines, l => l.tileLabel.Tid));
+        Assert.Equal(Localization.Get("TID_JOURNAL_SIDE_MISSIONS_AVAILABLE", "2"), lines[2].textLabel.text);
+        Assert.DoesNotContain(lines, l => l.vallaraButton.isEnabled);
+    }
 }

@@ -349,4 +349,27 @@ public class MiscTests
         Assert.Equal(Localization.Get("TID_JOURNAL_SIDE_MISSIONS_AVAILABLE", "2"), lines[2].textLabel.text);
         Assert.DoesNotContain(lines, l => l.vallaraButton.isEnabled);
     }
+
+    [Fact]
+    public void TheServerChoosesTheGraphicsForTheDeviceAndHidesWhatNeedsMore()
+    {
+        try
+        {
+            Land(true);
+            // The rules give the stand-in's "PC" model 60 fps, half-size textures and quality 50.
+            Assert.True(GameRun.TickUntil(() => InstanceManager.CustomSettings.QualityThreshold == 50, 3000), "the device settings were not applied");
+            Assert.Equal(60, Application.targetFrameRate);
+            Assert.Equal(1, QualitySettings.masterTextureLimit);
+            // A scene object that asks for more quality than the device has is hidden.
+            GameObject effect = new GameObject("effect");
+            effect.SetActive(false);
+            effect.AddComponent<MinimumQualityCheck>().minimumQuality = 60;
+            effect.SetActive(true);
+            Assert.False(effect.activeSelf);
+        }
+        finally
+        {
+            QualitySettings.masterTextureLimit = 0;
+        }
+    }
 }

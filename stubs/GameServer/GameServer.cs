@@ -264,6 +264,12 @@ public class GameServer
             res["customizer"] = Customizer();
             return res;
         }
+        if (_action == "device/settings")
+        {
+            // The graphics settings the rules give the device's model; asked before signing in.
+            foreach (var kv in (Rules("misc2.json")["deviceSettings"]?[S(_d, "model") ?? ""] as JsonObject) ?? new JsonObject()) res[kv.Key] = kv.Value?.DeepClone();
+            return res;
+        }
         Player me = GetPlayer(S(_d, "uid"));
         if (me == null || me.Token != S(_d, "token"))
         {

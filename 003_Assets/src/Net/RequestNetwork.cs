@@ -143,6 +143,9 @@ public abstract class RequestNetwork : MonoBehaviour
             case "daily/renew":
                 if (InstanceManager.DailyMissionsController != null) InstanceManager.DailyMissionsController.OnDailyMissionsReceived(_res);
                 break;
+            case "device/settings":
+                if (InstanceManager.CustomSettings != null) InstanceManager.CustomSettings.LoadSettings(_res);
+                break;
             case "fleet/accept":
                 if (InstanceManager.FleetManager != null) InstanceManager.FleetManager.OnServerResponse_AcceptExploration(_res);
                 break;

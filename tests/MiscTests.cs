@@ -372,4 +372,24 @@ public class MiscTests
             QualitySettings.masterTextureLimit = 0;
         }
     }
+
+    [Fact]
+    public void CreditsRollTheirTextWithTheirMusicAndCloseAtTheEnd()
+    {
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        AudioSource music = InstanceManager.AudioManager.GetComponent<AudioSource>();
+        AudioClip before = music.clip;
+        settings.OnCreditsClicked();
+        Host.Tick(10);
+        PopupCredits credits = Assert.IsType<PopupCredits>(Popups.GetLastPopup());
+        List<string> lines = new List<string>();
+        foreach (UILabel l in credits.labelsParent.GetComponentsInChildren<UILabel>(true)) if (l.gameObject.activeSelf) lines.Add(l.text.Trim());
+        Assert.Equal(new[] { "SANDSTORM", "Thanks for playing", "Made with NGUI\nand a lot of sand" }, lines);
+        Assert.True(GameRun.TickUntil(() => music.clip == credits.creditsMusic, 60), "the credits music did not start");
+        // They scroll up past their end and close by themselves, giving the music back.
+        Assert.True(GameRun.TickUntil(() => credits == null, 3000), "the credits did not close");
+        Assert.True(GameRun.TickUntil(() => music.clip == before, 60), "the music was not given back");
+        Assert.Same(settings, Popups.GetLastPopup());
+    }
 }

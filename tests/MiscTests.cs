@@ -392,4 +392,19 @@ public class MiscTests
         Assert.True(GameRun.TickUntil(() => music.clip == before, 60), "the music was not given back");
         Assert.Same(settings, Popups.GetLastPopup());
     }
+
+    [Fact]
+    public void ATavernMissionPresentedInASpeechIsTakenOnYes()
+    {
+        Land(false);
+        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
+        FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
+        Mission first = ((List<Mission>)candidates.GetValue(tavern))[0];
+        // The player picks the first mission on the table.
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => typeof(TavernUI).GetMethod("OnSideMissionSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tavern, new object[] { 0 }));
+        options[0].OnSelect();
+        Assert.True(GameRun.TickUntil(() => first.IsActive(), 600), "the mission was not taken");
+        Assert.Equal(1, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
+    }
 }

@@ -407,4 +407,18 @@ public class MiscTests
         Assert.True(GameRun.TickUntil(() => first.IsActive(), 600), "the mission was not taken");
         Assert.Equal(1, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
     }
+
+    [Fact]
+    public void TheTutorialFunnelFollowsTheStepsAndKeepsItsPlaceOnTheServer()
+    {
+        Land(true);
+        TutorialFunnel funnel = InstanceManager.MetricsManager.tutorialFunnel;
+        Assert.Equal("01.02_speech_battle1", funnel.GetWaittingForStep());
+        // A speech appears, as the first battle's does: the funnel moves on and the server keeps its place.
+        SpeechTask speech = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
+            new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
+        ShowSpeechOptions(() => speech.Perform());
+        Assert.Equal("01.03_click_speech_battle1", funnel.GetWaittingForStep());
+        Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
+    }
 }

@@ -421,4 +421,29 @@ public class MiscTests
         Assert.Equal("01.03_click_speech_battle1", funnel.GetWaittingForStep());
         Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
     }
+
+    [Fact]
+    public void AWelcomePopupFromTheCustomizerOpensItsLink()
+    {
+        // The server's customizer sends a popup with a link.
+        string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sandstorm-welcome-" + System.Guid.NewGuid().ToString("N"));
+        foreach (string f in System.IO.Directory.GetFiles(Program.ResourcesRoot(), "*", System.IO.SearchOption.AllDirectories))
+        {
+            string to = System.IO.Path.Combine(copy, System.IO.Path.GetRelativePath(Program.ResourcesRoot(), f));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(to));
+            System.IO.File.Copy(f, to);
+        }
+        System.IO.File.WriteAllText(System.IO.Path.Combine(copy, "customizer.json"), "{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
+        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        GameRun.Start(true, copy);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Assert.True(GameRun.TickUntil(() => Popups.GetLastPopup() is PopupWelcomeUI, 300), "no welcome popup");
+        PopupWelcomeUI popup = (PopupWelcomeUI)Popups.GetLastPopup();
+        Assert.Equal("News", popup.popupTitle.text);
+        Assert.Equal("Read it", popup.popupText.text);
+        Assert.True(popup.buttonCancelGO.activeSelf);
+        popup.OnButtonAcceptClicked();
+        Assert.Contains("http://news.example/", Host.OpenedUrls);
+        Assert.False(InstanceManager.WelcomePopupsManager.NeedsToShowPopup());
+    }
 }

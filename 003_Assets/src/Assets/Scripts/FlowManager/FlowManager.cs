@@ -15,7 +15,7 @@ public class FlowManager : EventListener
         BattleEnergyAndShoot, BattleSpecialRoom, BattleRandomSpecialRoom, BattleSpecialStrike, ExtraPlunder
     }
 
-    public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, TeachFactionsWars, TeachFleet }
+    public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, TeachFactionsWars, TeachFleet, WelcomePopup }
     public enum EBattleBackground { Suburbs, Dunes, Ashlands }
     public enum EGoToLatestHangarReason { None, Defeat, Retreat }
     public enum EProcessBackButtonResult { CHECK_OTHERS, CAN_PROCEED, QUIT_APPLICATION, DO_NOTHING }
@@ -600,6 +600,8 @@ public class FlowManager : EventListener
                 return settlement && !string.IsNullOrEmpty(Session.Instance.NodeSku) && InstanceManager.MyUserData.missionData.NeedsToShowMissionCompletedInNode(Session.Instance.NodeSku);
             case EFlowTask.GoToLatestHangar:
                 return _scene == EScene.City && latestHangarReason != EGoToLatestHangarReason.None;
+            case EFlowTask.WelcomePopup:
+                return InstanceManager.WelcomePopupsManager.NeedsToShowPopup();
         }
         ETutorialType t = FlowTaskTutorial(_task);
         if (_scene != EScene.City || IsATutorialRunning() || HasTutorialTypeBeenPlayed(t)) return false;
@@ -626,6 +628,8 @@ public class FlowManager : EventListener
                 EGoToLatestHangarReason reason = latestHangarReason;
                 latestHangarReason = EGoToLatestHangarReason.None;
                 return tm.GetSpeechGoToLatestHangarTask(reason);
+            case EFlowTask.WelcomePopup:
+                return InstanceManager.WelcomePopupsManager.GetShowPopupTask();
         }
         return tm.GetPlayTutorialTask(FlowTaskTutorial(_task));
     }

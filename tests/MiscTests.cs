@@ -446,4 +446,40 @@ public class MiscTests
         Assert.Contains("http://news.example/", Host.OpenedUrls);
         Assert.False(InstanceManager.WelcomePopupsManager.NeedsToShowPopup());
     }
+
+    [Fact]
+    public void SigningOutOfFacebookForgetsTheFacebookFriends()
+    {
+        Land(true);
+        OtherPlayerOnFacebook("fb_2002");
+        SignedInToFacebook(() =>
+        {
+            InstanceManager.SocialPlatfomsManager.Login();
+            Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend was not found");
+            InstanceManager.SocialPlatfomsManager.Logout();
+            Host.Tick(2);
+            Assert.Equal(0, InstanceManager.FriendsManager.GetFriendsPlayingAmount());
+        }, "fb_2002");
+    }
+
+    [Fact]
+    public void NothingIsPostedWhenTheFacebookSignInIsCancelled()
+    {
+        Land(true);
+        PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
+        plunder.SetupPlunder(true, false, "3");
+        plunder.ShareFacebook();
+        Host.Tick(60);
+        Assert.Contains("login", Facebook.Unity.FB.Calls);
+        Assert.DoesNotContain(Facebook.Unity.FB.Calls, c => c.StartsWith("share "));
+    }
+
+    [Fact]
+    public void OfflineTheGraphicsKeepTheirDefaults()
+    {
+        Land(false);
+        Host.Tick(10);
+        Assert.Equal(100, InstanceManager.CustomSettings.QualityThreshold);
+        Assert.Equal(30, Application.targetFrameRate);
+    }
 }

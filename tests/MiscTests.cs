@@ -482,4 +482,29 @@ public class MiscTests
         Assert.Equal(100, InstanceManager.CustomSettings.QualityThreshold);
         Assert.Equal(30, Application.targetFrameRate);
     }
+
+    [Fact]
+    public void AFinishedSideMissionIsRewardedAndClosedAfterItsSpeech()
+    {
+        Land(false);
+        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
+        FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
+        Mission candidate = ((List<Mission>)candidates.GetValue(tavern)).Find(m => m.IsAccumulative);
+        typeof(TavernUI).GetMethod("PickCandidateSideMission", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tavern, new object[] { candidate });
+        MissionData md = InstanceManager.MyUserData.missionData;
+        Mission mission = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
+        md.MarkMissionAsPresented(mission); // on the journey
+        mission.AccumCurrentAmount = mission.AccumTargetAmount; // the battles' kills, as WorldMapEvent counts them
+        long sc = InstanceManager.MyUserData.softCurrency;
+        long reward = mission.GetRewardAccordingToResultTransaction().GetOriginalSoftCurrency();
+        // The navigation's speech of the completed mission: its reward body, then the batch rewarding and closing the mission.
+        mission.GetCompletedSpeechTask(true).Perform();
+        SpeechBodyRewardView body = null;
+        Assert.True(GameRun.TickUntil(() => (body = Object.FindObjectOfType<SpeechBodyRewardView>()) != null, 300), "no reward shown");
+        Host.Tick(120);
+        body.OnTap();
+        Assert.True(GameRun.TickUntil(() => md.GetSideMissionsRunningAmount() == 0, 600), "the mission was not closed");
+        Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
+    }
 }

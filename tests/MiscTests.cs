@@ -258,4 +258,253 @@ public class MiscTests
         Assert.NotEqual(first, second);
         Assert.StartsWith("TID_TIP_", InstanceManager.LoadingTipsManager.GetTip());
     }
+
+    // Another player's game signs in to the server with a Facebook account.
+    static void OtherPlayerOnFacebook(string _facebookId)
+    {
+        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+            http.PostAsync("http://127.0.0.1:" + gs.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.EnsureSuccessStatusCode();
+    }
+
+    static void SignedInToFacebook(System.Action _test, params string[] _friends)
+    {
+        Facebook.Unity.FB.TestAccount = new Facebook.Unity.AccessToken("fb_1001", "token");
+        Facebook.Unity.FB.TestFriends.AddRange(_friends);
+        try
+        {
+            _test();
+        }
+        finally
+        {
+            Facebook.Unity.FB.TestAccount = null;
+            Facebook.Unity.FB.TestFriends.Clear();
+            Facebook.Unity.FB.LogOut();
+        }
+    }
+
+    [Fact]
+    public void InviteFriendsSignsInFindsTheFriendsWhoPlayAndSendsTheInvitation()
+    {
+        Land(true);
+        OtherPlayerOnFacebook("fb_2002");
+        SignedInToFacebook(() =>
+        {
+            Popups.OpenInviteFriendsPopup();
+            Host.Tick(10);
+            Assert.IsType<PopupFriends>(Popups.GetLastPopup()).OnButtonOkClick();
+            Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend who plays was not found");
+            Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
+        }, "fb_2002", "fb_3003");
+    }
+
+    [Fact]
+    public void SharingAVictorySignsInAndPostsItToTheFeed()
+    {
+        Land(true);
+        SignedInToFacebook(() =>
+        {
+            PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
+            plunder.SetupPlunder(true, false, "3");
+            plunder.ShareFacebook();
+            Assert.True(GameRun.TickUntil(() => Facebook.Unity.FB.Calls.Contains("share " + InstanceManager.NewsFeedManager.NewsfeedUrl), 600), "nothing was posted");
+            Assert.False(plunder.facebookButton.activeSelf);
+        });
+    }
+
+    [Fact]
+    public void ABoughtSkinIsAnnouncedByAFastNotification()
+    {
+        Land(true);
+        UserData user = InstanceManager.MyUserData;
+        user.softCurrency += 1000;
+        ServerPlayer().User["softCurrency"] = user.softCurrency;
+        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFleet); // a player who has seen the fleet
+        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed, 600), "not in the city");
+        Host.Tick(60);
+        InstanceManager.ShopManager.BuyItem("skin_fighter_gold", true, false);
+        Host.Tick(5);
+        PopupMessage confirm = System.Array.Find(Object.FindObjectsOfType<PopupMessage>(), p => p.gameObject.activeInHierarchy);
+        typeof(PopupMessage).GetMethod("OnYes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(confirm, null);
+        FastNotificationView toast = null;
+        Assert.True(GameRun.TickUntil(() => (toast = System.Array.Find(Object.FindObjectsOfType<FastNotificationView>(), v => v.gameObject.activeInHierarchy)) != null, 600), "no notification");
+        Assert.Equal(Localization.Get("TID_UI_NOTIFICATION_SKIN_UNLOCKED_TITLE"), toast.titleLabel.text);
+        Assert.Equal(Localization.Get(DefinitionsManager.Instance.GetDefinition("skin_fighter_gold").Get("tidName")), toast.bodyLabel.text);
+    }
+
+    [Fact]
+    public void TheCaptainsLogListsWhatIsOpenAndLocksItsButtonsOutOfTheCity()
+    {
+        Land(true);
+        UISceneController.Instance.GetTopUI().OnProfileButton();
+        Host.Tick(10);
+        PopupInbox inbox = Assert.IsType<PopupInbox>(Popups.GetLastPopup());
+        inbox.tabCaptainLog.value = true;
+        inbox.OnTabCaptainLogChange();
+        Assert.True(inbox.popupTeaserUI.gameObject.activeSelf);
+        TeaserLineWidget[] lines = inbox.popupTeaserUI.teaserGrid.GetComponentsInChildren<TeaserLineWidget>(true);
+        // One ship: no fleet line.
+        Assert.Equal(new[] { "TID_JOURNAL_SYSTEM_PACKS_TITLE", "TID_DAILY_MISSION_TAB_NAME", "TID_GENERAL_TAVERN" }, System.Array.ConvertAll(lines, l => l.tileLabel.Tid));
+        Assert.Equal(Localization.Get("TID_JOURNAL_SIDE_MISSIONS_AVAILABLE", "2"), lines[2].textLabel.text);
+        Assert.DoesNotContain(lines, l => l.vallaraButton.isEnabled);
+    }
+
+    [Fact]
+    public void TheServerChoosesTheGraphicsForTheDeviceAndHidesWhatNeedsMore()
+    {
+        try
+        {
+            Land(true);
+            // The rules give the stand-in's "PC" model 60 fps, half-size textures and quality 50.
+            Assert.True(GameRun.TickUntil(() => InstanceManager.CustomSettings.QualityThreshold == 50, 3000), "the device settings were not applied");
+            Assert.Equal(60, Application.targetFrameRate);
+            Assert.Equal(1, QualitySettings.masterTextureLimit);
+            // A scene object that asks for more quality than the device has is hidden.
+            GameObject effect = new GameObject("effect");
+            effect.SetActive(false);
+            effect.AddComponent<MinimumQualityCheck>().minimumQuality = 60;
+            effect.SetActive(true);
+            Assert.False(effect.activeSelf);
+        }
+        finally
+        {
+            QualitySettings.masterTextureLimit = 0;
+        }
+    }
+
+    [Fact]
+    public void CreditsRollTheirTextWithTheirMusicAndCloseAtTheEnd()
+    {
+        Land(false);
+        SettingsUI settings = OpenSettingsFromTopBar();
+        AudioSource music = InstanceManager.AudioManager.GetComponent<AudioSource>();
+        AudioClip before = music.clip;
+        settings.OnCreditsClicked();
+        Host.Tick(10);
+        PopupCredits credits = Assert.IsType<PopupCredits>(Popups.GetLastPopup());
+        List<string> lines = new List<string>();
+        foreach (UILabel l in credits.labelsParent.GetComponentsInChildren<UILabel>(true)) if (l.gameObject.activeSelf) lines.Add(l.text.Trim());
+        Assert.Equal(new[] { "SANDSTORM", "Thanks for playing", "Made with NGUI\nand a lot of sand" }, lines);
+        Assert.True(GameRun.TickUntil(() => music.clip == credits.creditsMusic, 60), "the credits music did not start");
+        // They scroll up past their end and close by themselves, giving the music back.
+        Assert.True(GameRun.TickUntil(() => credits == null, 3000), "the credits did not close");
+        Assert.True(GameRun.TickUntil(() => music.clip == before, 60), "the music was not given back");
+        Assert.Same(settings, Popups.GetLastPopup());
+    }
+
+    [Fact]
+    public void ATavernMissionPresentedInASpeechIsTakenOnYes()
+    {
+        Land(false);
+        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
+        FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
+        Mission first = ((List<Mission>)candidates.GetValue(tavern))[0];
+        // The player picks the first mission on the table.
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => typeof(TavernUI).GetMethod("OnSideMissionSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tavern, new object[] { 0 }));
+        options[0].OnSelect();
+        Assert.True(GameRun.TickUntil(() => first.IsActive(), 600), "the mission was not taken");
+        Assert.Equal(1, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
+    }
+
+    [Fact]
+    public void TheTutorialFunnelFollowsTheStepsAndKeepsItsPlaceOnTheServer()
+    {
+        Land(true);
+        TutorialFunnel funnel = InstanceManager.MetricsManager.tutorialFunnel;
+        Assert.Equal("01.02_speech_battle1", funnel.GetWaittingForStep());
+        // A speech appears, as the first battle's does: the funnel moves on and the server keeps its place.
+        SpeechTask speech = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
+            new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
+        ShowSpeechOptions(() => speech.Perform());
+        Assert.Equal("01.03_click_speech_battle1", funnel.GetWaittingForStep());
+        Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
+    }
+
+    [Fact]
+    public void AWelcomePopupFromTheCustomizerOpensItsLink()
+    {
+        // The server's customizer sends a popup with a link.
+        string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sandstorm-welcome-" + System.Guid.NewGuid().ToString("N"));
+        foreach (string f in System.IO.Directory.GetFiles(Program.ResourcesRoot(), "*", System.IO.SearchOption.AllDirectories))
+        {
+            string to = System.IO.Path.Combine(copy, System.IO.Path.GetRelativePath(Program.ResourcesRoot(), f));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(to));
+            System.IO.File.Copy(f, to);
+        }
+        System.IO.File.WriteAllText(System.IO.Path.Combine(copy, "customizer.json"), "{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
+        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        GameRun.Start(true, copy);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Assert.True(GameRun.TickUntil(() => Popups.GetLastPopup() is PopupWelcomeUI, 300), "no welcome popup");
+        PopupWelcomeUI popup = (PopupWelcomeUI)Popups.GetLastPopup();
+        Assert.Equal("News", popup.popupTitle.text);
+        Assert.Equal("Read it", popup.popupText.text);
+        Assert.True(popup.buttonCancelGO.activeSelf);
+        popup.OnButtonAcceptClicked();
+        Assert.Contains("http://news.example/", Host.OpenedUrls);
+        Assert.False(InstanceManager.WelcomePopupsManager.NeedsToShowPopup());
+    }
+
+    [Fact]
+    public void SigningOutOfFacebookForgetsTheFacebookFriends()
+    {
+        Land(true);
+        OtherPlayerOnFacebook("fb_2002");
+        SignedInToFacebook(() =>
+        {
+            InstanceManager.SocialPlatfomsManager.Login();
+            Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend was not found");
+            InstanceManager.SocialPlatfomsManager.Logout();
+            Host.Tick(2);
+            Assert.Equal(0, InstanceManager.FriendsManager.GetFriendsPlayingAmount());
+        }, "fb_2002");
+    }
+
+    [Fact]
+    public void NothingIsPostedWhenTheFacebookSignInIsCancelled()
+    {
+        Land(true);
+        PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
+        plunder.SetupPlunder(true, false, "3");
+        plunder.ShareFacebook();
+        Host.Tick(60);
+        Assert.Contains("login", Facebook.Unity.FB.Calls);
+        Assert.DoesNotContain(Facebook.Unity.FB.Calls, c => c.StartsWith("share "));
+    }
+
+    [Fact]
+    public void OfflineTheGraphicsKeepTheirDefaults()
+    {
+        Land(false);
+        Host.Tick(10);
+        Assert.Equal(100, InstanceManager.CustomSettings.QualityThreshold);
+        Assert.Equal(30, Application.targetFrameRate);
+    }
+
+    [Fact]
+    public void AFinishedSideMissionIsRewardedAndClosedAfterItsSpeech()
+    {
+        Land(false);
+        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
+        FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
+        Mission candidate = ((List<Mission>)candidates.GetValue(tavern)).Find(m => m.IsAccumulative);
+        typeof(TavernUI).GetMethod("PickCandidateSideMission", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tavern, new object[] { candidate });
+        MissionData md = InstanceManager.MyUserData.missionData;
+        Mission mission = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
+        md.MarkMissionAsPresented(mission); // on the journey
+        mission.AccumCurrentAmount = mission.AccumTargetAmount; // the battles' kills, as WorldMapEvent counts them
+        long sc = InstanceManager.MyUserData.softCurrency;
+        long reward = mission.GetRewardAccordingToResultTransaction().GetOriginalSoftCurrency();
+        // The navigation's speech of the completed mission: its reward body, then the batch rewarding and closing the mission.
+        mission.GetCompletedSpeechTask(true).Perform();
+        SpeechBodyRewardView body = null;
+        Assert.True(GameRun.TickUntil(() => (body = Object.FindObjectOfType<SpeechBodyRewardView>()) != null, 300), "no reward shown");
+        Host.Tick(120);
+        body.OnTap();
+        Assert.True(GameRun.TickUntil(() => md.GetSideMissionsRunningAmount() == 0, 600), "the mission was not closed");
+        Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
+    }
 }

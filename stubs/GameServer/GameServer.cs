@@ -264,6 +264,12 @@ public class GameServer
             res["customizer"] = Customizer();
             return res;
         }
+        if (_action == "device/settings")
+        {
+            // The graphics settings the rules give the device's model; asked before signing in.
+            foreach (var kv in (Rules("misc2.json")["deviceSettings"]?[S(_d, "model") ?? ""] as JsonObject) ?? new JsonObject()) res[kv.Key] = kv.Value?.DeepClone();
+            return res;
+        }
         Player me = GetPlayer(S(_d, "uid"));
         if (me == null || me.Token != S(_d, "token"))
         {
@@ -334,6 +340,14 @@ public class GameServer
             case "demo/reset":
                 me.User = NewUser();
                 me.Flags = new JsonObject();
+                break;
+            case "api/social/add":
+                byLogin[S(_d, "platform") + ":" + S(_d, "id")] = me;
+                break;
+            case "api/social/mappings":
+                // Each platform's given friend ids mapped to the uids of the players signed in with them.
+                foreach (var kv in (_d["ids"] as JsonObject) ?? new JsonObject())
+                    res[kv.Key] = new JsonArray(((kv.Value as JsonArray) ?? new JsonArray()).Select(x => byLogin.TryGetValue(kv.Key + ":" + x, out Player f) ? f.Uid : null).Where(x => x != null).Select(x => (JsonNode)x).ToArray());
                 break;
             case "user/name":
                 u["userName"] = S(_d, "name");

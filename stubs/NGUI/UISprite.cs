@@ -4,7 +4,7 @@ using UnityEngine;
 public class UISprite : UIBasicSprite
 {
     [SerializeField] UIAtlas mAtlas;
-    [SerializeField] string mSpriteName;
+    [SerializeField] string mSpriteName = ""; // a serialized string is empty, never null
 
     public UIAtlas atlas
     {

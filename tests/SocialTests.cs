@@ -225,13 +225,65 @@ public class SocialTests
         return factions;
     }
 
+    // A body of the factions tab as the prefab holds it, its faction widget template carrying the script.
+    static T WarBody<T, W>(GameObject _parent) where T : FactionsWarBody where W : FactionWidget
+    {
+        GameObject go = new GameObject(typeof(T).Name);
+        go.transform.parent = _parent.transform;
+        Holds<T>(go);
+        Holds<W>(go.GetComponent<T>().factionOptionWidgetPrefab);
+        return go.GetComponent<T>();
+    }
+
+    // The arena's rankings popup as its prefab holds it: the tabs' looks, the factions tab's bodies.
+    static GameObject RankingsPrefab()
+    {
+        GameObject prefab = (GameObject)Resources.Load("Prefabs/Popups/RankingsPopup");
+        RankingsPopup rp = prefab.GetComponent<RankingsPopup>();
+        foreach (GameObject tab in new[] { rp.topPlayerTab, rp.friendsTab, rp.leaguesTab, rp.factionsWarTab })
+        {
+            if (tab.GetComponent<UITabBehavior>() != null) continue;
+            UITabBehavior look = tab.AddComponent<UITabBehavior>();
+            look.backSettings.target = look.textSettings.target = tab;
+        }
+        FactionsWarBodyContainer war = rp.factionsWarBody;
+        if (!(war.joinWarBody is JoinFactionWarBody))
+        {
+            war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war.gameObject);
+            RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war.gameObject);
+            Holds<UserFrame>(running.userFramePrefab);
+            UserFrame frame = running.userFramePrefab.GetComponent<UserFrame>();
+            foreach (string label in new[] { "Title", "Score" }) new GameObject(label, typeof(UILabel)).transform.parent = frame.warScoreGO.transform;
+            new GameObject("Icon", typeof(UISprite)).transform.parent = new GameObject("Amount", typeof(UILabel)).transform.parent = frame.rewardTemplate.transform;
+            war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
+        }
+        return prefab;
+    }
+
+    // The player taps the arena: the rankings popup opens on the tab the game picks.
+    static RankingsPopup OpenArena()
+    {
+        RankingsPrefab();
+        InstanceManager.FlowManager.GetFlowSceneController().PvP_OnArenaBtn();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 5000), "the arena popup did not open");
+        Ticks(10);
+        return (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
+    }
+
+    static W FactionShown<W>(RankingsPopup _popup, string _sku) where W : FactionWidget
+    {
+        return System.Array.Find(_popup.factionsWarBody.GetComponentsInChildren<W>(), w => w.Sku == _sku);
+    }
+
     [Fact]
-    public void AFactionWarScoresPvPWinsAndRewardsTheLeadingFaction()
+    public void AFactionWarJoinedFromTheArenaScoresPvPWinsAndRewardsTheLeadingFaction()
     {
         Land(true);
-        FactionsManager factions = FactionWarAsked();
-        factions.NextAvailableWar_RequestJoinWar("faction_1");
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000));
+        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars); // the player has had the wars' tutorial
+        RankingsPopup popup = OpenArena();
+        FactionsManager factions = InstanceManager.FactionsManager;
+        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "DBG " + typeof(FactionsWarBodyContainer).GetField("currentBody", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup.factionsWarBody) + " active " + popup.factionsWarBody.gameObject.activeInHierarchy + " allowed " + factions.NextAvailableWar_JoinWarIsAllowed() + " body " + typeof(FactionsWarBody).GetField("body", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup.factionsWarBody.joinWarBody));
         Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
         for (int i = 0; i < 10; i++)
         {
@@ -239,17 +291,19 @@ public class SocialTests
             Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
             factions.UserWar_NotifyPvPResult(true);
         }
-        Assert.Equal(100, factions.UserWar_GetWar().UserScore);
         Assert.Equal(100, (long)ServerUser["war"]["score"]);
+        popup.OnCloseBtn();
+        Ticks(30);
+        popup = OpenArena();
+        RunningFactionWarBody running = (RunningFactionWarBody)popup.factionsWarBody.runningWarBody;
+        Assert.Equal("100", running.userFrame.scoreLabel.text);
+        Assert.Equal("TID_GENERAL_1ST", FactionShown<FactionPositionWidget>(popup, "faction_1").positionLabel.Tid);
         Assert.Equal(1, factions.Profile_GetFactionRankLevel("faction_1"));
         TimePasses(7 * 24 * 3600);
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsExpired, 5000));
-        List<string> rewards = factions.UserWar_GetWar().GetRewardsPerScore("faction_1", 100);
-        Assert.Equal(new List<string> { "item_sc_100" }, rewards);
+        Assert.True(GameRun.TickUntil(() => running.claimRewardBtn.gameObject.activeInHierarchy, 5000), "the war's end was not shown");
         long sc = InstanceManager.MyUserData.softCurrency;
-        factions.UserWar_CollectRewardById(0, true);
-        factions.UserWar_NotifyAllRewardsCollected();
-        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000));
+        running.OnClaimReward();
+        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000), "DBG " + (FactionsWarBody.Container == null) + " " + (FactionsWarBody.Container == popup.factionsWarBody) + " anim " + running.IsRewardAnimationPlaying + " uf " + running.userFrame.IsAnimationRunning() + " sc " + InstanceManager.MyUserData.softCurrency + " was " + sc);
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
     }

@@ -95,6 +95,7 @@ public class FlowManager : EventListener
                 LandUser();
             }
         }
+        if (flowSceneController != null) flowSceneController.Update();
     }
 
     public FlowSceneController GetFlowSceneController()

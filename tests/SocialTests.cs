@@ -322,23 +322,43 @@ public class SocialTests
         Assert.Null(ServerUser["war"]);
     }
 
+    // A tab or sub-tab of the popup tapped: its toggle turns on and tells what it is wired to.
+    static void Tap(GameObject _tab, EventDelegate.Callback _wired = null)
+    {
+        UIToggle toggle = _tab.GetComponent<UIToggle>() ?? _tab.AddComponent<UIToggle>();
+        if (_wired != null) EventDelegate.Add(toggle.onChange, _wired);
+        Ticks(1);
+        toggle.value = true;
+        Ticks(1);
+    }
+
+    static string[] RankingLines(RankingsPopup _popup, int _count)
+    {
+        System.Func<RankingLineWidget[]> lines = () => _popup.playersGrid.GetComponentsInChildren<RankingLineWidget>();
+        Assert.True(GameRun.TickUntil(() => lines().Length == _count, 5000), "the ranking lines were not filled");
+        return lines().Select(l => l.nickName.text + ":" + l.eloLabel.text).ToArray();
+    }
+
     [Fact]
-    public void RankingsAnswerGlobalRegionAndFriendsBoardsToThePopupsListener()
+    public void TheArenaPopupFillsItsGlobalRegionAndFriendsRankings()
     {
         Land(true);
-        Dictionary<string, SimpleJSON.JSONNode> boards = new Dictionary<string, SimpleJSON.JSONNode>();
-        // RankingsPopup listens so, and its bodies ask as below.
-        InstanceManager.RequestNetwork.onLeaderboardResponse += (action, result) => boards[action] = result;
-        InstanceManager.RequestNetwork.RequestGlobalLeaderboard();
-        InstanceManager.RequestNetwork.RequestRegionLeaderboard(string.Empty);
-        InstanceManager.RequestNetwork.RequestFriendsLeadeboard(new List<string>());
-        Assert.True(GameRun.TickUntil(() => boards.Count == 3, 5000));
-        string me = InstanceManager.RequestNetwork.uid;
-        foreach (string board in new[] { "/api/leaderboard/global", "/api/leaderboard/local", "/api/leaderboard/friends" })
-        {
-            Assert.Equal(me, (string)boards[board]["current"][0]["uid"]);
-            Assert.Equal("1", (string)boards[board]["rank"]);
-        }
+        InstanceManager.MyUserData.userName = "Me";
+        // Another player, of another country, stronger than the player.
+        IDictionary<string, server::GameServer.Player> players = (IDictionary<string, server::GameServer.Player>)typeof(server::GameServer).GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Server);
+        players["77"] = new server::GameServer.Player { Uid = "77", User = new JsonObject { ["userName"] = "Rival", ["elo"] = 1500, ["country"] = "zz", ["totalWins"] = 3, ["totalLosses"] = 1 } };
+        ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // signed in to the platform: friends are shown
+        RankingsPopup popup = OpenArena();
+        Tap(popup.topPlayerTab);
+        GameObject options = popup.leaderboardBody.topPlayerOptions;
+        Tap(new GameObject("Global") { transform = { parent = options.transform } }, popup.leaderboardBody.OnGlobalTab);
+        Assert.Equal(new[] { "Rival:1500", "Me:1000" }, RankingLines(popup, 2));
+        Assert.Equal("2", popup.leaderboardBody.rankValue.text);
+        Tap(new GameObject("Region") { transform = { parent = options.transform } }, popup.leaderboardBody.OnRegionTab);
+        Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));
+        Tap(popup.friendsTab);
+        Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));
+        Social.Reset();
     }
 
     [Fact]

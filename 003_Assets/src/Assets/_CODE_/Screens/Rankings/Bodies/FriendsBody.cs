@@ -17,7 +17,7 @@ public class FriendsBody : RankingsPopupTabBody, EventListener {
 	public Texture googlePlayIcon;
 	public UITexture socialPlatformIcon;
     bool beingShown;
-    public RankingsPopup rankingsPopup;
+    RankingsPopup rankingsPopup { get { return popupTabsContainer as RankingsPopup; } } // the popup that set the body up
 
     private void Awake()
     {

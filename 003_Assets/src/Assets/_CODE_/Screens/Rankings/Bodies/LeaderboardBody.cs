@@ -15,7 +15,7 @@ public class LeaderboardBody : RankingsPopupTabBody, EventListener {
 
     ESubTab subTab;
     bool beingShown;
-    public RankingsPopup rankingsPopup;
+    RankingsPopup rankingsPopup { get { return popupTabsContainer as RankingsPopup; } } // the popup that set the body up
 
     public UITexture regionFlag;
     public VALLARAButton goToHangarBtn;

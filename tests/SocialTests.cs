@@ -187,34 +187,44 @@ public class SocialTests
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
     }
 
-    // A PvP battle ends on the server with the given score change; the game asks for its league again, as PvPFightManager does.
-    static LeaguesManager.LeagueData LeagueAfterBattle(bool _won, int _score)
+    // A PvP battle ends on the server with the given score change; the game's league info is then old, as PvPFightManager leaves it.
+    static void LeagueBattle(bool _won, int _score)
     {
         Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _score);
         InstanceManager.LeaguesManager.OnNewBattleFinished();
-        InstanceManager.LeaguesManager.RequestInfo();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable(), 5000));
-        return InstanceManager.LeaguesManager.GetLeagueData();
+    }
+
+    // The arena opened again on its leagues tab, once its page is filled.
+    static PopupLeagues ArenaLeagues()
+    {
+        RankingsPopup open = InstanceManager.PopupManager.GetLastPopup() as RankingsPopup;
+        if (open != null) { open.OnCloseBtn(); Ticks(30); }
+        RankingsPopup popup = OpenArena();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable() && !popup.IsLoadingOn(), 5000));
+        Ticks(5);
+        return popup.leaguesBody.GetComponentInChildren<PopupLeagues>();
     }
 
     [Fact]
-    public void PvPScorePromotesAndDemotesBetweenLeagues()
+    public void TheArenaLeaguesTabShowsTheLeagueJoinedThenPromotionAndDemotion()
     {
         Land(true);
-        LeaguesManager leagues = InstanceManager.LeaguesManager;
-        leagues.RequestInfo();
-        Assert.True(GameRun.TickUntil(() => leagues.IsInfoAvailable(), 5000));
-        Assert.Equal(LeaguesManager.EState.YOU_NEED_TO_FIGHT_PVP, leagues.GetState());
-        LeaguesManager.LeagueData data = LeagueAfterBattle(true, 100);
-        Assert.Equal(LeaguesManager.EState.FIGHTING_IN_A_LEAGUE, data.state);
-        Assert.Equal("league_1", data.leagueSku);
-        Assert.Equal(100, data.myScore);
-        Assert.Equal("league_2", data.nextLeagueSku);
-        Assert.Equal(500, leagues.GetAmountOfScoreNeededToPromote(data.nextLeagueSku));
-        Assert.Equal("league_2", LeagueAfterBattle(true, 450).leagueSku);
-        Assert.Equal(LeaguesManager.ELeagueChange.PROMOTED, leagues.IsLeagueChanged());
-        Assert.Equal("league_1", LeagueAfterBattle(false, -200).leagueSku);
-        Assert.Equal(LeaguesManager.ELeagueChange.DEVOTED, leagues.IsLeagueChanged());
+        PopupLeagues page = ArenaLeagues();
+        Assert.Equal(3, page.leaguesInfoWidgetsGO.GetComponentsInChildren<LeagueWidgetInfo>().Length);
+        LeagueBattle(true, 100);
+        page = ArenaLeagues();
+        Assert.Equal("TID_PVP_LEAGUE_JOINED_NAME", page.promotionUpTitleLabel.Tid);
+        Assert.Equal(LeaguesManager.EState.FIGHTING_IN_A_LEAGUE, InstanceManager.LeaguesManager.GetState());
+        page = ArenaLeagues();
+        LeaguesLineWidget me = page.rankingGridGO.GetComponentInChildren<LeaguesLineWidget>();
+        Assert.Equal("100", me.rankingPointsLabel.text);
+        Assert.Equal("500", page.nextLeagueEloNeededForPromoLabel.text);
+        LeagueBattle(true, 450);
+        Assert.Equal("TID_PVP_LEAGUE_CHANGE_PROMOTED_DESC", ArenaLeagues().promotionUpTitleLabel.Tid);
+        Assert.Equal("league_2", InstanceManager.LeaguesManager.GetLeagueData().leagueSku);
+        LeagueBattle(false, -200);
+        Assert.Equal("TID_PVP_LEAGUE_CHANGE_DEMOTED_DESC", ArenaLeagues().promotionUpTitleLabel.Tid);
+        Assert.Equal("league_1", InstanceManager.LeaguesManager.GetLeagueData().leagueSku);
     }
 
     static FactionsManager FactionWarAsked()
@@ -245,6 +255,16 @@ public class SocialTests
             if (tab.GetComponent<UITabBehavior>() != null) continue;
             UITabBehavior look = tab.AddComponent<UITabBehavior>();
             look.backSettings.target = look.textSettings.target = tab;
+        }
+        if (rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>() == null)
+        {
+            Holds<PopupLeagues>(rp.leaguesBody.popupLeaguesPrefab);
+            PopupLeagues page = rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>();
+            Holds<LeagueWidgetInfo>(page.leaguesInfoWidgetPrefab);
+            Holds<LeaguesLineWidget>(page.rankingLineGO);
+            page.transform.parent = null; // a prefab of its own, not a child of the tab
+            foreach (GameObject icon in new[] { page.league001Prefab, page.league002Prefab, page.league003Prefab })
+                for (int i = 0; i < 3; i++) new GameObject("Sprite" + i, typeof(UISprite)).transform.parent = icon.transform;
         }
         FactionsWarBodyContainer war = rp.factionsWarBody;
         if (!(war.joinWarBody is JoinFactionWarBody))

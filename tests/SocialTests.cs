@@ -211,6 +211,12 @@ public class SocialTests
         Land(true);
         PopupLeagues page = ArenaLeagues();
         Assert.Equal(3, page.leaguesInfoWidgetsGO.GetComponentsInChildren<LeagueWidgetInfo>().Length);
+        Holds<LeagueWidgetInfo>(((GameObject)Resources.Load("Prefabs/Popups/PopInfoLeagues")).GetComponent<PopupInfoLeagues>().leagueWidgetPrefab);
+        page.OnShowLeaguesInfo();
+        Ticks(10);
+        PopupInfoLeagues info = Assert.IsType<PopupInfoLeagues>(InstanceManager.PopupManager.GetLastPopup());
+        Assert.Equal(3, info.leaguesWidgetParent.GetComponentsInChildren<LeagueWidgetInfo>().Length);
+        info.Close(false);
         LeagueBattle(true, 100);
         page = ArenaLeagues();
         Assert.Equal("TID_PVP_LEAGUE_JOINED_NAME", page.promotionUpTitleLabel.Tid);

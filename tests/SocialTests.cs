@@ -233,6 +233,38 @@ public class SocialTests
         Assert.Equal("league_1", InstanceManager.LeaguesManager.GetLeagueData().leagueSku);
     }
 
+    [Fact]
+    public void FightFromTheArenaOpensTheVSPopupAndTheMatchFoundLoadsThePvPScene()
+    {
+        Land(true);
+        OpenArena().OnFightBtn();
+        ArenaVSPopup vs = null;
+        Assert.True(GameRun.TickUntil(() => (vs = InstanceManager.PopupManager.GetLastPopup() as ArenaVSPopup) != null, 100), "no VS popup");
+        Assert.Equal(ArenaVSPopup.EMode.SEARCHING, vs.mode);
+        // The matchmaking's socket on 127.0.0.1 names the enemy; the PvP loading scene follows.
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 5000), "the match was not found");
+        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
+        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
+        Assert.True(RealTimeNetwork.Instance.IsConnected());
+        Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
+        Assert.Equal(UserData.EFlowSite.PVP, InstanceManager.MyUserData.GetFlowSite());
+        pvp.CancelMatch();
+    }
+
+    [Fact]
+    public void TheArenaRefusesAFightWhenTheLeagueSeasonIsAlmostOver()
+    {
+        Land(true);
+        LeagueBattle(true, 100);
+        ArenaLeagues();
+        TimePasses(7 * 24 * 3600 - 200);
+        RankingsPopup popup = (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
+        popup.OnFightBtn();
+        Ticks(10);
+        Assert.IsType<PopupMessage>(InstanceManager.PopupManager.GetLastPopup());
+        Assert.Equal(PvPFlowManager.PvPFlowState.NONE, InstanceManager.PvPFlowManager.State);
+    }
+
     static FactionsManager FactionWarAsked()
     {
         FactionsManager factions = InstanceManager.FactionsManager;

@@ -59,9 +59,14 @@ public class SocialTests
         Holds<UIGrid>(ui.exploreGridGO);
         Holds<UIScrollView>(ui.exploreScrollGO);
         Ticks(10);
-        ui.OnAcceptExploration(0);
+        Exploration(ui, 0).OnButtonAccept();
         Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
         return ui;
+    }
+
+    static FleetExploreWidget Exploration(FleetUI _ui, int _index)
+    {
+        return System.Array.Find(_ui.exploreGridGO.GetComponentsInChildren<FleetExploreWidget>(true), w => w.explorationIndex == _index);
     }
 
     [Fact]
@@ -72,9 +77,11 @@ public class SocialTests
         Assert.Equal(ship, ServerUser["fleet"]["0"]["shipSku"].ToString());
         Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));
         TimePasses(3601);
-        Assert.Equal(FleetManager.EExplorationState.COMPLETED, InstanceManager.FleetManager.GetExplorationState(0));
+        FleetExploreWidget widget = Exploration(ui, 0);
+        Assert.True(GameRun.TickUntil(() => widget.RootCompletedGO.activeSelf, 100), "the loot is not shown");
+        Assert.Equal("50", widget.Completed_RewardSCLabel.text);
         long sc = InstanceManager.MyUserData.softCurrency;
-        ui.OnCollectExplorationReward(0);
+        widget.OnButtonCollectReward();
         Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
         Assert.Equal(sc + 50, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
@@ -87,7 +94,7 @@ public class SocialTests
     {
         FleetUI ui = SendShipExploring();
         long sc = InstanceManager.MyUserData.softCurrency;
-        ui.OnAskForCancelExploration(0);
+        Exploration(ui, 0).OnButtonCancel();
         Ticks(10);
         FleetCancelConfirmationPopup popup = InstanceManager.PopupManager.GetLastPopup() as FleetCancelConfirmationPopup;
         popup.OnAcceptButton();

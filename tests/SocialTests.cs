@@ -126,15 +126,23 @@ public class SocialTests
         return null;
     }
 
-    // The daily missions body shown (as the inbox shows it), its widget template wired as the prefab's.
+    // The player opens the inbox from the top bar and taps its daily missions tab; the tab's widget template carries its script.
+    static DailyMissionsBody OpenDailyMissionsTab()
+    {
+        DailyMissionsBody template = ((GameObject)Resources.Load("Prefabs/Popups/PopupInbox")).GetComponent<PopupInbox>().popupDailyMissionsBody;
+        if (template.missionWidgetPrefab.GetComponent<DailyMissionWidget>() == null) Holds<DailyMissionWidget>(template.missionWidgetPrefab);
+        UISceneController.Instance.GetTopUI().OnProfileButton();
+        Ticks(10);
+        PopupInbox inbox = Assert.IsType<PopupInbox>(InstanceManager.PopupManager.GetLastPopup());
+        Tap(inbox.tabDailyMissions.gameObject, inbox.OnTabDailyMissionsChange);
+        return inbox.popupDailyMissionsBody;
+    }
+
+    // The daily missions tab shown once the game has no missions yet: they are asked for and start.
     static DailyMissionsBody ShowDailyMissions()
     {
-        GameObject go = new GameObject("DailyMissionsBody");
-        Holds<DailyMissionsBody>(go);
-        DailyMissionsBody body = go.GetComponent<DailyMissionsBody>();
-        Holds<DailyMissionWidget>(body.missionWidgetPrefab);
         Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.empty, 5000));
-        body.Show(null);
+        DailyMissionsBody body = OpenDailyMissionsTab();
         Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
         Ticks(5);
         return body;
@@ -151,7 +159,9 @@ public class SocialTests
         Assert.Equal(3, Mission("dm_002").progressStep);
         Ticks(5);
         long sc = InstanceManager.MyUserData.softCurrency;
-        body.Show(null); // the inbox opened again after the battles
+        ((PopupInbox)InstanceManager.PopupManager.GetLastPopup()).OnCloseButton();
+        Ticks(30);
+        body = OpenDailyMissionsTab(); // the inbox opened again after the battles
         Ticks(5);
         FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
         System.Array.Find(body.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_001").OnClick();

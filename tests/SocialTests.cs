@@ -384,16 +384,19 @@ public class SocialTests
     }
 
     [Fact]
-    public void JoiningAFactionWarAfterItsDeadlineIsRefused()
+    public void AFactionWarCannotBeJoinedFromTheArenaAfterItsDeadline()
     {
         Land(true);
+        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars);
         FactionWarAsked();
         TimePasses(7 * 24 * 3600 - 1800);
-        FactionsManager factions = FactionWarAsked();
-        Assert.False(factions.NextAvailableWar_JoinWarIsAllowed());
-        factions.NextAvailableWar_RequestJoinWar("faction_1");
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsReady, 5000));
-        Assert.True(factions.UserWar_IsNone);
+        RankingsPopup popup = OpenArena();
+        Tap(popup.factionsWarTab);
+        JoinFactionWarBody join = (JoinFactionWarBody)popup.factionsWarBody.joinWarNotAllowedBody;
+        Assert.True(GameRun.TickUntil(() => join.titleLabel.Tid == "TID_FACTION_WAR_JOIN_WAIT", 5000), "the war was still open to join");
+        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        Ticks(30);
+        Assert.True(InstanceManager.FactionsManager.UserWar_IsNone);
         Assert.Null(ServerUser["war"]);
     }
 

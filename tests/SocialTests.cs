@@ -49,11 +49,16 @@ public class SocialTests
         Ticks(2);
     }
 
-    // The fleet popup opened, the current ship sent on the first exploration.
+    // The player walks into the hangar, opens the fleet from its button and sends the current ship on the first exploration.
     static FleetUI SendShipExploring()
     {
         Land(true);
-        FleetUI ui = InstanceManager.PopupFactory.OpenPopupFleet();
+        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
+        NewHangarUI hangar = null;
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed && (hangar = Object.FindObjectsOfType<NewHangarUI>().FirstOrDefault(h => h.transform.parent == UISceneController.Instance.transform)) != null, 600), "not in the hangar");
+        Ticks(60);
+        hangar.OnFleetManagementButtonClicked();
+        FleetUI ui = Assert.IsType<FleetUI>(InstanceManager.PopupManager.GetLastPopup());
         Holds<FleetExploreWidget>(ui.exploreWidgetGO);
         ui.exploreWidgetGO.AddComponent<VALLARAButton>();
         Holds<UIGrid>(ui.exploreGridGO);

@@ -306,7 +306,7 @@ public class SocialTests
     }
 
     // The arena's rankings popup as its prefab holds it: the tabs' looks, the factions tab's bodies.
-    static GameObject RankingsPrefab()
+    static void RankingsPrefab()
     {
         GameObject prefab = (GameObject)Resources.Load("Prefabs/Popups/RankingsPopup");
         RankingsPopup rp = prefab.GetComponent<RankingsPopup>();
@@ -337,7 +337,6 @@ public class SocialTests
             new GameObject("Icon", typeof(UISprite)).transform.parent = new GameObject("Amount", typeof(UILabel)).transform.parent = frame.rewardTemplate.transform;
             war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
         }
-        return prefab;
     }
 
     // The player taps the arena: the rankings popup opens on the tab the game picks.

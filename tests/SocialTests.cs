@@ -49,19 +49,29 @@ public class SocialTests
         Ticks(2);
     }
 
-    // The fleet popup opened, the current ship sent on the first exploration.
+    // The player walks into the hangar, opens the fleet from its button and sends the current ship on the first exploration.
     static FleetUI SendShipExploring()
     {
         Land(true);
-        FleetUI ui = InstanceManager.PopupFactory.OpenPopupFleet();
+        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
+        NewHangarUI hangar = null;
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed && (hangar = Object.FindObjectsOfType<NewHangarUI>().FirstOrDefault(h => h.transform.parent == UISceneController.Instance.transform)) != null, 600), "not in the hangar");
+        Ticks(60);
+        hangar.OnFleetManagementButtonClicked();
+        FleetUI ui = Assert.IsType<FleetUI>(InstanceManager.PopupManager.GetLastPopup());
         Holds<FleetExploreWidget>(ui.exploreWidgetGO);
         ui.exploreWidgetGO.AddComponent<VALLARAButton>();
         Holds<UIGrid>(ui.exploreGridGO);
         Holds<UIScrollView>(ui.exploreScrollGO);
         Ticks(10);
-        ui.OnAcceptExploration(0);
+        Exploration(ui, 0).OnButtonAccept();
         Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
         return ui;
+    }
+
+    static FleetExploreWidget Exploration(FleetUI _ui, int _index)
+    {
+        return System.Array.Find(_ui.exploreGridGO.GetComponentsInChildren<FleetExploreWidget>(true), w => w.explorationIndex == _index);
     }
 
     [Fact]
@@ -72,9 +82,11 @@ public class SocialTests
         Assert.Equal(ship, ServerUser["fleet"]["0"]["shipSku"].ToString());
         Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));
         TimePasses(3601);
-        Assert.Equal(FleetManager.EExplorationState.COMPLETED, InstanceManager.FleetManager.GetExplorationState(0));
+        FleetExploreWidget widget = Exploration(ui, 0);
+        Assert.True(GameRun.TickUntil(() => widget.RootCompletedGO.activeSelf, 100), "the loot is not shown");
+        Assert.Equal("50", widget.Completed_RewardSCLabel.text);
         long sc = InstanceManager.MyUserData.softCurrency;
-        ui.OnCollectExplorationReward(0);
+        widget.OnButtonCollectReward();
         Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
         Assert.Equal(sc + 50, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
@@ -87,7 +99,7 @@ public class SocialTests
     {
         FleetUI ui = SendShipExploring();
         long sc = InstanceManager.MyUserData.softCurrency;
-        ui.OnAskForCancelExploration(0);
+        Exploration(ui, 0).OnButtonCancel();
         Ticks(10);
         FleetCancelConfirmationPopup popup = InstanceManager.PopupManager.GetLastPopup() as FleetCancelConfirmationPopup;
         popup.OnAcceptButton();
@@ -119,15 +131,23 @@ public class SocialTests
         return null;
     }
 
-    // The daily missions body shown (as the inbox shows it), its widget template wired as the prefab's.
+    // The player opens the inbox from the top bar and taps its daily missions tab; the tab's widget template carries its script.
+    static DailyMissionsBody OpenDailyMissionsTab()
+    {
+        DailyMissionsBody template = ((GameObject)Resources.Load("Prefabs/Popups/PopupInbox")).GetComponent<PopupInbox>().popupDailyMissionsBody;
+        if (template.missionWidgetPrefab.GetComponent<DailyMissionWidget>() == null) Holds<DailyMissionWidget>(template.missionWidgetPrefab);
+        UISceneController.Instance.GetTopUI().OnProfileButton();
+        Ticks(10);
+        PopupInbox inbox = Assert.IsType<PopupInbox>(InstanceManager.PopupManager.GetLastPopup());
+        Tap(inbox.tabDailyMissions.gameObject, inbox.OnTabDailyMissionsChange);
+        return inbox.popupDailyMissionsBody;
+    }
+
+    // The daily missions tab shown once the game has no missions yet: they are asked for and start.
     static DailyMissionsBody ShowDailyMissions()
     {
-        GameObject go = new GameObject("DailyMissionsBody");
-        Holds<DailyMissionsBody>(go);
-        DailyMissionsBody body = go.GetComponent<DailyMissionsBody>();
-        Holds<DailyMissionWidget>(body.missionWidgetPrefab);
         Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.empty, 5000));
-        body.Show(null);
+        DailyMissionsBody body = OpenDailyMissionsTab();
         Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
         Ticks(5);
         return body;
@@ -144,7 +164,9 @@ public class SocialTests
         Assert.Equal(3, Mission("dm_002").progressStep);
         Ticks(5);
         long sc = InstanceManager.MyUserData.softCurrency;
-        body.Show(null); // the inbox opened again after the battles
+        ((PopupInbox)InstanceManager.PopupManager.GetLastPopup()).OnCloseButton();
+        Ticks(30);
+        body = OpenDailyMissionsTab(); // the inbox opened again after the battles
         Ticks(5);
         FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
         System.Array.Find(body.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_001").OnClick();
@@ -187,34 +209,82 @@ public class SocialTests
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
     }
 
-    // A PvP battle ends on the server with the given score change; the game asks for its league again, as PvPFightManager does.
-    static LeaguesManager.LeagueData LeagueAfterBattle(bool _won, int _score)
+    // A PvP battle ends on the server with the given score change; the game's league info is then old, as PvPFightManager leaves it.
+    static void LeagueBattle(bool _won, int _score)
     {
         Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _score);
         InstanceManager.LeaguesManager.OnNewBattleFinished();
-        InstanceManager.LeaguesManager.RequestInfo();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable(), 5000));
-        return InstanceManager.LeaguesManager.GetLeagueData();
+    }
+
+    // The arena opened again on its leagues tab, once its page is filled.
+    static PopupLeagues ArenaLeagues()
+    {
+        RankingsPopup open = InstanceManager.PopupManager.GetLastPopup() as RankingsPopup;
+        if (open != null) { open.OnCloseBtn(); Ticks(30); }
+        RankingsPopup popup = OpenArena();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.LeaguesManager.IsInfoAvailable() && !popup.IsLoadingOn(), 5000));
+        Ticks(5);
+        return popup.leaguesBody.GetComponentInChildren<PopupLeagues>();
     }
 
     [Fact]
-    public void PvPScorePromotesAndDemotesBetweenLeagues()
+    public void TheArenaLeaguesTabShowsTheLeagueJoinedThenPromotionAndDemotion()
     {
         Land(true);
-        LeaguesManager leagues = InstanceManager.LeaguesManager;
-        leagues.RequestInfo();
-        Assert.True(GameRun.TickUntil(() => leagues.IsInfoAvailable(), 5000));
-        Assert.Equal(LeaguesManager.EState.YOU_NEED_TO_FIGHT_PVP, leagues.GetState());
-        LeaguesManager.LeagueData data = LeagueAfterBattle(true, 100);
-        Assert.Equal(LeaguesManager.EState.FIGHTING_IN_A_LEAGUE, data.state);
-        Assert.Equal("league_1", data.leagueSku);
-        Assert.Equal(100, data.myScore);
-        Assert.Equal("league_2", data.nextLeagueSku);
-        Assert.Equal(500, leagues.GetAmountOfScoreNeededToPromote(data.nextLeagueSku));
-        Assert.Equal("league_2", LeagueAfterBattle(true, 450).leagueSku);
-        Assert.Equal(LeaguesManager.ELeagueChange.PROMOTED, leagues.IsLeagueChanged());
-        Assert.Equal("league_1", LeagueAfterBattle(false, -200).leagueSku);
-        Assert.Equal(LeaguesManager.ELeagueChange.DEVOTED, leagues.IsLeagueChanged());
+        PopupLeagues page = ArenaLeagues();
+        Assert.Equal(3, page.leaguesInfoWidgetsGO.GetComponentsInChildren<LeagueWidgetInfo>().Length);
+        Holds<LeagueWidgetInfo>(((GameObject)Resources.Load("Prefabs/Popups/PopInfoLeagues")).GetComponent<PopupInfoLeagues>().leagueWidgetPrefab);
+        page.OnShowLeaguesInfo();
+        Ticks(10);
+        PopupInfoLeagues info = Assert.IsType<PopupInfoLeagues>(InstanceManager.PopupManager.GetLastPopup());
+        Assert.Equal(3, info.leaguesWidgetParent.GetComponentsInChildren<LeagueWidgetInfo>().Length);
+        info.Close(false);
+        LeagueBattle(true, 100);
+        page = ArenaLeagues();
+        Assert.Equal("TID_PVP_LEAGUE_JOINED_NAME", page.promotionUpTitleLabel.Tid);
+        Assert.Equal(LeaguesManager.EState.FIGHTING_IN_A_LEAGUE, InstanceManager.LeaguesManager.GetState());
+        page = ArenaLeagues();
+        LeaguesLineWidget me = page.rankingGridGO.GetComponentInChildren<LeaguesLineWidget>();
+        Assert.Equal("100", me.rankingPointsLabel.text);
+        Assert.Equal("500", page.nextLeagueEloNeededForPromoLabel.text);
+        LeagueBattle(true, 450);
+        Assert.Equal("TID_PVP_LEAGUE_CHANGE_PROMOTED_DESC", ArenaLeagues().promotionUpTitleLabel.Tid);
+        Assert.Equal("league_2", InstanceManager.LeaguesManager.GetLeagueData().leagueSku);
+        LeagueBattle(false, -200);
+        Assert.Equal("TID_PVP_LEAGUE_CHANGE_DEMOTED_DESC", ArenaLeagues().promotionUpTitleLabel.Tid);
+        Assert.Equal("league_1", InstanceManager.LeaguesManager.GetLeagueData().leagueSku);
+    }
+
+    [Fact]
+    public void FightFromTheArenaOpensTheVSPopupAndTheMatchFoundLoadsThePvPScene()
+    {
+        Land(true);
+        OpenArena().OnFightBtn();
+        ArenaVSPopup vs = null;
+        Assert.True(GameRun.TickUntil(() => (vs = InstanceManager.PopupManager.GetLastPopup() as ArenaVSPopup) != null, 100), "no VS popup");
+        Assert.Equal(ArenaVSPopup.EMode.SEARCHING, vs.mode);
+        // The matchmaking's socket on 127.0.0.1 names the enemy; the PvP loading scene follows.
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 5000), "the match was not found");
+        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
+        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
+        Assert.True(RealTimeNetwork.Instance.IsConnected());
+        Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
+        Assert.Equal(UserData.EFlowSite.PVP, InstanceManager.MyUserData.GetFlowSite());
+        pvp.CancelMatch();
+    }
+
+    [Fact]
+    public void TheArenaRefusesAFightWhenTheLeagueSeasonIsAlmostOver()
+    {
+        Land(true);
+        LeagueBattle(true, 100);
+        ArenaLeagues();
+        TimePasses(7 * 24 * 3600 - 200);
+        RankingsPopup popup = (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
+        popup.OnFightBtn();
+        Ticks(10);
+        Assert.IsType<PopupMessage>(InstanceManager.PopupManager.GetLastPopup());
+        Assert.Equal(PvPFlowManager.PvPFlowState.NONE, InstanceManager.PvPFlowManager.State);
     }
 
     static FactionsManager FactionWarAsked()
@@ -225,13 +295,74 @@ public class SocialTests
         return factions;
     }
 
+    // A body of the factions tab as the prefab holds it, its faction widget template carrying the script.
+    static T WarBody<T, W>(GameObject _parent) where T : FactionsWarBody where W : FactionWidget
+    {
+        GameObject go = new GameObject(typeof(T).Name);
+        go.transform.parent = _parent.transform;
+        Holds<T>(go);
+        Holds<W>(go.GetComponent<T>().factionOptionWidgetPrefab);
+        return go.GetComponent<T>();
+    }
+
+    // The arena's rankings popup as its prefab holds it: the tabs' looks, the factions tab's bodies.
+    static void RankingsPrefab()
+    {
+        GameObject prefab = (GameObject)Resources.Load("Prefabs/Popups/RankingsPopup");
+        RankingsPopup rp = prefab.GetComponent<RankingsPopup>();
+        foreach (GameObject tab in new[] { rp.topPlayerTab, rp.friendsTab, rp.leaguesTab, rp.factionsWarTab })
+        {
+            if (tab.GetComponent<UITabBehavior>() != null) continue;
+            UITabBehavior look = tab.AddComponent<UITabBehavior>();
+            look.backSettings.target = look.textSettings.target = tab;
+        }
+        if (rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>() == null)
+        {
+            Holds<PopupLeagues>(rp.leaguesBody.popupLeaguesPrefab);
+            PopupLeagues page = rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>();
+            Holds<LeagueWidgetInfo>(page.leaguesInfoWidgetPrefab);
+            Holds<LeaguesLineWidget>(page.rankingLineGO);
+            page.transform.parent = null; // a prefab of its own, not a child of the tab
+            foreach (GameObject icon in new[] { page.league001Prefab, page.league002Prefab, page.league003Prefab })
+                for (int i = 0; i < 3; i++) new GameObject("Sprite" + i, typeof(UISprite)).transform.parent = icon.transform;
+        }
+        FactionsWarBodyContainer war = rp.factionsWarBody;
+        if (!(war.joinWarBody is JoinFactionWarBody))
+        {
+            war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war.gameObject);
+            RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war.gameObject);
+            Holds<UserFrame>(running.userFramePrefab);
+            UserFrame frame = running.userFramePrefab.GetComponent<UserFrame>();
+            foreach (string label in new[] { "Title", "Score" }) new GameObject(label, typeof(UILabel)).transform.parent = frame.warScoreGO.transform;
+            new GameObject("Icon", typeof(UISprite)).transform.parent = new GameObject("Amount", typeof(UILabel)).transform.parent = frame.rewardTemplate.transform;
+            war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
+        }
+    }
+
+    // The player taps the arena: the rankings popup opens on the tab the game picks.
+    static RankingsPopup OpenArena()
+    {
+        RankingsPrefab();
+        InstanceManager.FlowManager.GetFlowSceneController().PvP_OnArenaBtn();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 5000), "the arena popup did not open");
+        Ticks(10);
+        return (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
+    }
+
+    static W FactionShown<W>(RankingsPopup _popup, string _sku) where W : FactionWidget
+    {
+        return System.Array.Find(_popup.factionsWarBody.GetComponentsInChildren<W>(), w => w.Sku == _sku);
+    }
+
     [Fact]
-    public void AFactionWarScoresPvPWinsAndRewardsTheLeadingFaction()
+    public void AFactionWarJoinedFromTheArenaScoresPvPWinsAndRewardsTheLeadingFaction()
     {
         Land(true);
-        FactionsManager factions = FactionWarAsked();
-        factions.NextAvailableWar_RequestJoinWar("faction_1");
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000));
+        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars); // the player has had the wars' tutorial
+        RankingsPopup popup = OpenArena();
+        FactionsManager factions = InstanceManager.FactionsManager;
+        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "DBG " + typeof(FactionsWarBodyContainer).GetField("currentBody", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup.factionsWarBody) + " active " + popup.factionsWarBody.gameObject.activeInHierarchy + " allowed " + factions.NextAvailableWar_JoinWarIsAllowed() + " body " + typeof(FactionsWarBody).GetField("body", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup.factionsWarBody.joinWarBody));
         Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
         for (int i = 0; i < 10; i++)
         {
@@ -239,52 +370,77 @@ public class SocialTests
             Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
             factions.UserWar_NotifyPvPResult(true);
         }
-        Assert.Equal(100, factions.UserWar_GetWar().UserScore);
         Assert.Equal(100, (long)ServerUser["war"]["score"]);
+        popup.OnCloseBtn();
+        Ticks(30);
+        popup = OpenArena();
+        RunningFactionWarBody running = (RunningFactionWarBody)popup.factionsWarBody.runningWarBody;
+        Assert.Equal("100", running.userFrame.scoreLabel.text);
+        Assert.Equal("TID_GENERAL_1ST", FactionShown<FactionPositionWidget>(popup, "faction_1").positionLabel.Tid);
         Assert.Equal(1, factions.Profile_GetFactionRankLevel("faction_1"));
         TimePasses(7 * 24 * 3600);
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsExpired, 5000));
-        List<string> rewards = factions.UserWar_GetWar().GetRewardsPerScore("faction_1", 100);
-        Assert.Equal(new List<string> { "item_sc_100" }, rewards);
+        Assert.True(GameRun.TickUntil(() => running.claimRewardBtn.gameObject.activeInHierarchy, 5000), "the war's end was not shown");
         long sc = InstanceManager.MyUserData.softCurrency;
-        factions.UserWar_CollectRewardById(0, true);
-        factions.UserWar_NotifyAllRewardsCollected();
-        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000));
+        running.OnClaimReward();
+        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000), "DBG " + (FactionsWarBody.Container == null) + " " + (FactionsWarBody.Container == popup.factionsWarBody) + " anim " + running.IsRewardAnimationPlaying + " uf " + running.userFrame.IsAnimationRunning() + " sc " + InstanceManager.MyUserData.softCurrency + " was " + sc);
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
     }
 
     [Fact]
-    public void JoiningAFactionWarAfterItsDeadlineIsRefused()
+    public void AFactionWarCannotBeJoinedFromTheArenaAfterItsDeadline()
     {
         Land(true);
+        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars);
         FactionWarAsked();
         TimePasses(7 * 24 * 3600 - 1800);
-        FactionsManager factions = FactionWarAsked();
-        Assert.False(factions.NextAvailableWar_JoinWarIsAllowed());
-        factions.NextAvailableWar_RequestJoinWar("faction_1");
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsReady, 5000));
-        Assert.True(factions.UserWar_IsNone);
+        RankingsPopup popup = OpenArena();
+        Tap(popup.factionsWarTab);
+        JoinFactionWarBody join = (JoinFactionWarBody)popup.factionsWarBody.joinWarNotAllowedBody;
+        Assert.True(GameRun.TickUntil(() => join.titleLabel.Tid == "TID_FACTION_WAR_JOIN_WAIT", 5000), "the war was still open to join");
+        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        Ticks(30);
+        Assert.True(InstanceManager.FactionsManager.UserWar_IsNone);
         Assert.Null(ServerUser["war"]);
     }
 
+    // A tab or sub-tab of the popup tapped: its toggle turns on and tells what it is wired to.
+    static void Tap(GameObject _tab, EventDelegate.Callback _wired = null)
+    {
+        UIToggle toggle = _tab.GetComponent<UIToggle>() ?? _tab.AddComponent<UIToggle>();
+        if (_wired != null) EventDelegate.Add(toggle.onChange, _wired);
+        Ticks(1);
+        toggle.value = true;
+        Ticks(1);
+    }
+
+    static string[] RankingLines(RankingsPopup _popup, int _count)
+    {
+        System.Func<RankingLineWidget[]> lines = () => _popup.playersGrid.GetComponentsInChildren<RankingLineWidget>();
+        Assert.True(GameRun.TickUntil(() => lines().Length == _count, 5000), "the ranking lines were not filled");
+        return lines().Select(l => l.nickName.text + ":" + l.eloLabel.text).ToArray();
+    }
+
     [Fact]
-    public void RankingsAnswerGlobalRegionAndFriendsBoardsToThePopupsListener()
+    public void TheArenaPopupFillsItsGlobalRegionAndFriendsRankings()
     {
         Land(true);
-        Dictionary<string, SimpleJSON.JSONNode> boards = new Dictionary<string, SimpleJSON.JSONNode>();
-        // RankingsPopup listens so, and its bodies ask as below.
-        InstanceManager.RequestNetwork.onLeaderboardResponse += (action, result) => boards[action] = result;
-        InstanceManager.RequestNetwork.RequestGlobalLeaderboard();
-        InstanceManager.RequestNetwork.RequestRegionLeaderboard(string.Empty);
-        InstanceManager.RequestNetwork.RequestFriendsLeadeboard(new List<string>());
-        Assert.True(GameRun.TickUntil(() => boards.Count == 3, 5000));
-        string me = InstanceManager.RequestNetwork.uid;
-        foreach (string board in new[] { "/api/leaderboard/global", "/api/leaderboard/local", "/api/leaderboard/friends" })
-        {
-            Assert.Equal(me, (string)boards[board]["current"][0]["uid"]);
-            Assert.Equal("1", (string)boards[board]["rank"]);
-        }
+        InstanceManager.MyUserData.userName = "Me";
+        // Another player, of another country, stronger than the player.
+        IDictionary<string, server::GameServer.Player> players = (IDictionary<string, server::GameServer.Player>)typeof(server::GameServer).GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Server);
+        players["77"] = new server::GameServer.Player { Uid = "77", User = new JsonObject { ["userName"] = "Rival", ["elo"] = 1500, ["country"] = "zz", ["totalWins"] = 3, ["totalLosses"] = 1 } };
+        ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // signed in to the platform: friends are shown
+        RankingsPopup popup = OpenArena();
+        Tap(popup.topPlayerTab);
+        GameObject options = popup.leaderboardBody.topPlayerOptions;
+        Tap(new GameObject("Global") { transform = { parent = options.transform } }, popup.leaderboardBody.OnGlobalTab);
+        Assert.Equal(new[] { "Rival:1500", "Me:1000" }, RankingLines(popup, 2));
+        Assert.Equal("2", popup.leaderboardBody.rankValue.text);
+        Tap(new GameObject("Region") { transform = { parent = options.transform } }, popup.leaderboardBody.OnRegionTab);
+        Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));
+        Tap(popup.friendsTab);
+        Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));
+        Social.Reset();
     }
 
     [Fact]

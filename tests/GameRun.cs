@@ -22,13 +22,16 @@ public static class GameRun
             t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
         typeof(EventManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        // Two free ports of the system, the HTTP API's and the PvP socket's.
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0), probePvP = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probePvP.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port, pvpPort = ((IPEndPoint)probePvP.LocalEndpoint).Port;
         probe.Stop();
+        probePvP.Stop();
         if (online)
         {
-            gameServer = new server::GameServer(port, port + 1, serverResources ?? Program.ResourcesRoot());
+            gameServer = new server::GameServer(port, pvpPort, serverResources ?? Program.ResourcesRoot());
             gameServer.Start();
         }
         Program.Start(DataPath, !online, "http://127.0.0.1:" + port);

@@ -127,6 +127,7 @@ namespace UnityEngine
             int before = tr.children.Count;
             Component made = AddRaw(type);
             Host.Wire(made, Host.WireDepth);
+            Host.WireHeld(made);
             for (int i = before; i < tr.children.Count; i++) Host.Enter(tr.children[i].go);
             Host.Register(made);
             Host.Sync(this);

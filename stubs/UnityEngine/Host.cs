@@ -416,6 +416,18 @@ namespace UnityEngine
             }
         }
 
+        // The GameObject fields of a serializable class that a made component holds (tab settings' targets) get plain objects.
+        internal static void WireHeld(Component c)
+        {
+            foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                object v = f.GetValue(c);
+                if (v == null || !v.GetType().IsDefined(typeof(SerializableAttribute), false) || v.GetType().Assembly == typeof(object).Assembly || !v.GetType().IsClass) continue;
+                foreach (FieldInfo g in v.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                    if (g.FieldType == typeof(GameObject) && g.GetValue(v) == null) { GameObject t = Child(c.go, g.Name); t.blank = false; g.SetValue(v, t); }
+            }
+        }
+
         internal static bool Serialized(FieldInfo f)
         {
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || ((int)f.Attributes & 0x80) != 0) return false;

@@ -54,6 +54,7 @@ public static class SceneList
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
+        Host.PrefabScripts["PopInfoShip"] = typeof(PopupInfoShip);
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);

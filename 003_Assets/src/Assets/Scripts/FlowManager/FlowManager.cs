@@ -159,6 +159,7 @@ public class FlowManager : EventListener
             u.FlagsData.SetFlagAsBool(FlagsData.DEFAULT_CATEGORY, FLAG_INTRO, true, true);
         }
         IsReady = true;
+        InstanceManager.AdsManager.Init();
         string node = InstanceManager.WorldMapManager.GetShipCurrentNodeSku();
         WorldMapManager.ENodeType type = InstanceManager.WorldMapManager.GetNodeType(node);
         if (string.IsNullOrEmpty(node) || type == WorldMapManager.ENodeType.Town || type == WorldMapManager.ENodeType.City)

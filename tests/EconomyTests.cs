@@ -43,13 +43,72 @@ public class EconomyTests
 
     static void Ticks(int n) { GameRun.TickUntil(() => false, n); }
 
+    // A player's click on a button wired in the scene to a handler of the script.
+    static object Click(object _target, string _handler, params object[] _args)
+    {
+        return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
+    }
+
+    static object Field(object _target, string _name)
+    {
+        return _target.GetType().GetField(_name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_target);
+    }
+
+    // The player opens the shop from the top bar.
+    static ShopUI OpenShop()
+    {
+        TopUI top = Object.FindObjectOfType<TopUI>();
+        Click(top, "OnOpenShop", top.shopBtn);
+        return InstanceManager.PopupManager.GetShopOpened();
+    }
+
+    // The player taps a tab of the shop, then the box of _sku.
+    static void ShopClick(ShopUI _shop, string _category, string _sku)
+    {
+        UIToggle.current = ((UIToggle[])Field(_shop, "tabButtons"))[System.Array.IndexOf((string[])Field(_shop, "categories"), _category)];
+        UIToggle.current.value = true;
+        Click(_shop, "CategoryTab");
+        ShopBox box = Object.FindObjectsOfType<ShopBox>().First(b => b.transform.parent == _shop.itemsContainer && b.gameObject.activeSelf && b.Definition.Get("sku") == _sku);
+        Click(_shop, "OnClickBuyButton", box.gameObject);
+    }
+
+    static void Confirm()
+    {
+        Click(Popup<PopupMessage>(), "OnYes");
+        Ticks(30);
+    }
+
+    // The player walks from the tavern into the hangar of the city.
+    static NewHangarUI EnterHangar()
+    {
+        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed && Object.FindObjectOfType<NewHangarUI>() != null, 600));
+        Ticks(60);
+        return Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
+    }
+
+    // The player lands, walks into the hangar and opens the whole shop there.
+    static ShopUI ShopInHangar(bool _online)
+    {
+        Land(_online);
+        EnterHangar();
+        return OpenShop();
+    }
+
+    // The player taps the ship's box, then buy in the ship's info popup.
+    static void BuyShipInShop(ShopUI _shop, string _sku)
+    {
+        ShopClick(_shop, ShopUI.CATEGORY_SHIPS, _sku);
+        Click(Popup<PopupInfoShip>(), "OnBuyClicked");
+    }
+
     [Fact]
     public void TransactionConvertsMissingSoftCurrencyWithPCThroughPopupBuySC()
     {
-        Land(true);
+        ShopUI shop = ShopInHangar(true);
         User.softCurrency = 400;
         ServerUser()["softCurrency"] = 400L;
-        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
+        BuyShipInShop(shop, "item_ship_cruiser_1");
         PopupBuySC popup = Popup<PopupBuySC>();
         Assert.NotNull(popup);
         popup.OnBuy();
@@ -63,25 +122,28 @@ public class EconomyTests
     }
 
     [Fact]
-    public void ShopBuysAShipSoftCurrencyAndARoomPackThatOpens()
+    public void ShopScreenBuysSoftCurrencyAShipAndARoomPackThatOpens()
     {
-        Land(true);
-        ShopManager shop = InstanceManager.ShopManager;
-        shop.BuyItem("item_ship_cruiser_1", false);
+        ShopUI shop = ShopInHangar(true);
+        ShopClick(shop, ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
+        Confirm();
+        Assert.Equal(1000, User.softCurrency);
+        Assert.Equal(15, User.premiumCurrency);
+        BuyShipInShop(shop, "item_ship_cruiser_1");
         Ticks(30);
         Assert.NotNull(User.GetAvailableShipByType("cruiser"));
-        Assert.Equal(0, User.softCurrency);
-        shop.BuyItem("item_sc_shop", false);
-        Ticks(30);
         Assert.Equal(500, User.softCurrency);
-        Assert.Equal(15, User.premiumCurrency);
-        shop.BuyItem("item_pack_rooms", false);
+        Click(Popup<PopupInfoShip>(), "OnCloseClicked");
+        Ticks(30);
+        ShopClick(shop, ShopUI.CATEGORY_PACKS, "item_pack_rooms");
+        Confirm();
         PopupOpenPack open = Popup<PopupOpenPack>();
         Assert.NotNull(open);
         Assert.Equal(400, User.softCurrency);
         Assert.Equal(3, DefinitionsManager.Instance.GetSkuList("rooms").Sum(r => User.inventoryData.GetAmount(InventoryData.EItemType.ROOM, r)));
-        open.OnBackPressed();
-        UISceneController.Instance.OpenPopupPackRewards(); // the box animation's event
+        Ticks(60);
+        open.OnBackPressed(); // the swipe opens the box
+        open.OnBackPressed(); // then the box bursts and shows its rooms
         Assert.NotNull(Popup<PopupRewardsPack>());
         Assert.Equal(400, Server("softCurrency"));
         Assert.Equal(15, Server("premiumCurrency"));
@@ -90,9 +152,10 @@ public class EconomyTests
     [Fact]
     public void FreePackWaitsForItsTimerOnceTaken()
     {
-        Land(false);
+        ShopUI shop = ShopInHangar(false);
         Assert.True(InstanceManager.ShopManager.IsFreePack());
-        InstanceManager.ShopManager.BuyItem("item_pack_free", false);
+        ShopClick(shop, ShopUI.CATEGORY_PACKS, "item_pack_free");
+        Confirm();
         Assert.NotNull(Popup<PopupOpenPack>());
         Assert.False(InstanceManager.ShopManager.IsFreePack());
         Assert.Equal(500, User.softCurrency);
@@ -111,10 +174,10 @@ public class EconomyTests
     [Fact]
     public void NotEnoughCurrencyOffersPCWhoseUnpaidPurchaseGrantsNothing()
     {
-        Land(true);
+        ShopUI shop = ShopInHangar(true);
         User.softCurrency = 0;
         User.premiumCurrency = 0;
-        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
+        BuyShipInShop(shop, "item_ship_cruiser_1");
         Popup<PopupBuySC>().OnBuy();
         PopupBuyPC buyPC = Popup<PopupBuyPC>();
         Assert.NotNull(buyPC);
@@ -130,39 +193,58 @@ public class EconomyTests
         Assert.Null(User.GetAvailableShipByType("cruiser"));
     }
 
-    static void WatchAd(AdsManager.EZone zone)
+    static bool AdOffered(object _ui)
     {
-        AdFlowController flow = new AdFlowController();
-        flow.Setup(zone, ok => { }, ok => { });
-        flow.OnAdClicked();
-        Ticks(60);
+        AdFlowController flow = (AdFlowController)Field(_ui, "adFlowController");
+        return flow != null && (bool)typeof(AdFlowController).GetProperty("IsAdAvailable", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(flow);
     }
 
     [Fact]
-    public void RewardedAdGrantsItsItemThenCoolsDown()
+    public void RewardedAdInTheHangarSpeedsUpTheRepairThenCoolsDown()
     {
-        Land(true);
         MoPub.TestFill = true;
-        InstanceManager.AdsManager.Init();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 3000));
-        WatchAd(AdsManager.EZone.ShipRepair);
+        Land(true);
+        NewHangarUI hangar = EnterHangar();
+        ShipData ship = User.currentShip;
+        ship.SetHP(ship.GetMaxHP() - 400, true);
+        Assert.True(GameRun.TickUntil(() => AdOffered(hangar), 3000), "the hangar offers no ad");
+        Click(hangar, "OnPlayAd");
+        GameRun.TickUntil(() => ship.currentHP == ship.GetMaxHP(), 600);
         MoPub.TestFill = false;
-        Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_sc_100"));
+        Assert.Equal(ship.GetMaxHP(), ship.currentHP);
+        Assert.Equal(0, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_repair_ad"));
         Assert.False(InstanceManager.AdsManager.Zones_IsEntitledToAd(AdsManager.EZone.ShipRepair));
     }
+
+    // The victory's plunder popup, with its extra plunder offered, opened as the battle's end view opens it.
+    static PopupPlunder OpenPlunder()
+    {
+        PopupPlunder popup = null;
+        InstanceManager.PopupFactory.GetPopupPlunderAsync(p => popup = (PopupPlunder)p);
+        Assert.True(GameRun.TickUntil(() => popup != null, 300));
+        popup.SetCreationMode(global::Popup.ECreationMode.Instantiated);
+        popup.SetupPlunder(true, false, "1");
+        InstanceManager.PopupManager.EnqueuePopup(popup);
+        return popup;
+    }
+
+    static PlunderBox Box(PopupPlunder _popup, int _i) { return ((PlunderBox[])Field(_popup, "plunderBoxes"))[_i]; }
 
     [Fact]
     public void AdCapReachedRefusesTheNextAd()
     {
-        Land(true);
         MoPub.TestFill = true;
-        InstanceManager.AdsManager.Init();
-        GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 3000);
-        WatchAd(AdsManager.EZone.ScPlunder);
-        WatchAd(AdsManager.EZone.ScPlunder);
+        Land(true);
+        PopupPlunder popup = OpenPlunder();
+        Assert.True(GameRun.TickUntil(() => Box(popup, 1).IsAdEnabled, 3000), "the plunder offers no ad");
+        popup.OnPlunderButtonClickedEvent(Box(popup, 1).gameObject);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PlunderManager.rewardData != null && Box(popup, 1).isCompleted, 3000));
+        Object.Destroy(popup.gameObject);
+        popup = OpenPlunder();
+        Ticks(60);
         MoPub.TestFill = false;
+        Assert.False(Box(popup, 1).IsAdEnabled);
         Assert.Equal(1, InstanceManager.AdsManager.Zones_GetTotalAdsWatched(AdsManager.EZone.ScPlunder));
-        Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_sc_100"));
     }
 
     [Fact]
@@ -207,10 +289,13 @@ public class EconomyTests
     public void PlunderBoughtWithSoftCurrencyGivesBothRewards()
     {
         Land(true);
-        PopupPlunder popup = InstanceManager.PopupFactory.GetPopupPlunder();
-        popup.SetupPlunder(true, false, "1");
-        PlunderBox[] boxes = (PlunderBox[])typeof(PopupPlunder).GetField("plunderBoxes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup);
-        popup.OnPlunderButtonClickedEvent(boxes[1].gameObject);
+        PopupPlunder popup = OpenPlunder();
+        Assert.True(GameRun.TickUntil(() => Box(popup, 1).IsAdEnabled, 3000));
+        popup.OnPlunderButtonClickedEvent(Box(popup, 1).gameObject); // the ad has no fill: the box turns to soft currency
+        Click(Popup<PopupMessage>(), "OnYes");
+        Assert.True(GameRun.TickUntil(() => !Box(popup, 1).IsAdEnabled && !InstanceManager.PlunderManager.plunderInUse, 300));
+        Assert.Equal(500, User.softCurrency);
+        popup.OnPlunderButtonClickedEvent(Box(popup, 1).gameObject);
         PlunderManager.RewardData[] rewards = null;
         GameRun.TickUntil(() => (rewards = InstanceManager.PlunderManager.rewardData) != null && rewards[1].amount > 0
             && User.softCurrency == 500 - 200 + rewards[0].amount + rewards[1].amount, 3000);

@@ -76,6 +76,7 @@ public static class SceneList
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
+        Host.PrefabScripts["PopInfoShip"] = typeof(PopupInfoShip);
         Host.PrefabScripts["PopInfoLeagues"] = typeof(PopupInfoLeagues);
         Host.BlankContent[typeof(ShipView)] = ShipSlots;
         Host.BlankContent[typeof(CustomizationUI)] = CustomizationLinks;

@@ -15,6 +15,8 @@ namespace UnityEngine
         public static List<string> SceneNames = new List<string>();
         // Prefabs whose script is named otherwise than the prefab (set by the player, as the game's code shows them).
         public static Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
+        // Called with the path of each prefab that Resources makes, for the player to put in it what the game's code shows it holds.
+        public static Action<string, GameObject> PrefabMade;
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
         public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -473,6 +475,19 @@ namespace UnityEngine
                 Debug.LogException(e);
             }
             return null;
+        }
+
+        // A blank child of a prefab that Resources made (in no scene until the prefab is instantiated), and a script on it wired as the prefab's are.
+        public static GameObject PrefabChild(GameObject prefab, string name)
+        {
+            return Child(prefab, name);
+        }
+
+        public static T PrefabScript<T>(GameObject prefab, bool wired = true) where T : Component
+        {
+            T c = (T)prefab.AddRaw(typeof(T));
+            if (wired) Wire(c);
+            return c;
         }
 
         internal static GameObject BlankChild(GameObject owner, string name)

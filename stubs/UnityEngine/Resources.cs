@@ -155,6 +155,7 @@ namespace UnityEngine
                 Type script;
                 if (!Host.PrefabScripts.TryGetValue(name, out script)) script = Script(name);
                 if (script != null) Host.Wire(go.AddRaw(script));
+                if (Host.PrefabMade != null) Host.PrefabMade(path, go);
                 if (type == typeof(GameObject)) return go;
                 if (type == typeof(Transform)) return go.tr;
                 Component c = go.GetComponent(type);

@@ -54,11 +54,27 @@ public static class SceneList
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
+        Host.PrefabMade = ShipSlots;
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);
             Host.SceneNames.Add(name);
             Host.RegisterScene(name, RootScripts(name, path));
+        }
+    }
+
+    // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
+    static void ShipSlots(string path, GameObject go)
+    {
+        DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
+        if (def == null) return;
+        ShipView view = Host.PrefabScript<ShipView>(Host.PrefabChild(go, "ShipView"));
+        int attack = def.GetAsInt("maxAttackRooms", 0), defense = def.GetAsInt("maxDefenseRooms", 0);
+        for (int i = 0; i < 1 + attack + defense; i++)
+        {
+            SlotView slot = Host.PrefabScript<SlotView>(Host.PrefabChild(view.gameObject, "slot_" + i), false);
+            slot.slotType = i == 0 ? SlotView.ESlotType.SPECIAL : i <= attack ? SlotView.ESlotType.ATTACK : SlotView.ESlotType.DEFENSE;
+            view.slots.Add(slot);
         }
     }
 

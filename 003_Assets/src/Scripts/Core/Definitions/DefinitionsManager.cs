@@ -148,7 +148,8 @@ public class DefinitionsManager
         Dictionary<string, DefinitionNode> defs;
         if (!categories.TryGetValue(category, out defs))
         {
-            defs = new Dictionary<string, DefinitionNode>();
+            // kept, so that what is added to it (the asset loader's resources table) stays
+            categories[category] = defs = new Dictionary<string, DefinitionNode>();
         }
         return defs;
     }

@@ -405,6 +405,22 @@ namespace UnityEngine
         // Serialized fields get blank placeholders, whose own fields are wired too, down to a few levels.
         internal static void Wire(Component c, int depth = 0)
         {
+            wiring.Add(c);
+            try
+            {
+                WireFields(c, depth);
+            }
+            finally
+            {
+                wiring.RemoveAt(wiring.Count - 1);
+            }
+        }
+
+        // The scripts whose fields are being wired: a field of the type of one above links back to it, as in the scene.
+        static readonly List<Component> wiring = new List<Component>();
+
+        static void WireFields(Component c, int depth)
+        {
             for (Type k = c.GetType(); k != null && k.Assembly != typeof(Host).Assembly; k = k.BaseType)
             {
                 foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -441,6 +457,8 @@ namespace UnityEngine
                 {
                     if (!Placeable(ft)) return null;
                     Component root = sceneRoots.Find(r => ft.IsInstanceOfType(r));
+                    if (root != null) return root;
+                    root = wiring.FindLast(w => ft.IsInstanceOfType(w) && w != wiring[wiring.Count - 1]);
                     if (root != null) return root;
                     GameObject g = Child(owner, name);
                     if (ft == typeof(Transform)) return g.tr;

@@ -344,8 +344,29 @@ public class GameServer
             case "ship/select":
                 u["currentShip"] = L(_d["sid"]);
                 break;
-            case "ship/update":
             case "ship/edit":
+                // The rooms that the edit put in the ship leave the inventory; those it took out go back to it.
+                JsonObject edited = Clone(_d["ship"]) as JsonObject;
+                List<string> before = Rooms(FindShip(u, L(edited?["sid"]))), after = Rooms(edited);
+                foreach (string r in after.ToList()) if (before.Remove(r)) after.Remove(r);
+                foreach (string r in before) AddRoom(u, r, 1);
+                foreach (string r in after) AddRoom(u, r, -1);
+                if (edited != null) PutShip(u, edited);
+                break;
+            case "room/upgrade":
+                JsonArray shipRooms = FindShip(u, L(_d["sid"]))?["rooms"] as JsonArray;
+                int at = (int)L(_d["index"]);
+                if (_d["sid"] != null && shipRooms != null && at < shipRooms.Count) shipRooms[at] = S(_d, "upgraded");
+                else if (_d["sid"] == null)
+                {
+                    AddRoom(u, S(_d, "sku"), -1);
+                    AddRoom(u, S(_d, "upgraded"), 1);
+                }
+                break;
+            case "room/unbolt":
+                AddRoom(u, S(_d, "sku"), -1);
+                break;
+            case "ship/update":
             case "ship/tuning":
             case "purchase/ship":
                 JsonObject ship = Clone(_d["ship"] ?? _d["reference"]) as JsonObject;
@@ -575,6 +596,23 @@ public class GameServer
     {
         JsonArray ships = _u["ships"] as JsonArray;
         return ships == null ? null : ships.OfType<JsonObject>().FirstOrDefault(x => L(x["sid"]) == _sid);
+    }
+
+    // The ship's rooms other than the empty ones.
+    private List<string> Rooms(JsonObject _ship)
+    {
+        JsonObject defs = Rules("rooms.json")["rooms"] as JsonObject;
+        return ((_ship?["rooms"] as JsonArray) ?? new JsonArray()).Select(r => r?.ToString()).Where(r => r != null && S(defs?[r] as JsonObject ?? new JsonObject(), "type") != "empty").ToList();
+    }
+
+    // The user's inventory of rooms, as the universe gives it to the game.
+    private static void AddRoom(JsonObject _u, string _sku, long _n)
+    {
+        JsonObject inv = _u["inventory"] as JsonObject;
+        if (inv == null) _u["inventory"] = inv = new JsonObject { ["room"] = new JsonObject(), ["item"] = new JsonObject(), ["tuning"] = new JsonObject() };
+        JsonObject rooms = inv["room"] as JsonObject;
+        if (rooms == null) inv["room"] = rooms = new JsonObject();
+        rooms[_sku] = L(rooms[_sku]) + _n;
     }
 
     private static void PutShip(JsonObject _u, JsonObject _ship)

@@ -17,6 +17,8 @@ namespace UnityEngine
         public static Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
         // Called with the path of each prefab that Resources makes, for the player to put in it what the game's code shows it holds.
         public static Action<string, GameObject> PrefabMade;
+        // Fields ("Type.field") that the game's code sets at run time: null in the scene or prefab, so never wired.
+        public static HashSet<string> RuntimeFields = new HashSet<string>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
         public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -425,13 +427,20 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!Serialized(f)) continue;
+                    if (!Serialized(f) || RuntimeFields.Contains(k.Name + "." + f.Name)) continue;
                     object v = f.GetValue(c);
+                    // A list of art (sounds, textures...) holds a blank piece of art, as the scene's does.
+                    if (v is IList && ((IList)v).Count == 0 && f.FieldType.IsGenericType && Art(f.FieldType.GetGenericArguments()[0])) ((IList)v).Add(Resources.Blank(f.FieldType.GetGenericArguments()[0]));
                     if (v != null && !(v is Object && !Object.Alive((Object)v))) continue;
                     object nv = Blank(f.FieldType, f.Name, c.go, depth);
                     if (nv != null) f.SetValue(c, nv);
                 }
             }
+        }
+
+        static bool Art(Type t)
+        {
+            return typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject) && !typeof(ScriptableObject).IsAssignableFrom(t);
         }
 
         internal static bool Serialized(FieldInfo f)

@@ -55,6 +55,7 @@ public static class SceneList
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
         Host.PrefabMade = ShipSlots;
+        Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);

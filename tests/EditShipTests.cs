@@ -1,0 +1,132 @@
+extern alias server;
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// Editing the ship in the hangar: rooms from the inventory into the ship's slots, upgrade and unbolt, and the slot rules.
+public class EditShipTests
+{
+    public EditShipTests() { StreamWriter w = new StreamWriter("/tmp/es/log.txt"); w.AutoFlush = true; Console.SetOut(w); } // DEBUG
+    static object Click(object _target, string _handler, params object[] _args)
+    {
+        return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
+    }
+
+    static JsonObject ServerUser()
+    {
+        object gs = typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        return ((server::GameServer)gs).GetPlayer(InstanceManager.RequestNetwork.i_uid.ToString()).User;
+    }
+
+    static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
+
+    static NewHangarUI EnterHangar()
+    {
+        GameRun.Start(true);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed && UnityEngine.Object.FindObjectOfType<NewHangarUI>() != null, 600));
+        NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
+        Frames(60);
+        return hangar;
+    }
+
+    static long Inventory(string _sku)
+    {
+        return InstanceManager.MyUserData.inventoryData.GetAmount(InventoryData.EItemType.ROOM, _sku);
+    }
+
+    static long ServerInventory(string _sku)
+    {
+        return L(ServerUser()["inventory"]?["room"]?[_sku]);
+    }
+
+    static long L(JsonNode _n) { return _n == null ? 0 : long.Parse(_n.ToString()); }
+
+    static string[] ServerRooms()
+    {
+        JsonObject ship = ((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == InstanceManager.MyUserData.currentShip.sid);
+        return ((JsonArray)ship["rooms"]).Select(r => r.ToString()).ToArray();
+    }
+
+    static System.Collections.Generic.List<EditShipSlot> Slots(EditShipUI _ui)
+    {
+        return (System.Collections.Generic.List<EditShipSlot>)typeof(EditShipUI).GetField("editShipSlots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_ui);
+    }
+
+    // From the hangar, with these rooms in the inventory (the server's user holds them too), the player opens the ship editing.
+    static EditShipUI EditShip(params string[] _rooms)
+    {
+        NewHangarUI hangar = EnterHangar();
+        foreach (string r in _rooms) InstanceManager.MyUserData.inventoryData.AddAmount(InventoryData.EItemType.ROOM, r, 1);
+        ServerUser()["inventory"] = JsonNode.Parse(InstanceManager.MyUserData.inventoryData.ToJSON().ToString());
+        Click(hangar, "OnEditShip");
+        EditShipUI ui = hangar.editShipUI;
+        Assert.True(GameRun.TickUntil(() => Slots(ui).Count == 5 && !ui.isMoveIn, 300));
+        return ui;
+    }
+
+    // The player drags the room's button from the inventory and lets it go over the slot's button on the screen.
+    static void DropOnSlot(EditShipUI _ui, string _sku, EditShipSlot _slot)
+    {
+        RoomButton b = _ui.roomInventory.GetRoomButtons().First(x => x.gameObject.activeSelf && x.data != null && x.data.sku == _sku);
+        _ui.OnDragRoomButtonFromInventory(b.gameObject, new Vector2(0f, 1f));
+        Camera cam = (Camera)typeof(EditShipUI).GetField("uiCamera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_ui);
+        Input.mousePosition = cam.WorldToScreenPoint(_slot.asignedButton.transform.position);
+        Frames(2);
+        _ui.OnPressRoomButtonFromInventory(b.gameObject, false);
+        Frames(2);
+    }
+
+    [Fact]
+    public void EquipSwapAndUpgradeRooms()
+    {
+        EditShipUI ui = EditShip("cannon_101", "laser_101");
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        DropOnSlot(ui, "cannon_101", Slots(ui)[0]);
+        Assert.Equal("cannon_101", ship.rooms[1].sku);
+        Assert.Equal(0, Inventory("cannon_101"));
+        DropOnSlot(ui, "laser_101", Slots(ui)[0]);
+        Assert.Equal("laser_101", ship.rooms[1].sku);
+        Assert.Equal(1, Inventory("cannon_101"));
+        Assert.Equal(0, Inventory("laser_101"));
+        // The room's upgrade shortcut, then the popup's upgrade button.
+        RoomButton installed = Slots(ui)[0].asignedButton;
+        ui.OnRoomButton(installed.gameObject);
+        ui.OnRoomShortCutUpgrade(installed);
+        Frames(5);
+        PopInfoRoom info = UnityEngine.Object.FindObjectsOfType<PopInfoRoom>().First(p => p.gameObject.activeInHierarchy);
+        info.OnUpgradeButton();
+        Assert.Equal("laser_102", ship.rooms[1].sku);
+        Assert.Equal(400, InstanceManager.MyUserData.softCurrency);
+        Click(ui, "OnAcceptButton");
+        Assert.True(GameRun.TickUntil(() => ServerRooms().Contains("laser_102") && L(ServerUser()["softCurrency"]) == 400, 100));
+        Assert.Equal(1, ServerInventory("cannon_101"));
+        Assert.Equal(0, ServerInventory("laser_101"));
+    }
+
+    [Fact]
+    public void Scratch()
+    {
+        TextWriter old = Console.Out;
+        StreamWriter w = new StreamWriter("/tmp/es/log.txt");
+        w.AutoFlush = true;
+        Console.SetOut(w);
+        try
+        {
+            NewHangarUI hangar = EnterHangar();
+            foreach (EditShipUI e in UnityEngine.Object.FindObjectsOfType<EditShipUI>()) Console.WriteLine("=== esu " + e.name + " parent " + (e.transform.parent ? e.transform.parent.name : "-") + " anchor " + (e.anchor != null) + " mine " + (e == hangar.editShipUI));
+            Console.WriteLine("=== template " + hangar.shipTemplate + " loaded " + hangar.IsLastSelectedShipLoaded());
+            Console.WriteLine("=== EDIT");
+            Click(hangar, "OnEditShip");
+            Frames(60);
+            EditShipUI ui = hangar.editShipUI;
+            Console.WriteLine("=== slots " + ((System.Collections.IList)typeof(EditShipUI).GetField("editShipSlots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui)).Count);
+        }
+        finally { Console.SetOut(old); w.Close(); }
+    }
+}

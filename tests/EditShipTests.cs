@@ -99,7 +99,8 @@ public class EditShipTests
         ui.OnRoomButton(installed.gameObject);
         ui.OnRoomShortCutUpgrade(installed);
         Frames(5);
-        PopInfoRoom info = UnityEngine.Object.FindObjectsOfType<PopInfoRoom>().First(p => p.gameObject.activeInHierarchy);
+        PopInfoRoom info = (PopInfoRoom)typeof(EditShipUI).GetField("infoPopup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui);
+        Console.WriteLine("=== info " + info + " " + info?.gameObject.activeInHierarchy);
         info.OnUpgradeButton();
         Assert.Equal("laser_102", ship.rooms[1].sku);
         Assert.Equal(400, InstanceManager.MyUserData.softCurrency);

@@ -62,6 +62,8 @@ namespace UnityEngine
 
         public Transform GetChild(int index)
         {
+            // A blank placeholder holds the children the game counts on.
+            while (index >= children.Count && go.blank && go.inScene) Host.BlankChild(go, "child_" + children.Count);
             return children[index];
         }
 

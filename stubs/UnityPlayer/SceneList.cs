@@ -1,5 +1,6 @@
 // Stand-in for the Unity player: the scenes of BuildSettings.scenes, each with the root scripts the game's code shows it holds.
 using System;
+using System.Linq;
 using UnityEngine;
 
 public static class SceneList
@@ -19,13 +20,14 @@ public static class SceneList
         }
     }
 
-    // The scene UI's pieces as UISceneController reads them: under a UIRoot with a UICamera, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
+    // The scene UI's pieces as UISceneController reads them: under a UIRoot (and its panel) with a UICamera, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
     public class SceneUI : MonoBehaviour
     {
         void Awake()
         {
             UISceneController ui = UISceneController.Instance;
             if (NGUITools.FindInParents<UIRoot>(ui.gameObject) == null) ui.gameObject.AddComponent<UIRoot>();
+            if (ui.GetComponent<UIPanel>() == null) ui.gameObject.AddComponent<UIPanel>();
             if (ui.popupsCurtainTop.GetComponent<UIWidget>() == null) ui.popupsCurtainTop.AddComponent<UISprite>();
             SpeechViewAnchors anchors = ui.speechPlayerMission.GetComponent<SpeechViewAnchors>() ?? ui.speechPlayerMission.gameObject.AddComponent<SpeechViewAnchors>();
             foreach (System.Reflection.FieldInfo f in typeof(SpeechViewAnchors).GetFields())
@@ -54,7 +56,7 @@ public static class SceneList
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
-        Host.PrefabMade = ShipSlots;
+        Host.PrefabMade = PrefabContent;
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         foreach (string path in BuildSettings.scenes)
         {
@@ -64,9 +66,17 @@ public static class SceneList
         }
     }
 
+    // What the game's code shows a prefab holds.
     // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
-    static void ShipSlots(string path, GameObject go)
+    static void PrefabContent(string path, GameObject go)
     {
+        // The room popup's resources: R1, R2, R3 held, and their prices and the soft currency's.
+        PopInfoRoom info = go.GetComponent<PopInfoRoom>();
+        if (info != null)
+        {
+            info.upgradeResourcesStatusAnchorGO = new[] { "R1", "R2", "R3" }.Select(n => Host.PrefabChild(go, n)).ToArray();
+            info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
+        }
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;
         ShipView view = Host.PrefabScript<ShipView>(Host.PrefabChild(go, "ShipView"));

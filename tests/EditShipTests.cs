@@ -1,6 +1,5 @@
 extern alias server;
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -10,7 +9,6 @@ using Xunit;
 // Editing the ship in the hangar: rooms from the inventory into the ship's slots, upgrade and unbolt, and the slot rules.
 public class EditShipTests
 {
-    public EditShipTests() { StreamWriter w = new StreamWriter("/tmp/es/log.txt"); w.AutoFlush = true; Console.SetOut(w); } // DEBUG
     static object Click(object _target, string _handler, params object[] _args)
     {
         return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
@@ -50,7 +48,7 @@ public class EditShipTests
     static string[] ServerRooms()
     {
         JsonObject ship = ((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == InstanceManager.MyUserData.currentShip.sid);
-        return ((JsonArray)ship["rooms"]).Select(r => r.ToString()).ToArray();
+        return ((ship["rooms"] as JsonArray) ?? new JsonArray()).Select(r => r.ToString()).ToArray();
     }
 
     static System.Collections.Generic.List<EditShipSlot> Slots(EditShipUI _ui)
@@ -100,7 +98,7 @@ public class EditShipTests
         ui.OnRoomShortCutUpgrade(installed);
         Frames(5);
         PopInfoRoom info = (PopInfoRoom)typeof(EditShipUI).GetField("infoPopup", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui);
-        Console.WriteLine("=== info " + info + " " + info?.gameObject.activeInHierarchy);
+        Assert.True(GameRun.TickUntil(() => info.gameObject.activeInHierarchy, 100));
         info.OnUpgradeButton();
         Assert.Equal("laser_102", ship.rooms[1].sku);
         Assert.Equal(400, InstanceManager.MyUserData.softCurrency);
@@ -111,23 +109,30 @@ public class EditShipTests
     }
 
     [Fact]
-    public void Scratch()
+    public void UnboltingARoomGivesItsResources()
     {
-        TextWriter old = Console.Out;
-        StreamWriter w = new StreamWriter("/tmp/es/log.txt");
-        w.AutoFlush = true;
-        Console.SetOut(w);
-        try
-        {
-            NewHangarUI hangar = EnterHangar();
-            foreach (EditShipUI e in UnityEngine.Object.FindObjectsOfType<EditShipUI>()) Console.WriteLine("=== esu " + e.name + " parent " + (e.transform.parent ? e.transform.parent.name : "-") + " anchor " + (e.anchor != null) + " mine " + (e == hangar.editShipUI));
-            Console.WriteLine("=== template " + hangar.shipTemplate + " loaded " + hangar.IsLastSelectedShipLoaded());
-            Console.WriteLine("=== EDIT");
-            Click(hangar, "OnEditShip");
-            Frames(60);
-            EditShipUI ui = hangar.editShipUI;
-            Console.WriteLine("=== slots " + ((System.Collections.IList)typeof(EditShipUI).GetField("editShipSlots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui)).Count);
-        }
-        finally { Console.SetOut(old); w.Close(); }
+        EditShipUI ui = EditShip("laser_101", "laser_101");
+        RoomButton b = ui.roomInventory.GetRoomButtons().First(x => x.gameObject.activeSelf && x.data.sku == "laser_101");
+        ui.OnRoomButtonInventory(b.gameObject);
+        ui.OnRoomShortCutRecycle(b);
+        Frames(5);
+        PopupMessage confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy);
+        Click(confirm, "OnYes");
+        Assert.True(GameRun.TickUntil(() => Inventory("laser_101") == 1, 300));
+        Assert.Equal(4, InstanceManager.MyUserData.R1);
+        Assert.True(GameRun.TickUntil(() => ServerInventory("laser_101") == 1 && L(ServerUser()["R1"]) == 4, 100));
+    }
+
+    [Fact]
+    public void ASlotThatDoesNotFitTheRoomRefusesIt()
+    {
+        EditShipUI ui = EditShip("shield_101");
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        string[] before = ship.rooms.Select(r => r.sku).ToArray();
+        EditShipSlot attack = Slots(ui).First(x => x.category == RoomData.ERoomCategory.ATTACK);
+        DropOnSlot(ui, "shield_101", attack);
+        Assert.Equal(before, ship.rooms.Select(r => r.sku).ToArray());
+        Assert.Equal("empty_001", attack.asignedButton.data.sku);
+        Assert.Equal(1, Inventory("shield_101"));
     }
 }

@@ -56,6 +56,7 @@ public static class SceneList
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
+        Host.PrefabScripts["PopupUnboltDone"] = typeof(PopupMessage);
         Host.PrefabMade = PrefabContent;
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         foreach (string path in BuildSettings.scenes)
@@ -70,12 +71,23 @@ public static class SceneList
     // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
     static void PrefabContent(string path, GameObject go)
     {
-        // The room popup's resources: R1, R2, R3 held, and their prices and the soft currency's.
+        // The room popup's resources: R1, R2, R3 held, and their prices and the soft currency's; its rarity label in a box of its own.
+        // The unbolt outcome shows each resource gained with its icon and amount.
+        if (go.name == "PopupUnboltDone")
+        {
+            foreach (string n in new[] { "R1", "R2", "R3" })
+            {
+                GameObject r = Host.PrefabChild(go.GetComponent<PopupMessage>().resourcesAnchorGO, n);
+                Host.PrefabScript<UISprite>(Host.PrefabChild(r, "Icon"));
+                Host.PrefabScript<UILabel>(Host.PrefabChild(r, "Amount"));
+            }
+        }
         PopInfoRoom info = go.GetComponent<PopInfoRoom>();
         if (info != null)
         {
             info.upgradeResourcesStatusAnchorGO = new[] { "R1", "R2", "R3" }.Select(n => Host.PrefabChild(go, n)).ToArray();
             info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
+            info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
         }
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;

@@ -467,7 +467,7 @@ namespace UnityEngine
                     if (!Placeable(ft)) return null;
                     Component root = sceneRoots.Find(r => ft.IsInstanceOfType(r));
                     if (root != null) return root;
-                    root = wiring.FindLast(w => ft.IsInstanceOfType(w) && w != wiring[wiring.Count - 1]);
+                    root = ft.IsInstanceOfType(wiring[wiring.Count - 1]) ? null : wiring.FindLast(w => ft.IsInstanceOfType(w));
                     if (root != null) return root;
                     GameObject g = Child(owner, name);
                     if (ft == typeof(Transform)) return g.tr;

@@ -356,12 +356,12 @@ public class GameServer
             case "room/upgrade":
                 JsonArray shipRooms = FindShip(u, L(_d["sid"]))?["rooms"] as JsonArray;
                 int at = (int)L(_d["index"]);
-                if (_d["sid"] != null && shipRooms != null && at < shipRooms.Count) shipRooms[at] = S(_d, "upgraded");
-                else if (_d["sid"] == null)
+                if (_d["sid"] == null)
                 {
                     AddRoom(u, S(_d, "sku"), -1);
                     AddRoom(u, S(_d, "upgraded"), 1);
                 }
+                else if (shipRooms != null && at < shipRooms.Count) shipRooms[at] = S(_d, "upgraded");
                 break;
             case "room/unbolt":
                 AddRoom(u, S(_d, "sku"), -1);

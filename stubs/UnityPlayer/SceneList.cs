@@ -59,6 +59,7 @@ public static class SceneList
         Host.PrefabScripts["PopupUnboltDone"] = typeof(PopupMessage);
         Host.PrefabMade = PrefabContent;
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
+        Host.RuntimeFields.Add("RoomButton.editShipUI");
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);
@@ -68,10 +69,8 @@ public static class SceneList
     }
 
     // What the game's code shows a prefab holds.
-    // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
     static void PrefabContent(string path, GameObject go)
     {
-        // The room popup's resources: R1, R2, R3 held, and their prices and the soft currency's; its rarity label in a box of its own.
         // The unbolt outcome shows each resource gained with its icon and amount.
         if (go.name == "PopupUnboltDone")
         {
@@ -82,6 +81,7 @@ public static class SceneList
                 Host.PrefabScript<UILabel>(Host.PrefabChild(r, "Amount"));
             }
         }
+        // The room popup's resources: R1, R2, R3 held, and their prices and the soft currency's; its rarity label in a box of its own.
         PopInfoRoom info = go.GetComponent<PopInfoRoom>();
         if (info != null)
         {
@@ -89,6 +89,7 @@ public static class SceneList
             info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
             info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
         }
+        // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;
         ShipView view = Host.PrefabScript<ShipView>(Host.PrefabChild(go, "ShipView"));

@@ -15,6 +15,8 @@ public class RequestNetworkOnline : RequestNetwork
     private List<string> servers;
     private int serverIndex;
     private bool connectionFailed;
+    // The actions reach the server one after the other, in the order the game sent them.
+    private int postsSent, postsDone;
 
     private void Awake()
     {
@@ -55,6 +57,7 @@ public class RequestNetworkOnline : RequestNetwork
     {
         WWW www = new WWW(serverUrl + "/" + _cmd);
         yield return www;
+        postsDone++;
         connectionFailed = !string.IsNullOrEmpty(www.error);
         _onDone(connectionFailed ? "{}" : www.text, _cmd, connectionFailed ? www.error : "200");
     }
@@ -66,12 +69,15 @@ public class RequestNetworkOnline : RequestNetwork
 
     private IEnumerator Post(string _action, JSONClass _data, OnActionResponse _onDone)
     {
+        int turn = postsSent++;
+        while (postsDone < turn) yield return null;
         _data.Add("uid", uid ?? "");
         _data.Add("token", token ?? "");
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers["Content-Type"] = "application/json";
         WWW www = new WWW(serverUrl + "/" + _action.TrimStart('/'), Encoding.UTF8.GetBytes(_data.ToString()), headers);
         yield return www;
+        postsDone++;
         connectionFailed = !string.IsNullOrEmpty(www.error) && string.IsNullOrEmpty(www.text);
         JSONNode res = null;
         try

@@ -17,6 +17,10 @@ namespace UnityEngine
         public static Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
         // What a component made on a blank placeholder holds of its prefab's content (set by the player, as the game's code reads it).
         public static Dictionary<Type, Action<Component>> BlankContent = new Dictionary<Type, Action<Component>>();
+        // Called with the path of each prefab that Resources makes, for the player to put in it what the game's code shows it holds.
+        public static Action<string, GameObject> PrefabMade;
+        // Fields ("Type.field") that the game's code sets at run time: null in the scene or prefab, so never wired.
+        public static HashSet<string> RuntimeFields = new HashSet<string>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
         public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -405,12 +409,30 @@ namespace UnityEngine
         // Serialized fields get blank placeholders, whose own fields are wired too, down to a few levels.
         internal static void Wire(Component c, int depth = 0)
         {
+            wiring.Add(c);
+            try
+            {
+                WireFields(c, depth);
+            }
+            finally
+            {
+                wiring.RemoveAt(wiring.Count - 1);
+            }
+        }
+
+        // The scripts whose fields are being wired: a field of the type of one above links back to it, as in the scene.
+        static readonly List<Component> wiring = new List<Component>();
+
+        static void WireFields(Component c, int depth)
+        {
             for (Type k = c.GetType(); k != null && k.Assembly != typeof(Host).Assembly; k = k.BaseType)
             {
                 foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!Serialized(f)) continue;
+                    if (!Serialized(f) || RuntimeFields.Contains(k.Name + "." + f.Name)) continue;
                     object v = f.GetValue(c);
+                    // A list of art (sounds, textures...) holds a blank piece of art, as the scene's does.
+                    if (v is IList && ((IList)v).Count == 0 && f.FieldType.IsGenericType && Art(f.FieldType.GetGenericArguments()[0])) ((IList)v).Add(Resources.Blank(f.FieldType.GetGenericArguments()[0]));
                     if (v != null && !(v is Object && !Object.Alive((Object)v))) continue;
                     object nv = Blank(f.FieldType, f.Name, c.go, depth);
                     if (nv != null) f.SetValue(c, nv);
@@ -428,6 +450,11 @@ namespace UnityEngine
                 foreach (FieldInfo g in v.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
                     if (g.FieldType == typeof(GameObject) && g.GetValue(v) == null) { GameObject t = Child(c.go, g.Name); t.blank = false; g.SetValue(v, t); }
             }
+        }
+
+        static bool Art(Type t)
+        {
+            return typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject) && !typeof(ScriptableObject).IsAssignableFrom(t);
         }
 
         internal static bool Serialized(FieldInfo f)
@@ -453,6 +480,8 @@ namespace UnityEngine
                 {
                     if (!Placeable(ft)) return null;
                     Component root = sceneRoots.Find(r => ft.IsInstanceOfType(r));
+                    if (root != null) return root;
+                    root = ft.IsInstanceOfType(wiring[wiring.Count - 1]) ? null : wiring.FindLast(w => ft.IsInstanceOfType(w));
                     if (root != null) return root;
                     GameObject g = Child(owner, name);
                     if (ft == typeof(Transform)) return g.tr;
@@ -494,6 +523,19 @@ namespace UnityEngine
         {
             Action<Component> content;
             if (BlankContent.TryGetValue(c.GetType(), out content)) content(c);
+        }
+
+        // A blank child of a prefab that Resources made (in no scene until the prefab is instantiated), and a script on it wired as the prefab's are.
+        public static GameObject PrefabChild(GameObject prefab, string name)
+        {
+            return Child(prefab, name);
+        }
+
+        public static T PrefabScript<T>(GameObject prefab, bool wired = true) where T : Component
+        {
+            T c = (T)prefab.AddRaw(typeof(T));
+            if (wired) Wire(c);
+            return c;
         }
 
         internal static GameObject BlankChild(GameObject owner, string name)

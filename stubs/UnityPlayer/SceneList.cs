@@ -1,5 +1,6 @@
 // Stand-in for the Unity player: the scenes of BuildSettings.scenes, each with the root scripts the game's code shows it holds.
 using System;
+using System.Linq;
 using UnityEngine;
 
 public static class SceneList
@@ -19,7 +20,7 @@ public static class SceneList
         }
     }
 
-    // The scene UI's pieces as UISceneController reads them: under a UIRoot with a UICamera, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
+    // The scene UI's pieces as UISceneController reads them: under a UIRoot (and its panel) with a UICamera, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
     public class SceneUI : MonoBehaviour
     {
         void Awake()
@@ -78,8 +79,11 @@ public static class SceneList
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
         Host.PrefabScripts["PopInfoShip"] = typeof(PopupInfoShip);
         Host.PrefabScripts["PopInfoLeagues"] = typeof(PopupInfoLeagues);
-        Host.BlankContent[typeof(ShipView)] = ShipSlots;
         Host.BlankContent[typeof(CustomizationUI)] = CustomizationLinks;
+        Host.PrefabScripts["PopupUnboltDone"] = typeof(PopupMessage);
+        Host.PrefabMade = PrefabContent;
+        Host.RuntimeFields.Add("EditShipSlot.asignedButton");
+        Host.RuntimeFields.Add("RoomButton.editShipUI");
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);
@@ -88,19 +92,35 @@ public static class SceneList
         }
     }
 
-    // A ship's view holds the slots ShipData.GetValidSlots takes: a special one, and attack and defense ones as many as a ship of the rules has.
-    static void ShipSlots(Component _view)
+    // What the game's code shows a prefab holds.
+    static void PrefabContent(string path, GameObject go)
     {
-        ShipView view = (ShipView)_view;
-        int attack = 0, defense = 0;
-        foreach (DefinitionNode d in DefinitionsManager.Instance.GetDefinitions("ships").Values)
+        // The unbolt outcome shows each resource gained with its icon and amount.
+        if (go.name == "PopupUnboltDone")
         {
-            attack = Math.Max(attack, d.GetAsInt("maxAttackRooms", 0));
-            defense = Math.Max(defense, d.GetAsInt("maxDefenseRooms", 0));
+            foreach (string n in new[] { "R1", "R2", "R3" })
+            {
+                GameObject r = Host.PrefabChild(go.GetComponent<PopupMessage>().resourcesAnchorGO, n);
+                Host.PrefabScript<UISprite>(Host.PrefabChild(r, "Icon"));
+                Host.PrefabScript<UILabel>(Host.PrefabChild(r, "Amount"));
+            }
         }
+        // The room popup's resources: R1, R2, R3 held, and their prices and the soft currency's; its rarity label in a box of its own.
+        PopInfoRoom info = go.GetComponent<PopInfoRoom>();
+        if (info != null)
+        {
+            info.upgradeResourcesStatusAnchorGO = new[] { "R1", "R2", "R3" }.Select(n => Host.PrefabChild(go, n)).ToArray();
+            info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
+            info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
+        }
+        // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
+        DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
+        if (def == null) return;
+        ShipView view = Host.PrefabScript<ShipView>(Host.PrefabChild(go, "ShipView"));
+        int attack = def.GetAsInt("maxAttackRooms", 0), defense = def.GetAsInt("maxDefenseRooms", 0);
         for (int i = 0; i < 1 + attack + defense; i++)
         {
-            SlotView slot = new GameObject("slot" + i) { transform = { parent = view.transform } }.AddComponent<SlotView>();
+            SlotView slot = Host.PrefabScript<SlotView>(Host.PrefabChild(view.gameObject, "slot_" + i), false);
             slot.slotType = i == 0 ? SlotView.ESlotType.SPECIAL : i <= attack ? SlotView.ESlotType.ATTACK : SlotView.ESlotType.DEFENSE;
             view.slots.Add(slot);
         }
@@ -110,8 +130,9 @@ public static class SceneList
     static void CustomizationLinks(Component _ui)
     {
         CustomizationUI ui = (CustomizationUI)_ui;
-        if (ui.scrollView == null || ui.scrollView.customizationUI == null) return;
-        foreach (CustomizationUI other in new[] { ui.scrollView.customizationUI, ui.skinsPage.customizationUI, ui.piecesPage.customizationUI }) UnityEngine.Object.DestroyImmediate(other.gameObject);
+        if (ui.scrollView == null || ui.piecesPage.scrollPanel == ui.scrollView) return;
+        foreach (CustomizationUI other in new[] { ui.scrollView.customizationUI, ui.skinsPage.customizationUI, ui.piecesPage.customizationUI })
+            if (other != null && other != ui) UnityEngine.Object.DestroyImmediate(other.gameObject);
         UnityEngine.Object.DestroyImmediate(ui.piecesPage.scrollPanel.gameObject);
         ui.scrollView.customizationUI = ui.skinsPage.customizationUI = ui.piecesPage.customizationUI = ui;
         ui.piecesPage.scrollPanel = ui.scrollView;

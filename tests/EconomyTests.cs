@@ -250,16 +250,14 @@ public class EconomyTests
     [Fact]
     public void StarterPackOfferIsBoughtThroughTheStoreAndGranted()
     {
-        Land(true);
+        // The server's customizer sends a starter pack campaign; the landed game offers it.
+        string copy = GameRun.ServedWithCustomizer("{\"customizations\":[{\"code\":5,\"content\":{\"popups\":{\"starterPack\":{\"params\":{\"duration\":\"24\",\"campaign\":\"test\"}}}}}]}");
+        GameRun.Start(true, copy);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
         StarterPackManager spm = InstanceManager.StarterPackManager;
-        spm.SetCampaignData("test", 24, null, new System.Collections.Generic.List<string>(), new System.Collections.Generic.List<string>());
-        spm.Init();
-        Assert.NotNull(spm.GetShowPopupTask());
-        Assert.True(spm.ShouldSeeStarterPack());
-        StarterPackButton button = new GameObject("StarterPackButton").AddComponent<StarterPackButton>();
-        button.timerLabel = button.gameObject.AddComponent<UILabel>();
-        Ticks(2);
-        Assert.False(string.IsNullOrEmpty(button.timerLabel.text));
+        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupStarterPack>() != null && spm.ShouldSeeStarterPack(), 3000), "no starter pack offer");
+        StarterPackButton button = null;
+        Assert.True(GameRun.TickUntil(() => (button = Object.FindObjectOfType<StarterPackButton>()) != null && !string.IsNullOrEmpty(button.timerLabel.text), 300), "no starter pack button");
         Popup<PopupStarterPack>().OnPackAClick();
         Ticks(10);
         Assert.Equal(20, User.premiumCurrency);

@@ -37,6 +37,20 @@ public static class GameRun
         Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
     }
 
+    // The served data, with the server's customizer answer (customizer.json) beside it.
+    public static string ServedWithCustomizer(string _customizer)
+    {
+        string copy = Path.Combine(Path.GetTempPath(), "sandstorm-served-" + Guid.NewGuid().ToString("N"));
+        foreach (string f in Directory.GetFiles(Program.ResourcesRoot(), "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(copy, Path.GetRelativePath(Program.ResourcesRoot(), f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        File.WriteAllText(Path.Combine(copy, "customizer.json"), _customizer);
+        return copy;
+    }
+
     public static bool TickUntil(Func<bool> done, int maxFrames = 20000)
     {
         // A frame takes at least a millisecond, so that answers of real HTTP come within a number of frames.

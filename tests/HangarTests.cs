@@ -154,14 +154,7 @@ public class HangarTests
     [Fact]
     public void CustomizerOverridesTheRulesTheHangarUses()
     {
-        string copy = Path.Combine(Path.GetTempPath(), "sandstorm-customizer-" + Guid.NewGuid().ToString("N"));
-        foreach (string f in Directory.GetFiles(Program.ResourcesRoot(), "*", SearchOption.AllDirectories))
-        {
-            string to = Path.Combine(copy, Path.GetRelativePath(Program.ResourcesRoot(), f));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
-        File.WriteAllText(Path.Combine(copy, "customizer.json"), "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
+        string copy = GameRun.ServedWithCustomizer("{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
         NewHangarUI hangar = EnterHangar(0, 0, copy);
         Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
         ShipData ship = Damage(100);

@@ -426,14 +426,7 @@ public class MiscTests
     public void AWelcomePopupFromTheCustomizerOpensItsLink()
     {
         // The server's customizer sends a popup with a link.
-        string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sandstorm-welcome-" + System.Guid.NewGuid().ToString("N"));
-        foreach (string f in System.IO.Directory.GetFiles(Program.ResourcesRoot(), "*", System.IO.SearchOption.AllDirectories))
-        {
-            string to = System.IO.Path.Combine(copy, System.IO.Path.GetRelativePath(Program.ResourcesRoot(), f));
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(to));
-            System.IO.File.Copy(f, to);
-        }
-        System.IO.File.WriteAllText(System.IO.Path.Combine(copy, "customizer.json"), "{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
+        string copy = GameRun.ServedWithCustomizer("{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
         typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         GameRun.Start(true, copy);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");

@@ -15,7 +15,7 @@ public class FlowManager : EventListener
         BattleEnergyAndShoot, BattleSpecialRoom, BattleRandomSpecialRoom, BattleSpecialStrike, ExtraPlunder
     }
 
-    public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, TeachFactionsWars, TeachFleet, WelcomePopup }
+    public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, TeachFactionsWars, TeachFleet, WelcomePopup, StarterPack }
     public enum EBattleBackground { Suburbs, Dunes, Ashlands }
     public enum EGoToLatestHangarReason { None, Defeat, Retreat }
     public enum EProcessBackButtonResult { CHECK_OTHERS, CAN_PROCEED, QUIT_APPLICATION, DO_NOTHING }
@@ -161,6 +161,7 @@ public class FlowManager : EventListener
         }
         IsReady = true;
         InstanceManager.AdsManager.Init();
+        InstanceManager.StarterPackManager.Init();
         string node = InstanceManager.WorldMapManager.GetShipCurrentNodeSku();
         WorldMapManager.ENodeType type = InstanceManager.WorldMapManager.GetNodeType(node);
         if (string.IsNullOrEmpty(node) || type == WorldMapManager.ENodeType.Town || type == WorldMapManager.ENodeType.City)
@@ -604,6 +605,8 @@ public class FlowManager : EventListener
                 return _scene == EScene.City && latestHangarReason != EGoToLatestHangarReason.None;
             case EFlowTask.WelcomePopup:
                 return InstanceManager.WelcomePopupsManager.NeedsToShowPopup();
+            case EFlowTask.StarterPack:
+                return InstanceManager.StarterPackManager.NeedsToShowPopup();
         }
         ETutorialType t = FlowTaskTutorial(_task);
         if (_scene != EScene.City || IsATutorialRunning() || HasTutorialTypeBeenPlayed(t)) return false;
@@ -632,6 +635,8 @@ public class FlowManager : EventListener
                 return tm.GetSpeechGoToLatestHangarTask(reason);
             case EFlowTask.WelcomePopup:
                 return InstanceManager.WelcomePopupsManager.GetShowPopupTask();
+            case EFlowTask.StarterPack:
+                return InstanceManager.StarterPackManager.GetShowPopupTask();
         }
         return tm.GetPlayTutorialTask(FlowTaskTutorial(_task));
     }

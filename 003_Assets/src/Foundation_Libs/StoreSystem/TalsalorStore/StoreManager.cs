@@ -57,7 +57,7 @@ public abstract class StoreManager
         ProductsListIsReady = false;
     }
 
-    private void RequestProducts()
+    public void RequestProducts()
     {
         if (!productsRequested && initialized && DefinitionsManager.Instance != null && DefinitionsManager.Instance.IsReady())
         {

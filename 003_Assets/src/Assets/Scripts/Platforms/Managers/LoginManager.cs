@@ -127,6 +127,7 @@ public class LoginManager
         if (customizer != null) InstanceManager.CustomizerManager.processCustomizer(customizer, false);
         if (InstanceManager.MetricsManager != null) InstanceManager.MetricsManager.Init();
         if (InstanceManager.SocialPlatfomsManager != null) InstanceManager.SocialPlatfomsManager.Init();
+        if (InstanceManager.StoreManager != null) InstanceManager.StoreManager.RequestProducts();
         InstanceManager.RequestNetwork.Login();
     }
 

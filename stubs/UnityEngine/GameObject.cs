@@ -122,8 +122,21 @@ namespace UnityEngine
             {
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             }
-            // A blank placeholder stands for a scene object that carries the component the game asks of it.
-            if (!blank || !inScene || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || Array.Exists(Object.FindObjectsOfType(type), o => !((Component)o).go.blank)) return null;
+            // A blank placeholder stands for a scene object that carries the component the game asks of it (a game script only when the scene holds none; engine components any time).
+            if (!blank || !inScene || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || type.Assembly != typeof(GameObject).Assembly && Array.Exists(Object.FindObjectsOfType(type), o => !((Component)o).go.blank)) return null;
+            // One that the placeholder's own scripts already hold (a prefab's scripts refer to one another).
+            foreach (Component c in comps)
+            {
+                for (Type k = c.GetType(); k != null && k.Assembly != typeof(GameObject).Assembly; k = k.BaseType)
+                    foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (Host.Serialized(f) && type.IsAssignableFrom(f.FieldType) && f.GetValue(c) is Component held && Object.Alive(held) && held.go.blank && type.IsInstanceOfType(held))
+                        {
+                            int had = held.go.tr.children.Count;
+                            Host.Wire(held, Host.WireDepth - 1);
+                            for (int i = had; i < held.go.tr.children.Count; i++) Host.Enter(held.go.tr.children[i].go);
+                            return held;
+                        }
+            }
             int before = tr.children.Count;
             Component made = AddRaw(type);
             Host.Wire(made, Host.WireDepth);
@@ -175,7 +188,8 @@ namespace UnityEngine
         {
             List<Component> list = new List<Component>();
             Collect(type, list, includeInactive, true, true);
-            return list.Count > 0 ? list[0] : blank && inScene ? Host.BlankChild(this, type.Name).GetComponent(type) : null;
+            if (list.Count == 0 && blank && inScene) Collect(type, list, true, true, true);
+            return list.Count > 0 ? (includeInactive || list[0].go.ChainActive ? list[0] : null) : blank && inScene ? Host.BlankChild(this, type.Name).GetComponent(type) : null;
         }
 
         public T[] GetComponentsInChildren<T>()

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -407,13 +408,38 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!Serialized(f)) continue;
+                    if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), true) || typeof(Component).IsAssignableFrom(f.FieldType) && SetByCode(f)) continue;
                     object v = f.GetValue(c);
                     if (v != null && !(v is Object && !Object.Alive((Object)v))) continue;
                     object nv = Blank(f.FieldType, f.Name, c.go, depth);
                     if (nv != null) f.SetValue(c, nv);
                 }
             }
+        }
+
+        // A link that the game's own code sets (a store of something other than null) is left to the code, as a prefab leaves it empty.
+        static HashSet<FieldInfo> setByCode;
+        static Assembly scanned;
+
+        static bool SetByCode(FieldInfo f)
+        {
+            Assembly a = f.DeclaringType.Assembly;
+            if (a != scanned)
+            {
+                scanned = a;
+                setByCode = new HashSet<FieldInfo>();
+                foreach (Type t in a.GetTypes())
+                    foreach (MethodBase m in t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Cast<MethodBase>().Concat(t.GetConstructors(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
+                    {
+                        byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                        for (int i = 1; il != null && i + 4 < il.Length; i++)
+                        {
+                            if (il[i] != 0x7D || il[i - 1] == 0x14 || (il[i + 4] != 0x04 && il[i + 4] != 0x0A)) continue;
+                            try { FieldInfo st = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); if (st != null) setByCode.Add(st); } catch (Exception) { }
+                        }
+                    }
+            }
+            return setByCode.Contains(f);
         }
 
         internal static bool Serialized(FieldInfo f)

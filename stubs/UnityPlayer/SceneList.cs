@@ -5,7 +5,7 @@ using UnityEngine;
 public static class SceneList
 {
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
-    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager), typeof(NavigationController), typeof(ExternalViewUI) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernUI) };
     static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
 
@@ -38,7 +38,7 @@ public static class SceneList
         void OnLevelWasLoaded()
         {
             foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
-                if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null) mb.transform.parent = UISceneController.Instance.transform;
+                if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null || mb is ExternalViewUI) mb.transform.parent = UISceneController.Instance.transform;
         }
     }
 
@@ -54,6 +54,11 @@ public static class SceneList
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
+        Host.PrefabScripts["empty_room"] = typeof(RoomView);
+        Host.PrefabScripts["room_laser"] = typeof(WeaponRoomView);
+        Host.PrefabScripts["room_shield"] = typeof(SupportRoomView);
+        Host.PrefabScripts["room_special"] = typeof(SpecialRoomView);
+        Host.PrefabScripts["room_drone"] = typeof(DroneRoomView);
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);

@@ -16,6 +16,10 @@ namespace UnityEngine
         public static List<string> SceneNames = new List<string>();
         // Prefabs whose script is named otherwise than the prefab (set by the player, as the game's code shows them).
         public static Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
+        // Prefabs whose structure (not art) the game counts on, built by the player from what the code reads.
+        public static Dictionary<string, Action<GameObject>> PrefabBuilders = new Dictionary<string, Action<GameObject>>();
+        // Scene roots that the scene holds inactive until the game shows them.
+        public static HashSet<Type> InactiveRoots = new HashSet<Type>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
         public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -117,6 +121,7 @@ namespace UnityEngine
             sceneOrder.Clear();
             SceneNames.Clear();
             OpenedUrls.Clear();
+            PrefabBuilders.Clear();
             pendingScene = null;
             pendingOp = null;
             activeScene = "";
@@ -391,13 +396,16 @@ namespace UnityEngine
             foreach (Type t in roots)
             {
                 GameObject go = new GameObject(t.Name, false);
+                go.activeFlag = !InactiveRoots.Contains(t);
                 sceneRoots.Add(go.AddRaw(t));
                 made.Add(go);
             }
             // A field of the type of one of the scene's root scripts links to it, as the scene does.
             foreach (Component c in sceneRoots.ToArray()) Wire(c);
             sceneRoots.Clear();
-            foreach (GameObject go in made) Enter(go);
+            // The whole scene is there before the first Awake.
+            foreach (GameObject go in made) Mark(go);
+            foreach (GameObject go in made) Sync(go);
             Broadcast("OnLevelWasLoaded", activeIndex);
         }
 
@@ -408,7 +416,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), true) || typeof(Component).IsAssignableFrom(f.FieldType) && SetByCode(f)) continue;
+                    if (!Serialized(f) || f.IsDefined(typeof(HideInInspector), true) || typeof(Component).IsAssignableFrom(f.FieldType) && SetByCode(f) && !sceneRoots.Exists(r => f.FieldType.IsInstanceOfType(r))) continue;
                     object v = f.GetValue(c);
                     if (v != null && !(v is Object && !Object.Alive((Object)v))) continue;
                     object nv = Blank(f.FieldType, f.Name, c.go, depth);
@@ -499,6 +507,16 @@ namespace UnityEngine
                 Debug.LogException(e);
             }
             return null;
+        }
+
+        // A child of a prefab (out of the scene until the prefab is instantiated), its fields wired as blank placeholders.
+        public static T PrefabChild<T>(GameObject owner, string name) where T : Component
+        {
+            GameObject g = Child(owner, name);
+            g.blank = false;
+            T c = (T)g.AddRaw(typeof(T));
+            Wire(c, 1);
+            return c;
         }
 
         internal static GameObject BlankChild(GameObject owner, string name)

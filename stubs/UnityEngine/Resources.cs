@@ -155,6 +155,8 @@ namespace UnityEngine
                 Type script;
                 if (!Host.PrefabScripts.TryGetValue(name, out script)) script = Script(name);
                 if (script != null) Host.Wire(go.AddRaw(script));
+                Action<GameObject> build;
+                if (Host.PrefabBuilders.TryGetValue(name, out build)) build(go);
                 if (type == typeof(GameObject)) return go;
                 if (type == typeof(Transform)) return go.tr;
                 Component c = go.GetComponent(type);

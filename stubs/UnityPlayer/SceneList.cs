@@ -5,7 +5,7 @@ using UnityEngine;
 public static class SceneList
 {
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
-    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager), typeof(NavigationController), typeof(ExternalViewUI) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapAndNavigationController), typeof(PvPFightManager), typeof(ExternalViewUI), typeof(NavigationController) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernUI) };
     static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
 
@@ -38,7 +38,11 @@ public static class SceneList
         void OnLevelWasLoaded()
         {
             foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
-                if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null || mb is ExternalViewUI) mb.transform.parent = UISceneController.Instance.transform;
+                if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null) mb.transform.parent = UISceneController.Instance.transform;
+            foreach (ExternalViewUI hud in Resources.FindObjectsOfTypeAll<ExternalViewUI>()) hud.transform.parent = UISceneController.Instance.transform;
+            // The battle's player carries the player's commands.
+            PvPFightManager fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>();
+            if (fight != null) fight.player1.GetComponent<ShipControl>();
         }
     }
 
@@ -49,11 +53,26 @@ public static class SceneList
         void OnEnable() { gameObject.tag = "MainCamera"; }
     }
 
+    // A ship prefab: its ShipView below the root, with a special slot and slots for attack and defence rooms.
+    static void ShipPrefab(GameObject root)
+    {
+        ShipView view = Host.PrefabChild<ShipView>(root, "ShipView");
+        foreach (SlotView.ESlotType type in new[] { SlotView.ESlotType.SPECIAL, SlotView.ESlotType.ATTACK, SlotView.ESlotType.ATTACK, SlotView.ESlotType.ATTACK, SlotView.ESlotType.DEFENSE, SlotView.ESlotType.DEFENSE, SlotView.ESlotType.DEFENSE })
+        {
+            SlotView slot = Host.PrefabChild<SlotView>(view.gameObject, "slot");
+            slot.slotType = type;
+            slot.parentShip = view;
+            view.slots.Add(slot);
+        }
+    }
+
     public static void Register()
     {
         Host.SceneNames.Clear();
         Host.PrefabScripts["WaitingCircle"] = typeof(Popup);
         Host.PrefabScripts["PackRoom"] = typeof(PopupRewardsPack);
+        foreach (string ship in new[] { "ship_cruiser_1", "ship_fighter_1", "ship_fighter_2" }) Host.PrefabBuilders[ship] = ShipPrefab;
+        Host.InactiveRoots.Add(typeof(ExternalViewUI));
         Host.PrefabScripts["empty_room"] = typeof(RoomView);
         Host.PrefabScripts["room_laser"] = typeof(WeaponRoomView);
         Host.PrefabScripts["room_shield"] = typeof(SupportRoomView);

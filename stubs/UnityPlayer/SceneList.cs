@@ -39,7 +39,8 @@ public static class SceneList
         {
             foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
                 if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null) mb.transform.parent = UISceneController.Instance.transform;
-            foreach (ExternalViewUI hud in Resources.FindObjectsOfTypeAll<ExternalViewUI>()) hud.transform.parent = UISceneController.Instance.transform;
+            foreach (ExternalViewUI hud in Resources.FindObjectsOfTypeAll<ExternalViewUI>())
+                if (hud.transform.parent == null && hud.gameObject.name == "ExternalViewUI") hud.transform.parent = UISceneController.Instance.transform;
             // The battle's player carries the player's commands.
             PvPFightManager fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>();
             if (fight != null) fight.player1.GetComponent<ShipControl>();

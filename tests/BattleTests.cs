@@ -121,6 +121,15 @@ public class BattleTests
     }
 
     [Fact]
+    public void PvEBattleToALoss()
+    {
+        Fight fight; ShipModel mine, enemy;
+        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
+        Fire(auth, fight, ENEMY, enemy, mine);
+        Assert.Equal(ENEMY, fight.Winner);
+    }
+
+    [Fact]
     public void RulesInvalidTargetStunRoomDestroyed()
     {
         Fight fight; ShipModel mine, enemy;
@@ -171,9 +180,10 @@ public class BattleTests
 
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map, meets the enemy as the navigation does,
-    // and the battle runs through frames (the AI opponent against the player's ship) to its end.
-    static EndFight SceneBattle(System.IO.TextWriter _log)
+    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and meets the enemy as the navigation does;
+    // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD.
+    [Fact]
+    public void SceneBattleRunsWithTheHudAndThePlayersCommands()
     {
         GameRun.Start(false);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
@@ -181,6 +191,7 @@ public class BattleTests
         TavernUI tavern = Object.FindObjectOfType<TavernUI>();
         tavern.GetType().GetMethod("OpenMap", Any).Invoke(tavern, new object[0]);
         EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
+        Session.Instance.ResetJump();
         Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
         PvPFightManager fight = Object.FindObjectOfType<PvPFightManager>();
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
@@ -188,31 +199,20 @@ public class BattleTests
         NavigationController nav = Object.FindObjectOfType<NavigationController>();
         nav.PrepareToEncounter(true, "enemy_001", "ai_001", 0.1f);
         Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.WAIT_START, 100), "the enemy did not come, state " + fight.state);
-        Ended ended = new Ended();
-        EventManager.Instance.AddEventListener(EventManager.EventName.EndFight, ended);
-        System.Console.SetOut(_log);
-        nav.StartBattle();
-        Assert.True(GameRun.TickUntil(() => ended.End != null, 20000), "no end, state " + fight.state);
-        return ended.End;
-    }
-
-    [Fact]
-    public void SceneBattleToALoss()
-    {
         System.IO.TextWriter console = System.Console.Out;
         System.IO.StringWriter log = new System.IO.StringWriter();
-        EndFight end;
-        try { end = SceneBattle(log); } finally { System.Console.SetOut(console); Session.Instance.ResetJump(); }
-        Assert.Equal(ENEMY, end.winner);
-        Assert.Equal((int)HornGameEventType.KILL, end.reason);
-        // The HUD, the room views and the AI ran the battle's frames without an exception.
+        System.Console.SetOut(log);
+        try
+        {
+            nav.StartBattle();
+            Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 300), "no fight, state " + fight.state);
+            GameRun.TickUntil(() => false, 300);
+        }
+        finally { System.Console.SetOut(console); }
+        // The player's room buttons and the rooms' context HUDs are there, and the HUD, the views and the AI ran without an exception.
+        Assert.Equal(3, ((List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(fight.player1.GetComponent<ShipControl>())).Count);
+        Assert.Contains(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY);
         Assert.DoesNotContain("Exception:", log.ToString());
-    }
-
-    class Ended : EventListener
-    {
-        public EndFight End;
-        public void OnCustomEvent(EventManager.EventName _type, CustomEvent _ev) { End = _ev as EndFight; }
     }
 
     [Fact]

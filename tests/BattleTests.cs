@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -177,6 +178,43 @@ public class BattleTests
         Assert.Equal((int)HornGameEventType.RETREAT, fight.Reason);
     }
 
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and meets the enemy as the navigation does;
+    // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD.
+    [Fact]
+    public void SceneBattleRunsWithTheHudAndThePlayersCommands()
+    {
+        GameRun.Start(false);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+        InstanceManager.MyUserData.currentShip.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
+        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
+        tavern.GetType().GetMethod("OpenMap", Any).Invoke(tavern, new object[0]);
+        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
+        Session.Instance.ResetJump();
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
+        PvPFightManager fight = Object.FindObjectOfType<PvPFightManager>();
+        WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
+        map.GetType().GetMethod("SetNavigationActive", Any).Invoke(map, new object[] { true });
+        NavigationController nav = Object.FindObjectOfType<NavigationController>();
+        nav.PrepareToEncounter(true, "enemy_001", "ai_001", 0.1f);
+        Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.WAIT_START, 100), "the enemy did not come, state " + fight.state);
+        System.IO.TextWriter console = System.Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
+        try
+        {
+            nav.StartBattle();
+            Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 300), "no fight, state " + fight.state);
+            GameRun.TickUntil(() => false, 300);
+        }
+        finally { System.Console.SetOut(console); }
+        // The player's room buttons and the rooms' context HUDs are there, and the HUD, the views and the AI ran without an exception.
+        Assert.Equal(3, ((List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(fight.player1.GetComponent<ShipControl>())).Count);
+        Assert.Contains(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY);
+        Assert.DoesNotContain("Exception:", log.ToString());
+    }
+
     [Fact]
     public void PvPMatchOverTheLoopbackSocket()
     {
@@ -224,3 +262,4 @@ public class BattleTests
         Assert.False(RealTimeNetwork.Instance.IsConnected());
     }
 }
+

@@ -122,13 +122,21 @@ namespace UnityEngine
             {
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             }
-            // A blank placeholder stands for a scene object that carries the component the game asks of it.
-            if (!blank || !inScene || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || Array.Exists(Object.FindObjectsOfType(type), o => !((Component)o).go.blank)) return null;
-            // The placeholder's own script refers to the component the game finds on it (a child placeholder).
+            // A blank placeholder stands for a scene object that carries the component the game asks of it (a game script only when the scene holds none; engine components any time).
+            if (!blank || !inScene || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || type == typeof(Transform) || type.Assembly != typeof(GameObject).Assembly && Array.Exists(Object.FindObjectsOfType(type), o => !((Component)o).go.blank)) return null;
+            // One that the placeholder's own scripts already hold (a prefab's scripts refer to one another).
             foreach (Component c in comps)
-                for (Type k = c.GetType(); k != null && k.Assembly != typeof(Host).Assembly; k = k.BaseType)
+            {
+                for (Type k = c.GetType(); k != null && k.Assembly != typeof(GameObject).Assembly; k = k.BaseType)
                     foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                        if (Host.Serialized(f) && f.GetValue(c) is Component v && type.IsInstanceOfType(v) && Alive(v) && v.go.blank && v.go.tr.parentT == tr) { Host.Wire(v, Host.WireDepth); return v; }
+                        if (Host.Serialized(f) && type.IsAssignableFrom(f.FieldType) && f.GetValue(c) is Component held && Object.Alive(held) && held.go.blank && type.IsInstanceOfType(held))
+                        {
+                            int had = held.go.tr.children.Count;
+                            Host.Wire(held, Host.WireDepth - 1);
+                            for (int i = had; i < held.go.tr.children.Count; i++) Host.Enter(held.go.tr.children[i].go);
+                            return held;
+                        }
+            }
             int before = tr.children.Count;
             Component made = AddRaw(type);
             Host.Wire(made, Host.WireDepth);
@@ -182,7 +190,8 @@ namespace UnityEngine
         {
             List<Component> list = new List<Component>();
             Collect(type, list, includeInactive, true, true);
-            return list.Count > 0 ? list[0] : blank && inScene ? Host.BlankChild(this, type.Name).GetComponent(type) : null;
+            if (list.Count == 0 && blank && inScene) Collect(type, list, true, true, true);
+            return list.Count > 0 ? (includeInactive || list[0].go.ChainActive ? list[0] : null) : blank && inScene ? Host.BlankChild(this, type.Name).GetComponent(type) : null;
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -214,7 +223,8 @@ namespace UnityEngine
             for (Transform t = tr; (object)t != null; t = t.parentT)
             {
                 if (!t.go.ChainActive) continue;
-                Component c = t.go.GetComponent(type);
+                // Only what the objects hold: a blank placeholder is not made to carry it.
+                Component c = t.go.comps.Find(x => type.IsInstanceOfType(x) && !x.destroyed);
                 if ((object)c != null) return c;
             }
             return null;

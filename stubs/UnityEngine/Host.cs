@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -21,6 +22,8 @@ namespace UnityEngine
         public static Action<string, GameObject> PrefabMade;
         // Fields ("Type.field") that the game's code sets at run time: null in the scene or prefab, so never wired.
         public static HashSet<string> RuntimeFields = new HashSet<string>();
+        // Scene roots that the scene holds inactive until the game shows them.
+        public static HashSet<Type> InactiveRoots = new HashSet<Type>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
         public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -396,13 +399,16 @@ namespace UnityEngine
             foreach (Type t in roots)
             {
                 GameObject go = new GameObject(t.Name, false);
+                go.activeFlag = !InactiveRoots.Contains(t);
                 sceneRoots.Add(go.AddRaw(t));
                 made.Add(go);
             }
             // A field of the type of one of the scene's root scripts links to it, as the scene does.
             foreach (Component c in sceneRoots.ToArray()) Wire(c);
             sceneRoots.Clear();
-            foreach (GameObject go in made) Enter(go);
+            // The whole scene is there before the first Awake.
+            foreach (GameObject go in made) Mark(go);
+            foreach (GameObject go in made) Sync(go);
             Broadcast("OnLevelWasLoaded", activeIndex);
         }
 
@@ -429,7 +435,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (!Serialized(f) || RuntimeFields.Contains(k.Name + "." + f.Name)) continue;
+                    if (!Serialized(f) || RuntimeFields.Contains(k.Name + "." + f.Name) || f.IsDefined(typeof(HideInInspector), true) || typeof(Component).IsAssignableFrom(f.FieldType) && SetByCode(f) && !sceneRoots.Exists(r => f.FieldType.IsInstanceOfType(r)) && (f.FieldType.IsInstanceOfType(c) || !wiring.Exists(w => f.FieldType.IsInstanceOfType(w)))) continue;
                     object v = f.GetValue(c);
                     // A list of art (sounds, textures...) holds a blank piece of art, as the scene's does.
                     if (v is IList && ((IList)v).Count == 0 && f.FieldType.IsGenericType && Art(f.FieldType.GetGenericArguments()[0])) ((IList)v).Add(Resources.Blank(f.FieldType.GetGenericArguments()[0]));
@@ -455,6 +461,31 @@ namespace UnityEngine
         static bool Art(Type t)
         {
             return typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject) && !typeof(ScriptableObject).IsAssignableFrom(t);
+        }
+
+        // A link that the game's own code sets (a store of something other than null) is left to the code, as a prefab leaves it empty.
+        static HashSet<FieldInfo> setByCode;
+        static Assembly scanned;
+
+        static bool SetByCode(FieldInfo f)
+        {
+            Assembly a = f.DeclaringType.Assembly;
+            if (a != scanned)
+            {
+                scanned = a;
+                setByCode = new HashSet<FieldInfo>();
+                foreach (Type t in a.GetTypes())
+                    foreach (MethodBase m in t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Cast<MethodBase>().Concat(t.GetConstructors(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
+                    {
+                        byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                        for (int i = 1; il != null && i + 4 < il.Length; i++)
+                        {
+                            if (il[i] != 0x7D || il[i - 1] == 0x14 || (il[i + 4] != 0x04 && il[i + 4] != 0x0A)) continue;
+                            try { FieldInfo st = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1)); if (st != null) setByCode.Add(st); } catch (Exception) { }
+                        }
+                    }
+            }
+            return setByCode.Contains(f);
         }
 
         internal static bool Serialized(FieldInfo f)

@@ -6,7 +6,7 @@ using UnityEngine;
 public static class SceneList
 {
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
-    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapScene), typeof(PvPFightManager), typeof(NavigationController), typeof(DefaultTraveler), typeof(WorldMapAndNavigationController) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapScene), typeof(PvPFightManager), typeof(ExternalViewUI), typeof(NavigationController), typeof(DefaultTraveler), typeof(WorldMapAndNavigationController) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernScene), typeof(TavernUI) };
     static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
 
@@ -40,6 +40,11 @@ public static class SceneList
         {
             foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
                 if ((mb is UIMonoBehaviour || mb is TopUI) && mb.transform.parent == null) mb.transform.parent = UISceneController.Instance.transform;
+            foreach (ExternalViewUI hud in Resources.FindObjectsOfTypeAll<ExternalViewUI>())
+                if (hud.transform.parent == null && hud.gameObject.name == "ExternalViewUI") hud.transform.parent = UISceneController.Instance.transform;
+            // The battle's player carries the player's commands.
+            PvPFightManager fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>();
+            if (fight != null) fight.player1.GetComponent<ShipControl>();
         }
     }
 
@@ -84,6 +89,12 @@ public static class SceneList
         Host.PrefabMade = PrefabContent;
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         Host.RuntimeFields.Add("RoomButton.editShipUI");
+        Host.InactiveRoots.Add(typeof(ExternalViewUI));
+        Host.PrefabScripts["empty_room"] = typeof(RoomView);
+        Host.PrefabScripts["room_laser"] = typeof(WeaponRoomView);
+        Host.PrefabScripts["room_shield"] = typeof(SupportRoomView);
+        Host.PrefabScripts["room_special"] = typeof(SpecialRoomView);
+        Host.PrefabScripts["room_drone"] = typeof(DroneRoomView);
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);
@@ -122,6 +133,7 @@ public static class SceneList
         {
             SlotView slot = Host.PrefabScript<SlotView>(Host.PrefabChild(view.gameObject, "slot_" + i), false);
             slot.slotType = i == 0 ? SlotView.ESlotType.SPECIAL : i <= attack ? SlotView.ESlotType.ATTACK : SlotView.ESlotType.DEFENSE;
+            slot.parentShip = view;
             view.slots.Add(slot);
         }
     }

@@ -145,8 +145,19 @@ public class HangarTests
     [Fact]
     public void BuyingATuningItemPaysAndStocksIt()
     {
-        EnterHangar();
-        BuyTuning("skin_fighter_gold");
+        // The player picks the skin on the tuning screen, buys it and confirms.
+        NewHangarUI hangar = EnterHangar();
+        CustomizationUI ui = hangar.customizationUI;
+        Click(hangar, "OnTunningButtonClicked");
+        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage != CustomizationUI.ECustomizationPage.None && ui.scrollView.gameObject.activeSelf, 1000));
+        Click(ui, "OnButtonSkinsClicked");
+        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
+        GameObject skin = Box(ui, "skin_fighter_gold");
+        UIEventListener.Get(skin).onClick(skin);
+        Click(ui, "OnButtonBuyClicked");
+        Frames(5);
+        Click(UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy), "OnYes");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold") == 1, 1000));
         Assert.Equal(300, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 300, 100));
     }

@@ -5,34 +5,11 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static HangarTests;
 
 // Editing the ship in the hangar: rooms from the inventory into the ship's slots, upgrade and unbolt, and the slot rules.
 public class EditShipTests
 {
-    static object Click(object _target, string _handler, params object[] _args)
-    {
-        return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
-    }
-
-    static JsonObject ServerUser()
-    {
-        object gs = typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return ((server::GameServer)gs).GetPlayer(InstanceManager.RequestNetwork.i_uid.ToString()).User;
-    }
-
-    static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
-
-    static NewHangarUI EnterHangar()
-    {
-        GameRun.Start(true);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed && UnityEngine.Object.FindObjectOfType<NewHangarUI>() != null, 600));
-        NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
-        Frames(60);
-        return hangar;
-    }
-
     static long Inventory(string _sku)
     {
         return InstanceManager.MyUserData.inventoryData.GetAmount(InventoryData.EItemType.ROOM, _sku);

@@ -11,12 +11,12 @@ using Xunit;
 public class HangarTests
 {
     // A player's click on a button wired in the scene to a handler of the script.
-    static object Click(object _target, string _handler, params object[] _args)
+    internal static object Click(object _target, string _handler, params object[] _args)
     {
         return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
     }
 
-    static JsonObject ServerUser()
+    internal static JsonObject ServerUser()
     {
         object gs = typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         return ((server::GameServer)gs).GetPlayer(InstanceManager.RequestNetwork.i_uid.ToString()).User;
@@ -24,10 +24,10 @@ public class HangarTests
 
     static long L(JsonNode _n) { return long.Parse(_n.ToString()); }
 
-    static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
+    internal static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
 
     // The player walks from the tavern into the hangar of the city.
-    static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null)
+    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null)
     {
         GameRun.Start(true, _serverResources);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");

@@ -6,7 +6,7 @@ using UnityEngine;
 public static class SceneList
 {
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
-    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapScene), typeof(PvPFightManager), typeof(ExternalViewUI), typeof(NavigationController), typeof(DefaultTraveler), typeof(WorldMapAndNavigationController) };
+    static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapScene), typeof(PvPFightManager), typeof(ExternalViewUI), typeof(NavigationController), typeof(DefaultTraveler), typeof(WorldMapAndNavigationController), typeof(OnlineBattleController) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernScene), typeof(TavernUI) };
     static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
 
@@ -45,6 +45,9 @@ public static class SceneList
             // The battle's player carries the player's commands.
             PvPFightManager fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>();
             if (fight != null) fight.player1.GetComponent<ShipControl>();
+            // The PvP battle shows its HUD from the start (the map's controller, which hides it, is off).
+            foreach (ExternalViewUI hud in Resources.FindObjectsOfTypeAll<ExternalViewUI>())
+                if (fight != null && InstanceManager.PvPFlowManager.State == PvPFlowManager.PvPFlowState.BATTLE) hud.gameObject.SetActive(true);
         }
     }
 

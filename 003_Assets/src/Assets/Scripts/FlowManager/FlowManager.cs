@@ -96,6 +96,8 @@ public class FlowManager : EventListener
             }
         }
         if (flowSceneController != null) flowSceneController.Update();
+        // The PvP loading scene shows the match for a moment, then the battle scene loads.
+        if (currentScene == EScene.PvPLoading && Session.Instance.loadingLevel == null && Time.timeSinceLevelLoad > 2f) InstanceManager.PvPFlowManager.GoToPvPBattle();
     }
 
     public FlowSceneController GetFlowSceneController()

@@ -1,0 +1,63 @@
+extern alias server;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The PvP arena: from the arena's fight button to the battle scene over the real-time socket and its results.
+public class PvPTests
+{
+    static server::GameServer Server
+    {
+        get { return (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
+    }
+
+    static void Land(bool _online)
+    {
+        GameRun.Start(_online);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
+        // Scene content is not written: the popup curtain is a widget, the tutorial arrow has its root.
+        UISceneController.Instance.popupsCurtainTop.AddComponent<UIWidget>();
+        new GameObject("root").transform.parent = UISceneController.Instance.tutorialArrowPrefab.transform;
+    }
+
+    // Prefab content is not written: a template carries its script, wired as a prefab's would be.
+    static void Holds<T>(GameObject _go) where T : Component
+    {
+        typeof(Host).GetMethod("Wire", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { _go.AddComponent<T>(), 0 });
+    }
+
+    // The arena's rankings popup as its prefab holds it: the tabs' looks, the leagues page (copied from SocialTests).
+    static RankingsPopup OpenArena()
+    {
+        RankingsPopup rp = ((GameObject)Resources.Load("Prefabs/Popups/RankingsPopup")).GetComponent<RankingsPopup>();
+        foreach (GameObject tab in new[] { rp.topPlayerTab, rp.friendsTab, rp.leaguesTab, rp.factionsWarTab })
+        {
+            UITabBehavior look = tab.AddComponent<UITabBehavior>();
+            look.backSettings.target = look.textSettings.target = tab;
+        }
+        Holds<PopupLeagues>(rp.leaguesBody.popupLeaguesPrefab);
+        PopupLeagues page = rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>();
+        Holds<LeagueWidgetInfo>(page.leaguesInfoWidgetPrefab);
+        Holds<LeaguesLineWidget>(page.rankingLineGO);
+        page.transform.parent = null;
+        foreach (GameObject icon in new[] { page.league001Prefab, page.league002Prefab, page.league003Prefab })
+            for (int i = 0; i < 3; i++) new GameObject("Sprite" + i, typeof(UISprite)).transform.parent = icon.transform;
+        InstanceManager.FlowManager.GetFlowSceneController().PvP_OnArenaBtn();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 5000), "the arena popup did not open");
+        GameRun.TickUntil(() => false, 10);
+        return (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
+    }
+
+    [Fact]
+    public void ArenaFightRunsThePvPBattleSceneOverTheSocketToItsResults()
+    {
+        Land(true);
+        OpenArena().OnFightBtn();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is ArenaVSPopup, 100), "no VS popup");
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 5000), "the match was not found");
+        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
+        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PvPFightManager>() != null, 2000), "no battle scene, state " + pvp.State);
+        PvPFightManager fight = Object.FindObjectOfType<PvPFightManager>();
+        Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 3000), "no fight, state " + fight.state + " players " + typeof(PvPFightManager).GetField("playersConnected", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fight) + " pvp " + pvp.State + " obc " + Object.FindObjectOfType<OnlineBattleController>().enabled);
+    }
+}

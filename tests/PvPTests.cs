@@ -58,6 +58,19 @@ public class PvPTests
         PvPFlowManager pvp = InstanceManager.PvPFlowManager;
         Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PvPFightManager>() != null, 2000), "no battle scene, state " + pvp.State);
         PvPFightManager fight = Object.FindObjectOfType<PvPFightManager>();
-        Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 3000), "no fight, state " + fight.state + " players " + typeof(PvPFightManager).GetField("playersConnected", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fight) + " pvp " + pvp.State + " obc " + Object.FindObjectOfType<OnlineBattleController>().enabled);
+        Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 3000), "no fight, state " + fight.state);
+        // The player retreats through the battle HUD's button and the confirmation's yes: END_BATTLE goes over the socket.
+        fight.GetHud().OnRetreatBtnClicked();
+        PopupMessage confirm = null;
+        Assert.True(GameRun.TickUntil(() => (confirm = Object.FindObjectOfType<PopupMessage>()) != null, 100), "no retreat confirmation");
+        typeof(PopupMessage).GetMethod("OnYes", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(confirm, new object[0]);
+        PopupPvPBattleResults results = null;
+        Assert.True(GameRun.TickUntil(() => (results = Object.FindObjectOfType<PopupPvPBattleResults>()) != null, 3000), "no results, state " + fight.state);
+        Assert.Equal(PvPFightManager.EFightState.END, fight.state);
+        Assert.False(RealTimeNetwork.Instance.IsConnected());
+        // The bot wins a retreat: the league score falls by the server's step, in UserData as on the server.
+        Assert.Equal(980, InstanceManager.MyUserData.elo);
+        Assert.Equal(980, (long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["elo"]);
+        Assert.Equal(1, (long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["totalLosses"]);
     }
 }

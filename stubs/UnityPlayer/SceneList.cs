@@ -46,8 +46,8 @@ public static class SceneList
             PvPFightManager fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>();
             if (fight != null) fight.player1.GetComponent<ShipControl>();
             // The PvP battle shows its HUD from the start (the map's controller, which hides it, is off).
-            foreach (ExternalViewUI hud in Resources.FindObjectsOfTypeAll<ExternalViewUI>())
-                if (fight != null && InstanceManager.PvPFlowManager.State == PvPFlowManager.PvPFlowState.BATTLE) hud.gameObject.SetActive(true);
+            if (fight != null && InstanceManager.PvPFlowManager.State == PvPFlowManager.PvPFlowState.BATTLE)
+                foreach (ExternalViewUI hud in Resources.FindObjectsOfTypeAll<ExternalViewUI>()) hud.gameObject.SetActive(true);
         }
     }
 

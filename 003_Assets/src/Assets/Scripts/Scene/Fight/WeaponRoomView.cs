@@ -204,11 +204,11 @@ public class WeaponRoomView : RoomView
 		}
 		if(shootPosition!= null)
 		{
-			missileController.setObjective(shootPosition.gameObject,target);
+			missileController.setObjective(shootPosition.gameObject,target,false);
 		}
 		else
 		{
-			missileController.setObjective(this.transform.gameObject,target);
+			missileController.setObjective(this.transform.gameObject,target,false);
 		}
 		
 		missileController.StartParticles();

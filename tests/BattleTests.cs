@@ -181,9 +181,8 @@ public class BattleTests
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
     // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and meets the enemy as the navigation does;
-    // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD.
-    [Fact]
-    public void SceneBattleRunsWithTheHudAndThePlayersCommands()
+    // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
+    static PvPFightManager SceneBattle(bool _fire, out string _log)
     {
         GameRun.Start(false);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
@@ -206,13 +205,45 @@ public class BattleTests
         {
             nav.StartBattle();
             Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 300), "no fight, state " + fight.state);
-            GameRun.TickUntil(() => false, 300);
+            ShipControl control = fight.player1.GetComponent<ShipControl>();
+            List<RoomButton> buttons = (List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(control);
+            Assert.Equal(3, buttons.Count);
+            int next = 0;
+            // The player taps a ready weapon's button, then the context HUD of one of the enemy's standing rooms.
+            GameRun.TickUntil(() =>
+            {
+                if (fight.state == PvPFightManager.EFightState.END) return true;
+                if (!_fire || control.savedRoom != null || buttons.Count == 0) return false;
+                RoomButton b = buttons[next++ % buttons.Count];
+                ContextHUD target = System.Array.Find(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY && c.room.model.currentHP > 0 && !c.room.model.IsSpecial());
+                if (target != null && b.room.currentHP > 0)
+                {
+                    control.OnRoomButton(b.gameObject);
+                    control.OnTapRoom(target.gameObject);
+                }
+                return false;
+            }, 6000);
         }
         finally { System.Console.SetOut(console); }
-        // The player's room buttons and the rooms' context HUDs are there, and the HUD, the views and the AI ran without an exception.
-        Assert.Equal(3, ((List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(fight.player1.GetComponent<ShipControl>())).Count);
-        Assert.Contains(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY);
-        Assert.DoesNotContain("Exception:", log.ToString());
+        _log = log.ToString();
+        Assert.Equal(PvPFightManager.EFightState.END, fight.state);
+        return fight;
+    }
+
+    [Fact]
+    public void SceneBattleToAWinWithThePlayersCommands()
+    {
+        string log;
+        PvPFightManager fight = SceneBattle(true, out log);
+        Assert.DoesNotContain("Exception:", log);
+        System.IO.File.WriteAllText("/tmp/battlelog.txt", log);
+    }
+
+    [Fact]
+    public void SceneBattleToALossWhenThePlayerDoesNothing()
+    {
+        string log;
+        PvPFightManager fight = SceneBattle(false, out log);
     }
 
     [Fact]

@@ -209,14 +209,14 @@ public class BattleTests
             List<RoomButton> buttons = (List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(control);
             Assert.Equal(3, buttons.Count);
             int next = 0;
-            // The player taps a ready weapon's button, then the context HUD of one of the enemy's standing rooms.
+            // Once the selected weapon has fired, the player taps the next weapon's button, then the context HUD of one of the enemy's standing rooms.
             GameRun.TickUntil(() =>
             {
                 if (fight.state == PvPFightManager.EFightState.END) return true;
-                if (!_fire || control.savedRoom != null || buttons.Count == 0) return false;
+                if (!_fire || (control.savedRoom != null && !control.savedRoom.IsActive()) || buttons.Count == 0) return false;
                 RoomButton b = buttons[next++ % buttons.Count];
                 ContextHUD target = System.Array.Find(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY && c.room.model.currentHP > 0 && !c.room.model.IsSpecial());
-                if (target != null && b.room.currentHP > 0)
+                if (target != null && b.room.currentHP > 0 && !b.room.activated)
                 {
                     control.OnRoomButton(b.gameObject);
                     control.OnTapRoom(target.gameObject);
@@ -230,13 +230,19 @@ public class BattleTests
         return fight;
     }
 
+    static ShipController Side(PvPFightManager _fight, string _player)
+    {
+        return (ShipController)typeof(PvPFightManager).GetField(_player + "_template", Any).GetValue(_fight);
+    }
+
     [Fact]
-    public void SceneBattleToAWinWithThePlayersCommands()
+    public void SceneBattlePlayersCommandsHitTheEnemy()
     {
         string log;
         PvPFightManager fight = SceneBattle(true, out log);
+        // The weapons' missiles reach the enemy's rooms and hull in the scene, and the HUD, the views and the AI ran without an exception.
+        Assert.True(Side(fight, "player2").model.currentHP < Side(fight, "player2").model.maxHP);
         Assert.DoesNotContain("Exception:", log);
-        System.IO.File.WriteAllText("/tmp/battlelog.txt", log);
     }
 
     [Fact]
@@ -244,6 +250,10 @@ public class BattleTests
     {
         string log;
         PvPFightManager fight = SceneBattle(false, out log);
+        WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
+        Assert.False((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
+        Assert.True(Side(fight, "player1").model.currentHP < Side(fight, "player1").model.maxHP);
+        Assert.Equal(Side(fight, "player2").model.maxHP, Side(fight, "player2").model.currentHP);
     }
 
     [Fact]

@@ -116,6 +116,13 @@ public static class SceneList
                 Host.PrefabScript<UILabel>(Host.PrefabChild(r, "Amount"));
             }
         }
+        // The battle's feedback text carries its script and the tweens it plays.
+        if (go.name == "MainFeedBackText")
+        {
+            Host.PrefabScript<MainFeedbackText>(go);
+            Host.PrefabScript<TweenScale>(go);
+            Host.PrefabScript<TweenAlpha>(go);
+        }
         // The room popup's resources: R1, R2, R3 held, and their prices and the soft currency's; its rarity label in a box of its own.
         PopInfoRoom info = go.GetComponent<PopInfoRoom>();
         if (info != null)

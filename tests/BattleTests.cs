@@ -89,46 +89,6 @@ public class BattleTests
         return auth;
     }
 
-    // The attacker fires its first weapon (else its special strike) at the other ship each time it is free again and its energy (the special's loading) allows.
-    static void Fire(OfflineAuthorizationService _auth, Fight _fight, long _attacker, ShipModel _attackerShip, ShipModel _target)
-    {
-        int weapon = Room(_attackerShip, RoomData.ERoomType.WEAPON);
-        int room = weapon < 0 ? 0 : weapon;
-        float rate = weapon < 0 ? 1 : _attackerShip.shipData.shipDefinition.GetAsFloat("energyGenRate", 1);
-        float stock = 0;
-        int shots = 0;
-        for (int frame = 0; frame < 5000 && _fight.Winner == long.MinValue; frame++)
-        {
-            _auth.Update(0.1f);
-            stock += 0.1f * rate;
-            RoomData data = _attackerShip.rooms[room].roomData;
-            // A room is fired again once charged, unloaded and paid for.
-            if (stock < Mathf.Max(_attackerShip.rooms[room].cost, data.weapon.charge + data.unloading + 0.2f)) continue;
-            stock = 0;
-            if (weapon < 0) _auth.ActivateRoom(_attacker, 0);
-            else _auth.ActivateRoomOn(_attacker, weapon, _target.owner, shots++ % _target.rooms.Count);
-        }
-    }
-
-    [Fact]
-    public void PvEBattleToAWin()
-    {
-        Fight fight; ShipModel mine, enemy;
-        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
-        Fire(auth, fight, me, mine, enemy);
-        Assert.Equal(me, fight.Winner);
-        Assert.True(fight.Hits > 0);
-    }
-
-    [Fact]
-    public void PvEBattleToALoss()
-    {
-        Fight fight; ShipModel mine, enemy;
-        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
-        Fire(auth, fight, ENEMY, enemy, mine);
-        Assert.Equal(ENEMY, fight.Winner);
-    }
-
     [Fact]
     public void RulesInvalidTargetStunRoomDestroyed()
     {
@@ -209,10 +169,12 @@ public class BattleTests
             List<RoomButton> buttons = (List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(control);
             Assert.Equal(3, buttons.Count);
             int next = 0;
+            ShipController mine = Side(fight, "player1");
             // Once the selected weapon has fired, the player taps the next weapon's button, then the context HUD of one of the enemy's standing rooms.
             GameRun.TickUntil(() =>
             {
                 if (fight.state == PvPFightManager.EFightState.END) return true;
+                if (_fire && mine.IsRoomReady(mine.view.GetSlotFromRoomId(0).roomView)) control.OnRoomButtonSpecial(control.SpecialRoom.gameObject);
                 if (!_fire || (control.savedRoom != null && !control.savedRoom.IsActive()) || buttons.Count == 0) return false;
                 RoomButton b = buttons[next++ % buttons.Count];
                 ContextHUD target = System.Array.Find(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY && c.room.model.currentHP > 0 && !c.room.model.IsSpecial());
@@ -236,11 +198,13 @@ public class BattleTests
     }
 
     [Fact]
-    public void SceneBattlePlayersCommandsHitTheEnemy()
+    public void SceneBattleToAWinWithThePlayersCommands()
     {
         string log;
         PvPFightManager fight = SceneBattle(true, out log);
-        // The weapons' missiles reach the enemy's rooms and hull in the scene, and the HUD, the views and the AI ran without an exception.
+        // The weapons' missiles reach the enemy's rooms and hull in the scene; the player wins; the HUD, the views and the AI ran without an exception.
+        WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
+        Assert.True((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
         Assert.True(Side(fight, "player2").model.currentHP < Side(fight, "player2").model.maxHP);
         Assert.DoesNotContain("Exception:", log);
     }

@@ -20,7 +20,7 @@ public static class SceneList
         }
     }
 
-    // The scene UI's pieces as UISceneController reads them: under a UIRoot (and its panel) with a UICamera, the popups curtain is a widget, the speech anchors are set, the tutorial arrow has a root.
+    // The scene UI's pieces as UISceneController reads them: under a UIRoot (and its panel) with a UICamera, the popups curtain is a widget, the speech players' anchors are set, the tutorial arrow has a root.
     public class SceneUI : MonoBehaviour
     {
         void Awake()
@@ -28,9 +28,12 @@ public static class SceneList
             UISceneController ui = UISceneController.Instance;
             if (NGUITools.FindInParents<UIRoot>(ui.gameObject) == null) ui.gameObject.AddComponent<UIRoot>();
             if (ui.popupsCurtainTop.GetComponent<UIWidget>() == null) ui.popupsCurtainTop.AddComponent<UISprite>();
-            SpeechViewAnchors anchors = ui.speechPlayerMission.GetComponent<SpeechViewAnchors>() ?? ui.speechPlayerMission.gameObject.AddComponent<SpeechViewAnchors>();
-            foreach (System.Reflection.FieldInfo f in typeof(SpeechViewAnchors).GetFields())
-                if (f.FieldType == typeof(Transform) && f.GetValue(anchors) == null) f.SetValue(anchors, new GameObject(f.Name) { transform = { parent = anchors.transform } }.transform);
+            foreach (SpeechPlayer player in new SpeechPlayer[] { ui.speechPlayerMission, ui.speechPlayerBattleFeedback })
+            {
+                SpeechViewAnchors anchors = player.GetComponent<SpeechViewAnchors>() ?? player.gameObject.AddComponent<SpeechViewAnchors>();
+                foreach (System.Reflection.FieldInfo f in typeof(SpeechViewAnchors).GetFields())
+                    if (f.FieldType == typeof(Transform) && f.GetValue(anchors) == null) f.SetValue(anchors, new GameObject(f.Name) { transform = { parent = anchors.transform } }.transform);
+            }
             if (ui.tutorialArrowPrefab.transform.childCount == 0) new GameObject("root").transform.parent = ui.tutorialArrowPrefab.transform;
             if (ui.GetComponent<UICamera>() == null) ui.gameObject.AddComponent<Camera>().gameObject.AddComponent<UICamera>();
         }

@@ -140,30 +140,31 @@ public class BattleTests
 
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and meets the enemy as the navigation does;
+    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and the jump's battle event brings the enemy;
     // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
     static PvPFightManager SceneBattle(bool _fire, out string _log)
     {
         GameRun.Start(false);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
         InstanceManager.MyUserData.currentShip.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
+        // The main mission accepted, its last jump (town to city) is a battle: the ship sails from the tavern's map and meets the enemy.
+        Session.Instance.ResetJump();
+        MissionData md = InstanceManager.MyUserData.missionData;
+        md.AcceptMainMission(md.GetMainMission().Id, false);
+        md.MarkMissionAsPresented(md.GetMainMission());
+        // A player past the battle tutorials; the world map's dice seeded.
+        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t <= FlowManager.ETutorialType.BattleSpecialStrike; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
+        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
         TavernUI tavern = Object.FindObjectOfType<TavernUI>();
         tavern.GetType().GetMethod("OpenMap", Any).Invoke(tavern, new object[0]);
         EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
-        Session.Instance.ResetJump();
-        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
-        PvPFightManager fight = Object.FindObjectOfType<PvPFightManager>();
-        WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
-        map.GetType().GetMethod("SetNavigationActive", Any).Invoke(map, new object[] { true });
-        NavigationController nav = Object.FindObjectOfType<NavigationController>();
-        nav.PrepareToEncounter(true, "enemy_001", "ai_001", 0.1f);
-        Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.WAIT_START, 100), "the enemy did not come, state " + fight.state);
+        PvPFightManager fight = null;
+        Assert.True(GameRun.TickUntil(() => (fight = Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.WAIT_START, 300), "the enemy did not come");
         System.IO.TextWriter console = System.Console.Out;
         System.IO.StringWriter log = new System.IO.StringWriter();
         System.Console.SetOut(log);
         try
         {
-            nav.StartBattle();
             Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 300), "no fight, state " + fight.state);
             ShipControl control = fight.player1.GetComponent<ShipControl>();
             List<RoomButton> buttons = (List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(control);
@@ -207,6 +208,15 @@ public class BattleTests
         Assert.True((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
         Assert.True(Side(fight, "player2").model.currentHP < Side(fight, "player2").model.maxHP);
         Assert.DoesNotContain("Exception:", log);
+        // The end of battle: the plunder popup; the free box's reward lands in the player's soft currency.
+        PopupPlunder plunder = null;
+        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        long sc = InstanceManager.MyUserData.softCurrency;
+        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        PlunderManager.RewardData reward = InstanceManager.PlunderManager.rewardData[0];
+        Assert.Equal("sc", reward.type);
+        Assert.True(reward.amount > 0);
+        Assert.Equal(sc + reward.amount, InstanceManager.MyUserData.softCurrency);
     }
 
     [Fact]

@@ -435,6 +435,8 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
+                    // A serialized list hidden from the inspector is still deserialized: empty, never null.
+                    if (Serialized(f) && f.IsDefined(typeof(HideInInspector), true) && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(c) == null) f.SetValue(c, Activator.CreateInstance(f.FieldType));
                     if (!Serialized(f) || RuntimeFields.Contains(k.Name + "." + f.Name) || f.IsDefined(typeof(HideInInspector), true) || typeof(Component).IsAssignableFrom(f.FieldType) && SetByCode(f) && !sceneRoots.Exists(r => f.FieldType.IsInstanceOfType(r)) && (f.FieldType.IsInstanceOfType(c) || !wiring.Exists(w => f.FieldType.IsInstanceOfType(w)))) continue;
                     object v = f.GetValue(c);
                     // A list of art (sounds, textures...) holds a blank piece of art, as the scene's does.

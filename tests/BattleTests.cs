@@ -228,6 +228,8 @@ public class BattleTests
         Assert.False((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
         Assert.True(Side(fight, "player1").model.currentHP < Side(fight, "player1").model.maxHP);
         Assert.Equal(Side(fight, "player2").model.maxHP, Side(fight, "player2").model.currentHP);
+        // The end of battle: the defeat's results popup.
+        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 600), "no results popup");
     }
 
     [Fact]

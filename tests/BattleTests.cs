@@ -89,46 +89,6 @@ public class BattleTests
         return auth;
     }
 
-    // The attacker fires its first weapon (else its special strike) at the other ship each time it is free again and its energy (the special's loading) allows.
-    static void Fire(OfflineAuthorizationService _auth, Fight _fight, long _attacker, ShipModel _attackerShip, ShipModel _target)
-    {
-        int weapon = Room(_attackerShip, RoomData.ERoomType.WEAPON);
-        int room = weapon < 0 ? 0 : weapon;
-        float rate = weapon < 0 ? 1 : _attackerShip.shipData.shipDefinition.GetAsFloat("energyGenRate", 1);
-        float stock = 0;
-        int shots = 0;
-        for (int frame = 0; frame < 5000 && _fight.Winner == long.MinValue; frame++)
-        {
-            _auth.Update(0.1f);
-            stock += 0.1f * rate;
-            RoomData data = _attackerShip.rooms[room].roomData;
-            // A room is fired again once charged, unloaded and paid for.
-            if (stock < Mathf.Max(_attackerShip.rooms[room].cost, data.weapon.charge + data.unloading + 0.2f)) continue;
-            stock = 0;
-            if (weapon < 0) _auth.ActivateRoom(_attacker, 0);
-            else _auth.ActivateRoomOn(_attacker, weapon, _target.owner, shots++ % _target.rooms.Count);
-        }
-    }
-
-    [Fact]
-    public void PvEBattleToAWin()
-    {
-        Fight fight; ShipModel mine, enemy;
-        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
-        Fire(auth, fight, me, mine, enemy);
-        Assert.Equal(me, fight.Winner);
-        Assert.True(fight.Hits > 0);
-    }
-
-    [Fact]
-    public void PvEBattleToALoss()
-    {
-        Fight fight; ShipModel mine, enemy;
-        OfflineAuthorizationService auth = PvE(out fight, out mine, out enemy);
-        Fire(auth, fight, ENEMY, enemy, mine);
-        Assert.Equal(ENEMY, fight.Winner);
-    }
-
     [Fact]
     public void RulesInvalidTargetStunRoomDestroyed()
     {
@@ -180,39 +140,96 @@ public class BattleTests
 
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and meets the enemy as the navigation does;
-    // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD.
-    [Fact]
-    public void SceneBattleRunsWithTheHudAndThePlayersCommands()
+    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and the jump's battle event brings the enemy;
+    // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
+    static PvPFightManager SceneBattle(bool _fire, out string _log)
     {
         GameRun.Start(false);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
         InstanceManager.MyUserData.currentShip.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
+        // The main mission accepted, its last jump (town to city) is a battle: the ship sails from the tavern's map and meets the enemy.
+        Session.Instance.ResetJump();
+        MissionData md = InstanceManager.MyUserData.missionData;
+        md.AcceptMainMission(md.GetMainMission().Id, false);
+        md.MarkMissionAsPresented(md.GetMainMission());
+        // A player past the battle tutorials; the world map's dice seeded.
+        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t <= FlowManager.ETutorialType.BattleSpecialStrike; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
+        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
         TavernUI tavern = Object.FindObjectOfType<TavernUI>();
         tavern.GetType().GetMethod("OpenMap", Any).Invoke(tavern, new object[0]);
         EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
-        Session.Instance.ResetJump();
-        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
-        PvPFightManager fight = Object.FindObjectOfType<PvPFightManager>();
-        WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
-        map.GetType().GetMethod("SetNavigationActive", Any).Invoke(map, new object[] { true });
-        NavigationController nav = Object.FindObjectOfType<NavigationController>();
-        nav.PrepareToEncounter(true, "enemy_001", "ai_001", 0.1f);
-        Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.WAIT_START, 100), "the enemy did not come, state " + fight.state);
+        PvPFightManager fight = null;
+        Assert.True(GameRun.TickUntil(() => (fight = Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.WAIT_START, 300), "the enemy did not come");
         System.IO.TextWriter console = System.Console.Out;
         System.IO.StringWriter log = new System.IO.StringWriter();
         System.Console.SetOut(log);
         try
         {
-            nav.StartBattle();
             Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 300), "no fight, state " + fight.state);
-            GameRun.TickUntil(() => false, 300);
+            ShipControl control = fight.player1.GetComponent<ShipControl>();
+            List<RoomButton> buttons = (List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(control);
+            Assert.Equal(3, buttons.Count);
+            int next = 0;
+            ShipController mine = Side(fight, "player1");
+            // Once the selected weapon has fired, the player taps the next weapon's button, then the context HUD of one of the enemy's standing rooms.
+            GameRun.TickUntil(() =>
+            {
+                if (fight.state == PvPFightManager.EFightState.END) return true;
+                if (_fire && mine.IsRoomReady(mine.view.GetSlotFromRoomId(0).roomView)) control.OnRoomButtonSpecial(control.SpecialRoom.gameObject);
+                if (!_fire || (control.savedRoom != null && !control.savedRoom.IsActive()) || buttons.Count == 0) return false;
+                RoomButton b = buttons[next++ % buttons.Count];
+                ContextHUD target = System.Array.Find(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY && c.room.model.currentHP > 0 && !c.room.model.IsSpecial());
+                if (target != null && b.room.currentHP > 0 && !b.room.activated)
+                {
+                    control.OnRoomButton(b.gameObject);
+                    control.OnTapRoom(target.gameObject);
+                }
+                return false;
+            }, 6000);
         }
         finally { System.Console.SetOut(console); }
-        // The player's room buttons and the rooms' context HUDs are there, and the HUD, the views and the AI ran without an exception.
-        Assert.Equal(3, ((List<RoomButton>)typeof(ShipControl).GetField("buttons", Any).GetValue(fight.player1.GetComponent<ShipControl>())).Count);
-        Assert.Contains(Object.FindObjectsOfType<ContextHUD>(), c => c.room != null && c.room.model.owner == ENEMY);
-        Assert.DoesNotContain("Exception:", log.ToString());
+        _log = log.ToString();
+        Assert.Equal(PvPFightManager.EFightState.END, fight.state);
+        return fight;
+    }
+
+    static ShipController Side(PvPFightManager _fight, string _player)
+    {
+        return (ShipController)typeof(PvPFightManager).GetField(_player + "_template", Any).GetValue(_fight);
+    }
+
+    [Fact]
+    public void SceneBattleToAWinWithThePlayersCommands()
+    {
+        string log;
+        PvPFightManager fight = SceneBattle(true, out log);
+        // The weapons' missiles reach the enemy's rooms and hull in the scene; the player wins; the HUD, the views and the AI ran without an exception.
+        WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
+        Assert.True((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
+        Assert.True(Side(fight, "player2").model.currentHP < Side(fight, "player2").model.maxHP);
+        Assert.DoesNotContain("Exception:", log);
+        // The end of battle: the plunder popup; the free box's reward lands in the player's soft currency.
+        PopupPlunder plunder = null;
+        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        long sc = InstanceManager.MyUserData.softCurrency;
+        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        PlunderManager.RewardData reward = InstanceManager.PlunderManager.rewardData[0];
+        Assert.Equal("sc", reward.type);
+        Assert.True(reward.amount > 0);
+        Assert.Equal(sc + reward.amount, InstanceManager.MyUserData.softCurrency);
+    }
+
+    [Fact]
+    public void SceneBattleToALossWhenThePlayerDoesNothing()
+    {
+        string log;
+        PvPFightManager fight = SceneBattle(false, out log);
+        WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
+        Assert.False((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
+        Assert.True(Side(fight, "player1").model.currentHP < Side(fight, "player1").model.maxHP);
+        Assert.Equal(Side(fight, "player2").model.maxHP, Side(fight, "player2").model.currentHP);
+        // The end of battle: the defeat's results popup.
+        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 600), "no results popup");
     }
 
     [Fact]

@@ -20,7 +20,8 @@ public static class GameRun
         Host.Reset();
         foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
             t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
-        typeof(EventManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        foreach (Type t in new[] { typeof(EventManager), typeof(Session) })
+            t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
         // Two free ports of the system, the HTTP API's and the PvP socket's.
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0), probePvP = new TcpListener(IPAddress.Loopback, 0);

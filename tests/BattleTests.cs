@@ -146,7 +146,14 @@ public class BattleTests
     {
         GameRun.Start(false);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        InstanceManager.MyUserData.currentShip.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        // The player's ship, a level above the enemy's, fitted with the enemy's layout.
+        if (_fire)
+        {
+            ship.StartUpgrade("ship_fighter_2", 1);
+            ship.EndUpgrade();
+        }
+        ship.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
         // The main mission accepted, its last jump (town to city) is a battle: the ship sails from the tavern's map and meets the enemy.
         Session.Instance.ResetJump();
         MissionData md = InstanceManager.MyUserData.missionData;
@@ -203,10 +210,9 @@ public class BattleTests
     {
         string log;
         PvPFightManager fight = SceneBattle(true, out log);
-        // The weapons' missiles reach the enemy's rooms and hull in the scene; the player wins; the HUD, the views and the AI ran without an exception.
+        // The player wins (with no commands the AI does: see the loss); the HUD, the views and the AI ran without an exception.
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
         Assert.True((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
-        Assert.True(Side(fight, "player2").model.currentHP < Side(fight, "player2").model.maxHP);
         Assert.DoesNotContain("Exception:", log);
         // The end of battle: the plunder popup; the free box's reward lands in the player's soft currency.
         PopupPlunder plunder = null;

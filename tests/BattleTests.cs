@@ -142,7 +142,7 @@ public class BattleTests
 
     // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and the jump's battle event brings the enemy;
     // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
-    static PvPFightManager SceneBattle(bool _fire, out string _log)
+    static PvPFightManager SceneBattle(bool _fire, out string _log, List<int> _tutorialSteps = null)
     {
         GameRun.Start(false);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
@@ -160,7 +160,7 @@ public class BattleTests
         md.AcceptMainMission(md.GetMainMission().Id, false);
         md.MarkMissionAsPresented(md.GetMainMission());
         // A player past the battle tutorials; the world map's dice seeded.
-        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t <= FlowManager.ETutorialType.BattleSpecialStrike; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
+        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t <= FlowManager.ETutorialType.BattleSpecialStrike && _tutorialSteps == null; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
         typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
         TavernUI tavern = Object.FindObjectOfType<TavernUI>();
         tavern.GetType().GetMethod("OpenMap", Any).Invoke(tavern, new object[0]);
@@ -181,6 +181,11 @@ public class BattleTests
             // Once the selected weapon has fired, the player taps the next weapon's button, then the context HUD of one of the enemy's standing rooms.
             GameRun.TickUntil(() =>
             {
+                if (_tutorialSteps != null)
+                {
+                    int step = (int)typeof(PvPFightManager).GetField("currentTutorialStep", Any).GetValue(fight);
+                    if (_tutorialSteps.Count == 0 || _tutorialSteps[_tutorialSteps.Count - 1] != step) _tutorialSteps.Add(step);
+                }
                 if (fight.state == PvPFightManager.EFightState.END) return true;
                 if (_fire && mine.IsRoomReady(mine.view.GetSlotFromRoomId(0).roomView)) control.OnRoomButtonSpecial(control.SpecialRoom.gameObject);
                 if (!_fire || (control.savedRoom != null && !control.savedRoom.IsActive()) || buttons.Count == 0) return false;
@@ -223,6 +228,26 @@ public class BattleTests
         Assert.Equal("sc", reward.type);
         Assert.True(reward.amount > 0);
         Assert.Equal(sc + reward.amount, InstanceManager.MyUserData.softCurrency);
+    }
+
+    [Fact]
+    public void FirstSceneBattleRunsTheEnergyAndShootTutorial()
+    {
+        string log;
+        List<int> steps = new List<int>();
+        PvPFightManager fight = SceneBattle(true, out log, steps);
+        Assert.DoesNotContain("Exception:", log);
+        // The guided steps, as the player's taps answer them: wait for energy, tap the room, tap the target, the target locked.
+        Assert.Equal(new[] { 2, 3, 4, 5 }, steps.GetRange(1, 4));
+        Assert.Equal(-1, steps[steps.Count - 1]);
+        // The battle goes on to the plunder; once the ship sails to the node the world map records the tutorial as played.
+        PopupPlunder plunder = null;
+        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        Assert.False(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleEnergyAndShoot));
+        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
+        plunder.OnCloseClicked(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleEnergyAndShoot), 3000), "the tutorial was not recorded");
     }
 
     [Fact]

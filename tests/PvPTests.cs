@@ -2,30 +2,11 @@ extern alias server;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static SocialTests;
 
 // The PvP arena: from the arena's fight button to the battle scene over the real-time socket and its results.
 public class PvPTests
 {
-    static server::GameServer Server
-    {
-        get { return (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
-    }
-
-    static void Land(bool _online)
-    {
-        GameRun.Start(_online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
-        // Scene content is not written: the popup curtain is a widget, the tutorial arrow has its root.
-        UISceneController.Instance.popupsCurtainTop.AddComponent<UIWidget>();
-        new GameObject("root").transform.parent = UISceneController.Instance.tutorialArrowPrefab.transform;
-    }
-
-    // Prefab content is not written: a template carries its script, wired as a prefab's would be.
-    static void Holds<T>(GameObject _go) where T : Component
-    {
-        typeof(Host).GetMethod("Wire", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { _go.AddComponent<T>(), 0 });
-    }
-
     // The arena's rankings popup as its prefab holds it: the tabs' looks, the leagues page (copied from SocialTests).
     static RankingsPopup OpenArena()
     {

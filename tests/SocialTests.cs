@@ -9,7 +9,7 @@ using Xunit;
 // Factions, leagues and rankings, daily missions, feats and achievements, fleet explorations.
 public class SocialTests
 {
-    static server::GameServer Server
+    internal static server::GameServer Server
     {
         get { return (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
     }
@@ -19,7 +19,7 @@ public class SocialTests
         get { return Server.GetPlayer(InstanceManager.RequestNetwork.uid).User; }
     }
 
-    static void Land(bool _online)
+    internal static void Land(bool _online)
     {
         GameRun.Start(_online);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
@@ -29,7 +29,7 @@ public class SocialTests
     }
 
     // Prefab content is not written: a template carries its script, wired as a prefab's would be.
-    static void Holds<T>(GameObject _go) where T : Component
+    internal static void Holds<T>(GameObject _go) where T : Component
     {
         typeof(Host).GetMethod("Wire", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { _go.AddComponent<T>(), 0 });
     }
@@ -340,7 +340,7 @@ public class SocialTests
     }
 
     // The player taps the arena: the rankings popup opens on the tab the game picks.
-    static RankingsPopup OpenArena()
+    internal static RankingsPopup OpenArena()
     {
         RankingsPrefab();
         InstanceManager.FlowManager.GetFlowSceneController().PvP_OnArenaBtn();
@@ -362,7 +362,7 @@ public class SocialTests
         RankingsPopup popup = OpenArena();
         FactionsManager factions = InstanceManager.FactionsManager;
         FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
-        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "DBG " + typeof(FactionsWarBodyContainer).GetField("currentBody", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup.factionsWarBody) + " active " + popup.factionsWarBody.gameObject.activeInHierarchy + " allowed " + factions.NextAvailableWar_JoinWarIsAllowed() + " body " + typeof(FactionsWarBody).GetField("body", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup.factionsWarBody.joinWarBody));
+        Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "the war was not joined");
         Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
         for (int i = 0; i < 10; i++)
         {
@@ -382,7 +382,7 @@ public class SocialTests
         Assert.True(GameRun.TickUntil(() => running.claimRewardBtn.gameObject.activeInHierarchy, 5000), "the war's end was not shown");
         long sc = InstanceManager.MyUserData.softCurrency;
         running.OnClaimReward();
-        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000), "DBG " + (FactionsWarBody.Container == null) + " " + (FactionsWarBody.Container == popup.factionsWarBody) + " anim " + running.IsRewardAnimationPlaying + " uf " + running.userFrame.IsAnimationRunning() + " sc " + InstanceManager.MyUserData.softCurrency + " was " + sc);
+        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000), "the war was not closed");
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
     }

@@ -251,7 +251,7 @@ public class EconomyTests
     public void StarterPackOfferIsBoughtThroughTheStoreAndGranted()
     {
         // The server's customizer sends a starter pack campaign; the landed game offers it.
-        string copy = GameRun.ServedWithCustomizer("{\"customizations\":[{\"code\":5,\"content\":{\"popups\":{\"starterPack\":{\"params\":{\"duration\":\"24\",\"campaign\":\"test\"}}}}}]}");
+        string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":5,\"content\":{\"popups\":{\"starterPack\":{\"params\":{\"duration\":\"24\",\"campaign\":\"test\"}}}}}]}");
         GameRun.Start(true, copy);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
         StarterPackManager spm = InstanceManager.StarterPackManager;

@@ -38,8 +38,8 @@ public static class GameRun
         Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
     }
 
-    // The served data, with the server's customizer answer (customizer.json) beside it.
-    public static string ServedWithCustomizer(string _customizer)
+    // The served data, with a file of the server's answers beside it (customizer.json, config.json).
+    public static string ServedWith(string _file, string _json)
     {
         string copy = Path.Combine(Path.GetTempPath(), "sandstorm-served-" + Guid.NewGuid().ToString("N"));
         foreach (string f in Directory.GetFiles(Program.ResourcesRoot(), "*", SearchOption.AllDirectories))
@@ -48,7 +48,7 @@ public static class GameRun
             Directory.CreateDirectory(Path.GetDirectoryName(to));
             File.Copy(f, to);
         }
-        File.WriteAllText(Path.Combine(copy, "customizer.json"), _customizer);
+        File.WriteAllText(Path.Combine(copy, _file), _json);
         return copy;
     }
 

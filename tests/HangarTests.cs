@@ -165,7 +165,7 @@ public class HangarTests
     [Fact]
     public void CustomizerOverridesTheRulesTheHangarUses()
     {
-        string copy = GameRun.ServedWithCustomizer("{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
+        string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
         NewHangarUI hangar = EnterHangar(0, 0, copy);
         Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
         ShipData ship = Damage(100);

@@ -426,7 +426,7 @@ public class MiscTests
     public void AWelcomePopupFromTheCustomizerOpensItsLink()
     {
         // The server's customizer sends a popup with a link.
-        string copy = GameRun.ServedWithCustomizer("{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
+        string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
         typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         GameRun.Start(true, copy);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
@@ -438,6 +438,18 @@ public class MiscTests
         popup.OnButtonAcceptClicked();
         Assert.Contains("http://news.example/", Host.OpenedUrls);
         Assert.False(InstanceManager.WelcomePopupsManager.NeedsToShowPopup());
+    }
+
+    [Fact]
+    public void CrossPromotionTurnedOnInTheServersConfigStartsThePlugInWithItsCode()
+    {
+        CrossPromo2Android.Calls.Clear();
+        string copy = GameRun.ServedWith("config.json", "{\"useCrosspromotion\":\"true\",\"crossPromoCode\":\"sandstorm-cp\"}");
+        GameRun.Start(true, copy);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Assert.True(GameRun.TickUntil(() => CrossPromo2Android.Calls.Count > 0, 300), "the plug-in was not started");
+        Assert.NotNull(GameObject.Find("CrossPromo2GameObject").GetComponent<CrosspromotionManager>());
+        Assert.StartsWith("init sandstorm-cp ", CrossPromo2Android.Calls[0]);
     }
 
     [Fact]

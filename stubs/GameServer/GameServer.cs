@@ -259,8 +259,13 @@ public class GameServer
             p.Token = Guid.NewGuid().ToString("N");
             res["uid"] = p.Uid;
             res["token"] = p.Token;
-            // The game's config: daily missions on, and a Facebook app id, so that the sign-in stand-in is used.
-            res["config"] = new JsonObject { ["dailyMissionsEnabled"] = "true", ["facebookAppId"] = "1000000000" };
+            // The game's config: daily missions on, and a Facebook app id, so that the sign-in stand-in is used; config.json beside the served data adds to it.
+            JsonObject config = new JsonObject { ["dailyMissionsEnabled"] = "true", ["facebookAppId"] = "1000000000" };
+            string configFile = Path.Combine(root, "config.json");
+            if (File.Exists(configFile))
+                foreach (KeyValuePair<string, JsonNode> kv in JsonNode.Parse(File.ReadAllText(configFile)).AsObject())
+                    config[kv.Key] = kv.Value.ToString();
+            res["config"] = config;
             res["customizer"] = Customizer();
             return res;
         }

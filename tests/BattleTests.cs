@@ -142,7 +142,8 @@ public class BattleTests
 
     // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and the jump's battle event brings the enemy;
     // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
-    static PvPFightManager SceneBattle(bool _fire, out string _log, List<int> _tutorialSteps = null)
+    // With _tutorialSteps, the battle tutorials before the _played-th are played, and the player waits, tapping nothing, at the tutorial's steps _waitAt.
+    static PvPFightManager SceneBattle(bool _fire, out string _log, List<int> _tutorialSteps = null, int _played = 0, int[] _waitAt = null)
     {
         GameRun.Start(false);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
@@ -160,7 +161,7 @@ public class BattleTests
         md.AcceptMainMission(md.GetMainMission().Id, false);
         md.MarkMissionAsPresented(md.GetMainMission());
         // A player past the battle tutorials; the world map's dice seeded.
-        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t <= FlowManager.ETutorialType.BattleSpecialStrike && _tutorialSteps == null; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
+        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t <= FlowManager.ETutorialType.BattleSpecialStrike && (_tutorialSteps == null || t < FlowManager.ETutorialType.BattleEnergyAndShoot + _played); t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
         typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
         TavernUI tavern = Object.FindObjectOfType<TavernUI>();
         tavern.GetType().GetMethod("OpenMap", Any).Invoke(tavern, new object[0]);
@@ -181,12 +182,10 @@ public class BattleTests
             // Once the selected weapon has fired, the player taps the next weapon's button, then the context HUD of one of the enemy's standing rooms.
             GameRun.TickUntil(() =>
             {
-                if (_tutorialSteps != null)
-                {
-                    int step = (int)typeof(PvPFightManager).GetField("currentTutorialStep", Any).GetValue(fight);
-                    if (_tutorialSteps.Count == 0 || _tutorialSteps[_tutorialSteps.Count - 1] != step) _tutorialSteps.Add(step);
-                }
+                int step = (int)typeof(PvPFightManager).GetField("currentTutorialStep", Any).GetValue(fight);
+                if (_tutorialSteps != null && (_tutorialSteps.Count == 0 || _tutorialSteps[_tutorialSteps.Count - 1] != step)) _tutorialSteps.Add(step);
                 if (fight.state == PvPFightManager.EFightState.END) return true;
+                if (_waitAt != null && System.Array.IndexOf(_waitAt, step) >= 0) return false;
                 if (_fire && mine.IsRoomReady(mine.view.GetSlotFromRoomId(0).roomView)) control.OnRoomButtonSpecial(control.SpecialRoom.gameObject);
                 if (!_fire || (control.savedRoom != null && !control.savedRoom.IsActive()) || buttons.Count == 0) return false;
                 RoomButton b = buttons[next++ % buttons.Count];
@@ -248,6 +247,41 @@ public class BattleTests
         Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
         plunder.OnCloseClicked(plunder.gameObject);
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleEnergyAndShoot), 3000), "the tutorial was not recorded");
+    }
+
+    [Fact]
+    public void NextSceneBattleRunsTheSpecialRoomTutorial()
+    {
+        string log;
+        List<int> steps = new List<int>();
+        // The energy and shoot tutorial played: the next jump battle opens the special room's. The player waits while it asks to wait.
+        PvPFightManager fight = SceneBattle(true, out log, steps, 1, new[] { 1, 2, 6 });
+        Assert.DoesNotContain("Exception:", log);
+        // Choose a room, wait for its energy, tap it, wait for the special room, its presentation, the special room and a target tapped
+        // (in one frame), until the battle is won.
+        Assert.Equal(new[] { 1, 2, 3, 6, 7, 5, -1 }, steps);
+        PopupPlunder plunder = null;
+        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        Assert.False(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleSpecialRoom));
+        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
+        plunder.OnCloseClicked(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleSpecialRoom), 3000), "the tutorial was not recorded");
+    }
+
+    [Fact]
+    public void ThirdSceneBattleRunsTheRandomSpecialRoomTutorialThenTheSpecialStrikes()
+    {
+        string log;
+        List<int> steps = new List<int>();
+        // The energy and shoot and the special room tutorials played: the next jump battle opens the random special room's. The player waits for the special room.
+        PvPFightManager fight = SceneBattle(true, out log, steps, 2, new[] { 2 });
+        Assert.DoesNotContain("Exception:", log);
+        // Shoot, wait for the special room, its presentation, the special room tapped, its shuffling shown, over: the special strike's explanation,
+        // the special room tapped again, over.
+        Assert.Equal(new[] { 1, 2, 3, 4, 5, 1, -1 }, steps);
+        Assert.True(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleRandomSpecialRoom));
+        Assert.True(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleSpecialStrike));
     }
 
     [Fact]

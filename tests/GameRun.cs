@@ -22,6 +22,8 @@ public static class GameRun
             t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
         foreach (Type t in new[] { typeof(EventManager), typeof(Session) })
             t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        // A tutorial left before the energy bar starts leaves the player's energy switch off; a new process has it on.
+        ShipController.loadManaPlayer = true;
         DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
         // Two free ports of the system, the HTTP API's and the PvP socket's.
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0), probePvP = new TcpListener(IPAddress.Loopback, 0);

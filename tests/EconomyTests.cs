@@ -219,6 +219,8 @@ public class EconomyTests
     // The victory's plunder popup, with its extra plunder offered, opened as the battle's end view opens it.
     static PopupPlunder OpenPlunder()
     {
+        // After a battle the server's ads answer is long in; here the popup waits for it.
+        Assert.True(GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 3000), "no ads answer");
         PopupPlunder popup = null;
         InstanceManager.PopupFactory.GetPopupPlunderAsync(p => popup = (PopupPlunder)p);
         Assert.True(GameRun.TickUntil(() => popup != null, 300));

@@ -229,6 +229,18 @@ public class BattleTests
         Assert.Equal(sc + reward.amount, InstanceManager.MyUserData.softCurrency);
     }
 
+    // The battle goes on to the plunder; once the ship sails to the node the world map records the tutorial as played.
+    static void PlunderTakenRecordsTheTutorial(FlowManager.ETutorialType _tutorial)
+    {
+        PopupPlunder plunder = null;
+        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        Assert.False(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(_tutorial));
+        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
+        plunder.OnCloseClicked(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(_tutorial), 3000), "the tutorial was not recorded");
+    }
+
     [Fact]
     public void FirstSceneBattleRunsTheEnergyAndShootTutorial()
     {
@@ -239,14 +251,7 @@ public class BattleTests
         // The guided steps, as the player's taps answer them: wait for energy, tap the room, tap the target, the target locked.
         Assert.Equal(new[] { 2, 3, 4, 5 }, steps.GetRange(1, 4));
         Assert.Equal(-1, steps[steps.Count - 1]);
-        // The battle goes on to the plunder; once the ship sails to the node the world map records the tutorial as played.
-        PopupPlunder plunder = null;
-        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
-        Assert.False(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleEnergyAndShoot));
-        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
-        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
-        plunder.OnCloseClicked(plunder.gameObject);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleEnergyAndShoot), 3000), "the tutorial was not recorded");
+        PlunderTakenRecordsTheTutorial(FlowManager.ETutorialType.BattleEnergyAndShoot);
     }
 
     [Fact]
@@ -260,13 +265,7 @@ public class BattleTests
         // Choose a room, wait for its energy, tap it, wait for the special room, its presentation, the special room and a target tapped
         // (in one frame), until the battle is won.
         Assert.Equal(new[] { 1, 2, 3, 6, 7, 5, -1 }, steps);
-        PopupPlunder plunder = null;
-        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
-        Assert.False(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleSpecialRoom));
-        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
-        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
-        plunder.OnCloseClicked(plunder.gameObject);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.BattleSpecialRoom), 3000), "the tutorial was not recorded");
+        PlunderTakenRecordsTheTutorial(FlowManager.ETutorialType.BattleSpecialRoom);
     }
 
     [Fact]

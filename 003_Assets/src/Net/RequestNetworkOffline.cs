@@ -1,4 +1,3 @@
-// The game's offline mode: the same commands answered on the device, the player's state kept in PlayerPrefs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,188 +6,188 @@ using UnityEngine;
 
 public class RequestNetworkOffline : RequestNetwork
 {
-    private const string KEY_STATE = "offlineUniverse";
-    private JSONClass state;
+	private const string KEY_STATE = "offlineUniverse";
+	private JSONClass state;
 
-    public override bool IsOnline()
-    {
-        return false;
-    }
+	public override bool IsOnline()
+	{
+		return false;
+	}
 
-    public override bool HasConnection()
-    {
-        return true;
-    }
+	public override bool HasConnection()
+	{
+		return true;
+	}
 
-    public override void UpdateAssets(Action<string, string, string> _onDone)
-    {
-        TextAsset lut = Resources.Load("assetsLUT", typeof(TextAsset)) as TextAsset;
-        _onDone(lut != null ? lut.text : "{\"local\":{}}", "assets", "200");
-    }
+	public override void UpdateAssets(Action<string, string, string> _onDone)
+	{
+		TextAsset lut = Resources.Load("assetsLUT", typeof(TextAsset)) as TextAsset;
+		_onDone(lut != null ? lut.text : "{\"local\":{}}", "assets", "200");
+	}
 
-    protected override void Send(string _action, JSONClass _data, OnActionResponse _onDone = null)
-    {
-        StartCoroutine(Answer(_action, _data, _onDone));
-    }
+	protected override void Send(string _action, JSONClass _data, OnActionResponse _onDone = null)
+	{
+		StartCoroutine(Answer(_action, _data, _onDone));
+	}
 
-    // Answers on the next frame, as a server would.
-    private IEnumerator Answer(string _action, JSONClass _data, OnActionResponse _onDone)
-    {
-        yield return null;
-        Dispatch(_action, Handle(_action, _data), false, _onDone);
-    }
+	// Answers on the next frame, as a server would.
+	private IEnumerator Answer(string _action, JSONClass _data, OnActionResponse _onDone)
+	{
+		yield return null;
+		Dispatch(_action, Handle(_action, _data), false, _onDone);
+	}
 
-    private JSONClass LoadState()
-    {
-        if (state == null)
-        {
-            string saved = PlayerPrefs.GetString(KEY_STATE, "");
-            bool initial = string.IsNullOrEmpty(saved) || (InstanceManager.Config != null && InstanceManager.Config.UsePersistenceInitialValuesOffline() && !PlayerPrefs.HasKey(KEY_STATE + "Used"));
-            state = initial ? null : JSON.Parse(saved) as JSONClass;
-            if (state == null)
-            {
-                state = new JSONClass();
-                state.Add("user", NewUser());
-                state.Add("flags", new JSONClass());
-            }
-            PlayerPrefs.SetInt(KEY_STATE + "Used", 1);
-        }
-        return state;
-    }
+	private JSONClass LoadState()
+	{
+		if (state == null)
+		{
+			string saved = PlayerPrefs.GetString(KEY_STATE, "");
+			bool initial = string.IsNullOrEmpty(saved) || (InstanceManager.Config != null && InstanceManager.Config.UsePersistenceInitialValuesOffline() && !PlayerPrefs.HasKey(KEY_STATE + "Used"));
+			state = initial ? null : JSON.Parse(saved) as JSONClass;
+			if (state == null)
+			{
+				state = new JSONClass();
+				state.Add("user", NewUser());
+				state.Add("flags", new JSONClass());
+			}
+			PlayerPrefs.SetInt(KEY_STATE + "Used", 1);
+		}
+		return state;
+	}
 
-    // A new player: the first ship of the definitions and the starting currencies of the settings.
-    private static JSONClass NewUser()
-    {
-        JSONClass u = new JSONClass();
-        u.Add("userName", "");
-        DefinitionNode game = DefinitionsManager.Instance != null ? DefinitionsManager.Instance.GetDefinitionFromCategory("settings", "gameSettings") : null;
-        u.Add("softCurrency", (game == null ? 0 : game.GetAsLong("initialSoftCurrency", 0)).ToString());
-        u.Add("premiumCurrency", (game == null ? 0 : game.GetAsLong("initialPremiumCurrency", 0)).ToString());
-        JSONArray ships = new JSONArray();
-        List<string> skus = DefinitionsManager.Instance != null && DefinitionsManager.Instance.IsReady() ? DefinitionsManager.Instance.GetSkuList("ships") : null;
-        if (skus != null && skus.Count > 0)
-        {
-            JSONClass ship = new JSONClass();
-            ship.Add("sid", "1");
-            ship.Add("sku", skus[0]);
-            ship.Add("hp", "-1");
-            ship.Add("state", "IDLE");
-            ships.Add(ship);
-            u.Add("currentShip", "1");
-        }
-        u.Add("ships", ships);
-        // The first main mission is unlocked for a new player.
-        string first = RulesManager.Instance != null && DefinitionsManager.Instance != null && DefinitionsManager.Instance.IsReady() ? RulesManager.Instance.GetFirstMainMissionSku() : null;
-        if (first != null) u.Add("missions", JSON.Parse("{\"mainMission\":{\"sku\":\"" + first + "\",\"state\":\"UNLOCKED\"}}"));
-        return u;
-    }
+	// A new player: the first ship of the definitions and the starting currencies of the settings.
+	private static JSONClass NewUser()
+	{
+		JSONClass u = new JSONClass();
+		u.Add("userName", "");
+		DefinitionNode game = DefinitionsManager.Instance != null ? DefinitionsManager.Instance.GetDefinitionFromCategory("settings", "gameSettings") : null;
+		u.Add("softCurrency", (game == null ? 0 : game.GetAsLong("initialSoftCurrency", 0)).ToString());
+		u.Add("premiumCurrency", (game == null ? 0 : game.GetAsLong("initialPremiumCurrency", 0)).ToString());
+		JSONArray ships = new JSONArray();
+		List<string> skus = DefinitionsManager.Instance != null && DefinitionsManager.Instance.IsReady() ? DefinitionsManager.Instance.GetSkuList("ships") : null;
+		if (skus != null && skus.Count > 0)
+		{
+			JSONClass ship = new JSONClass();
+			ship.Add("sid", "1");
+			ship.Add("sku", skus[0]);
+			ship.Add("hp", "-1");
+			ship.Add("state", "IDLE");
+			ships.Add(ship);
+			u.Add("currentShip", "1");
+		}
+		u.Add("ships", ships);
+		// The first main mission is unlocked for a new player.
+		string first = RulesManager.Instance != null && DefinitionsManager.Instance != null && DefinitionsManager.Instance.IsReady() ? RulesManager.Instance.GetFirstMainMissionSku() : null;
+		if (first != null) u.Add("missions", JSON.Parse("{\"mainMission\":{\"sku\":\"" + first + "\",\"state\":\"UNLOCKED\"}}"));
+		return u;
+	}
 
-    private void SaveState()
-    {
-        PlayerPrefs.SetString(KEY_STATE, state.ToString());
-        PlayerPrefs.Save();
-    }
+	private void SaveState()
+	{
+		PlayerPrefs.SetString(KEY_STATE, state.ToString());
+		PlayerPrefs.Save();
+	}
 
-    // The player's data as the universe answer carries it.
-    public static JSONClass UserToJSON(UserData _u)
-    {
-        JSONClass u = new JSONClass();
-        u.Add("userName", _u.userName ?? "");
-        u.Add("softCurrency", _u.softCurrency.ToString());
-        u.Add("premiumCurrency", _u.premiumCurrency.ToString());
-        u.Add("R1", _u.R1.ToString());
-        u.Add("R2", _u.R2.ToString());
-        u.Add("R3", _u.R3.ToString());
-        u.Add("elo", _u.elo.ToString());
-        u.Add("totalWins", _u.totalWins.ToString());
-        u.Add("totalLosses", _u.totalLosses.ToString());
-        if (_u.country != null) u.Add("country", _u.country);
-        JSONArray ships = new JSONArray();
-        foreach (ShipData s in _u.availableShips) ships.Add(s.ToJSON());
-        u.Add("ships", ships);
-        if (_u.currentShip != null) u.Add("currentShip", _u.currentShip.sid.ToString());
-        if (_u.inventoryData != null) u.Add("inventory", _u.inventoryData.ToJSON());
-        if (_u.missionData != null) u.Add("missions", _u.missionData.ToJSON());
-        if (_u.featManager != null) u.Add("featLog", _u.featManager.ToJSON());
-        return u;
-    }
+	// The player's data as the universe answer carries it.
+	public static JSONClass UserToJSON(UserData _u)
+	{
+		JSONClass u = new JSONClass();
+		u.Add("userName", _u.userName ?? "");
+		u.Add("softCurrency", _u.softCurrency.ToString());
+		u.Add("premiumCurrency", _u.premiumCurrency.ToString());
+		u.Add("R1", _u.R1.ToString());
+		u.Add("R2", _u.R2.ToString());
+		u.Add("R3", _u.R3.ToString());
+		u.Add("elo", _u.elo.ToString());
+		u.Add("totalWins", _u.totalWins.ToString());
+		u.Add("totalLosses", _u.totalLosses.ToString());
+		if (_u.country != null) u.Add("country", _u.country);
+		JSONArray ships = new JSONArray();
+		foreach (ShipData s in _u.availableShips) ships.Add(s.ToJSON());
+		u.Add("ships", ships);
+		if (_u.currentShip != null) u.Add("currentShip", _u.currentShip.sid.ToString());
+		if (_u.inventoryData != null) u.Add("inventory", _u.inventoryData.ToJSON());
+		if (_u.missionData != null) u.Add("missions", _u.missionData.ToJSON());
+		if (_u.featManager != null) u.Add("featLog", _u.featManager.ToJSON());
+		return u;
+	}
 
-    private JSONNode Handle(string _action, JSONClass _data)
-    {
-        JSONClass st = LoadState();
-        JSONClass res = new JSONClass();
-        res.Add("serverTime", GetServerTime().ToString());
-        switch (_action)
-        {
-            case "auth":
-                string id = PlayerPrefs.GetString("offlineUid", "");
-                if (string.IsNullOrEmpty(id))
-                {
-                    id = UnityEngine.Random.Range(1, int.MaxValue).ToString();
-                    PlayerPrefs.SetString("offlineUid", id);
-                }
-                res.Add("uid", id);
-                res.Add("token", "offline");
-                res.Add("config", new JSONClass());
-                return res;
-            case "auth/merge":
-            case "login":
-            case "customizer":
-            case "customizer/pre":
-                return res;
-            case "universe":
-                res.Add("user", st["user"]);
-                res.Add("flags", st["flags"]);
-                return res;
-            case "flags/set":
-                if (st["flags"][_data["category"].Value] == null || st["flags"][_data["category"].Value].AsObject == null) st["flags"].Add(_data["category"], new JSONClass());
-                st["flags"][_data["category"].Value].Add(_data["flag"], _data["value"]);
-                break;
-            case "flags/remove":
-                if (st["flags"][_data["category"].Value] != null) st["flags"][_data["category"].Value].Remove(_data["flag"].Value);
-                break;
-            case "flags/removeCategory":
-                st["flags"].Remove(_data["category"].Value);
-                break;
-            case "demo/reset":
-                st.Add("user", NewUser());
-                st.Add("flags", new JSONClass());
-                SaveState();
-                return res;
-            case "pvp/match":
-                res.Add("battlesDisabled", "true");
-                return res;
-            case "leagues/get":
-                List<string> seasons = DefinitionsManager.Instance.GetSkuList("seasons");
-                res.Add("seasonSku", seasons != null && seasons.Count > 0 ? seasons[0] : "");
-                res.Add("seasonTimeLeft", "604800000");
-                return res;
-            case "roompack/open":
-                List<string> rooms = DefinitionsManager.Instance.GetSkuList("rooms");
-                string picked = "";
-                for (int i = 0; rooms != null && rooms.Count > 0 && i < 3; i++)
-                {
-                    picked += (i > 0 ? "," : "") + rooms[UnityEngine.Random.Range(0, rooms.Count)];
-                }
-                res.Add("rooms", picked);
-                break;
-            case "fleet/accept":
-                res.Add("shipSku", _data["shipSku"]);
-                break;
-            case "feats/sync":
-                res.Add("featLog", _data["new"]);
-                break;
-            case "/api/leaderboard/global":
-            case "/api/leaderboard/local":
-            case "/api/leaderboard/friends":
-                res.Add("current", new JSONArray());
-                return res;
-        }
-        if (InstanceManager.MyUserData != null && InstanceManager.MyUserData.availableShips != null && InstanceManager.MyUserData.availableShips.Count > 0)
-        {
-            st.Add("user", UserToJSON(InstanceManager.MyUserData));
-        }
-        SaveState();
-        return res;
-    }
+	private JSONNode Handle(string _action, JSONClass _data)
+	{
+		JSONClass st = LoadState();
+		JSONClass res = new JSONClass();
+		res.Add("serverTime", GetServerTime().ToString());
+		switch (_action)
+		{
+			case "auth":
+				string id = PlayerPrefs.GetString("offlineUid", "");
+				if (string.IsNullOrEmpty(id))
+				{
+					id = UnityEngine.Random.Range(1, int.MaxValue).ToString();
+					PlayerPrefs.SetString("offlineUid", id);
+				}
+				res.Add("uid", id);
+				res.Add("token", "offline");
+				res.Add("config", new JSONClass());
+				return res;
+			case "auth/merge":
+			case "login":
+			case "customizer":
+			case "customizer/pre":
+				return res;
+			case "universe":
+				res.Add("user", st["user"]);
+				res.Add("flags", st["flags"]);
+				return res;
+			case "flags/set":
+				if (st["flags"][_data["category"].Value] == null || st["flags"][_data["category"].Value].AsObject == null) st["flags"].Add(_data["category"], new JSONClass());
+				st["flags"][_data["category"].Value].Add(_data["flag"], _data["value"]);
+				break;
+			case "flags/remove":
+				if (st["flags"][_data["category"].Value] != null) st["flags"][_data["category"].Value].Remove(_data["flag"].Value);
+				break;
+			case "flags/removeCategory":
+				st["flags"].Remove(_data["category"].Value);
+				break;
+			case "demo/reset":
+				st.Add("user", NewUser());
+				st.Add("flags", new JSONClass());
+				SaveState();
+				return res;
+			case "pvp/match":
+				res.Add("battlesDisabled", "true");
+				return res;
+			case "leagues/get":
+				List<string> seasons = DefinitionsManager.Instance.GetSkuList("seasons");
+				res.Add("seasonSku", seasons != null && seasons.Count > 0 ? seasons[0] : "");
+				res.Add("seasonTimeLeft", "604800000");
+				return res;
+			case "roompack/open":
+				List<string> rooms = DefinitionsManager.Instance.GetSkuList("rooms");
+				string picked = "";
+				for (int i = 0; rooms != null && rooms.Count > 0 && i < 3; i++)
+				{
+					picked += (i > 0 ? "," : "") + rooms[UnityEngine.Random.Range(0, rooms.Count)];
+				}
+				res.Add("rooms", picked);
+				break;
+			case "fleet/accept":
+				res.Add("shipSku", _data["shipSku"]);
+				break;
+			case "feats/sync":
+				res.Add("featLog", _data["new"]);
+				break;
+			case "/api/leaderboard/global":
+			case "/api/leaderboard/local":
+			case "/api/leaderboard/friends":
+				res.Add("current", new JSONArray());
+				return res;
+		}
+		if (InstanceManager.MyUserData != null && InstanceManager.MyUserData.availableShips != null && InstanceManager.MyUserData.availableShips.Count > 0)
+		{
+			st.Add("user", UserToJSON(InstanceManager.MyUserData));
+		}
+		SaveState();
+		return res;
+	}
 }

@@ -1,4 +1,3 @@
-// Task that drives a scene button through a UIButtonSceneEvent (teach, unlock, show...) and ends when the scene is done with it.
 public class ButtonTask : Task
 {
 	private UIButtonSceneEvent.EAction action;

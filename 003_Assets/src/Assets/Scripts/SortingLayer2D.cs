@@ -1,32 +1,31 @@
-// Keeps a 2D renderer's order in its sorting layer.
 using UnityEngine;
 
 public class SortingLayer2D : MonoBehaviour
 {
-    [SerializeField]
-    private int order;
+	[SerializeField]
+	private int order;
 
-    public int orderInLayer
-    {
-        get { return order; }
-        set
-        {
-            order = value;
-            Apply();
-        }
-    }
+	public int orderInLayer
+	{
+		get { return order; }
+		set
+		{
+			order = value;
+			Apply();
+		}
+	}
 
-    private void Awake()
-    {
-        Apply();
-    }
+	private void Awake()
+	{
+		Apply();
+	}
 
-    private void Apply()
-    {
-        Renderer r = GetComponent<Renderer>();
-        if (r != null)
-        {
-            r.sortingOrder = order;
-        }
-    }
+	private void Apply()
+	{
+		Renderer r = GetComponent<Renderer>();
+		if (r != null)
+		{
+			r.sortingOrder = order;
+		}
+	}
 }

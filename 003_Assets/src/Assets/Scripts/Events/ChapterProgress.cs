@@ -1,18 +1,16 @@
-// EventManager payload: ChapterProgress.
-
 public class ChapterProgress : CustomEvent
 {
-    public string chapterSku;
-    public int progress;
+	public string chapterSku;
+	public int progress;
 
-    public ChapterProgress()
-    {
-        type = EventManager.EventName.ChapterProgress;
-    }
+	public ChapterProgress()
+	{
+		type = EventManager.EventName.ChapterProgress;
+	}
 
-    public void Setup(string _chapterSku, int _progress)
-    {
-        chapterSku = _chapterSku;
-        progress = _progress;
-    }
+	public void Setup(string _chapterSku, int _progress)
+	{
+		chapterSku = _chapterSku;
+		progress = _progress;
+	}
 }

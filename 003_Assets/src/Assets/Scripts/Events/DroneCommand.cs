@@ -1,12 +1,10 @@
-// EventManager payload: DroneCommand.
-
 public class DroneCommand : CustomEvent
 {
-    public DroneView drone;
-    public string command;
+	public DroneView drone;
+	public string command;
 
-    public DroneCommand()
-    {
-        type = EventManager.EventName.DroneCommand;
-    }
+	public DroneCommand()
+	{
+		type = EventManager.EventName.DroneCommand;
+	}
 }

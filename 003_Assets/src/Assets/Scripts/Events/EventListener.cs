@@ -1,5 +1,4 @@
-// Receiver of EventManager's events.
 public interface EventListener
 {
-    void OnCustomEvent(EventManager.EventName type, CustomEvent ev);
+	void OnCustomEvent(EventManager.EventName type, CustomEvent ev);
 }

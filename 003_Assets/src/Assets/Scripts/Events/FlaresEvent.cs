@@ -1,12 +1,10 @@
-// EventManager payload: FlaresEvent.
-
 public class FlaresEvent : CustomEvent
 {
-    public ShipView ship;
-    public int ammount;
+	public ShipView ship;
+	public int ammount;
 
-    public FlaresEvent()
-    {
-        type = EventManager.EventName.FlaresEvent;
-    }
+	public FlaresEvent()
+	{
+		type = EventManager.EventName.FlaresEvent;
+	}
 }

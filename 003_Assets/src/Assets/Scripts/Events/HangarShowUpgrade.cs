@@ -1,11 +1,9 @@
-// EventManager payload: HangarShowUpgrade.
-
 public class HangarShowUpgrade : CustomEvent
 {
-    public ShipData shipUpgrade;
+	public ShipData shipUpgrade;
 
-    public HangarShowUpgrade()
-    {
-        type = EventManager.EventName.HangarShowUpgrade;
-    }
+	public HangarShowUpgrade()
+	{
+		type = EventManager.EventName.HangarShowUpgrade;
+	}
 }

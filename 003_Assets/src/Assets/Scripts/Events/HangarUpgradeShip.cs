@@ -1,11 +1,9 @@
-// EventManager payload: HangarUpgradeShip.
-
 public class HangarUpgradeShip : CustomEvent
 {
-    public ShipData upgrade;
+	public ShipData upgrade;
 
-    public HangarUpgradeShip()
-    {
-        type = EventManager.EventName.HangarUpgradeShip;
-    }
+	public HangarUpgradeShip()
+	{
+		type = EventManager.EventName.HangarUpgradeShip;
+	}
 }

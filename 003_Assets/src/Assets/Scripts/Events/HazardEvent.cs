@@ -1,12 +1,10 @@
-// EventManager payload: HazardEvent.
-
 public class HazardEvent : CustomEvent
 {
-    public SceneManager.HazardCommand command;
-    public DefinitionNode hazard;
+	public SceneManager.HazardCommand command;
+	public DefinitionNode hazard;
 
-    public HazardEvent()
-    {
-        type = EventManager.EventName.HazardEvent;
-    }
+	public HazardEvent()
+	{
+		type = EventManager.EventName.HazardEvent;
+	}
 }

@@ -1,14 +1,12 @@
-// EventManager payload: MissileCommand.
-
 public class MissileCommand : CustomEvent
 {
-    public Missile missile;
-    public ECommand command;
+	public Missile missile;
+	public ECommand command;
 
-    public MissileCommand()
-    {
-        type = EventManager.EventName.MissileCommand;
-    }
+	public MissileCommand()
+	{
+		type = EventManager.EventName.MissileCommand;
+	}
 
-    public enum ECommand { START, DESTROY, INTERCEPTED, BLOCKED, MISSED }
+	public enum ECommand { START, DESTROY, INTERCEPTED, BLOCKED, MISSED }
 }

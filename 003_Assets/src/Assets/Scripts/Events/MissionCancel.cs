@@ -1,18 +1,16 @@
-// EventManager payload: MissionCancel.
-
 public class MissionCancel : CustomEvent
 {
-    public long id;
-    public bool byUser;
+	public long id;
+	public bool byUser;
 
-    public MissionCancel()
-    {
-        type = EventManager.EventName.MissionCancel;
-    }
+	public MissionCancel()
+	{
+		type = EventManager.EventName.MissionCancel;
+	}
 
-    public void Setup(long _id, bool _byUser)
-    {
-        id = _id;
-        byUser = _byUser;
-    }
+	public void Setup(long _id, bool _byUser)
+	{
+		id = _id;
+		byUser = _byUser;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: PopupEvent.
-
 public class PopupEvent : CustomEvent
 {
-    public Popup popup;
+	public Popup popup;
 
-    public PopupEvent()
-    {
-        type = EventManager.EventName.PopupOpen;
-    }
+	public PopupEvent()
+	{
+		type = EventManager.EventName.PopupOpen;
+	}
 }

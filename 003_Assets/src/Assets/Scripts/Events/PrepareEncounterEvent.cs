@@ -1,11 +1,9 @@
-// EventManager payload: PrepareEncounterEvent.
-
 public class PrepareEncounterEvent : CustomEvent
 {
-    public bool front;
+	public bool front;
 
-    public PrepareEncounterEvent()
-    {
-        type = EventManager.EventName.PrepareEncounter;
-    }
+	public PrepareEncounterEvent()
+	{
+		type = EventManager.EventName.PrepareEncounter;
+	}
 }

@@ -1,12 +1,10 @@
-// EventManager payload: RepairRoom.
-
 public class RepairRoom : CustomEvent
 {
-    public RoomView rv;
-    public int repairValue;
+	public RoomView rv;
+	public int repairValue;
 
-    public RepairRoom()
-    {
-        type = EventManager.EventName.RepairRoom;
-    }
+	public RepairRoom()
+	{
+		type = EventManager.EventName.RepairRoom;
+	}
 }

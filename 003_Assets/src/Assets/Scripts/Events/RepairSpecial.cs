@@ -1,12 +1,10 @@
-// EventManager payload: RepairSpecial.
-
 public class RepairSpecial : CustomEvent
 {
-    public long owner;
-    public int repairValue;
+	public long owner;
+	public int repairValue;
 
-    public RepairSpecial()
-    {
-        type = EventManager.EventName.RepairSpecial;
-    }
+	public RepairSpecial()
+	{
+		type = EventManager.EventName.RepairSpecial;
+	}
 }

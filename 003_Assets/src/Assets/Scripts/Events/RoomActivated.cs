@@ -1,13 +1,12 @@
-// EventManager payload: RoomActivated.
 using UnityEngine;
 
 public class RoomActivated : CustomEvent
 {
-    public RoomView room;
-    public GameObject target;
+	public RoomView room;
+	public GameObject target;
 
-    public RoomActivated()
-    {
-        type = EventManager.EventName.RoomActivated;
-    }
+	public RoomActivated()
+	{
+		type = EventManager.EventName.RoomActivated;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: RoomDestroyed.
-
 public class RoomDestroyed : CustomEvent
 {
-    public RoomView room;
+	public RoomView room;
 
-    public RoomDestroyed()
-    {
-        type = EventManager.EventName.RoomDestroyed;
-    }
+	public RoomDestroyed()
+	{
+		type = EventManager.EventName.RoomDestroyed;
+	}
 }

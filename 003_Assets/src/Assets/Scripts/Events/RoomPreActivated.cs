@@ -1,11 +1,9 @@
-// EventManager payload: RoomPreActivated.
-
 public class RoomPreActivated : CustomEvent
 {
-    public RoomView room;
+	public RoomView room;
 
-    public RoomPreActivated()
-    {
-        type = EventManager.EventName.RoomPreActivated;
-    }
+	public RoomPreActivated()
+	{
+		type = EventManager.EventName.RoomPreActivated;
+	}
 }

@@ -1,12 +1,10 @@
-// EventManager payload: RoomsInventoryCategory.
-
 public class RoomsInventoryCategory : CustomEvent
 {
-    public RoomData.ERoomCategory selectedCategory;
-    public bool flipped;
+	public RoomData.ERoomCategory selectedCategory;
+	public bool flipped;
 
-    public RoomsInventoryCategory()
-    {
-        type = EventManager.EventName.RoomsInventoryCategory;
-    }
+	public RoomsInventoryCategory()
+	{
+		type = EventManager.EventName.RoomsInventoryCategory;
+	}
 }

@@ -1,12 +1,10 @@
-// EventManager payload: ShieldEvent.
-
 public class ShieldEvent : CustomEvent
 {
-    public ShipView ship;
-    public int ammount;
+	public ShipView ship;
+	public int ammount;
 
-    public ShieldEvent()
-    {
-        type = EventManager.EventName.ShieldEvent;
-    }
+	public ShieldEvent()
+	{
+		type = EventManager.EventName.ShieldEvent;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: ShipSlotLoaded.
-
 public class ShipSlotLoaded : CustomEvent
 {
-    public ShipView sv;
+	public ShipView sv;
 
-    public ShipSlotLoaded()
-    {
-        type = EventManager.EventName.ShipSlotLoaded;
-    }
+	public ShipSlotLoaded()
+	{
+		type = EventManager.EventName.ShipSlotLoaded;
+	}
 }

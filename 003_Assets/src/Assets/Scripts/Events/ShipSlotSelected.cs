@@ -1,13 +1,11 @@
-// EventManager payload: ShipSlotSelected.
-
 public class ShipSlotSelected : CustomEvent
 {
-    public ShipData ship;
-    public bool setShipToUserData = true;
-    public bool forceReload;
+	public ShipData ship;
+	public bool setShipToUserData = true;
+	public bool forceReload;
 
-    public ShipSlotSelected()
-    {
-        type = EventManager.EventName.ShipSlotSelected;
-    }
+	public ShipSlotSelected()
+	{
+		type = EventManager.EventName.ShipSlotSelected;
+	}
 }

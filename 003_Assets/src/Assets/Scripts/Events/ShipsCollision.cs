@@ -1,12 +1,10 @@
-// EventManager payload: ShipsCollision.
-
 public class ShipsCollision : CustomEvent
 {
-    public ShipView ship1;
-    public ShipView ship2;
+	public ShipView ship1;
+	public ShipView ship2;
 
-    public ShipsCollision()
-    {
-        type = EventManager.EventName.ShipsCollision;
-    }
+	public ShipsCollision()
+	{
+		type = EventManager.EventName.ShipsCollision;
+	}
 }

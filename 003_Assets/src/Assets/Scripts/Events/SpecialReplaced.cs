@@ -1,12 +1,10 @@
-// EventManager payload: SpecialReplaced.
-
 public class SpecialReplaced : CustomEvent
 {
-    public ShipView ship;
-    public RoomModel room;
+	public ShipView ship;
+	public RoomModel room;
 
-    public SpecialReplaced()
-    {
-        type = EventManager.EventName.SpecialReplaced;
-    }
+	public SpecialReplaced()
+	{
+		type = EventManager.EventName.SpecialReplaced;
+	}
 }

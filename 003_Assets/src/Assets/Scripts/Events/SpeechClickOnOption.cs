@@ -1,13 +1,12 @@
-// EventManager payload: SpeechClickOnOption.
 using UnityEngine;
 
 public class SpeechClickOnOption : CustomEvent
 {
-    public int optionId;
-    public GameObject optionsContainer;
+	public int optionId;
+	public GameObject optionsContainer;
 
-    public SpeechClickOnOption()
-    {
-        type = EventManager.EventName.SpeechClickOnOption;
-    }
+	public SpeechClickOnOption()
+	{
+		type = EventManager.EventName.SpeechClickOnOption;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: SpeechExitSequence.
-
 public class SpeechExitSequence : CustomEvent
 {
-    public SpeechPlayer.OnPlaySequenceDone onPlaySequenceDone;
+	public SpeechPlayer.OnPlaySequenceDone onPlaySequenceDone;
 
-    public SpeechExitSequence()
-    {
-        type = EventManager.EventName.SpeechExitSequence;
-    }
+	public SpeechExitSequence()
+	{
+		type = EventManager.EventName.SpeechExitSequence;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: TravelerMovesBack.
-
 public class TravelerMovesBack : CustomEvent
 {
-    public float distance;
+	public float distance;
 
-    public TravelerMovesBack()
-    {
-        type = EventManager.EventName.TravelerMovesBack;
-    }
+	public TravelerMovesBack()
+	{
+		type = EventManager.EventName.TravelerMovesBack;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: UICameraEvent.
-
 public class UICameraEvent : CustomEvent
 {
-    public UICamera UICamera;
+	public UICamera UICamera;
 
-    public UICameraEvent()
-    {
-        type = EventManager.EventName.UIRegisterCamera;
-    }
+	public UICameraEvent()
+	{
+		type = EventManager.EventName.UIRegisterCamera;
+	}
 }

@@ -1,12 +1,11 @@
-// EventManager payload: UINoButton.
 using UnityEngine;
 
 public class UINoButton : CustomEvent
 {
-    public Vector3 screenPosition;
+	public Vector3 screenPosition;
 
-    public UINoButton()
-    {
-        type = EventManager.EventName.UINoButton;
-    }
+	public UINoButton()
+	{
+		type = EventManager.EventName.UINoButton;
+	}
 }

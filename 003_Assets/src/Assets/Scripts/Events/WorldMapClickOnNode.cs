@@ -1,11 +1,9 @@
-// EventManager payload: WorldMapClickOnNode.
-
 public class WorldMapClickOnNode : CustomEvent
 {
-    public string nodeSku;
+	public string nodeSku;
 
-    public WorldMapClickOnNode()
-    {
-        type = EventManager.EventName.WorldMapClickOnNode;
-    }
+	public WorldMapClickOnNode()
+	{
+		type = EventManager.EventName.WorldMapClickOnNode;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: WorldMapDoubleClickOnNode.
-
 public class WorldMapDoubleClickOnNode : CustomEvent
 {
-    public string nodeSku;
+	public string nodeSku;
 
-    public WorldMapDoubleClickOnNode()
-    {
-        type = EventManager.EventName.WorldMapDoubleClickOnNode;
-    }
+	public WorldMapDoubleClickOnNode()
+	{
+		type = EventManager.EventName.WorldMapDoubleClickOnNode;
+	}
 }

@@ -1,12 +1,10 @@
-// EventManager payload: WorldMapGoToBattle.
-
 public class WorldMapGoToBattle : CustomEvent
 {
-    public string shipSku;
-    public string aiSku;
+	public string shipSku;
+	public string aiSku;
 
-    public WorldMapGoToBattle()
-    {
-        type = EventManager.EventName.WorldMapGoToBattle;
-    }
+	public WorldMapGoToBattle()
+	{
+		type = EventManager.EventName.WorldMapGoToBattle;
+	}
 }

@@ -1,11 +1,9 @@
-// EventManager payload: WorldMapGoToNode.
-
 public class WorldMapGoToNode : CustomEvent
 {
-    public string nodeSku;
+	public string nodeSku;
 
-    public WorldMapGoToNode()
-    {
-        type = EventManager.EventName.WorldMapGoToNode;
-    }
+	public WorldMapGoToNode()
+	{
+		type = EventManager.EventName.WorldMapGoToNode;
+	}
 }

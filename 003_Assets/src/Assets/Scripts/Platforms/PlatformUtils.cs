@@ -1,4 +1,3 @@
-// Device services the game asks for: country code, runtime permissions, toasts, free storage, sharing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,156 +6,156 @@ using UnityEngine;
 
 public class PlatformUtils
 {
-    public delegate void PermissionAllowed();
+	public delegate void PermissionAllowed();
 
-    // Permission ids as the game passes them (0 storage, 1 contacts / offline read).
-    public static class PermissionType
-    {
-        public const int STORAGE = 0;
-        public const int READ_OFFLINE = 1;
-    }
+	// Permission ids as the game passes them (0 storage, 1 contacts / offline read).
+	public static class PermissionType
+	{
+		public const int STORAGE = 0;
+		public const int READ_OFFLINE = 1;
+	}
 
-    public static string[] english = new string[]
-    {
-        "The game needs access to the device storage to save its data.",
-        "The game needs access to your contacts to find your friends."
-    };
+	public static string[] english = new string[]
+	{
+		"The game needs access to the device storage to save its data.",
+		"The game needs access to your contacts to find your friends."
+	};
 
-    private static PlatformUtils instance;
+	private static PlatformUtils instance;
 
-    public static PlatformUtils Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = new PlatformUtils();
-            }
-            return instance;
-        }
-    }
+	public static PlatformUtils Instance
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = new PlatformUtils();
+			}
+			return instance;
+		}
+	}
 
-    // On this device permissions are granted once asked.
-    private HashSet<int> granted = new HashSet<int> { PermissionType.STORAGE };
-    private bool infoOpen;
-    private Queue<string> toasts = new Queue<string>();
-    private string toastShown;
-    private float toastTime;
+	// On this device permissions are granted once asked.
+	private HashSet<int> granted = new HashSet<int> { PermissionType.STORAGE };
+	private bool infoOpen;
+	private Queue<string> toasts = new Queue<string>();
+	private string toastShown;
+	private float toastTime;
 
-    public string GetCountryCode()
-    {
-        string region = "US";
-        try
-        {
-            string name = RegionInfo.CurrentRegion.TwoLetterISORegionName;
-            if (name.Length == 2 && char.IsLetter(name[0]) && name != "IV")
-            {
-                region = name;
-            }
-        }
-        catch (ArgumentException)
-        {
-        }
-        return region;
-    }
+	public string GetCountryCode()
+	{
+		string region = "US";
+		try
+		{
+			string name = RegionInfo.CurrentRegion.TwoLetterISORegionName;
+			if (name.Length == 2 && char.IsLetter(name[0]) && name != "IV")
+			{
+				region = name;
+			}
+		}
+		catch (ArgumentException)
+		{
+		}
+		return region;
+	}
 
-    public static string GetLocalizedMessage(int _permission)
-    {
-        string tid = "TID_PERMISSION_INFO_" + _permission;
-        string text = Localization.Get(tid);
-        return text == tid ? null : text;
-    }
+	public static string GetLocalizedMessage(int _permission)
+	{
+		string tid = "TID_PERMISSION_INFO_" + _permission;
+		string text = Localization.Get(tid);
+		return text == tid ? null : text;
+	}
 
-    public bool isPermissionGranted(int _permission)
-    {
-        return granted.Contains(_permission);
-    }
+	public bool isPermissionGranted(int _permission)
+	{
+		return granted.Contains(_permission);
+	}
 
-    public bool isPermissionDeniedForever(int _permission)
-    {
-        return false;
-    }
+	public bool isPermissionDeniedForever(int _permission)
+	{
+		return false;
+	}
 
-    public void askPermission(int _permission)
-    {
-        granted.Add(_permission);
-    }
+	public void askPermission(int _permission)
+	{
+		granted.Add(_permission);
+	}
 
-    public void AskPermission(int _permission, PermissionAllowed _onAllowed, PermissionAllowed _onDenied = null, string _rationale = null)
-    {
-        askPermission(_permission);
-        if (isPermissionGranted(_permission))
-        {
-            if (_onAllowed != null)
-            {
-                _onAllowed();
-            }
-        }
-        else if (_onDenied != null)
-        {
-            _onDenied();
-        }
-    }
+	public void AskPermission(int _permission, PermissionAllowed _onAllowed, PermissionAllowed _onDenied = null, string _rationale = null)
+	{
+		askPermission(_permission);
+		if (isPermissionGranted(_permission))
+		{
+			if (_onAllowed != null)
+			{
+				_onAllowed();
+			}
+		}
+		else if (_onDenied != null)
+		{
+			_onDenied();
+		}
+	}
 
-    public void ShowInfoAboutRequiredPermissions(string _title, string _message, string _button)
-    {
-        Debug.Log("[PlatformUtils] " + _title + ": " + _message + " [" + _button + "]");
-        infoOpen = true;
-    }
+	public void ShowInfoAboutRequiredPermissions(string _title, string _message, string _button)
+	{
+		Debug.Log("[PlatformUtils] " + _title + ": " + _message + " [" + _button + "]");
+		infoOpen = true;
+	}
 
-    // The player acknowledges the dialog: it reads closed from the next check on.
-    public bool IsInfoAboutRequiredPermissionsClosed()
-    {
-        bool closed = !infoOpen;
-        infoOpen = false;
-        return closed;
-    }
+	// The player acknowledges the dialog: it reads closed from the next check on.
+	public bool IsInfoAboutRequiredPermissionsClosed()
+	{
+		bool closed = !infoOpen;
+		infoOpen = false;
+		return closed;
+	}
 
-    public void openSettingsPage()
-    {
-        Debug.Log("[PlatformUtils] open settings page");
-    }
+	public void openSettingsPage()
+	{
+		Debug.Log("[PlatformUtils] open settings page");
+	}
 
-    public void MakeToast(string _text)
-    {
-        toasts.Enqueue(_text);
-    }
+	public void MakeToast(string _text)
+	{
+		toasts.Enqueue(_text);
+	}
 
-    // Shows queued toasts one at a time, two seconds each.
-    public void LogicUpdate()
-    {
-        if (toastShown != null)
-        {
-            toastTime -= Time.deltaTime;
-            if (toastTime > 0f)
-            {
-                return;
-            }
-            toastShown = null;
-        }
-        if (toasts.Count > 0)
-        {
-            toastShown = toasts.Dequeue();
-            toastTime = 2f;
-            Debug.Log("[Toast] " + toastShown);
-        }
-    }
+	// Shows queued toasts one at a time, two seconds each.
+	public void LogicUpdate()
+	{
+		if (toastShown != null)
+		{
+			toastTime -= Time.deltaTime;
+			if (toastTime > 0f)
+			{
+				return;
+			}
+			toastShown = null;
+		}
+		if (toasts.Count > 0)
+		{
+			toastShown = toasts.Dequeue();
+			toastTime = 2f;
+			Debug.Log("[Toast] " + toastShown);
+		}
+	}
 
-    public long getFreeDataSpaceAvailable()
-    {
-        try
-        {
-            string path = Path.GetFullPath(Application.persistentDataPath);
-            return new DriveInfo(Path.GetPathRoot(path)).AvailableFreeSpace;
-        }
-        catch (Exception)
-        {
-            return long.MaxValue;
-        }
-    }
+	public long getFreeDataSpaceAvailable()
+	{
+		try
+		{
+			string path = Path.GetFullPath(Application.persistentDataPath);
+			return new DriveInfo(Path.GetPathRoot(path)).AvailableFreeSpace;
+		}
+		catch (Exception)
+		{
+			return long.MaxValue;
+		}
+	}
 
-    public void ShareImage(string _fileName, string _text)
-    {
-        Debug.Log("[PlatformUtils] share " + _fileName + ": " + _text + (File.Exists(_fileName) ? string.Empty : " (missing file)"));
-    }
+	public void ShareImage(string _fileName, string _text)
+	{
+		Debug.Log("[PlatformUtils] share " + _fileName + ": " + _text + (File.Exists(_fileName) ? string.Empty : " (missing file)"));
+	}
 }

@@ -1,2 +1,1 @@
-// How a mission's bookmark shows on a map node.
 public enum EBookmarkMode { Hidden, Normal, PlayPresentation }

@@ -1,173 +1,171 @@
-// The map opened from a settlement scene: it shows the map-and-navigation prefab in map mode and,
-// when a destination is chosen and the ship is ready, starts the jump in the navigation scene.
 using UnityEngine;
 
 public class WorldMapLightController : EventListener
 {
-    public delegate void CheckIfShipIsReadyToSail(EventDelegate.Callback _onReady);
+	public delegate void CheckIfShipIsReadyToSail(EventDelegate.Callback _onReady);
 
-    public static WorldMapLightController _instance;
+	public static WorldMapLightController _instance;
 
-    private Transform parent;
-    private GameObject prefab;
-    private CheckIfShipIsReadyToSail checkIfShipIsReady;
-    private WorldMapAndNavigationController.EMissionLogMode missionLogMode;
-    private GameObject map;
-    private WorldMapAndMissionsController mapAndMissions;
-    private EventDelegate.Callback onClose;
-    private bool isOpen;
-    private bool wasShown;
-    private string nodeToSku;
+	private Transform parent;
+	private GameObject prefab;
+	private CheckIfShipIsReadyToSail checkIfShipIsReady;
+	private WorldMapAndNavigationController.EMissionLogMode missionLogMode;
+	private GameObject map;
+	private WorldMapAndMissionsController mapAndMissions;
+	private EventDelegate.Callback onClose;
+	private bool isOpen;
+	private bool wasShown;
+	private string nodeToSku;
 
-    public WorldMapLightController()
-    {
-        _instance = this;
-    }
+	public WorldMapLightController()
+	{
+		_instance = this;
+	}
 
-    public void Setup(Transform _parent, GameObject _prefab, CheckIfShipIsReadyToSail _checkIfShipIsReady, WorldMapAndNavigationController.EMissionLogMode _missionLogMode = WorldMapAndNavigationController.EMissionLogMode.Default)
-    {
-        parent = _parent;
-        prefab = _prefab;
-        checkIfShipIsReady = _checkIfShipIsReady;
-        missionLogMode = _missionLogMode;
-        EventManager.Instance.AddEventListener(EventManager.EventName.WorldMapGoToNode, this);
-        EventManager.Instance.AddEventListener(EventManager.EventName.WorldMapClickOnEnterCity, this);
-    }
+	public void Setup(Transform _parent, GameObject _prefab, CheckIfShipIsReadyToSail _checkIfShipIsReady, WorldMapAndNavigationController.EMissionLogMode _missionLogMode = WorldMapAndNavigationController.EMissionLogMode.Default)
+	{
+		parent = _parent;
+		prefab = _prefab;
+		checkIfShipIsReady = _checkIfShipIsReady;
+		missionLogMode = _missionLogMode;
+		EventManager.Instance.AddEventListener(EventManager.EventName.WorldMapGoToNode, this);
+		EventManager.Instance.AddEventListener(EventManager.EventName.WorldMapClickOnEnterCity, this);
+	}
 
-    public void OpenMap(EventDelegate.Callback _onClose)
-    {
-        onClose = _onClose;
-        if (map == null)
-        {
-            map = Object.Instantiate(prefab) as GameObject;
-            map.transform.parent = parent;
-            WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
-            if (wmanc != null)
-            {
-                wmanc.SetMissionLogModeByDefault(missionLogMode);
-            }
-        }
-        else
-        {
-            map.SetActive(true);
-            WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
-            if (wmanc != null)
-            {
-                wmanc.OpenMap(missionLogMode);
-            }
-        }
-        isOpen = true;
-        wasShown = false;
-    }
+	public void OpenMap(EventDelegate.Callback _onClose)
+	{
+		onClose = _onClose;
+		if (map == null)
+		{
+			map = Object.Instantiate(prefab) as GameObject;
+			map.transform.parent = parent;
+			WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
+			if (wmanc != null)
+			{
+				wmanc.SetMissionLogModeByDefault(missionLogMode);
+			}
+		}
+		else
+		{
+			map.SetActive(true);
+			WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
+			if (wmanc != null)
+			{
+				wmanc.OpenMap(missionLogMode);
+			}
+		}
+		isOpen = true;
+		wasShown = false;
+	}
 
-    public bool IsMapOpen()
-    {
-        return isOpen;
-    }
+	public bool IsMapOpen()
+	{
+		return isOpen;
+	}
 
-    public void CloseMap()
-    {
-        if (!isOpen)
-        {
-            return;
-        }
-        isOpen = false;
-        if (map != null)
-        {
-            WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
-            if (wmanc != null)
-            {
-                wmanc.CloseMap();
-            }
-            map.SetActive(false);
-        }
-        if (onClose != null)
-        {
-            EventDelegate.Callback cb = onClose;
-            onClose = null;
-            cb();
-        }
-    }
+	public void CloseMap()
+	{
+		if (!isOpen)
+		{
+			return;
+		}
+		isOpen = false;
+		if (map != null)
+		{
+			WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
+			if (wmanc != null)
+			{
+				wmanc.CloseMap();
+			}
+			map.SetActive(false);
+		}
+		if (onClose != null)
+		{
+			EventDelegate.Callback cb = onClose;
+			onClose = null;
+			cb();
+		}
+	}
 
-    // The map may also be closed from its own interface.
-    public void Update()
-    {
-        if (!isOpen || map == null)
-        {
-            return;
-        }
-        if (mapAndMissions == null)
-        {
-            mapAndMissions = map.GetComponentInChildren<WorldMapAndMissionsController>();
-        }
-        if (mapAndMissions != null)
-        {
-            bool open = mapAndMissions.IsOpen();
-            if (open)
-            {
-                wasShown = true;
-            }
-            else if (wasShown)
-            {
-                CloseMap();
-            }
-        }
-    }
+	// The map may also be closed from its own interface.
+	public void Update()
+	{
+		if (!isOpen || map == null)
+		{
+			return;
+		}
+		if (mapAndMissions == null)
+		{
+			mapAndMissions = map.GetComponentInChildren<WorldMapAndMissionsController>();
+		}
+		if (mapAndMissions != null)
+		{
+			bool open = mapAndMissions.IsOpen();
+			if (open)
+			{
+				wasShown = true;
+			}
+			else if (wasShown)
+			{
+				CloseMap();
+			}
+		}
+	}
 
-    public void OnDestroy()
-    {
-        if (EventManager.IsValid())
-        {
-            EventManager.Instance.RemoveEventListener(EventManager.EventName.WorldMapGoToNode, this);
-            EventManager.Instance.RemoveEventListener(EventManager.EventName.WorldMapClickOnEnterCity, this);
-        }
-        if (map != null)
-        {
-            Object.Destroy(map);
-            map = null;
-        }
-        onClose = null;
-        if (_instance == this)
-        {
-            _instance = null;
-        }
-    }
+	public void OnDestroy()
+	{
+		if (EventManager.IsValid())
+		{
+			EventManager.Instance.RemoveEventListener(EventManager.EventName.WorldMapGoToNode, this);
+			EventManager.Instance.RemoveEventListener(EventManager.EventName.WorldMapClickOnEnterCity, this);
+		}
+		if (map != null)
+		{
+			Object.Destroy(map);
+			map = null;
+		}
+		onClose = null;
+		if (_instance == this)
+		{
+			_instance = null;
+		}
+	}
 
-    public void OnCustomEvent(EventManager.EventName _type, CustomEvent _ev)
-    {
-        if (!isOpen)
-        {
-            return;
-        }
-        switch (_type)
-        {
-            case EventManager.EventName.WorldMapClickOnEnterCity:
-                CloseMap();
-                break;
-            case EventManager.EventName.WorldMapGoToNode:
-                nodeToSku = (_ev as WorldMapGoToNode).nodeSku;
-                if (checkIfShipIsReady != null)
-                {
-                    checkIfShipIsReady(Sail);
-                }
-                else
-                {
-                    Sail();
-                }
-                break;
-        }
-    }
+	public void OnCustomEvent(EventManager.EventName _type, CustomEvent _ev)
+	{
+		if (!isOpen)
+		{
+			return;
+		}
+		switch (_type)
+		{
+			case EventManager.EventName.WorldMapClickOnEnterCity:
+				CloseMap();
+				break;
+			case EventManager.EventName.WorldMapGoToNode:
+				nodeToSku = (_ev as WorldMapGoToNode).nodeSku;
+				if (checkIfShipIsReady != null)
+				{
+					checkIfShipIsReady(Sail);
+				}
+				else
+				{
+					Sail();
+				}
+				break;
+		}
+	}
 
-    private void Sail()
-    {
-        string from = InstanceManager.WorldMapManager.GetShipCurrentNodeSku();
-        if (string.IsNullOrEmpty(nodeToSku) || nodeToSku == from)
-        {
-            return;
-        }
-        Session.Instance.SetupJump(from, nodeToSku);
-        InstanceManager.RequestNetwork.SaveWorldMapJumpStarted(from, nodeToSku);
-        CloseMap();
-        InstanceManager.FlowManager.GoToWorldMapAndNavigation();
-    }
+	private void Sail()
+	{
+		string from = InstanceManager.WorldMapManager.GetShipCurrentNodeSku();
+		if (string.IsNullOrEmpty(nodeToSku) || nodeToSku == from)
+		{
+			return;
+		}
+		Session.Instance.SetupJump(from, nodeToSku);
+		InstanceManager.RequestNetwork.SaveWorldMapJumpStarted(from, nodeToSku);
+		CloseMap();
+		InstanceManager.FlowManager.GoToWorldMapAndNavigation();
+	}
 }

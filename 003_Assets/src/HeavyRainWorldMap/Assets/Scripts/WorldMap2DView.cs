@@ -1,16 +1,15 @@
-// The 2D world-map view: the access colours its widgets use.
 using UnityEngine;
 
 public class WorldMap2DView : WorldMapView
 {
-    public static Color accessibleColor = Color.white;
-    public Color inaccessible = Color.gray;
-    public Color accessible = Color.white;
-    public Color selected = new Color(1f, 0.8f, 0f);
+	public static Color accessibleColor = Color.white;
+	public Color inaccessible = Color.gray;
+	public Color accessible = Color.white;
+	public Color selected = new Color(1f, 0.8f, 0f);
 
-    private void Awake()
-    {
-        accessibleColor = accessible;
-        WorldMap2DSetAccessView.SetColors(inaccessible, accessible, selected);
-    }
+	private void Awake()
+	{
+		accessibleColor = accessible;
+		WorldMap2DSetAccessView.SetColors(inaccessible, accessible, selected);
+	}
 }

@@ -1,5 +1,4 @@
-// What PopupPlunder asks of the rules.
 public interface IRulesManager
 {
-    int GetPricePC(DefinitionNode def);
+	int GetPricePC(DefinitionNode def);
 }

@@ -1,25 +1,24 @@
-// A language of the game: its text file, ISO code, flag icon and name TID.
 using System.Collections.Generic;
 
 public class LocalizationDef
 {
-    public string sku;
-    public string txtName;
-    public string isoCode;
-    public string iconName;
-    public string tidName;
+	public string sku;
+	public string txtName;
+	public string isoCode;
+	public string iconName;
+	public string tidName;
 
-    public LocalizationDef(DefinitionNode def)
-    {
-        sku = def.sku;
-        txtName = def.Get("txtName");
-        isoCode = def.Get("isoCode");
-        iconName = def.Get("iconName");
-        tidName = def.Get("tidName");
-    }
+	public LocalizationDef(DefinitionNode def)
+	{
+		sku = def.sku;
+		txtName = def.Get("txtName");
+		isoCode = def.Get("isoCode");
+		iconName = def.Get("iconName");
+		tidName = def.Get("tidName");
+	}
 
-    public static List<string> GetSkuList()
-    {
-        return DefinitionsManager.Instance.GetSkuList("localization");
-    }
+	public static List<string> GetSkuList()
+	{
+		return DefinitionsManager.Instance.GetSkuList("localization");
+	}
 }

@@ -1,28 +1,27 @@
-// The platform the player signed in with on builds whose store is a social platform (SOURCE_PLATFORM FACEBOOK).
 public class LoginPlatform
 {
-    private static LoginPlatform instance;
+	private static LoginPlatform instance;
 
-    public static LoginPlatform Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = BuildSettings.SOURCE_PLATFORM == BuildSettings.ESourcePlatform.FACEBOOK ? new LoginPlatformFacebook() : new LoginPlatform();
-            }
-            return instance;
-        }
-    }
+	public static LoginPlatform Instance
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = BuildSettings.SOURCE_PLATFORM == BuildSettings.ESourcePlatform.FACEBOOK ? new LoginPlatformFacebook() : new LoginPlatform();
+			}
+			return instance;
+		}
+	}
 
-    // No platform account: no id, no picture.
-    public virtual string GetUserId()
-    {
-        return string.Empty;
-    }
+	// No platform account: no id, no picture.
+	public virtual string GetUserId()
+	{
+		return string.Empty;
+	}
 
-    public virtual string GetUserPictureURL()
-    {
-        return null;
-    }
+	public virtual string GetUserPictureURL()
+	{
+		return null;
+	}
 }

@@ -1,41 +1,40 @@
-// Weibo sign-in for the builds that use it instead of Facebook. This device has no Weibo client: sign-in never succeeds.
 public class WeiboManager
 {
-    public class UserProfile
-    {
-        public string id = string.Empty;
-        public string name = string.Empty;
-        public string pictureUrl = string.Empty;
-    }
+	public class UserProfile
+	{
+		public string id = string.Empty;
+		public string name = string.Empty;
+		public string pictureUrl = string.Empty;
+	}
 
-    public delegate void Callback();
+	public delegate void Callback();
 
-    public Callback OnLoginSucceed;
-    public Callback OnLoginErrorCallBack;
+	public Callback OnLoginSucceed;
+	public Callback OnLoginErrorCallBack;
 
-    private UserProfile profile;
+	private UserProfile profile;
 
-    public bool IsLoggedIn
-    {
-        get { return profile != null; }
-    }
+	public bool IsLoggedIn
+	{
+		get { return profile != null; }
+	}
 
-    public UserProfile GetUserProfile()
-    {
-        return profile ?? new UserProfile();
-    }
+	public UserProfile GetUserProfile()
+	{
+		return profile ?? new UserProfile();
+	}
 
-    public void Login()
-    {
-        Debug.Log("[WEIBO] no Weibo client on this device");
-        if (OnLoginErrorCallBack != null)
-        {
-            OnLoginErrorCallBack();
-        }
-    }
+	public void Login()
+	{
+		Debug.Log("[WEIBO] no Weibo client on this device");
+		if (OnLoginErrorCallBack != null)
+		{
+			OnLoginErrorCallBack();
+		}
+	}
 
-    public void Logout()
-    {
-        profile = null;
-    }
+	public void Logout()
+	{
+		profile = null;
+	}
 }

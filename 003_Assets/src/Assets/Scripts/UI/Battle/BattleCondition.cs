@@ -1,8 +1,7 @@
-// The results of the epic-battle grading (PvPFightManager.EpicBattleConditionState.GetResult).
 public static class BattleCondition
 {
-    public static class eResult
-    {
-        public const int NON_EPIC = PvPFightManager.RESULT_EPIC_BATTLE_NOT_EPIC;
-    }
+	public static class eResult
+	{
+		public const int NON_EPIC = PvPFightManager.RESULT_EPIC_BATTLE_NOT_EPIC;
+	}
 }

@@ -1,5 +1,3 @@
-// Task of the daily missions auto flow: when the daily missions have news (an update, or a reward to collect) it opens them in the inbox,
-// and it is done when that popup closes.
 public class DailyMissionsAutoFlowTask : Task, EventListener {
 	private Popup popup = null;
 

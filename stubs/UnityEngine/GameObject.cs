@@ -138,7 +138,8 @@ namespace UnityEngine
                         }
             }
             int before = tr.children.Count;
-            Component made = AddRaw(type);
+            // A collider of the scene's UI is a box, as NGUI's are.
+            Component made = AddRaw(type == typeof(Collider) ? typeof(BoxCollider) : type);
             Host.Wire(made, Host.WireDepth);
             Host.WireHeld(made);
             for (int i = before; i < tr.children.Count; i++) Host.Enter(tr.children[i].go);

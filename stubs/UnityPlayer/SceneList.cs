@@ -92,6 +92,8 @@ public static class SceneList
         Host.PrefabScripts["PopInfoLeagues"] = typeof(PopupInfoLeagues);
         Host.BlankContent[typeof(CustomizationUI)] = CustomizationLinks;
         Host.PrefabScripts["PopupUnboltDone"] = typeof(PopupMessage);
+        // The loading widget shows a terrain and its fill for each of the map's territories.
+        Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Territories(w, "terrain"); ((LoadingWidget)w).filleds = Territories(w, "filled"); };
         Host.PrefabMade = PrefabContent;
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         Host.RuntimeFields.Add("RoomButton.editShipUI");
@@ -149,6 +151,11 @@ public static class SceneList
             slot.parentShip = view;
             view.slots.Add(slot);
         }
+    }
+
+    static UI2DSprite[] Territories(Component _widget, string _name)
+    {
+        return Enumerable.Range(1, 6).Select(i => Host.PrefabScript<UI2DSprite>(Host.PrefabChild(_widget.gameObject, _name + i), false)).ToArray();
     }
 
     // The tuning screen's pages and scroll point back at it, and the pieces page scrolls the screen's scroll.

@@ -16,14 +16,7 @@ public static class GameRun
     {
         if (gameServer != null) gameServer.Stop();
         gameServer = null;
-        // The previous run quits (Host.Reset sends OnApplicationQuit); a new process starts with its shutdown flags down.
-        Host.Reset();
-        foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
-            t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
-        foreach (Type t in new[] { typeof(EventManager), typeof(Session) })
-            t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        // A tutorial left before the energy bar starts leaves the player's energy switch off; a new process has it on.
-        ShipController.loadManaPlayer = true;
+        NewProcess();
         DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
         // Two free ports of the system, the HTTP API's and the PvP socket's.
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0), probePvP = new TcpListener(IPAddress.Loopback, 0);
@@ -38,6 +31,25 @@ public static class GameRun
             gameServer.Start();
         }
         Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
+    }
+
+    // The previous run quits (Host.Reset sends OnApplicationQuit); a new process starts with its shutdown flags down.
+    static void NewProcess()
+    {
+        Host.Reset();
+        foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
+            t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
+        foreach (Type t in new[] { typeof(EventManager), typeof(Session) })
+            t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        // A tutorial left before the energy bar starts leaves the player's energy switch off; a new process has it on.
+        ShipController.loadManaPlayer = true;
+    }
+
+    // The player starts the program again on the same data folder, online with the same server.
+    public static void Restart()
+    {
+        NewProcess();
+        Program.Start(DataPath, false, "http://127.0.0.1:" + gameServer.Port);
     }
 
     // The served data, with a file of the server's answers beside it (customizer.json, config.json).

@@ -44,10 +44,7 @@ public class MiscTests
     // Performs a speech of two options and returns their views once a player can pick one.
     static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform)
     {
-        GameObject body = (GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView");
-        SpeechBodyOptionsSetView view = body.GetComponent<SpeechBodyOptionsSetView>();
-        if (view.optionViewPrefab.GetComponent<SpeechBodyOptionView>() == null) view.optionViewPrefab.AddComponent<SpeechBodyOptionView>();
-        if (view.background.GetComponent<TweenPosition>() == null) view.background.gameObject.AddComponent<TweenPosition>();
+        SpeechBodyOptionsSetView view = ((GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView")).GetComponent<SpeechBodyOptionsSetView>();
         perform();
         SpeechBodyOptionView[] options = null;
         Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == 2, 300), "the options were not shown");
@@ -393,6 +390,15 @@ public class MiscTests
         Assert.Same(settings, Popups.GetLastPopup());
     }
 
+    // The player taps the first table of the tavern: the camera zooms to it and its mission is presented in a speech.
+    static void TapTavernTable()
+    {
+        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
+        FieldInfo tables = typeof(TavernUI).GetField("tableButtons", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(GameRun.TickUntil(() => tables.GetValue(tavern) != null, 500), "no tables");
+        HangarTests.Click(((TableButton[])tables.GetValue(tavern))[0].button, "OnClicked");
+    }
+
     [Fact]
     public void ATavernMissionPresentedInASpeechIsTakenOnYes()
     {
@@ -401,25 +407,26 @@ public class MiscTests
         FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
         Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
         Mission first = ((List<Mission>)candidates.GetValue(tavern))[0];
-        // The player picks the first mission on the table.
-        SpeechBodyOptionView[] options = ShowSpeechOptions(() => typeof(TavernUI).GetMethod("OnSideMissionSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tavern, new object[] { 0 }));
+        SpeechBodyOptionView[] options = ShowSpeechOptions(TapTavernTable);
         options[0].OnSelect();
         Assert.True(GameRun.TickUntil(() => first.IsActive(), 600), "the mission was not taken");
         Assert.Equal(1, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
     }
 
     [Fact]
-    public void TheTutorialFunnelFollowsTheStepsAndKeepsItsPlaceOnTheServer()
+    public void TheTutorialFunnelKeepsItsStepOnTheNextStart()
     {
         Land(true);
         TutorialFunnel funnel = InstanceManager.MetricsManager.tutorialFunnel;
         Assert.Equal("01.02_speech_battle1", funnel.GetWaittingForStep());
-        // A speech appears, as the first battle's does: the funnel moves on and the server keeps its place.
-        SpeechTask speech = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
-            new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
-        ShowSpeechOptions(() => speech.Perform());
-        Assert.Equal("01.03_click_speech_battle1", funnel.GetWaittingForStep());
+        // The first speech, from a tavern's table: the funnel moves on and the server keeps its place.
+        TapTavernTable();
+        Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "01.03_click_speech_battle1", 300), "the speech did not move the funnel");
         Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
+        // The next start reads the step once the universe's flags are in.
+        GameRun.Restart();
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
+        Assert.Equal("01.03_click_speech_battle1", InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep());
     }
 
     [Fact]

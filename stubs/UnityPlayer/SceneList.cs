@@ -65,7 +65,7 @@ public static class SceneList
         }
     }
 
-    // The tavern's table button prefab field holds the game's prefab.
+    // The tavern's table button prefab field holds the game's prefab; its camera carries the tween that zooms to a tapped table.
     public class TavernScene : MonoBehaviour
     {
         public TavernUI tavern;
@@ -73,6 +73,7 @@ public static class SceneList
         void Awake()
         {
             tavern.tableButtonPrefab = Resources.Load("TableButton") as GameObject;
+            Camera.main.gameObject.AddComponent<TweenPosition>().enabled = false;
         }
     }
 
@@ -124,6 +125,11 @@ public static class SceneList
                 Host.PrefabScript<UILabel>(Host.PrefabChild(r, "Amount"));
             }
         }
+        // A speech's character view and the background of its bodies slide in with their tweens; the options body's option view carries its script.
+        if (go.name == "SpeechViewCharacterOnLeft") Host.PrefabScript<TweenPosition>(Host.PrefabScript<SpeechEnterExitStrategy>(go).gameObject);
+        SpeechBodyView body = go.GetComponent<SpeechBodyView>();
+        if (body != null) Host.PrefabScript<TweenPosition>(body.background.gameObject);
+        if (body is SpeechBodyOptionsSetView) Host.PrefabScript<SpeechBodyOptionView>(((SpeechBodyOptionsSetView)body).optionViewPrefab);
         // The battle's feedback text carries its script and the tweens it plays.
         if (go.name == "MainFeedBackText")
         {

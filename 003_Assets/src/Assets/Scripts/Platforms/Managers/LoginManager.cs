@@ -124,7 +124,6 @@ public class LoginManager
 		// The customizer comes in the auth response (as LoginUI's onAuth takes it).
 		JSONNode customizer = _response["customizer"];
 		if (customizer != null) InstanceManager.CustomizerManager.processCustomizer(customizer, false);
-		if (InstanceManager.MetricsManager != null) InstanceManager.MetricsManager.Init();
 		if (InstanceManager.SocialPlatfomsManager != null) InstanceManager.SocialPlatfomsManager.Init();
 		if (InstanceManager.StoreManager != null) InstanceManager.StoreManager.RequestProducts();
 		InstanceManager.RequestNetwork.Login();
@@ -141,6 +140,7 @@ public class LoginManager
 		{
 			loggingIn = false;
 			InstanceManager.FlowManager.OnRequestUniverseResponse(_response);
+			if (InstanceManager.MetricsManager != null) InstanceManager.MetricsManager.Init();
 			InstanceManager.DailyMissionsController.OnLogin();
 			if (PlayerPrefs.GetInt(KEY_EXTERNAL_DISABLED, 0) == 0 && InstanceManager.Config.UseSocialPlatforms())
 			{

@@ -124,22 +124,47 @@ public class MiscTests
         Assert.False(UISceneController.Instance.IsASpeechMissionBeingPlayed());
     }
 
-    [Fact]
-    public void RenameFromTheProfileTabReachesTheServer()
+    // The player opens the inbox from the top bar.
+    static PopupInbox OpenInbox()
     {
-        Land(true);
         UISceneController.Instance.GetTopUI().OnProfileButton();
         Host.Tick(10);
-        PopupInbox inbox = Assert.IsType<PopupInbox>(Popups.GetLastPopup());
-        inbox.popupProfile.OnEditNameClicked();
+        return Assert.IsType<PopupInbox>(Popups.GetLastPopup());
+    }
+
+    // The player taps the name's edit button of the inbox's profile tab.
+    static PopupInsertName OpenRename(PopupInbox _inbox)
+    {
+        _inbox.popupProfile.OnEditNameClicked();
         Host.Tick(10);
-        PopupInsertName rename = Assert.IsType<PopupInsertName>(Popups.GetLastPopup());
+        return Assert.IsType<PopupInsertName>(Popups.GetLastPopup());
+    }
+
+    [Fact]
+    public void TheInboxOpensOnTheProfileTab()
+    {
+        Land(false);
+        PopupInbox inbox = OpenInbox();
+        Assert.True(inbox.popupProfile.gameObject.activeInHierarchy);
+        Assert.False(inbox.popupTeaserUI.gameObject.activeSelf);
+        Assert.False(inbox.popupDailyMissionsBody.gameObject.activeSelf);
+        Assert.Equal(Localization.Get("TID_HANGAR_SHIP_LEVEL", "1"), inbox.popupProfile.ridingShipLevel.text);
+    }
+
+    [Fact]
+    public void ARenameShowsInTheReopenedProfile()
+    {
+        Land(true);
+        PopupInbox inbox = OpenInbox();
+        PopupInsertName rename = OpenRename(inbox);
         rename.inputText.value = "Captain Nemo";
         rename.OnInsertText();
         Assert.True(rename.confirmButton.isEnabled);
         rename.OnConfirm();
         Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
-        Assert.Equal("Captain Nemo", inbox.popupProfile.playerName.text);
+        inbox.OnCloseButton();
+        Host.Tick(30);
+        Assert.Equal("Captain Nemo", OpenInbox().popupProfile.playerName.text);
     }
 
     [Fact]
@@ -211,9 +236,7 @@ public class MiscTests
     public void RenameRefusesAnEmptyName()
     {
         Land(false);
-        PopupInsertName rename = InstanceManager.PopupFactory.GetPopupInsertName();
-        Popups.EnqueuePopup(rename);
-        Host.Tick(10);
+        PopupInsertName rename = OpenRename(OpenInbox());
         rename.inputText.value = "";
         rename.OnInsertText();
         Assert.False(rename.confirmButton.isEnabled);
@@ -334,12 +357,10 @@ public class MiscTests
     public void TheCaptainsLogListsWhatIsOpenAndLocksItsButtonsOutOfTheCity()
     {
         Land(true);
-        UISceneController.Instance.GetTopUI().OnProfileButton();
-        Host.Tick(10);
-        PopupInbox inbox = Assert.IsType<PopupInbox>(Popups.GetLastPopup());
-        inbox.tabCaptainLog.value = true;
-        inbox.OnTabCaptainLogChange();
+        PopupInbox inbox = OpenInbox();
+        HangarTests.Click(inbox.tabCaptainLog, "OnClick");
         Assert.True(inbox.popupTeaserUI.gameObject.activeSelf);
+        Assert.False(inbox.popupProfile.gameObject.activeSelf);
         TeaserLineWidget[] lines = inbox.popupTeaserUI.teaserGrid.GetComponentsInChildren<TeaserLineWidget>(true);
         // One ship: no fleet line.
         Assert.Equal(new[] { "TID_JOURNAL_SYSTEM_PACKS_TITLE", "TID_DAILY_MISSION_TAB_NAME", "TID_GENERAL_TAVERN" }, System.Array.ConvertAll(lines, l => l.tileLabel.Tid));

@@ -139,7 +139,7 @@ public class SocialTests
         UISceneController.Instance.GetTopUI().OnProfileButton();
         Ticks(10);
         PopupInbox inbox = Assert.IsType<PopupInbox>(InstanceManager.PopupManager.GetLastPopup());
-        Tap(inbox.tabDailyMissions.gameObject, inbox.OnTabDailyMissionsChange);
+        Tap(inbox.tabDailyMissions.gameObject);
         return inbox.popupDailyMissionsBody;
     }
 

@@ -110,6 +110,15 @@ namespace UnityEngine
                 foreach (object e in (IList)v) n.Add(Remap(e, map));
                 return n;
             }
+            // An instance of a serializable class of the game (a toggle's EventDelegate) is copied, its links remapped.
+            if (v != null && v.GetType().IsClass && !(v is Delegate) && v.GetType().IsDefined(typeof(SerializableAttribute), false) && v.GetType().Assembly != typeof(object).Assembly)
+            {
+                object n = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(v.GetType());
+                for (Type k = v.GetType(); k != typeof(object); k = k.BaseType)
+                    foreach (FieldInfo f in k.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                        f.SetValue(n, Remap(f.GetValue(v), map));
+                return n;
+            }
             return v;
         }
     }

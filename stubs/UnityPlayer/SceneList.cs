@@ -130,6 +130,14 @@ public static class SceneList
         SpeechBodyView body = go.GetComponent<SpeechBodyView>();
         if (body != null) Host.PrefabScript<TweenPosition>(body.background.gameObject);
         if (body is SpeechBodyOptionsSetView) Host.PrefabScript<SpeechBodyOptionView>(((SpeechBodyOptionsSetView)body).optionViewPrefab);
+        // The inbox's tabs are toggles of one group, each calling its tab's handler on a change.
+        PopupInbox inbox = go.GetComponent<PopupInbox>();
+        if (inbox != null)
+            foreach (var tab in new[] { (inbox.tabProfile, "OnTabProfileChange"), (inbox.tabCaptainLog, "OnTabCaptainLogChange"), (inbox.tabDailyMissions, "OnTabDailyMissionsChange") })
+            {
+                tab.Item1.group = 1;
+                EventDelegate.Add(tab.Item1.onChange, new EventDelegate(inbox, tab.Item2));
+            }
         // The battle's feedback text carries its script and the tweens it plays.
         if (go.name == "MainFeedBackText")
         {

@@ -173,7 +173,15 @@ public abstract class RequestNetwork : MonoBehaviour
 	public void ForceOutOfSync() { Send("debug/outOfSync", P()); }
 	public void RequestDeviceSettings() { Send("device/settings", P("model", SystemInfo.deviceModel)); }
 	public void SetLanguage(string _iso) { Send("user/language", P("language", _iso)); }
-	public void SaveUserName(string _name) { Send("user/name", P("name", _name)); }
+	public void SaveUserName(string _name)
+	{
+		Send("user/name", P("name", _name), (a, r) =>
+		{
+			if (r == null) return;
+			InstanceManager.MyUserData.userName = _name;
+			EventManager.Instance.DispatchEvent(EventManager.EventName.UserNameChanged);
+		});
+	}
 	public void AddSocialApi(string _platform, string _id, string _token) { Send("/api/social/add", P("platform", _platform, "id", _id, "token", _token)); }
 	public void GetSocialMapping(JSONNode _ids) { Send("/api/social/mappings", P("ids", _ids)); }
 	public void PendingTransactions(bool _fromWelcome) { Send("purchase/pending", P("welcome", _fromWelcome)); }

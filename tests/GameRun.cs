@@ -43,6 +43,9 @@ public static class GameRun
             t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         // A tutorial left before the energy bar starts leaves the player's energy switch off; a new process has it on.
         ShipController.loadManaPlayer = true;
+        // The social platforms manager (kept across the game's own restarts) and the sign-in record start afresh.
+        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Facebook.Unity.FB.Calls.Clear();
     }
 
     // The player starts the program again on the same data folder, online with the same server.

@@ -1,5 +1,6 @@
 extern alias server;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -9,9 +10,6 @@ public class MiscTests
 {
     static void Land(bool online)
     {
-        // A new process: the social platforms manager (kept across game restarts) and the sign-in record start afresh.
-        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        Facebook.Unity.FB.Calls.Clear();
         GameRun.Start(online);
         // Online, frames run while the server answers on its own time.
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
@@ -82,24 +80,25 @@ public class MiscTests
     }
 
     [Fact]
-    public void LanguageChosenInTheSettingsIsUsedAndToldToTheServer()
+    public void LanguageChosenInTheSettingsShowsItsTextsAndIsToldToTheServer()
     {
         Land(true);
         SettingsUI settings = OpenSettingsFromTopBar();
         settings.OnLanguage();
         LanguagesUI languages = Assert.IsType<LanguagesUI>(Popups.GetLastPopup());
-        languages.flagPrefab.AddComponent<UIEventTrigger>();
-        Dress<UISprite>(languages.flagPrefab, "Background", "Image");
-        Dress<UILabel>(languages.flagPrefab, "Label");
         Host.Tick(10);
+        // Each flag names its language in the current one.
         Transform flags = languages.languagesTable.transform;
-        Assert.Equal(2, flags.childCount);
+        Assert.Equal(new[] { "English", "Spanish" }, new[] { 0, 1 }.Select(i => flags.GetChild(i).FindChild("Label").GetComponent<UILabel>().text));
         try
         {
-            EventDelegate.Execute(flags.GetChild(1).GetComponent<UIEventTrigger>().onClick);
+            HangarTests.Click(flags.GetChild(1).GetComponent<UIEventTrigger>(), "OnClick");
             Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
-            Assert.Equal("Desierto Rojo", Localization.Get("TID_SECTOR_1"));
             languages.OnClosePopup();
+            Host.Tick(30);
+            // The settings show their texts in Spanish.
+            Assert.Equal("Español", settings.languageLabel.text);
+            Assert.Equal("Desconectado", settings.gameCenterButtonLabel.text);
             Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["language"] == "es", 30000), "the server was not told the language");
         }
         finally
@@ -266,7 +265,6 @@ public class MiscTests
     [Fact]
     public void LoadingShowsTipsWithoutRepeatingThem()
     {
-        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         GameRun.Start(false);
         LoadingScene loading = null;
         Assert.True(GameRun.TickUntil(() => (loading = Object.FindObjectOfType<LoadingScene>()) != null, 300), "no loading scene");
@@ -319,9 +317,13 @@ public class MiscTests
     }
 
     [Fact]
-    public void SharingAVictorySignsInAndPostsItToTheFeed()
+    public void SharingAVictoryOfTheCruiserSignsInAndPostsItToTheFeed()
     {
-        Land(true);
+        // The player buys the cruiser and flies it.
+        NewHangarUI hangar = HangarTests.EnterHangar();
+        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 1000), "no cruiser");
+        HangarTests.Click(hangar, "OnNextShip");
         SignedInToFacebook(() =>
         {
             PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
@@ -364,7 +366,7 @@ public class MiscTests
         TeaserLineWidget[] lines = inbox.popupTeaserUI.teaserGrid.GetComponentsInChildren<TeaserLineWidget>(true);
         // One ship: no fleet line.
         Assert.Equal(new[] { "TID_JOURNAL_SYSTEM_PACKS_TITLE", "TID_DAILY_MISSION_TAB_NAME", "TID_GENERAL_TAVERN" }, System.Array.ConvertAll(lines, l => l.tileLabel.Tid));
-        Assert.Equal(Localization.Get("TID_JOURNAL_SIDE_MISSIONS_AVAILABLE", "2"), lines[2].textLabel.text);
+        Assert.Equal("2 side missions available", lines[2].textLabel.text);
         Assert.DoesNotContain(lines, l => l.vallaraButton.isEnabled);
     }
 
@@ -455,7 +457,6 @@ public class MiscTests
     {
         // The server's customizer sends a popup with a link.
         string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
-        typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         GameRun.Start(true, copy);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
         Assert.True(GameRun.TickUntil(() => Popups.GetLastPopup() is PopupWelcomeUI, 300), "no welcome popup");

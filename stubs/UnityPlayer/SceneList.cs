@@ -138,6 +138,14 @@ public static class SceneList
                 tab.Item1.group = 1;
                 EventDelegate.Add(tab.Item1.onChange, new EventDelegate(inbox, tab.Item2));
             }
+        // A language's flag answers a tap and shows its background, image and name.
+        LanguagesUI languages = go.GetComponent<LanguagesUI>();
+        if (languages != null)
+        {
+            Host.PrefabScript<UIEventTrigger>(languages.flagPrefab);
+            foreach (string n in new[] { "Background", "Image" }) Host.PrefabScript<UISprite>(Host.PrefabChild(languages.flagPrefab, n));
+            Host.PrefabScript<UILabel>(Host.PrefabChild(languages.flagPrefab, "Label"));
+        }
         // The battle's feedback text carries its script and the tweens it plays.
         if (go.name == "MainFeedBackText")
         {

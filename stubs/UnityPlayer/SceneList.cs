@@ -126,7 +126,11 @@ public static class SceneList
             }
         }
         // A speech's character view and the background of its bodies slide in with their tweens; the options body's option view carries its script.
-        if (go.name == "SpeechViewCharacterOnLeft") Host.PrefabScript<TweenPosition>(Host.PrefabScript<SpeechEnterExitStrategy>(go).gameObject);
+        if (go.name == "SpeechViewCharacterOnLeft")
+        {
+            Host.PrefabScript<SpeechEnterExitStrategy>(go);
+            Host.PrefabScript<TweenPosition>(go);
+        }
         SpeechBodyView body = go.GetComponent<SpeechBodyView>();
         if (body != null) Host.PrefabScript<TweenPosition>(body.background.gameObject);
         if (body is SpeechBodyOptionsSetView) Host.PrefabScript<SpeechBodyOptionView>(((SpeechBodyOptionsSetView)body).optionViewPrefab);

@@ -40,7 +40,7 @@ public static class GameRun
         Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
     }
 
-    // The served data, with a file of the server's answers beside it (customizer.json, config.json).
+    // The served data, with a file written over it or beside it (the server's answers customizer.json, config.json).
     public static string ServedWith(string _file, string _json)
     {
         string copy = Path.Combine(Path.GetTempPath(), "sandstorm-served-" + Guid.NewGuid().ToString("N"));

@@ -40,15 +40,8 @@ public class StartTests
     [Fact]
     public void CorruptDownloadFallsBackToTheShippedData()
     {
-        string copy = Path.Combine(Path.GetTempPath(), "sandstorm-corrupt-" + System.Guid.NewGuid().ToString("N"));
-        foreach (string f in Directory.GetFiles(Program.ResourcesRoot(), "*", SearchOption.AllDirectories))
-        {
-            string to = Path.Combine(copy, Path.GetRelativePath(Program.ResourcesRoot(), f));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
         // The served items file no longer matches the size and checksum of the assets table.
-        File.AppendAllText(Path.Combine(copy, "rules", "items.json"), "corrupt");
+        string copy = GameRun.ServedWith(Path.Combine("rules", "items.json"), File.ReadAllText(Path.Combine(Program.ResourcesRoot(), "rules", "items.json")) + "corrupt");
         GameRun.Start(true, copy);
         AssertLandedNewUser();
         Assert.False(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));

@@ -12,10 +12,11 @@ public static class GameRun
     static server::GameServer gameServer;
     public static string DataPath;
 
-    public static void Start(bool online, string serverResources = null)
+    // sameServer: a second device, with its own data folder, against the server already running.
+    public static void Start(bool online, string serverResources = null, bool sameServer = false)
     {
-        if (gameServer != null) gameServer.Stop();
-        gameServer = null;
+        if (gameServer != null && !sameServer) gameServer.Stop();
+        gameServer = sameServer ? gameServer : null;
         // The previous run quits (Host.Reset sends OnApplicationQuit); a new process starts with its shutdown flags down.
         Host.Reset();
         foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
@@ -32,12 +33,12 @@ public static class GameRun
         int port = ((IPEndPoint)probe.LocalEndpoint).Port, pvpPort = ((IPEndPoint)probePvP.LocalEndpoint).Port;
         probe.Stop();
         probePvP.Stop();
-        if (online)
+        if (online && gameServer == null)
         {
             gameServer = new server::GameServer(port, pvpPort, serverResources ?? Program.ResourcesRoot());
             gameServer.Start();
         }
-        Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
+        Program.Start(DataPath, !online, "http://127.0.0.1:" + (gameServer == null ? port : gameServer.Port));
     }
 
     // The served data, with a file written over it or beside it (the server's answers customizer.json, config.json).
@@ -67,6 +68,6 @@ public static class GameRun
 
     public static bool Landed
     {
-        get { return InstanceManager.FlowManager != null && InstanceManager.FlowManager.IsReady && UISceneController.Instance != null; }
+        get { return InstanceManager.FlowManager != null && InstanceManager.FlowManager.IsReady && Session.Instance.loadingLevel == null && UISceneController.Instance != null; }
     }
 }

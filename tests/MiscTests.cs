@@ -337,6 +337,7 @@ public class MiscTests
     public void TheCaptainsLogListsWhatIsOpenAndLocksItsButtonsOutOfTheCity()
     {
         Land(true);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() != DailyMissionsEngine.EStatus.none, 3000), "no daily missions");
         UISceneController.Instance.GetTopUI().OnProfileButton();
         Host.Tick(10);
         PopupInbox inbox = Assert.IsType<PopupInbox>(Popups.GetLastPopup());

@@ -47,4 +47,46 @@ public class StartTests
         Assert.False(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));
         Assert.NotEmpty(DefinitionsManager.Instance.GetDefinitions("items"));
     }
+
+    [Fact]
+    public void WithNoServerTheNoConnectionPopupOpensAndItsRetryLogsInOnceTheServerAnswers()
+    {
+        GameRun.Start(true);
+        SocialTests.Server.Stop(); // nothing listens at the server setting
+        PopupMessage popup = null;
+        Assert.True(GameRun.TickUntil(() => (popup = InstanceManager.PopupManager.GetLastPopup() as PopupMessage) != null, 3000), "no no-connection popup");
+        Assert.Equal(Localization.Get("TID_POPUP_WARNING_NO_CONNECTION_TITLE"), popup.title.text);
+        // The failed download is not taken for one: the start went on with the shipped data.
+        Assert.False(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));
+        SocialTests.Server.Start();
+        HangarTests.Click(popup, "OnClose");
+        AssertLandedNewUser();
+        Assert.True(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));
+    }
+
+    [Fact]
+    public void ASecondDeviceSignedInToTheSamePlatformAccountKeepsTheCloudUser()
+    {
+        // Both devices are signed in to the same platform account; the server's config turns the social platforms on.
+        UnityEngine.SocialPlatforms.Impl.LocalUser platform = (UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser;
+        platform.authenticated = true;
+        platform.id = "g1";
+        try
+        {
+            string served = GameRun.ServedWith("config.json", "{\"useSocialPlatforms\":\"true\"}");
+            GameRun.Start(true, served);
+            Assert.True(GameRun.TickUntil(() => GameRun.Landed && LoginManager.Instance.hasMergedWithExternal()), "the first device did not merge");
+            HangarTests.ServerUser()["softCurrency"] = 777;
+            GameRun.Start(true, served, true);
+            PopupMergingAccounts popup = null;
+            Assert.True(GameRun.TickUntil(() => (popup = InstanceManager.PopupManager.GetLastPopup() as PopupMergingAccounts) != null), "no merge popup");
+            HangarTests.Click(popup, "OnKeepCloudButtonClick");
+            Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the cloud user did not land");
+            Assert.Equal(777, InstanceManager.MyUserData.softCurrency);
+        }
+        finally
+        {
+            Social.Reset();
+        }
+    }
 }

@@ -321,10 +321,11 @@ public class GameServer
                 {
                     if (other != null && other != me && force)
                     {
-                        me.User = other.User;
-                        me.Flags = other.Flags;
+                        me.User = (JsonObject)other.User.DeepClone();
+                        me.Flags = (JsonObject)other.Flags.DeepClone();
                     }
                     byLogin[ext] = me;
+                    res["key"] = me.Key;
                 }
                 break;
             case "universe":

@@ -60,12 +60,12 @@ public static class Program
         switch (name)
         {
             case "managers": return InstanceManager.FlowManager == null || rn == null ? null : "InstanceManager created its managers, network " + (rn.IsOnline() ? "online" : "offline");
-            case "data": return !rn.IsOnline() ? "offline: the shipped data" : File.Exists(ResourceLoader.GetSavedAssetsLUTsFilePath()) ? "assets table and data downloaded and saved" : null;
+            case "data": return !rn.IsOnline() ? "offline: the shipped data" : File.Exists(ResourceLoader.GetSavedAssetsLUTsFilePath()) ? "assets table and data downloaded and saved" : DefinitionsManager.Instance.IsReady() ? "download failed: the shipped data" : null;
             case "definitions": return DefinitionsManager.Instance.IsReady() ? "definitions loaded, language " + Localization.language : null;
             case "policy": return InstanceManager.SettingsManager.HasToShowNewPolicy() ? null : "policy accepted";
             case "login": return rn.IsLogged() ? "logged in, user " + rn.i_uid : null;
             case "universe": return user.currentShip == null ? null : "universe: ship " + user.currentShip.sku + " of " + user.availableShips.Count + ", soft " + user.softCurrency + ", premium " + user.premiumCurrency;
-            default: return InstanceManager.FlowManager.IsReady && UISceneController.Instance != null ? "landed in " + InstanceManager.FlowManager.GetCurrentScene() + " (" + Host.ActiveScene + ")" : null;
+            default: return InstanceManager.FlowManager.IsReady && Session.Instance.loadingLevel == null && UISceneController.Instance != null ? "landed in " + InstanceManager.FlowManager.GetCurrentScene() + " (" + Host.ActiveScene + ")" : null;
         }
     }
 

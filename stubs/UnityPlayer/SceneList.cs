@@ -175,10 +175,10 @@ public static class SceneList
         switch (name)
         {
             case "LaunchScene": return new[] { typeof(LaunchPermissionController) };
-            case "LoadingScene": return new[] { typeof(LoadingScene) };
+            case "LoadingScene": return new[] { typeof(UISceneController), typeof(SceneUI), typeof(LoadingScene) };
             case "LoginScene": return new[] { typeof(LoginUI) };
             case "MoviePlayer": return new[] { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(MoviePlayer) };
-            case "Empty": return new[] { typeof(EmptyScene) };
+            case "Empty": return new[] { typeof(UISceneController), typeof(SceneUI), typeof(EmptyScene) };
             case "PvPLoading": return flowScene;
             case "Profiler": return new[] { typeof(ProfilerSceneManager) };
         }

@@ -85,6 +85,11 @@ public class ResourceLoader
     
     public static void OnUpdateData(string response, string cmd, string responseStatus)
     {
+        if (responseStatus != "200")
+        {
+            EndDownload(true, EDownloadErrorType.REQUEST_FAILED);
+            return;
+        }
         Log("Requesting assetsLUT file... DONE, processing...");
         InstanceManager.MetricsManager.LoadingFunnel(MetricsManager.ELoadingFunnelStep.PREPROCESS, false);
         

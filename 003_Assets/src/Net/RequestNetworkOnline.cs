@@ -54,11 +54,13 @@ public class RequestNetworkOnline : RequestNetwork
 
 	private IEnumerator Get(string _cmd, Action<string, string, string> _onDone)
 	{
+		int turn = postsSent++;
+		while (postsDone < turn) yield return null;
 		WWW www = new WWW(serverUrl + "/" + _cmd);
 		yield return www;
 		postsDone++;
 		connectionFailed = !string.IsNullOrEmpty(www.error);
-		_onDone(connectionFailed ? "{}" : www.text, _cmd, connectionFailed ? www.error : "200");
+		_onDone(www.text, _cmd, connectionFailed ? www.error : "200");
 	}
 
 	protected override void Send(string _action, JSONClass _data, OnActionResponse _onDone = null)

@@ -63,7 +63,6 @@ public class LoginManager
 
 	public void Reset()
 	{
-		Unregister();
 		loggingIn = false;
 		externalAuthenticated = false;
 	}

@@ -359,6 +359,7 @@ public class MiscTests
     public void TheCaptainsLogListsWhatIsOpenAndLocksItsButtonsOutOfTheCity()
     {
         Land(true);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() != DailyMissionsEngine.EStatus.none, 3000), "no daily missions");
         PopupInbox inbox = OpenInbox();
         HangarTests.Click(inbox.tabCaptainLog, "OnClick");
         Assert.True(inbox.popupTeaserUI.gameObject.activeSelf);

@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Battles: PvE through OfflineAuthorizationService and the ship/room models, the PvP arena over the loopback socket, the battle rules.
+// Battles: PvE through OfflineAuthorizationService and the ship/room models, the battle rules.
 public class BattleTests
 {
     // The scene's side of the battle: what the authorization service answers.
@@ -40,12 +40,6 @@ public class BattleTests
 
     const long ENEMY = -1;
     static long me;
-
-    // Frames with the server's threads given time to answer.
-    static bool Wait(System.Func<bool> _done)
-    {
-        return GameRun.TickUntil(() => { System.Threading.Thread.Sleep(2); return _done(); }, 2500);
-    }
 
     // A ship's models as ShipData.SetupRoom wires them: one RoomModel per room of the data, owned by the ship.
     static ShipModel Ship(ShipData _data, long _owner)
@@ -294,53 +288,6 @@ public class BattleTests
         Assert.Equal(Side(fight, "player2").model.maxHP, Side(fight, "player2").model.currentHP);
         // The end of battle: the defeat's results popup.
         Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 600), "no results popup");
-    }
-
-    [Fact]
-    public void PvPMatchOverTheLoopbackSocket()
-    {
-        GameRun.Start(true);
-        Assert.True(Wait(() => GameRun.Landed), "the user did not land");
-        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
-        pvp.StartOnlineMatch(FlowManager.EScene.Tavern, false);
-        // Matchmaking answers 127.0.0.1 and the PvP port; the socket's VERSUS names the bot flying a copy of the player's ship.
-        Assert.True(Wait(() => pvp.enemyPlayerConfig.ship != null), "no enemy found, state " + pvp.State);
-        Assert.True(RealTimeNetwork.Instance.IsConnected());
-        Assert.True(pvp.enemyPlayerConfig.isBot);
-        Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
-        // The battle through RealTimeAuthorizationService: ready, a shot, the end won, the league score from the server.
-        long me = InstanceManager.RequestNetwork.i_uid, bot = pvp.enemyPlayerConfig.id;
-        Fight fight = new GameObject("fight").AddComponent<Fight>();
-        Object.DontDestroyOnLoad(fight.gameObject);
-        RealTimeAuthorizationService auth = new RealTimeAuthorizationService();
-        auth.SetSceneManager(fight);
-        auth.StartService();
-        RealTimeNetwork.Instance.pauseProcessing = false;
-        auth.SceneReady();
-        Assert.True(Wait(() => fight.Started), "the battle did not start");
-        auth.ActivateRoomOn(me, 1, bot, 1);
-        Assert.True(Wait(() => fight.Hits == 1), "the shot was not answered");
-        auth.AuthEndGame(me);
-        Assert.True(Wait(() => fight.Winner != long.MinValue), "the battle did not end");
-        Assert.Equal(me, fight.Winner);
-        Assert.Equal(20, fight.Mine.deltaELO);
-        Assert.Equal(1020, fight.Mine.currentELO);  // the server's record: 1000 + 20
-        auth.StopService();
-        pvp.CancelMatch();
-    }
-
-    [Fact]
-    public void OfflineArenaMeetsTheFakeEnemy()
-    {
-        GameRun.Start(false);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
-        pvp.StartFakeMatch(FlowManager.EScene.Tavern, false);
-        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 2000), "no PvP loading, state " + pvp.State);
-        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
-        Assert.Equal(UserData.EFlowSite.PVP, InstanceManager.MyUserData.GetFlowSite());
-        Assert.Equal(ShipData.GetShipDataBySku(InstanceManager.FlowManager.GetPvPFakeEnemySku()).sku, pvp.enemyPlayerConfig.ship.sku);
-        Assert.False(RealTimeNetwork.Instance.IsConnected());
     }
 }
 

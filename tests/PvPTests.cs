@@ -1,57 +1,58 @@
-extern alias server;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using static SocialTests;
 
-// The PvP arena: from the arena's fight button to the battle scene over the real-time socket and its results.
+// The PvP arena: from the city's arena button to the battle scene over the real-time socket, its results and back.
 public class PvPTests
 {
-    // The arena's rankings popup as its prefab holds it: the tabs' looks, the leagues page (copied from SocialTests).
-    static RankingsPopup OpenArena()
+    [Fact]
+    public void ArenaFightRunsThePvPBattleSceneOverTheSocketToItsResultsAndBack()
     {
-        RankingsPopup rp = ((GameObject)Resources.Load("Prefabs/Popups/RankingsPopup")).GetComponent<RankingsPopup>();
-        foreach (GameObject tab in new[] { rp.topPlayerTab, rp.friendsTab, rp.leaguesTab, rp.factionsWarTab })
+        Land(true);
+        RankingsPopup arena = OpenArena();
+        for (int battle = 1; battle <= 2; battle++)
         {
-            UITabBehavior look = tab.AddComponent<UITabBehavior>();
-            look.backSettings.target = look.textSettings.target = tab;
+            arena.OnFightBtn();
+            ArenaVSPopup vs = null;
+            Assert.True(GameRun.TickUntil(() => (vs = InstanceManager.PopupManager.GetLastPopup() as ArenaVSPopup) != null, 100), "no VS popup");
+            Assert.Equal(ArenaVSPopup.EMode.SEARCHING, vs.mode);
+            // The matchmaking's socket on 127.0.0.1 names the bot, flying a copy of the player's ship.
+            Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 5000), "the match was not found");
+            Assert.Equal(InstanceManager.MyUserData.currentShip.sku, InstanceManager.PvPFlowManager.enemyPlayerConfig.ship.sku);
+            PvPFightManager fight = null;
+            Assert.True(GameRun.TickUntil(() => (fight = Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.FIGHT, 3000), "no fight, state " + fight?.state);
+            // The player retreats through the battle HUD's button and the confirmation's yes: END_BATTLE goes over the socket.
+            fight.GetHud().OnRetreatBtnClicked();
+            PopupMessage confirm = null;
+            Assert.True(GameRun.TickUntil(() => (confirm = Object.FindObjectOfType<PopupMessage>()) != null, 100), "no retreat confirmation");
+            HangarTests.Click(confirm, "OnYes");
+            PopupPvPBattleResults results = null;
+            Assert.True(GameRun.TickUntil(() => (results = Object.FindObjectOfType<PopupPvPBattleResults>()) != null, 3000), "no results, state " + fight.state);
+            Assert.False(RealTimeNetwork.Instance.IsConnected());
+            // The results show the league score the server keeps, and the elo it sent is the player's.
+            long points;
+            Server.League(Server.GetPlayer(InstanceManager.RequestNetwork.uid), out points);
+            Assert.Equal(points.ToString(), results.player1.score.text);
+            Assert.Equal((long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["elo"], InstanceManager.MyUserData.elo);
+            // Tapped through, the results close: the player is back in the city, where the game opens the arena again, after the first battle on the league joined.
+            Assert.True(GameRun.TickUntil(() => { if (results != null && results.gameObject.activeInHierarchy) results.OnTap(); return Object.FindObjectOfType<CityUI>() != null && GameRun.Landed && InstanceManager.PopupManager.GetLastPopup() is RankingsPopup; }, 3000), "not back in the city's arena");
+            Assert.Equal(UserData.EFlowSite.SETTLEMENT, InstanceManager.MyUserData.GetFlowSite());
+            arena = (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
+            PopupLeagues page = null;
+            if (battle == 1) Assert.True(GameRun.TickUntil(() => (page = arena.leaguesBody.GetComponentInChildren<PopupLeagues>()) != null && page.promotionUpTitleLabel.Tid == "TID_PVP_LEAGUE_JOINED_NAME" && page.promotionUpTitleLabel.alpha == 1, 300), "the league joined is not shown");
         }
-        Holds<PopupLeagues>(rp.leaguesBody.popupLeaguesPrefab);
-        PopupLeagues page = rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>();
-        Holds<LeagueWidgetInfo>(page.leaguesInfoWidgetPrefab);
-        Holds<LeaguesLineWidget>(page.rankingLineGO);
-        page.transform.parent = null;
-        foreach (GameObject icon in new[] { page.league001Prefab, page.league002Prefab, page.league003Prefab })
-            for (int i = 0; i < 3; i++) new GameObject("Sprite" + i, typeof(UISprite)).transform.parent = icon.transform;
-        InstanceManager.FlowManager.GetFlowSceneController().PvP_OnArenaBtn();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 5000), "the arena popup did not open");
-        GameRun.TickUntil(() => false, 10);
-        return (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
+        Assert.Equal(2, (long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["totalLosses"]);
     }
 
     [Fact]
-    public void ArenaFightRunsThePvPBattleSceneOverTheSocketToItsResults()
+    public void OfflineArenaFightMeetsTheFakeEnemy()
     {
-        Land(true);
+        Land(false);
         OpenArena().OnFightBtn();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is ArenaVSPopup, 100), "no VS popup");
-        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 5000), "the match was not found");
         PvPFlowManager pvp = InstanceManager.PvPFlowManager;
-        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PvPFightManager>() != null, 2000), "no battle scene, state " + pvp.State);
-        PvPFightManager fight = Object.FindObjectOfType<PvPFightManager>();
-        Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 3000), "no fight, state " + fight.state);
-        // The player retreats through the battle HUD's button and the confirmation's yes: END_BATTLE goes over the socket.
-        fight.GetHud().OnRetreatBtnClicked();
-        PopupMessage confirm = null;
-        Assert.True(GameRun.TickUntil(() => (confirm = Object.FindObjectOfType<PopupMessage>()) != null, 100), "no retreat confirmation");
-        typeof(PopupMessage).GetMethod("OnYes", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(confirm, new object[0]);
-        PopupPvPBattleResults results = null;
-        Assert.True(GameRun.TickUntil(() => (results = Object.FindObjectOfType<PopupPvPBattleResults>()) != null, 3000), "no results, state " + fight.state);
-        Assert.Equal(PvPFightManager.EFightState.END, fight.state);
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 2000), "no PvP loading, state " + pvp.State);
+        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
+        Assert.Equal(ShipData.GetShipDataBySku(InstanceManager.FlowManager.GetPvPFakeEnemySku()).sku, pvp.enemyPlayerConfig.ship.sku);
         Assert.False(RealTimeNetwork.Instance.IsConnected());
-        // The bot wins a retreat: the league score falls by the server's step, in UserData as on the server.
-        Assert.Equal(980, InstanceManager.MyUserData.elo);
-        Assert.Equal(980, (long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["elo"]);
-        Assert.Equal(1, (long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["totalLosses"]);
     }
 }

@@ -256,24 +256,6 @@ public class SocialTests
     }
 
     [Fact]
-    public void FightFromTheArenaOpensTheVSPopupAndTheMatchFoundLoadsThePvPScene()
-    {
-        Land(true);
-        OpenArena().OnFightBtn();
-        ArenaVSPopup vs = null;
-        Assert.True(GameRun.TickUntil(() => (vs = InstanceManager.PopupManager.GetLastPopup() as ArenaVSPopup) != null, 100), "no VS popup");
-        Assert.Equal(ArenaVSPopup.EMode.SEARCHING, vs.mode);
-        // The matchmaking's socket on 127.0.0.1 names the enemy; the PvP loading scene follows.
-        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 5000), "the match was not found");
-        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
-        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
-        Assert.True(RealTimeNetwork.Instance.IsConnected());
-        Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
-        Assert.Equal(UserData.EFlowSite.PVP, InstanceManager.MyUserData.GetFlowSite());
-        pvp.CancelMatch();
-    }
-
-    [Fact]
     public void TheArenaRefusesAFightWhenTheLeagueSeasonIsAlmostOver()
     {
         Land(true);
@@ -295,55 +277,12 @@ public class SocialTests
         return factions;
     }
 
-    // A body of the factions tab as the prefab holds it, its faction widget template carrying the script.
-    static T WarBody<T, W>(GameObject _parent) where T : FactionsWarBody where W : FactionWidget
-    {
-        GameObject go = new GameObject(typeof(T).Name);
-        go.transform.parent = _parent.transform;
-        Holds<T>(go);
-        Holds<W>(go.GetComponent<T>().factionOptionWidgetPrefab);
-        return go.GetComponent<T>();
-    }
-
-    // The arena's rankings popup as its prefab holds it: the tabs' looks, the factions tab's bodies.
-    static void RankingsPrefab()
-    {
-        GameObject prefab = (GameObject)Resources.Load("Prefabs/Popups/RankingsPopup");
-        RankingsPopup rp = prefab.GetComponent<RankingsPopup>();
-        foreach (GameObject tab in new[] { rp.topPlayerTab, rp.friendsTab, rp.leaguesTab, rp.factionsWarTab })
-        {
-            if (tab.GetComponent<UITabBehavior>() != null) continue;
-            UITabBehavior look = tab.AddComponent<UITabBehavior>();
-            look.backSettings.target = look.textSettings.target = tab;
-        }
-        if (rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>() == null)
-        {
-            Holds<PopupLeagues>(rp.leaguesBody.popupLeaguesPrefab);
-            PopupLeagues page = rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>();
-            Holds<LeagueWidgetInfo>(page.leaguesInfoWidgetPrefab);
-            Holds<LeaguesLineWidget>(page.rankingLineGO);
-            page.transform.parent = null; // a prefab of its own, not a child of the tab
-            foreach (GameObject icon in new[] { page.league001Prefab, page.league002Prefab, page.league003Prefab })
-                for (int i = 0; i < 3; i++) new GameObject("Sprite" + i, typeof(UISprite)).transform.parent = icon.transform;
-        }
-        FactionsWarBodyContainer war = rp.factionsWarBody;
-        if (!(war.joinWarBody is JoinFactionWarBody))
-        {
-            war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war.gameObject);
-            RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war.gameObject);
-            Holds<UserFrame>(running.userFramePrefab);
-            UserFrame frame = running.userFramePrefab.GetComponent<UserFrame>();
-            foreach (string label in new[] { "Title", "Score" }) new GameObject(label, typeof(UILabel)).transform.parent = frame.warScoreGO.transform;
-            new GameObject("Icon", typeof(UISprite)).transform.parent = new GameObject("Amount", typeof(UILabel)).transform.parent = frame.rewardTemplate.transform;
-            war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
-        }
-    }
-
-    // The player taps the arena: the rankings popup opens on the tab the game picks.
+    // The player walks out of the tavern into the city and taps its arena button: the rankings popup opens on the tab the game picks.
     internal static RankingsPopup OpenArena()
     {
-        RankingsPrefab();
-        InstanceManager.FlowManager.GetFlowSceneController().PvP_OnArenaBtn();
+        if (InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.Tavern) HangarTests.Click(Object.FindObjectOfType<TavernUI>(), "OnExitBtn", (GameObject)null);
+        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<CityUI>() != null && GameRun.Landed, 600), "not in the city");
+        HangarTests.Click(Object.FindObjectOfType<CityUI>(), "OnArenaBtn");
         Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 5000), "the arena popup did not open");
         Ticks(10);
         return (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();

@@ -460,13 +460,11 @@ public class GameServer
             case "leagues/get":
                 res["seasonSku"] = "";
                 res["seasonTimeLeft"] = 7L * 24 * 3600 * 1000;
-                // In a league once the player has fought in PvP: the league of the highest lower bound the score reaches.
                 JsonObject bounds = new JsonObject();
                 foreach (var kv in (Rules("social.json")["leagues"] as JsonObject) ?? new JsonObject()) bounds[kv.Key] = L(kv.Value["minScore"]);
-                Func<JsonObject, string> league = x => L(x["totalWins"]) + L(x["totalLosses"]) == 0 ? "" : bounds.Where(b => L(b.Value) <= L(x["leagueScore"])).OrderBy(b => L(b.Value)).Select(b => b.Key).LastOrDefault();
                 res["lowerBounds"] = bounds;
-                res["league"] = league(u);
-                res["current"] = new JsonArray(players.Values.Where(p => league(p.User) == league(u)).OrderByDescending(p => L(p.User["leagueScore"]))
+                res["league"] = League(u);
+                res["current"] = new JsonArray(players.Values.Where(p => League(p.User) == League(u)).OrderByDescending(p => L(p.User["leagueScore"]))
                     .Select(p => (JsonNode)new JsonObject { ["uid"] = p.Uid, ["name"] = S(p.User, "userName"), ["score"] = L(p.User["leagueScore"]), ["win"] = L(p.User["totalWins"]), ["loss"] = L(p.User["totalLosses"]) }).ToArray());
                 break;
             case "api/leaderboard/global":
@@ -669,6 +667,22 @@ public class GameServer
                 if (L(m["progress"]) >= L(def["goalAmount"])) m["status"] = "COMPLETED";
             }
             return (int)L(_p.User["elo"]);
+        }
+    }
+
+    // In a league once the player has fought in PvP: the league of the highest lower bound the score reaches.
+    private string League(JsonObject _u)
+    {
+        return L(_u["totalWins"]) + L(_u["totalLosses"]) == 0 ? "" : ((Rules("social.json")["leagues"] as JsonObject) ?? new JsonObject()).Where(b => L(b.Value["minScore"]) <= L(_u["leagueScore"])).OrderBy(b => L(b.Value["minScore"])).Select(b => b.Key).LastOrDefault();
+    }
+
+    // The player's league and league score.
+    public string League(Player _p, out long _score)
+    {
+        lock (sync)
+        {
+            _score = L(_p.User["leagueScore"]);
+            return League(_p.User);
         }
     }
 

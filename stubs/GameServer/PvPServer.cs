@@ -147,17 +147,21 @@ public class PvPServer
         return v;
     }
 
-    // The winner is the one the client names; a retreat or a time-out goes to the bot.
+    // The winner is the one the client names; a retreat or a time-out goes to the bot. The player's outcome carries his league and league score.
     private Message End(GameServer.Player _p, long _userId, EndBattle _sent)
     {
         bool won = _sent != null && _sent.winnerId == _userId && _sent.endBattleState == EndBattle.BattleStateType.WINNER;
+        long before, points;
+        server.League(_p, out before);
         int elo = server.RecordBattle(_p, won, won ? ELO_STEP : -ELO_STEP);
+        EndBattle.RankingOutcome mine = new EndBattle.RankingOutcome { deltaELO = won ? ELO_STEP : -ELO_STEP, currentELO = elo, currentLeague = server.League(_p, out points), currentLeaguePoints = points, deltaLeaguePoints = (int)(points - before) };
+        EndBattle.RankingOutcome bot = new EndBattle.RankingOutcome { deltaELO = -mine.deltaELO, currentLeague = "" };
         EndBattle e = new EndBattle
         {
             endBattleState = _sent != null ? _sent.endBattleState : EndBattle.BattleStateType.RETREAT,
             winnerId = won ? _userId : BOT_ID,
-            winnerOutcome = new EndBattle.RankingOutcome { deltaELO = ELO_STEP, currentELO = won ? elo : 0, currentLeague = "" },
-            loserOutcome = new EndBattle.RankingOutcome { deltaELO = -ELO_STEP, currentELO = won ? 0 : elo, currentLeague = "" }
+            winnerOutcome = won ? mine : bot,
+            loserOutcome = won ? bot : mine
         };
         return new Message { type = Message.MessageType.END_BATTLE, userId = _userId, endBattle = e };
     }

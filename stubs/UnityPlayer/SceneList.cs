@@ -139,6 +139,27 @@ public static class SceneList
             info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
             info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
         }
+        // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
+        // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets.
+        RankingsPopup rankings = go.GetComponent<RankingsPopup>();
+        if (rankings != null)
+        {
+            GameObject page = rankings.leaguesBody.popupLeaguesPrefab;
+            page.transform.parent = null;
+            PopupLeagues leagues = Host.PrefabScript<PopupLeagues>(page);
+            Host.PrefabScript<LeagueWidgetInfo>(leagues.leaguesInfoWidgetPrefab);
+            Host.PrefabScript<LeaguesLineWidget>(leagues.rankingLineGO);
+            foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab })
+                for (int i = 0; i < 3; i++) Host.PrefabScript<UISprite>(Host.PrefabChild(icon, "Sprite" + i));
+            FactionsWarBodyContainer war = rankings.factionsWarBody;
+            war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war);
+            RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war);
+            war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
+            UserFrame frame = Host.PrefabScript<UserFrame>(running.userFramePrefab);
+            foreach (string label in new[] { "Title", "Score" }) Host.PrefabScript<UILabel>(Host.PrefabChild(frame.warScoreGO, label));
+            Host.PrefabScript<UISprite>(Host.PrefabChild(frame.rewardTemplate, "Icon"));
+            Host.PrefabScript<UILabel>(Host.PrefabChild(frame.rewardTemplate, "Amount"));
+        }
         // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;
@@ -151,6 +172,14 @@ public static class SceneList
             slot.parentShip = view;
             view.slots.Add(slot);
         }
+    }
+
+    // A body of the factions tab, its faction widget template carrying the widget's script.
+    static T WarBody<T, W>(FactionsWarBodyContainer _war) where T : FactionsWarBody where W : FactionWidget
+    {
+        T body = Host.PrefabScript<T>(Host.PrefabChild(_war.gameObject, typeof(T).Name));
+        Host.PrefabScript<W>(body.factionOptionWidgetPrefab);
+        return body;
     }
 
     static UI2DSprite[] Territories(Component _widget, string _name)

@@ -55,7 +55,7 @@ public class EconomyTests
     }
 
     // The player opens the shop from the top bar.
-    static ShopUI OpenShop()
+    internal static ShopUI OpenShop()
     {
         TopUI top = Object.FindObjectOfType<TopUI>();
         Click(top, "OnOpenShop", top.shopBtn);
@@ -96,7 +96,7 @@ public class EconomyTests
     }
 
     // The player taps the ship's box, then buy in the ship's info popup.
-    static void BuyShipInShop(ShopUI _shop, string _sku)
+    internal static void BuyShipInShop(ShopUI _shop, string _sku)
     {
         ShopClick(_shop, ShopUI.CATEGORY_SHIPS, _sku);
         Click(Popup<PopupInfoShip>(), "OnBuyClicked");

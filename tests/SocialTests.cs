@@ -49,22 +49,23 @@ public class SocialTests
         Ticks(2);
     }
 
-    // The player walks into the hangar, opens the fleet from its button and sends the current ship on the first exploration.
+    // The player walks into the hangar, buys in the shop the cruiser that the server's customizer unlocks, opens the fleet from its button and sends
+    // the current ship on the first exploration (the accept button is on, a second ship being left).
     static FleetUI SendShipExploring()
     {
-        Land(true);
-        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
-        NewHangarUI hangar = null;
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed && (hangar = Object.FindObjectsOfType<NewHangarUI>().FirstOrDefault(h => h.transform.parent == UISceneController.Instance.transform)) != null, 600), "not in the hangar");
-        Ticks(60);
+        NewHangarUI hangar = HangarTests.EnterHangar(0, 0, GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"items\":{\"item_ship_cruiser_1\":{\"requirement\":\"\"}}}}}]}"));
+        ShopUI shop = EconomyTests.OpenShop();
+        EconomyTests.BuyShipInShop(shop, "item_ship_cruiser_1");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 300), "the cruiser was not bought");
+        ((PopupInfoShip)InstanceManager.PopupManager.GetLastPopup()).OnCloseClicked();
+        HangarTests.Click(shop, "OnCloseClicked", shop.closeButton);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() == null, 300), "the shop is still open");
         hangar.OnFleetManagementButtonClicked();
         FleetUI ui = Assert.IsType<FleetUI>(InstanceManager.PopupManager.GetLastPopup());
-        Holds<FleetExploreWidget>(ui.exploreWidgetGO);
-        ui.exploreWidgetGO.AddComponent<VALLARAButton>();
-        Holds<UIGrid>(ui.exploreGridGO);
-        Holds<UIScrollView>(ui.exploreScrollGO);
         Ticks(10);
-        Exploration(ui, 0).OnButtonAccept();
+        FleetExploreWidget widget = Exploration(ui, 0);
+        Assert.True(widget.buttonAccept.isEnabled, "the accept button is off");
+        widget.OnButtonAccept();
         Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
         return ui;
     }
@@ -110,6 +111,16 @@ public class SocialTests
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
         Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc, (long)ServerUser["softCurrency"]);
+    }
+
+    [Fact]
+    public void OfflineTheGameAnswersAnExplorationWithTheLootOfItsSlot()
+    {
+        Land(false);
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        InstanceManager.FleetManager.AcceptExploration(1, "fleet_001", ship.sku, ship.sid);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FleetManager.GetExplorationData(1).lootSC != 0, 100), "no loot");
+        Assert.Equal(120, InstanceManager.FleetManager.GetExplorationData(1).lootSC);
     }
 
     // A PvP battle ends on the server; the game then overwrites its daily missions from the server, as PvPFlowManager does.

@@ -139,6 +139,15 @@ public static class SceneList
             info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
             info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
         }
+        // The fleet popup's exploration template carries its widget, whose time label stands on its accept button; its grid and scroll view.
+        FleetUI fleet = go.GetComponent<FleetUI>();
+        if (fleet != null)
+        {
+            FleetExploreWidget explore = Host.PrefabScript<FleetExploreWidget>(fleet.exploreWidgetGO);
+            explore.Ready_MinutesLabel.transform.parent = explore.buttonAccept.transform;
+            Host.PrefabScript<UIGrid>(fleet.exploreGridGO);
+            Host.PrefabScript<UIScrollView>(fleet.exploreScrollGO);
+        }
         // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
         // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets.
         RankingsPopup rankings = go.GetComponent<RankingsPopup>();

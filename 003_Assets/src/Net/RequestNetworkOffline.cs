@@ -173,6 +173,7 @@ public class RequestNetworkOffline : RequestNetwork
 				break;
 			case "fleet/accept":
 				res.Add("shipSku", _data["shipSku"]);
+				res.Add("lootSC", Rules.GetFleetRewardDef(_data["sku"]).lootSC[_data["index"].AsInt].ToString());
 				break;
 			case "feats/sync":
 				res.Add("featLog", _data["new"]);

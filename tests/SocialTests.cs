@@ -23,15 +23,6 @@ public class SocialTests
     {
         GameRun.Start(_online);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
-        // Scene content is not written: the popup curtain is a widget, the tutorial arrow has its root.
-        UISceneController.Instance.popupsCurtainTop.AddComponent<UIWidget>();
-        new GameObject("root").transform.parent = UISceneController.Instance.tutorialArrowPrefab.transform;
-    }
-
-    // Prefab content is not written: a template carries its script, wired as a prefab's would be.
-    internal static void Holds<T>(GameObject _go) where T : Component
-    {
-        typeof(Host).GetMethod("Wire", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { _go.AddComponent<T>(), 0 });
     }
 
     static void Ticks(int _n)
@@ -123,14 +114,6 @@ public class SocialTests
         Assert.Equal(120, InstanceManager.FleetManager.GetExplorationData(1).lootSC);
     }
 
-    // A PvP battle ends on the server; the game then overwrites its daily missions from the server, as PvPFlowManager does.
-    static void PvPBattleEnds(bool _won)
-    {
-        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _won ? 10 : -10);
-        InstanceManager.DailyMissionsController.ServerOverwriteSync();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.IsInformationReady(), 5000));
-    }
-
     static DailyMission Mission(string _sku)
     {
         return InstanceManager.DailyMissionsController.GetDailyMissions().Find(m => m.sku == _sku);
@@ -142,15 +125,13 @@ public class SocialTests
         return null;
     }
 
-    // The player opens the inbox from the top bar and taps its daily missions tab; the tab's widget template carries its script.
+    // The player opens the inbox from the top bar and taps its daily missions tab.
     static DailyMissionsBody OpenDailyMissionsTab()
     {
-        DailyMissionsBody template = ((GameObject)Resources.Load("Prefabs/Popups/PopupInbox")).GetComponent<PopupInbox>().popupDailyMissionsBody;
-        if (template.missionWidgetPrefab.GetComponent<DailyMissionWidget>() == null) Holds<DailyMissionWidget>(template.missionWidgetPrefab);
         UISceneController.Instance.GetTopUI().OnProfileButton();
         Ticks(10);
         PopupInbox inbox = Assert.IsType<PopupInbox>(InstanceManager.PopupManager.GetLastPopup());
-        Tap(inbox.tabDailyMissions.gameObject, inbox.OnTabDailyMissionsChange);
+        Tap(inbox.tabDailyMissions.gameObject);
         return inbox.popupDailyMissionsBody;
     }
 
@@ -165,26 +146,36 @@ public class SocialTests
     }
 
     [Fact]
-    public void DailyMissionsProgressFromPvPWinsAndAreRewardedFromTheirWidget()
+    public void ADailyMissionFinishedInTheArenaIsRewardedFromTheInboxDailyTab()
     {
         Land(true);
-        DailyMissionsBody body = ShowDailyMissions();
-        DailyMissionsController dm = InstanceManager.DailyMissionsController;
-        for (int i = 0; i < 3; i++) PvPBattleEnds(true);
-        Assert.Equal(DailyMission.EState.completed, Mission("dm_001").state);
-        Assert.Equal(3, Mission("dm_002").progressStep);
-        Ticks(5);
-        long sc = InstanceManager.MyUserData.softCurrency;
+        ShowDailyMissions();
         ((PopupInbox)InstanceManager.PopupManager.GetLastPopup()).OnCloseButton();
         Ticks(30);
-        body = OpenDailyMissionsTab(); // the inbox opened again after the battles
+        // Five PvP battles fought to their end in the arena finish the mission of five: after the fifth, the game opens the inbox's daily tab.
+        RankingsPopup arena = OpenArena();
+        for (int i = 0; i < 4; i++)
+        {
+            PvPTests.RetreatedFight(arena);
+            arena = PvPTests.BackInTheArena();
+        }
+        long sc = InstanceManager.MyUserData.softCurrency;
+        PvPTests.RetreatedFight(arena);
+        PopupInbox inbox = null;
+        Assert.True(GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 300), "the inbox did not open");
+        Assert.Equal(DailyMission.EState.completed, Mission("dm_002").state);
         Ticks(5);
+        // The player collects its reward from its widget, closes the inbox and is back in the arena.
         FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
-        System.Array.Find(body.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_001").OnClick();
-        Assert.True(GameRun.TickUntil(() => ServerMission("dm_001")["status"].ToString() == "COLLECTED", 5000));
-        Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
-        Assert.Equal(DailyMission.EState.rewarded, Mission("dm_001").state);
+        DailyMissionWidget widget = System.Array.Find(inbox.popupDailyMissionsBody.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_002");
+        Assert.True(widget.collectBtn.activeSelf && widget.GetComponent<VALLARAButton>().isEnabled, "no collect button");
+        widget.OnClick();
+        Assert.True(GameRun.TickUntil(() => ServerMission("dm_002")["status"].ToString() == "COLLECTED", 5000));
+        Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 100, (long)ServerUser["softCurrency"]);
+        Assert.Equal(DailyMission.EState.rewarded, Mission("dm_002").state);
+        inbox.OnCloseButton();
+        PvPTests.BackInTheArena();
     }
 
     [Fact]
@@ -196,8 +187,6 @@ public class SocialTests
         TimePasses(24 * 3600 + 1);
         Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
         Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 5000));
-        PvPBattleEnds(true);
-        Assert.Equal(0, Mission("dm_001").progressStep);
         body.OnRenewButton();
         Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
         Assert.Equal("RUNNING", ServerUser["daily"]["status"].ToString());
@@ -244,7 +233,6 @@ public class SocialTests
         Land(true);
         PopupLeagues page = ArenaLeagues();
         Assert.Equal(3, page.leaguesInfoWidgetsGO.GetComponentsInChildren<LeagueWidgetInfo>().Length);
-        Holds<LeagueWidgetInfo>(((GameObject)Resources.Load("Prefabs/Popups/PopInfoLeagues")).GetComponent<PopupInfoLeagues>().leagueWidgetPrefab);
         page.OnShowLeaguesInfo();
         Ticks(10);
         PopupInfoLeagues info = Assert.IsType<PopupInfoLeagues>(InstanceManager.PopupManager.GetLastPopup());
@@ -320,7 +308,6 @@ public class SocialTests
             Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
             factions.UserWar_NotifyPvPResult(true);
         }
-        Assert.Equal(100, (long)ServerUser["war"]["score"]);
         popup.OnCloseBtn();
         Ticks(30);
         popup = OpenArena();

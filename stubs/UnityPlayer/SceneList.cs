@@ -54,6 +54,16 @@ public static class SceneList
         }
     }
 
+    // The inbox's daily missions tab toggle, wired to the popup's handler.
+    public class InboxTabs : MonoBehaviour
+    {
+        void Awake()
+        {
+            PopupInbox inbox = GetComponent<PopupInbox>();
+            EventDelegate.Add(inbox.tabDailyMissions.onChange, inbox.OnTabDailyMissionsChange);
+        }
+    }
+
     // The world map scene's map-and-missions prefab field holds the game's prefab.
     public class WorldMapScene : MonoBehaviour
     {
@@ -139,6 +149,14 @@ public static class SceneList
             info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
             info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
         }
+        // The inbox's daily missions tab calls its handler when toggled; its mission widget template carries its script, its icon's sprites an atlas.
+        PopupInbox inbox = go.GetComponent<PopupInbox>();
+        if (inbox != null)
+        {
+            Host.PrefabScript<InboxTabs>(go);
+            DailyMissionWidget mission = Host.PrefabScript<DailyMissionWidget>(inbox.popupDailyMissionsBody.missionWidgetPrefab);
+            foreach (UISprite icon in mission.icon.sprites) icon.atlas = Host.PrefabScript<UIAtlas>(Host.PrefabChild(icon.gameObject, "atlas"));
+        }
         // The fleet popup's exploration template carries its widget, whose time label stands on its accept button; its grid and scroll view.
         FleetUI fleet = go.GetComponent<FleetUI>();
         if (fleet != null)
@@ -169,6 +187,9 @@ public static class SceneList
             Host.PrefabScript<UISprite>(Host.PrefabChild(frame.rewardTemplate, "Icon"));
             Host.PrefabScript<UILabel>(Host.PrefabChild(frame.rewardTemplate, "Amount"));
         }
+        // The leagues' info popup: its league widget template carries its script.
+        PopupInfoLeagues leaguesInfo = go.GetComponent<PopupInfoLeagues>();
+        if (leaguesInfo != null) Host.PrefabScript<LeagueWidgetInfo>(leaguesInfo.leagueWidgetPrefab);
         // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;

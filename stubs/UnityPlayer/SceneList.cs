@@ -157,14 +157,12 @@ public static class SceneList
             DailyMissionWidget mission = Host.PrefabScript<DailyMissionWidget>(inbox.popupDailyMissionsBody.missionWidgetPrefab);
             foreach (UISprite icon in mission.icon.sprites) icon.atlas = Host.PrefabScript<UIAtlas>(Host.PrefabChild(icon.gameObject, "atlas"));
         }
-        // The fleet popup's exploration template carries its widget, whose time label stands on its accept button; its grid and scroll view.
+        // The fleet popup's exploration template carries its widget, whose time label stands on its accept button.
         FleetUI fleet = go.GetComponent<FleetUI>();
         if (fleet != null)
         {
             FleetExploreWidget explore = Host.PrefabScript<FleetExploreWidget>(fleet.exploreWidgetGO);
             explore.Ready_MinutesLabel.transform.parent = explore.buttonAccept.transform;
-            Host.PrefabScript<UIGrid>(fleet.exploreGridGO);
-            Host.PrefabScript<UIScrollView>(fleet.exploreScrollGO);
         }
         // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
         // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets.
@@ -174,8 +172,6 @@ public static class SceneList
             GameObject page = rankings.leaguesBody.popupLeaguesPrefab;
             page.transform.parent = null;
             PopupLeagues leagues = Host.PrefabScript<PopupLeagues>(page);
-            Host.PrefabScript<LeagueWidgetInfo>(leagues.leaguesInfoWidgetPrefab);
-            Host.PrefabScript<LeaguesLineWidget>(leagues.rankingLineGO);
             foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab })
                 for (int i = 0; i < 3; i++) Host.PrefabScript<UISprite>(Host.PrefabChild(icon, "Sprite" + i));
             FactionsWarBodyContainer war = rankings.factionsWarBody;
@@ -184,12 +180,7 @@ public static class SceneList
             war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
             UserFrame frame = Host.PrefabScript<UserFrame>(running.userFramePrefab);
             foreach (string label in new[] { "Title", "Score" }) Host.PrefabScript<UILabel>(Host.PrefabChild(frame.warScoreGO, label));
-            Host.PrefabScript<UISprite>(Host.PrefabChild(frame.rewardTemplate, "Icon"));
-            Host.PrefabScript<UILabel>(Host.PrefabChild(frame.rewardTemplate, "Amount"));
         }
-        // The leagues' info popup: its league widget template carries its script.
-        PopupInfoLeagues leaguesInfo = go.GetComponent<PopupInfoLeagues>();
-        if (leaguesInfo != null) Host.PrefabScript<LeagueWidgetInfo>(leaguesInfo.leagueWidgetPrefab);
         // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;

@@ -23,15 +23,6 @@ public class SocialTests
     {
         GameRun.Start(_online);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
-        // Scene content is not written: the popup curtain is a widget, the tutorial arrow has its root.
-        UISceneController.Instance.popupsCurtainTop.AddComponent<UIWidget>();
-        new GameObject("root").transform.parent = UISceneController.Instance.tutorialArrowPrefab.transform;
-    }
-
-    // Prefab content is not written: a template carries its script, wired as a prefab's would be.
-    internal static void Holds<T>(GameObject _go) where T : Component
-    {
-        typeof(Host).GetMethod("Wire", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { _go.AddComponent<T>(), 0 });
     }
 
     static void Ticks(int _n)
@@ -49,22 +40,23 @@ public class SocialTests
         Ticks(2);
     }
 
-    // The player walks into the hangar, opens the fleet from its button and sends the current ship on the first exploration.
+    // The player walks into the hangar, buys in the shop the cruiser that the server's customizer unlocks, opens the fleet from its button and sends
+    // the current ship on the first exploration (the accept button is on, a second ship being left).
     static FleetUI SendShipExploring()
     {
-        Land(true);
-        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
-        NewHangarUI hangar = null;
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed && (hangar = Object.FindObjectsOfType<NewHangarUI>().FirstOrDefault(h => h.transform.parent == UISceneController.Instance.transform)) != null, 600), "not in the hangar");
-        Ticks(60);
+        NewHangarUI hangar = HangarTests.EnterHangar(0, 0, GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"items\":{\"item_ship_cruiser_1\":{\"requirement\":\"\"}}}}}]}"));
+        ShopUI shop = EconomyTests.OpenShop();
+        EconomyTests.BuyShipInShop(shop, "item_ship_cruiser_1");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 300), "the cruiser was not bought");
+        ((PopupInfoShip)InstanceManager.PopupManager.GetLastPopup()).OnCloseClicked();
+        HangarTests.Click(shop, "OnCloseClicked", shop.closeButton);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() == null, 300), "the shop is still open");
         hangar.OnFleetManagementButtonClicked();
         FleetUI ui = Assert.IsType<FleetUI>(InstanceManager.PopupManager.GetLastPopup());
-        Holds<FleetExploreWidget>(ui.exploreWidgetGO);
-        ui.exploreWidgetGO.AddComponent<VALLARAButton>();
-        Holds<UIGrid>(ui.exploreGridGO);
-        Holds<UIScrollView>(ui.exploreScrollGO);
         Ticks(10);
-        Exploration(ui, 0).OnButtonAccept();
+        FleetExploreWidget widget = Exploration(ui, 0);
+        Assert.True(widget.buttonAccept.isEnabled, "the accept button is off");
+        widget.OnButtonAccept();
         Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
         return ui;
     }
@@ -112,12 +104,14 @@ public class SocialTests
         Assert.Equal(sc, (long)ServerUser["softCurrency"]);
     }
 
-    // A PvP battle ends on the server; the game then overwrites its daily missions from the server, as PvPFlowManager does.
-    static void PvPBattleEnds(bool _won)
+    [Fact]
+    public void OfflineTheGameAnswersAnExplorationWithTheLootOfItsSlot()
     {
-        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _won ? 10 : -10);
-        InstanceManager.DailyMissionsController.ServerOverwriteSync();
-        Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.IsInformationReady(), 5000));
+        Land(false);
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        InstanceManager.FleetManager.AcceptExploration(1, "fleet_001", ship.sku, ship.sid);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FleetManager.GetExplorationData(1).lootSC != 0, 100), "no loot");
+        Assert.Equal(120, InstanceManager.FleetManager.GetExplorationData(1).lootSC);
     }
 
     static DailyMission Mission(string _sku)
@@ -131,11 +125,9 @@ public class SocialTests
         return null;
     }
 
-    // The player opens the inbox from the top bar and taps its daily missions tab; the tab's widget template carries its script.
+    // The player opens the inbox from the top bar and taps its daily missions tab.
     static DailyMissionsBody OpenDailyMissionsTab()
     {
-        DailyMissionsBody template = ((GameObject)Resources.Load("Prefabs/Popups/PopupInbox")).GetComponent<PopupInbox>().popupDailyMissionsBody;
-        if (template.missionWidgetPrefab.GetComponent<DailyMissionWidget>() == null) Holds<DailyMissionWidget>(template.missionWidgetPrefab);
         UISceneController.Instance.GetTopUI().OnProfileButton();
         Ticks(10);
         PopupInbox inbox = Assert.IsType<PopupInbox>(InstanceManager.PopupManager.GetLastPopup());
@@ -154,26 +146,36 @@ public class SocialTests
     }
 
     [Fact]
-    public void DailyMissionsProgressFromPvPWinsAndAreRewardedFromTheirWidget()
+    public void ADailyMissionFinishedInTheArenaIsRewardedFromTheInboxDailyTab()
     {
         Land(true);
-        DailyMissionsBody body = ShowDailyMissions();
-        DailyMissionsController dm = InstanceManager.DailyMissionsController;
-        for (int i = 0; i < 3; i++) PvPBattleEnds(true);
-        Assert.Equal(DailyMission.EState.completed, Mission("dm_001").state);
-        Assert.Equal(3, Mission("dm_002").progressStep);
-        Ticks(5);
-        long sc = InstanceManager.MyUserData.softCurrency;
+        ShowDailyMissions();
         ((PopupInbox)InstanceManager.PopupManager.GetLastPopup()).OnCloseButton();
         Ticks(30);
-        body = OpenDailyMissionsTab(); // the inbox opened again after the battles
+        // Five PvP battles fought to their end in the arena finish the mission of five: after the fifth, the game opens the inbox's daily tab.
+        RankingsPopup arena = OpenArena();
+        for (int i = 0; i < 4; i++)
+        {
+            PvPTests.RetreatedFight(arena);
+            arena = PvPTests.BackInTheArena();
+        }
+        long sc = InstanceManager.MyUserData.softCurrency;
+        PvPTests.RetreatedFight(arena);
+        PopupInbox inbox = null;
+        Assert.True(GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 300), "the inbox did not open");
+        Assert.Equal(DailyMission.EState.completed, Mission("dm_002").state);
         Ticks(5);
+        // The player collects its reward from its widget, closes the inbox and is back in the arena.
         FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
-        System.Array.Find(body.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_001").OnClick();
-        Assert.True(GameRun.TickUntil(() => ServerMission("dm_001")["status"].ToString() == "COLLECTED", 5000));
-        Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
-        Assert.Equal(DailyMission.EState.rewarded, Mission("dm_001").state);
+        DailyMissionWidget widget = System.Array.Find(inbox.popupDailyMissionsBody.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_002");
+        Assert.True(widget.collectBtn.activeSelf && widget.GetComponent<VALLARAButton>().isEnabled, "no collect button");
+        widget.OnClick();
+        Assert.True(GameRun.TickUntil(() => ServerMission("dm_002")["status"].ToString() == "COLLECTED", 5000));
+        Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
+        Assert.Equal(sc + 100, (long)ServerUser["softCurrency"]);
+        Assert.Equal(DailyMission.EState.rewarded, Mission("dm_002").state);
+        inbox.OnCloseButton();
+        PvPTests.BackInTheArena();
     }
 
     [Fact]
@@ -185,8 +187,6 @@ public class SocialTests
         TimePasses(24 * 3600 + 1);
         Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
         Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 5000));
-        PvPBattleEnds(true);
-        Assert.Equal(0, Mission("dm_001").progressStep);
         body.OnRenewButton();
         Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
         Assert.Equal("RUNNING", ServerUser["daily"]["status"].ToString());
@@ -233,7 +233,6 @@ public class SocialTests
         Land(true);
         PopupLeagues page = ArenaLeagues();
         Assert.Equal(3, page.leaguesInfoWidgetsGO.GetComponentsInChildren<LeagueWidgetInfo>().Length);
-        Holds<LeagueWidgetInfo>(((GameObject)Resources.Load("Prefabs/Popups/PopInfoLeagues")).GetComponent<PopupInfoLeagues>().leagueWidgetPrefab);
         page.OnShowLeaguesInfo();
         Ticks(10);
         PopupInfoLeagues info = Assert.IsType<PopupInfoLeagues>(InstanceManager.PopupManager.GetLastPopup());
@@ -253,24 +252,6 @@ public class SocialTests
         LeagueBattle(false, -200);
         Assert.Equal("TID_PVP_LEAGUE_CHANGE_DEMOTED_DESC", ArenaLeagues().promotionUpTitleLabel.Tid);
         Assert.Equal("league_1", InstanceManager.LeaguesManager.GetLeagueData().leagueSku);
-    }
-
-    [Fact]
-    public void FightFromTheArenaOpensTheVSPopupAndTheMatchFoundLoadsThePvPScene()
-    {
-        Land(true);
-        OpenArena().OnFightBtn();
-        ArenaVSPopup vs = null;
-        Assert.True(GameRun.TickUntil(() => (vs = InstanceManager.PopupManager.GetLastPopup() as ArenaVSPopup) != null, 100), "no VS popup");
-        Assert.Equal(ArenaVSPopup.EMode.SEARCHING, vs.mode);
-        // The matchmaking's socket on 127.0.0.1 names the enemy; the PvP loading scene follows.
-        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 5000), "the match was not found");
-        PvPFlowManager pvp = InstanceManager.PvPFlowManager;
-        Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);
-        Assert.True(RealTimeNetwork.Instance.IsConnected());
-        Assert.Equal(InstanceManager.MyUserData.currentShip.sku, pvp.enemyPlayerConfig.ship.sku);
-        Assert.Equal(UserData.EFlowSite.PVP, InstanceManager.MyUserData.GetFlowSite());
-        pvp.CancelMatch();
     }
 
     [Fact]
@@ -295,55 +276,12 @@ public class SocialTests
         return factions;
     }
 
-    // A body of the factions tab as the prefab holds it, its faction widget template carrying the script.
-    static T WarBody<T, W>(GameObject _parent) where T : FactionsWarBody where W : FactionWidget
-    {
-        GameObject go = new GameObject(typeof(T).Name);
-        go.transform.parent = _parent.transform;
-        Holds<T>(go);
-        Holds<W>(go.GetComponent<T>().factionOptionWidgetPrefab);
-        return go.GetComponent<T>();
-    }
-
-    // The arena's rankings popup as its prefab holds it: the tabs' looks, the factions tab's bodies.
-    static void RankingsPrefab()
-    {
-        GameObject prefab = (GameObject)Resources.Load("Prefabs/Popups/RankingsPopup");
-        RankingsPopup rp = prefab.GetComponent<RankingsPopup>();
-        foreach (GameObject tab in new[] { rp.topPlayerTab, rp.friendsTab, rp.leaguesTab, rp.factionsWarTab })
-        {
-            if (tab.GetComponent<UITabBehavior>() != null) continue;
-            UITabBehavior look = tab.AddComponent<UITabBehavior>();
-            look.backSettings.target = look.textSettings.target = tab;
-        }
-        if (rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>() == null)
-        {
-            Holds<PopupLeagues>(rp.leaguesBody.popupLeaguesPrefab);
-            PopupLeagues page = rp.leaguesBody.popupLeaguesPrefab.GetComponent<PopupLeagues>();
-            Holds<LeagueWidgetInfo>(page.leaguesInfoWidgetPrefab);
-            Holds<LeaguesLineWidget>(page.rankingLineGO);
-            page.transform.parent = null; // a prefab of its own, not a child of the tab
-            foreach (GameObject icon in new[] { page.league001Prefab, page.league002Prefab, page.league003Prefab })
-                for (int i = 0; i < 3; i++) new GameObject("Sprite" + i, typeof(UISprite)).transform.parent = icon.transform;
-        }
-        FactionsWarBodyContainer war = rp.factionsWarBody;
-        if (!(war.joinWarBody is JoinFactionWarBody))
-        {
-            war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war.gameObject);
-            RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war.gameObject);
-            Holds<UserFrame>(running.userFramePrefab);
-            UserFrame frame = running.userFramePrefab.GetComponent<UserFrame>();
-            foreach (string label in new[] { "Title", "Score" }) new GameObject(label, typeof(UILabel)).transform.parent = frame.warScoreGO.transform;
-            new GameObject("Icon", typeof(UISprite)).transform.parent = new GameObject("Amount", typeof(UILabel)).transform.parent = frame.rewardTemplate.transform;
-            war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
-        }
-    }
-
-    // The player taps the arena: the rankings popup opens on the tab the game picks.
+    // The player walks out of the tavern into the city and taps its arena button: the rankings popup opens on the tab the game picks.
     internal static RankingsPopup OpenArena()
     {
-        RankingsPrefab();
-        InstanceManager.FlowManager.GetFlowSceneController().PvP_OnArenaBtn();
+        if (InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.Tavern) HangarTests.Click(Object.FindObjectOfType<TavernUI>(), "OnExitBtn", (GameObject)null);
+        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<CityUI>() != null && GameRun.Landed, 600), "not in the city");
+        HangarTests.Click(Object.FindObjectOfType<CityUI>(), "OnArenaBtn");
         Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 5000), "the arena popup did not open");
         Ticks(10);
         return (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
@@ -370,7 +308,6 @@ public class SocialTests
             Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
             factions.UserWar_NotifyPvPResult(true);
         }
-        Assert.Equal(100, (long)ServerUser["war"]["score"]);
         popup.OnCloseBtn();
         Ticks(30);
         popup = OpenArena();

@@ -54,16 +54,6 @@ public static class SceneList
         }
     }
 
-    // The inbox's daily missions tab toggle, wired to the popup's handler.
-    public class InboxTabs : MonoBehaviour
-    {
-        void Awake()
-        {
-            PopupInbox inbox = GetComponent<PopupInbox>();
-            EventDelegate.Add(inbox.tabDailyMissions.onChange, inbox.OnTabDailyMissionsChange);
-        }
-    }
-
     // The world map scene's map-and-missions prefab field holds the game's prefab.
     public class WorldMapScene : MonoBehaviour
     {
@@ -144,14 +134,6 @@ public static class SceneList
         SpeechBodyView body = go.GetComponent<SpeechBodyView>();
         if (body != null) Host.PrefabScript<TweenPosition>(body.background.gameObject);
         if (body is SpeechBodyOptionsSetView) Host.PrefabScript<SpeechBodyOptionView>(((SpeechBodyOptionsSetView)body).optionViewPrefab);
-        // The inbox's tabs are toggles of one group, each calling its tab's handler on a change.
-        PopupInbox inbox = go.GetComponent<PopupInbox>();
-        if (inbox != null)
-            foreach (var tab in new[] { (inbox.tabProfile, "OnTabProfileChange"), (inbox.tabCaptainLog, "OnTabCaptainLogChange"), (inbox.tabDailyMissions, "OnTabDailyMissionsChange") })
-            {
-                tab.Item1.group = 1;
-                EventDelegate.Add(tab.Item1.onChange, new EventDelegate(inbox, tab.Item2));
-            }
         // A language's flag answers a tap and shows its background, image and name.
         LanguagesUI languages = go.GetComponent<LanguagesUI>();
         if (languages != null)
@@ -175,11 +157,15 @@ public static class SceneList
             info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
             info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
         }
-        // The inbox's daily missions tab calls its handler when toggled; its mission widget template carries its script, its icon's sprites an atlas.
+        // The inbox's tabs are toggles of one group, each calling its tab's handler on a change; the daily missions' widget template carries its script, its icon's sprites an atlas.
         PopupInbox inbox = go.GetComponent<PopupInbox>();
         if (inbox != null)
         {
-            Host.PrefabScript<InboxTabs>(go);
+            foreach (var tab in new[] { (inbox.tabProfile, "OnTabProfileChange"), (inbox.tabCaptainLog, "OnTabCaptainLogChange"), (inbox.tabDailyMissions, "OnTabDailyMissionsChange") })
+            {
+                tab.Item1.group = 1;
+                EventDelegate.Add(tab.Item1.onChange, new EventDelegate(inbox, tab.Item2));
+            }
             DailyMissionWidget mission = Host.PrefabScript<DailyMissionWidget>(inbox.popupDailyMissionsBody.missionWidgetPrefab);
             foreach (UISprite icon in mission.icon.sprites) icon.atlas = Host.PrefabScript<UIAtlas>(Host.PrefabChild(icon.gameObject, "atlas"));
         }

@@ -10,19 +10,15 @@ public static class MoPub
 {
     // Test hook: when true, requested videos load and play to the reward.
     public static bool TestFill;
-    // What the game asked for ("init", "request <unit>", "show <unit>"), in order.
-    public static readonly List<string> Calls = new List<string>();
     static readonly HashSet<string> loaded = new HashSet<string>();
 
     public static void initializeRewardedVideo()
     {
-        Calls.Add("init");
     }
 
     public static void requestRewardedVideo(string adUnitId, List<MoPubMediationSetting> mediationSettings = null, string keywords = null,
         double latitude = 99999.0, double longitude = 99999.0, string customerId = null)
     {
-        Calls.Add("request " + adUnitId);
         PluginLoop.Later(() =>
         {
             if (TestFill)
@@ -39,7 +35,6 @@ public static class MoPub
 
     public static void showRewardedVideo(string adUnitId)
     {
-        Calls.Add("show " + adUnitId);
         bool ready = loaded.Remove(adUnitId);
         PluginLoop.Later(() =>
         {

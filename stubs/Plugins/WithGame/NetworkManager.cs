@@ -1,20 +1,11 @@
-// Stand-in for the native HTTP upload plug-in (NetworkManager.SharedInstance) that InstanceManager.RequestWWW and the metrics hand their packets to: records each packet, sends it with WWW and answers through the game's callback.
+// Stand-in for the native HTTP upload plug-in (NetworkManager.SharedInstance) that InstanceManager.RequestWWW and the metrics hand their packets to: sends each packet with WWW and answers through the game's callback.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 public class NetworkManager : MonoBehaviour
 {
-    public class Packet
-    {
-        public string url;
-        public byte[] body;
-        public Dictionary<string, string> headers;
-    }
-
     static NetworkManager instance;
-    // Every packet given, in order.
-    public static readonly List<Packet> Sent = new List<Packet>();
 
     public static NetworkManager SharedInstance
     {
@@ -34,7 +25,6 @@ public class NetworkManager : MonoBehaviour
         InstanceManager.OnResquestWWWResponse onResponse, object objectX = null)
     {
         if (headers == null) headers = new Dictionary<string, string>();
-        Sent.Add(new Packet { url = url, body = body, headers = new Dictionary<string, string>(headers) });
         StartCoroutine(Send(url, body, new Dictionary<string, string>(headers), onResponse, objectX));
     }
 

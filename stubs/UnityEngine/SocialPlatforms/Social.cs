@@ -11,7 +11,6 @@ namespace UnityEngine
         private static LocalUser user = new LocalUser();
 
         public static readonly List<KeyValuePair<string, double>> ReportedProgress = new List<KeyValuePair<string, double>>();
-        public static int AchievementsUIShown, LeaderboardUIShown;
 
         public static ILocalUser localUser { get { return user; } }
 
@@ -21,14 +20,13 @@ namespace UnityEngine
             if (callback != null) callback(user.authenticated);
         }
 
-        public static void ShowAchievementsUI() { AchievementsUIShown++; }
-        public static void ShowLeaderboardUI() { LeaderboardUIShown++; }
+        public static void ShowAchievementsUI() { }
+        public static void ShowLeaderboardUI() { }
 
         public static void Reset()
         {
             user = new LocalUser();
             ReportedProgress.Clear();
-            AchievementsUIShown = LeaderboardUIShown = 0;
         }
     }
 }

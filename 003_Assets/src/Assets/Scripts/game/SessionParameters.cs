@@ -39,12 +39,9 @@ namespace Metrics.Parameters
 		public long sessionSC;
 		public int dailyBattlesPvE;
 		public int dailyBattlesPvP;
-		public int battlesWon;
-		public int battlesLost;
 		public int mainMissionRetries;
 		public string genderAndAge = string.Empty;
 		public float sessionTime;
-		public float lastDeltaTime;
 		public StorePrePath storePrePath = StorePrePath.none;
 		public StoreOutcome storeOutcome = StoreOutcome.none;
 		public int storePageVisited;
@@ -71,7 +68,6 @@ namespace Metrics.Parameters
 
 		public void SetCurrentDeltaTime(float _deltaTime)
 		{
-			lastDeltaTime = _deltaTime;
 			sessionTime += _deltaTime;
 		}
 
@@ -100,17 +96,9 @@ namespace Metrics.Parameters
 
 		public void BattleFinished(bool _pvp, bool _victory)
 		{
-			if (_victory)
+			if (!_victory && !_pvp)
 			{
-				battlesWon++;
-			}
-			else
-			{
-				battlesLost++;
-				if (!_pvp)
-				{
-					mainMissionRetries++;
-				}
+				mainMissionRetries++;
 			}
 		}
 

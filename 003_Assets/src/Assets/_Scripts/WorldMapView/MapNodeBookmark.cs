@@ -146,7 +146,7 @@ public class MapNodeBookmark : MonoBehaviour {
 			if (!string.IsNullOrEmpty(iconName)) {
 				iconName = "Textures/Missions/" + iconName;
 				validIcon = true;
-				iconName.LoadTexture(_iconTexture);
+				MyUtils.LoadTexture(iconName, _iconTexture);
 				if(_iconTexture.mainTexture != null) {
 					_iconTexture.MakePixelPerfect();
 				}

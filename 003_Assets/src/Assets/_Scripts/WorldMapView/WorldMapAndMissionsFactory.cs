@@ -65,7 +65,7 @@ public class WorldMapAndMissionsFactory : UIMonoBehaviour {
 			mapClone.name = "WorldMapRoot";
 			mapClone.SetActiveSelf(true);
 			WorldMapView mapView = mapClone.GetComponentInChildren(typeof(WorldMapView)) as WorldMapView;
-			cameraObject.SetParentToChild(mapClone, true);
+			NGUITools.SetParentToChild(cameraObject, mapClone, true);
 			if(mapView != null) {
 				mapView.Setup();
 			}

@@ -4,15 +4,15 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Popups and top bar, speech and tasks, settings and languages, profile and rename, social, notifications, demo and profiler.
+// Popups and top bar, the start's permissions, speech and tasks, settings and languages, profile and rename, social, notifications, demo and profiler.
 public class MiscTests
 {
-    static void Land(bool online)
+    static void Land(bool online, string _served = null)
     {
         // A new process: the social platforms manager (kept across game restarts) and the sign-in record start afresh.
         typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Facebook.Unity.FB.Calls.Clear();
-        GameRun.Start(online);
+        GameRun.Start(online, _served);
         // Online, frames run while the server answers on its own time.
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
     }
@@ -187,6 +187,24 @@ public class MiscTests
     }
 
     [Fact]
+    public void WeiboSignInFromTheSettingsWhereTheServerBansFacebook()
+    {
+        Land(true, GameRun.ServedWith("config.json", "{\"bannedSocialPlatforms\":\"facebook\"}"));
+        WeiboSDK.TestAccount = new WeiboSDK.User { id = "wb_1001", screenName = "Rhea" };
+        try
+        {
+            SettingsUI settings = OpenSettingsFromTopBar();
+            settings.OnFacebook();
+            Assert.True(GameRun.TickUntil(() => InstanceManager.SocialPlatfomsManager.IsLoggedIn(), 300), "not signed in");
+            Assert.Equal("Logged in as Rhea", settings.facebookDescriptionLabel.text);
+        }
+        finally
+        {
+            WeiboSDK.TestAccount = null;
+        }
+    }
+
+    [Fact]
     public void CancelledFacebookSignInLeavesThePlayerSignedOut()
     {
         Land(true);
@@ -229,6 +247,21 @@ public class MiscTests
         Assert.False(InstanceManager.SettingsManager.HasToShowNewPolicy());
         OpenSettingsFromTopBar().OnLegalPolicy();
         Assert.Single(Host.OpenedUrls);
+    }
+
+    [Fact]
+    public void ARefusedPermissionIsExplainedAndAskedAgainAndARefusalForGoodOpensTheSettingsAndQuits()
+    {
+        GameRun.Start(false);
+        AndroidDevice.TestRefuseNextAsk(false);
+        Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "LoadingScene", 300), "the game did not go on once allowed");
+        Assert.False(Host.QuitRequested);
+        Assert.Equal(PlatformUtils.english[0], AndroidDevice.Shown);
+        GameRun.Start(false);
+        AndroidDevice.TestRefuseNextAsk(true);
+        Assert.True(GameRun.TickUntil(() => Host.QuitRequested, 300), "the game did not quit");
+        Assert.Equal("settings", AndroidDevice.Shown);
+        Assert.Equal("LaunchScene", Host.ActiveScene);
     }
 
     [Fact]

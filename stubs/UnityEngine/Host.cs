@@ -125,6 +125,7 @@ namespace UnityEngine
             sceneOrder.Clear();
             SceneNames.Clear();
             OpenedUrls.Clear();
+            AndroidDevice.Reset();
             pendingScene = null;
             pendingOp = null;
             activeScene = "";

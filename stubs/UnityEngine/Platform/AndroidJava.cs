@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.dll): Android Java bridge (no Java here: calls answer default values).
+// Stand-in for the Unity engine (UnityEngine.dll): Android Java bridge; static calls reach the device stand-in (AndroidDevice).
 using System;
 
 namespace UnityEngine
@@ -9,7 +9,8 @@ namespace UnityEngine
         {
         }
 
-        public void CallStatic(string methodName, params object[] args) { }
+        public void CallStatic(string methodName, params object[] args) { AndroidDevice.Call(methodName, args); }
+        public T CallStatic<T>(string methodName, params object[] args) { return (T)AndroidDevice.Call(methodName, args); }
         public T GetStatic<T>(string fieldName) { return Blank<T>(); }
 
         private static T Blank<T>()

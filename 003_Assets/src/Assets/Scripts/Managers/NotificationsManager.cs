@@ -25,7 +25,6 @@ public class NotificationsManager
 
 	private const string INACTIVITY = "NOTIFICATION_TYPE_INACTIVITY";
 	private const string KEY_ENABLED = "notificationEnabled_";
-	private const string KEY_PUSH = "pushNotificationsRegistered";
 	private static readonly int[] INACTIVITY_DAYS = { 1, 3, 7 };
 
 	private static NotificationsManager instance;
@@ -188,15 +187,14 @@ public class NotificationsManager
 		}
 	}
 
-	// Push registration (the device grants it as soon as it is asked).
+	// Push registration: the device keeps it.
 	public bool ArePushNotificationsRegistered()
 	{
-		return PlayerPrefs.GetInt(KEY_PUSH, 0) != 0;
+		return device.CallStatic<bool>("AreRemoteNotificationsRegistered");
 	}
 
 	public void ResendRegisterForRemoteNotifications(bool _askUser = true)
 	{
 		device.CallStatic("RegisterForRemoteNotifications", _askUser);
-		PlayerPrefs.SetInt(KEY_PUSH, 1);
 	}
 }

@@ -11,7 +11,6 @@ public class PlatformUtils
 	// Permission ids as the game passes them (0 storage, 1 contacts / offline read).
 	public static class PermissionType
 	{
-		public const int STORAGE = 0;
 		public const int READ_OFFLINE = 1;
 	}
 
@@ -35,9 +34,7 @@ public class PlatformUtils
 		}
 	}
 
-	// On this device permissions are granted once asked.
-	private HashSet<int> granted = new HashSet<int> { PermissionType.STORAGE };
-	private bool infoOpen;
+	private AndroidJavaClass device = new AndroidJavaClass("com.sandstorm.platform.PlatformUtils");
 	private Queue<string> toasts = new Queue<string>();
 	private string toastShown;
 	private float toastTime;
@@ -68,17 +65,17 @@ public class PlatformUtils
 
 	public bool isPermissionGranted(int _permission)
 	{
-		return granted.Contains(_permission);
+		return device.CallStatic<bool>("isPermissionGranted", _permission);
 	}
 
 	public bool isPermissionDeniedForever(int _permission)
 	{
-		return false;
+		return device.CallStatic<bool>("isPermissionDeniedForever", _permission);
 	}
 
 	public void askPermission(int _permission)
 	{
-		granted.Add(_permission);
+		device.CallStatic("askPermission", _permission);
 	}
 
 	public void AskPermission(int _permission, PermissionAllowed _onAllowed, PermissionAllowed _onDenied = null, string _rationale = null)
@@ -99,21 +96,17 @@ public class PlatformUtils
 
 	public void ShowInfoAboutRequiredPermissions(string _title, string _message, string _button)
 	{
-		Debug.Log("[PlatformUtils] " + _title + ": " + _message + " [" + _button + "]");
-		infoOpen = true;
+		device.CallStatic("showAlert", _title, _message, _button);
 	}
 
-	// The player acknowledges the dialog: it reads closed from the next check on.
 	public bool IsInfoAboutRequiredPermissionsClosed()
 	{
-		bool closed = !infoOpen;
-		infoOpen = false;
-		return closed;
+		return device.CallStatic<bool>("isAlertClosed");
 	}
 
 	public void openSettingsPage()
 	{
-		Debug.Log("[PlatformUtils] open settings page");
+		device.CallStatic("openSettingsPage");
 	}
 
 	public void MakeToast(string _text)
@@ -156,6 +149,6 @@ public class PlatformUtils
 
 	public void ShareImage(string _fileName, string _text)
 	{
-		Debug.Log("[PlatformUtils] share " + _fileName + ": " + _text + (File.Exists(_fileName) ? string.Empty : " (missing file)"));
+		device.CallStatic("shareImage", _fileName, _text);
 	}
 }

@@ -26,10 +26,26 @@ public class WeiboManager
 
 	public void Login()
 	{
-		Debug.Log("[WEIBO] no Weibo client on this device");
-		if (OnLoginErrorCallBack != null)
+		WeiboSDK.Login(OnLogin);
+	}
+
+	private void OnLogin(WeiboSDK.User _user)
+	{
+		if (_user == null)
 		{
-			OnLoginErrorCallBack();
+			if (OnLoginErrorCallBack != null)
+			{
+				OnLoginErrorCallBack();
+			}
+			return;
+		}
+		profile = new UserProfile();
+		profile.id = _user.id;
+		profile.name = _user.screenName;
+		profile.pictureUrl = _user.avatarUrl;
+		if (OnLoginSucceed != null)
+		{
+			OnLoginSucceed();
 		}
 	}
 

@@ -8,18 +8,12 @@ public abstract class UIBasicSprite : UIWidget
         Simple, Sliced, Tiled, Filled, Advanced
     }
 
-    public enum FillDirection
-    {
-        Horizontal, Vertical, Radial90, Radial180, Radial360
-    }
-
     public enum Flip
     {
         Nothing, Horizontally, Vertically, Both
     }
 
     [SerializeField] protected Type mType = Type.Simple;
-    [SerializeField] protected FillDirection mFillDirection = FillDirection.Radial360;
     [SerializeField] protected float mFillAmount = 1f;
     [SerializeField] protected bool mInvert;
     [SerializeField] protected Flip mFlip = Flip.Nothing;
@@ -34,12 +28,6 @@ public abstract class UIBasicSprite : UIWidget
     {
         get { return mFlip; }
         set { mFlip = value; MarkAsChanged(); }
-    }
-
-    public FillDirection fillDirection
-    {
-        get { return mFillDirection; }
-        set { mFillDirection = value; MarkAsChanged(); }
     }
 
     public float fillAmount

@@ -16,7 +16,6 @@ public class UIWidget : UIRect
     [SerializeField] protected int mDepth;
     public bool autoResizeBoxCollider;
     [NonSerialized] public UIDrawCall drawCall;
-    [NonSerialized] internal bool isDirty;
 
     public Color color
     {
@@ -106,7 +105,6 @@ public class UIWidget : UIRect
 
     public virtual void MarkAsChanged()
     {
-        isDirty = true;
     }
 
     public virtual void MakePixelPerfect()

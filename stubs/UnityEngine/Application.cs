@@ -29,11 +29,6 @@ namespace UnityEngine
             get { return Host.Language; }
         }
 
-        public static NetworkReachability internetReachability
-        {
-            get { return Host.Reachability; }
-        }
-
         public static bool isEditor
         {
             get { return false; }

@@ -26,7 +26,6 @@ namespace UnityEngine
         public static HashSet<Type> InactiveRoots = new HashSet<Type>();
         public static RuntimePlatform Platform = RuntimePlatform.Android;
         public static SystemLanguage Language = SystemLanguage.English;
-        public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static List<string> OpenedUrls = new List<string>();
         public static bool QuitRequested;
 

@@ -6,9 +6,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        static int lastId;
         internal bool destroyed;
-        internal int id = ++lastId;
         string objName = "";
 
         public string name
@@ -18,11 +16,6 @@ namespace UnityEngine
         }
 
         public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID()
-        {
-            return id;
-        }
 
         public override string ToString()
         {
@@ -55,7 +48,6 @@ namespace UnityEngine
         internal Object ShallowClone()
         {
             Object o = (Object)MemberwiseClone();
-            o.id = ++lastId;
             o.destroyed = false;
             o.objName = objName + "(Clone)";
             return o;

@@ -90,12 +90,6 @@ namespace UnityEngine
             return Prefs.ContainsKey(key);
         }
 
-        public static void DeleteKey(string key)
-        {
-            Prefs.Remove(key);
-            Save();
-        }
-
         public static void Save()
         {
             StringBuilder sb = new StringBuilder();

@@ -4,16 +4,10 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal string sceneName;
-        internal int index;
 
         public string name
         {
             get { return sceneName; }
-        }
-
-        public int buildIndex
-        {
-            get { return index; }
         }
     }
 
@@ -35,7 +29,6 @@ namespace UnityEngine.SceneManagement
         {
             Scene s = new Scene();
             s.sceneName = Host.activeScene;
-            s.index = Host.activeIndex;
             return s;
         }
     }

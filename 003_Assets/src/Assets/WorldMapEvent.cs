@@ -12,7 +12,6 @@ public class WorldMapEvent
 	public bool ShowResultsScreen { get; private set; }
 	public bool NeedsToCompleteJump { get; private set; }
 	public bool NeedsToEnterInSettlement { get; private set; }
-	public bool IsScripted { get; private set; }
 	public int LostSideMissionServerId { get; private set; }
 
 	public WorldMapEvent()
@@ -31,7 +30,6 @@ public class WorldMapEvent
 		ShowResultsScreen = false;
 		NeedsToCompleteJump = false;
 		NeedsToEnterInSettlement = false;
-		IsScripted = false;
 		LostSideMissionServerId = -1;
 	}
 
@@ -41,7 +39,6 @@ public class WorldMapEvent
 		NodeToSku = _nodeToSku;
 		missionData = _missionData;
 		ShowResultsScreen = _showResults;
-		IsScripted = _isScripted;
 		hazardSku = _edgeInfo != null ? _edgeInfo.HazardType : InstanceManager.WorldMapManager.GetEdgeHazardSku(_nodeFromSku, _nodeToSku);
 		eventType = _eventType == null && !_nullIsAllowed ? WorldMapEventType.GetNoneEventType(100) : _eventType;
 		NeedsToCompleteJump = true;

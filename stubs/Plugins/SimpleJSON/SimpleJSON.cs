@@ -21,7 +21,6 @@ namespace SimpleJSON
         public virtual JSONNode Remove(int aIndex) { return null; }
         public virtual JSONNode Remove(JSONNode aNode) { return aNode; }
         public virtual IEnumerable<JSONNode> Childs { get { yield break; } }
-        public IEnumerable<JSONNode> Children { get { return Childs; } }
         public virtual IEnumerator GetEnumerator() { yield break; }
 
         public virtual int AsInt

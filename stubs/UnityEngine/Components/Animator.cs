@@ -4,10 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public struct AnimatorStateInfo
     {
         public int fullPathHash;
@@ -25,7 +21,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private static readonly Dictionary<int, string> names = new Dictionary<int, string>();
-        public RuntimeAnimatorController runtimeAnimatorController;
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         private int fullHash = StringToHash("");
         private int shortHash = StringToHash("");
@@ -90,16 +85,8 @@ namespace UnityEngine
             return info;
         }
 
-        private T Get<T>(string name)
-        {
-            object v;
-            return parameters.TryGetValue(name, out v) && v is T ? (T)v : default(T);
-        }
-
         public void SetBool(string name, bool value) { parameters[name] = value; }
-        public bool GetBool(string name) { return Get<bool>(name); }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
         public void SetTrigger(string name) { parameters[name] = true; }
     }
 }

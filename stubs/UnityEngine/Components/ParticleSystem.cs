@@ -70,11 +70,6 @@ namespace UnityEngine
             get { Wake(); return paused; }
         }
 
-        public bool isStopped
-        {
-            get { return !IsAlive(false); }
-        }
-
         public float time
         {
             get

@@ -124,7 +124,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
         public float mass = 1f;
         public float drag;
         public bool isKinematic;
@@ -142,10 +141,6 @@ namespace UnityEngine
 
         public void AddRelativeTorque(Vector3 torque)
         {
-            if (!isKinematic)
-            {
-                angularVelocity += transform.rotation * (torque * (Time.fixedDeltaTime / mass));
-            }
         }
     }
 

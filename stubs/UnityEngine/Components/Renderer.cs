@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.dll): Renderer and its kinds, keeping their materials.
 using System;
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Rendering
@@ -96,48 +95,21 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         public bool useWorldSpace = true;
-        public float startWidth = 1f;
-        public float endWidth = 1f;
-        public Color startColor = Color.white;
-        public Color endColor = Color.white;
-        private readonly List<Vector3> points = new List<Vector3>();
-
-        public int positionCount
-        {
-            get { return points.Count; }
-            set
-            {
-                while (points.Count < value)
-                {
-                    points.Add(Vector3.zero);
-                }
-                if (points.Count > value)
-                {
-                    points.RemoveRange(value, points.Count - value);
-                }
-            }
-        }
 
         public void SetVertexCount(int count)
         {
-            positionCount = count;
         }
 
         public void SetPosition(int index, Vector3 position)
         {
-            points[index] = position;
         }
 
         public void SetWidth(float start, float end)
         {
-            startWidth = start;
-            endWidth = end;
         }
 
         public void SetColors(Color start, Color end)
         {
-            startColor = start;
-            endColor = end;
         }
     }
 }

@@ -24,11 +24,8 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static int blits;
-
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
         {
-            blits++;
         }
     }
 

@@ -14,8 +14,6 @@ namespace UnityEngine
         public Vector3 origin { get { return o; } set { o = value; } }
         public Vector3 direction { get { return d; } set { d = value.normalized; } }
 
-        public Vector3 GetPoint(float distance) { return o + d * distance; }
-
         public override string ToString() { return "Origin: " + o + ", Dir: " + d; }
     }
 }

@@ -19,7 +19,6 @@ public class GameServer
     private readonly object sync = new object();
     private readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
     private readonly Dictionary<string, Player> byLogin = new Dictionary<string, Player>();
-    private readonly Random random = new Random();
     private long nextUid = 1000;
     public long ClockOffset; // seconds the server's clock is ahead of this machine's
     private long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset; } }
@@ -182,6 +181,15 @@ public class GameServer
         return File.Exists(p) ? JsonNode.Parse(File.ReadAllText(p)) as JsonObject : new JsonObject();
     }
 
+    // A category of the rules, joined from all their files as the game's definitions are.
+    private JsonObject Category(string _category)
+    {
+        JsonObject all = new JsonObject();
+        foreach (string f in Directory.GetFiles(Path.Combine(root, "rules"), "*.json"))
+            foreach (var kv in (Rules(Path.GetFileName(f))[_category] as JsonObject) ?? new JsonObject()) all[kv.Key] = kv.Value?.DeepClone();
+        return all;
+    }
+
     private List<string> Skus(string _file, string _category)
     {
         JsonObject cat = Rules(_file)[_category] as JsonObject;
@@ -198,13 +206,21 @@ public class GameServer
         List<string> skus = Skus("ships.json", "ships");
         if (skus.Count > 0)
         {
-            ships.Add(new JsonObject { ["sid"] = 1, ["sku"] = skus[0], ["hp"] = -1, ["state"] = "IDLE" });
+            ships.Add(NewShip(skus[0], 1));
             u["currentShip"] = 1;
         }
         u["ships"] = ships;
         List<string> main = Skus("missions.json", "mainMissions");
         if (main.Count > 0) u["missions"] = new JsonObject { ["mainMission"] = new JsonObject { ["sku"] = main[0], ["state"] = "UNLOCKED" } };
         return u;
+    }
+
+    // A ship of the rules as it is made: at full hp, idle, with the rooms of its default distribution.
+    private JsonObject NewShip(string _sku, long _sid)
+    {
+        JsonObject ships = Rules("ships.json");
+        string rooms = ships["distributions"]?[ships["ships"]?[_sku]?["defaultDistribution"]?.ToString() ?? ""]?["defaultDistribution"]?.ToString() ?? "";
+        return new JsonObject { ["sid"] = _sid, ["sku"] = _sku, ["hp"] = -1, ["state"] = "IDLE", ["rooms"] = new JsonArray(rooms.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(r => (JsonNode)r).ToArray()) };
     }
 
     public Player GetPlayer(string _uid)
@@ -387,9 +403,15 @@ public class GameServer
                 break;
             case "ship/update":
             case "ship/tuning":
-            case "purchase/ship":
-                JsonObject ship = Clone(_d["ship"] ?? _d["reference"]) as JsonObject;
+                JsonObject ship = Clone(_d["ship"]) as JsonObject;
                 if (ship != null) PutShip(u, ship);
+                break;
+            case "purchase/ship":
+                // The bought ship (the game sends its sku) is made with the next sid, which the answer gives.
+                JsonObject bought = NewShip(S(_d, "reference"), ((JsonArray)u["ships"]).Select(x => L(x["sid"])).DefaultIfEmpty(0).Max() + 1);
+                ((JsonArray)u["ships"]).Add(bought);
+                res["sid"] = bought["sid"].DeepClone();
+                res["sku"] = S(bought, "sku");
                 break;
             case "ship/repair":
             case "ship/speedUpRepair":
@@ -398,10 +420,15 @@ public class GameServer
                 break;
             case "ship/upgrade/start":
             case "ship/upgrade/instant":
+            case "ship/upgrade/speedUp":
+            case "ship/upgrade/done":
+            case "ship/upgrade/cancel":
                 JsonObject up = FindShip(u, L(_d["sid"]));
                 if (up == null) break;
-                if (_action.EndsWith("start")) { up["state"] = "UPGRADING"; up["startUpgradeTime"] = Now * 1000; }
-                else up["sku"] = S(_d, "sku");
+                if (_action.EndsWith("start")) { up["state"] = "UPGRADING"; up["startUpgradeTime"] = Now * 1000; up["upgradeSku"] = S(_d, "sku"); break; }
+                // Upgraded (at once, sped up or done) the ship is the upgrade's, repaired; cancelled it stays as it was.
+                if (!_action.EndsWith("cancel")) { up["sku"] = S(_d, "sku") ?? S(up, "upgradeSku"); up["hp"] = -1; }
+                up["state"] = "IDLE";
                 break;
             case "missions/main/unlock":
             case "missions/main/accept":
@@ -413,9 +440,17 @@ public class GameServer
             case "missions/side/cancel":
                 KeepMissions(u, _action.Substring(9), _d);
                 break;
+            case "purchase/tuning":
+                AddRoom(u, S(_d, "sku"), 1, "tuning");
+                break;
             case "roompack/open":
-                List<string> rooms = Skus("rooms.json", "rooms");
-                res["rooms"] = string.Join(",", Enumerable.Range(0, rooms.Count > 0 ? 3 : 0).Select(i => rooms[random.Next(rooms.Count)]));
+                // A room for each element of the pack's context, into the inventory; in the shop's tutorial the first is the room it teaches to install.
+                JsonObject items = Category("items");
+                string context = (items[S(_d, "sku") ?? ""] as JsonObject)?["sequenceContext"]?.ToString();
+                List<string> rooms = Category("roomPackElementDefinitions").Select(kv => kv.Value).Where(e => e?["context"]?.ToString() == context).Select(e => items[e["itemSku"]?.ToString() ?? ""]?["useAction"]?.ToString()).Where(r => r != null).ToList();
+                if (S(_d, "tutorial") == "true" && rooms.Count > 0) rooms[0] = Rules("settings.json")["settings"]?["gameSettings"]?["shopTutorialRoomSku"]?.ToString() ?? rooms[0];
+                foreach (string r in rooms) AddRoom(u, r, 1);
+                res["rooms"] = string.Join(",", rooms);
                 break;
             case "purchase/verify":
                 // A paid receipt grants the premium currency of its credits pack.
@@ -557,7 +592,7 @@ public class GameServer
                     foreach (string sku in (S(_d, "rewards") ?? "").Split(',').Where(x => x != ""))
                     {
                         JsonNode item = Rules("items.json")["items"]?[sku];
-                        string key = item?["type"]?.ToString() == "SOFT_CURRENCY" ? "softCurrency" : item?["type"]?.ToString() == "PREMIUM_CURRENCY" ? "premiumCurrency" : null;
+                        string key = item?["type"]?.ToString() == "soft_currency" ? "softCurrency" : item?["type"]?.ToString() == "premium_currency" ? "premiumCurrency" : null;
                         if (key != null) u[key] = L(u[key]) + L(item["useAction"]) * Math.Max(1, L(_d["multiplier"]));
                     }
                     return new JsonObject();
@@ -631,13 +666,13 @@ public class GameServer
         return ((_ship?["rooms"] as JsonArray) ?? new JsonArray()).Select(r => r?.ToString()).Where(r => r != null && S(defs?[r] as JsonObject ?? new JsonObject(), "type") != "empty").ToList();
     }
 
-    // The user's inventory of rooms, as the universe gives it to the game.
-    private static void AddRoom(JsonObject _u, string _sku, long _n)
+    // The user's inventory of rooms (or of the kind given), as the universe gives it to the game.
+    private static void AddRoom(JsonObject _u, string _sku, long _n, string _kind = "room")
     {
         JsonObject inv = _u["inventory"] as JsonObject;
         if (inv == null) _u["inventory"] = inv = new JsonObject { ["room"] = new JsonObject(), ["item"] = new JsonObject(), ["tuning"] = new JsonObject() };
-        JsonObject rooms = inv["room"] as JsonObject;
-        if (rooms == null) inv["room"] = rooms = new JsonObject();
+        JsonObject rooms = inv[_kind] as JsonObject;
+        if (rooms == null) inv[_kind] = rooms = new JsonObject();
         rooms[_sku] = L(rooms[_sku]) + _n;
     }
 
@@ -645,6 +680,8 @@ public class GameServer
     {
         JsonArray ships = _u["ships"] as JsonArray;
         JsonObject old = FindShip(_u, L(_ship["sid"]));
+        // The game's ship has no state (upgrade...): what it does not send stays.
+        foreach (var kv in old ?? new JsonObject()) if (!_ship.ContainsKey(kv.Key)) _ship[kv.Key] = kv.Value?.DeepClone();
         if (old != null) ships.Remove(old);
         ships.Add(_ship);
     }

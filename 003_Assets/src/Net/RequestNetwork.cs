@@ -151,6 +151,10 @@ public abstract class RequestNetwork : MonoBehaviour
 			case "feats/sync":
 				if (InstanceManager.MyUserData != null && InstanceManager.MyUserData.featManager != null) InstanceManager.MyUserData.featManager.OnSyncFeatLog(_res["featLog"]);
 				break;
+			case "purchase/ship":
+				// The bought ship takes the sid the server made it with.
+				if (InstanceManager.MyUserData != null) foreach (ShipData s in InstanceManager.MyUserData.availableShips) if (s.sid == 0 && s.sku == _res["sku"].Value) s.sid = _res["sid"].AsInt;
+				break;
 		}
 		if (_action.Contains("leaderboard")) { if (onLeaderboardResponse != null) onLeaderboardResponse(_action, _res); }
 		else if (_action.StartsWith("/api/social")) { if (onSocialResponse != null) onSocialResponse(_action, _res); }

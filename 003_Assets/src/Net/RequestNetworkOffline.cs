@@ -163,13 +163,13 @@ public class RequestNetworkOffline : RequestNetwork
 				res.Add("seasonTimeLeft", "604800000");
 				return res;
 			case "roompack/open":
-				List<string> rooms = DefinitionsManager.Instance.GetSkuList("rooms");
-				string picked = "";
-				for (int i = 0; rooms != null && rooms.Count > 0 && i < 3; i++)
+				// A room for each element of the pack's context; in the shop's tutorial the first is the room it teaches to install.
+				List<string> rooms = new List<string>();
+				foreach (DefinitionNode e in DefinitionsManager.Instance.GetDefinitionsListByVariable("roomPackElementDefinitions", "context", DefinitionsManager.Instance.GetDefinitionFromCategory("items", _data["sku"]).Get("sequenceContext")))
 				{
-					picked += (i > 0 ? "," : "") + rooms[UnityEngine.Random.Range(0, rooms.Count)];
+					rooms.Add(rooms.Count == 0 && _data["tutorial"].AsBool ? RulesManager.Instance.GetSettingsShopTutorialRoomSku() : DefinitionsManager.Instance.GetDefinitionFromCategory("items", e.Get("itemSku")).Get("useAction"));
 				}
-				res.Add("rooms", picked);
+				res.Add("rooms", string.Join(",", rooms.ToArray()));
 				break;
 			case "fleet/accept":
 				res.Add("shipSku", _data["shipSku"]);

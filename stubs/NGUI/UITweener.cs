@@ -167,6 +167,7 @@ public abstract class UITweener : MonoBehaviour
         comp.duration = duration;
         comp.style = Style.Once;
         comp.animationCurve = null;
+        comp.onFinished.Clear();
         comp.enabled = true;
         return comp;
     }

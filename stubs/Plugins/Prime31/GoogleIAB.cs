@@ -42,7 +42,7 @@ public static class GoogleIAB
         List<GoogleSkuInfo> products = new List<GoogleSkuInfo>();
         foreach (string s in skus)
         {
-            products.Add(new GoogleSkuInfo { productId = s, title = s, price = string.Empty, priceCurrencyCode = string.Empty });
+            products.Add(new GoogleSkuInfo { productId = s, title = s });
         }
         List<GooglePurchase> purchases = new List<GooglePurchase>(owned);
         PluginLoop.Later(() => { if (GoogleIABManager.queryInventorySucceededEvent != null) GoogleIABManager.queryInventorySucceededEvent(purchases, products); });

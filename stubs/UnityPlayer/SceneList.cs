@@ -35,7 +35,7 @@ public static class SceneList
                     if (f.FieldType == typeof(Transform) && f.GetValue(anchors) == null) f.SetValue(anchors, new GameObject(f.Name) { transform = { parent = anchors.transform } }.transform);
             }
             if (ui.tutorialArrowPrefab.transform.childCount == 0) new GameObject("root").transform.parent = ui.tutorialArrowPrefab.transform;
-            if (ui.GetComponent<UICamera>() == null) ui.gameObject.AddComponent<Camera>().gameObject.AddComponent<UICamera>();
+            if (ui.GetComponent<UICamera>() == null) ui.gameObject.AddComponent<Camera>().gameObject.AddComponent<UICamera>().GetComponent<Camera>().orthographic = true;
         }
 
         // The scene's screens stand under the UI root and its camera.
@@ -76,11 +76,16 @@ public static class SceneList
         }
     }
 
-    // The city's main camera is the CityCamera.
+    // The city's main camera is the CityCamera; its view points stand in the scene, in front of the ship (at the origin).
     [RequireComponent(typeof(Camera))]
     public class CityMainCamera : CityCamera
     {
-        void OnEnable() { gameObject.tag = "MainCamera"; }
+        void OnEnable()
+        {
+            gameObject.tag = "MainCamera";
+            foreach (Transform t in new[] { mainPosition, hangarPosition, editPosition })
+                if (t.parent == transform) { t.parent = null; t.position = new Vector3(0f, 0f, -20f); }
+        }
     }
 
     public static void Register()
@@ -95,6 +100,7 @@ public static class SceneList
         // The loading widget shows a terrain and its fill for each of the map's territories.
         Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Territories(w, "terrain"); ((LoadingWidget)w).filleds = Territories(w, "filled"); };
         Host.PrefabMade = PrefabContent;
+        Host.BlankContent[typeof(UICamera)] = c => c.gameObject.AddComponent<Camera>().orthographic = true;
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         Host.RuntimeFields.Add("RoomButton.editShipUI");
         Host.InactiveRoots.Add(typeof(ExternalViewUI));
@@ -139,7 +145,10 @@ public static class SceneList
             info.upgradeResourcesPriceAnchorGO = new[] { "R1", "R2", "R3", "SC" }.Select(n => Host.PrefabChild(go, n)).ToArray();
             info.rareText.transform.parent = Host.PrefabChild(go, "rarity").transform;
         }
-        // A ship's prefab holds its ShipView with the slots of its rooms: the special one, then as many attack and defense slots as its definition allows.
+        // The shop's box of a pack is a PackShopButton, its voucher's circle in a box of its own.
+        ShopUI shop = go.GetComponent<ShopUI>();
+        if (shop != null) Host.PrefabScript<PackShopButton>(shop.packShopButtonPrefab).voucherCircle1Sprite.transform.parent = Host.PrefabChild(shop.packShopButtonPrefab, "voucher").transform;
+        // A ship's prefab holds its ShipView with the slots of its rooms side by side: the special one, then as many attack and defense slots as its definition allows.
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;
         ShipView view = Host.PrefabScript<ShipView>(Host.PrefabChild(go, "ShipView"));
@@ -148,6 +157,7 @@ public static class SceneList
         {
             SlotView slot = Host.PrefabScript<SlotView>(Host.PrefabChild(view.gameObject, "slot_" + i), false);
             slot.slotType = i == 0 ? SlotView.ESlotType.SPECIAL : i <= attack ? SlotView.ESlotType.ATTACK : SlotView.ESlotType.DEFENSE;
+            slot.transform.localPosition = new Vector3(i * 2f, 0f, 0f);
             slot.parentShip = view;
             view.slots.Add(slot);
         }

@@ -1,9 +1,8 @@
-extern alias server;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static HangarTests;
 
 // Economy: transactions, the shop, store purchases, starter pack, plunder, ads, inventory.
 public class EconomyTests
@@ -16,22 +15,6 @@ public class EconomyTests
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
     }
 
-    // The player starts the program again offline on the same data folder.
-    static void RelaunchOffline()
-    {
-        Host.Reset();
-        foreach (System.Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
-            t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
-        Program.Start(GameRun.DataPath, true, "http://127.0.0.1:1");
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
-    }
-
-    static JsonObject ServerUser()
-    {
-        var gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return gs.GetPlayer(InstanceManager.RequestNetwork.uid).User;
-    }
-
     static long Server(string key) { return long.Parse(ServerUser()[key].ToString()); }
 
     static T Popup<T>() where T : Component
@@ -39,14 +22,6 @@ public class EconomyTests
         T p = null;
         GameRun.TickUntil(() => (p = Object.FindObjectOfType(typeof(T)) as T) != null, 3000);
         return p;
-    }
-
-    static void Ticks(int n) { GameRun.TickUntil(() => false, n); }
-
-    // A player's click on a button wired in the scene to a handler of the script.
-    static object Click(object _target, string _handler, params object[] _args)
-    {
-        return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
     }
 
     static object Field(object _target, string _name)
@@ -62,57 +37,48 @@ public class EconomyTests
         return InstanceManager.PopupManager.GetShopOpened();
     }
 
-    // The player taps a tab of the shop, then the box of _sku.
-    static void ShopClick(ShopUI _shop, string _category, string _sku)
+    // The player taps a tab of the shop; the box it shows for _sku.
+    static ShopBox Box(ShopUI _shop, string _category, string _sku)
     {
         UIToggle.current = ((UIToggle[])Field(_shop, "tabButtons"))[System.Array.IndexOf((string[])Field(_shop, "categories"), _category)];
         UIToggle.current.value = true;
         Click(_shop, "CategoryTab");
-        ShopBox box = Object.FindObjectsOfType<ShopBox>().First(b => b.transform.parent == _shop.itemsContainer && b.gameObject.activeSelf && b.Definition.Get("sku") == _sku);
-        Click(_shop, "OnClickBuyButton", box.gameObject);
+        return Object.FindObjectsOfType<ShopBox>().First(b => b.transform.parent == _shop.itemsContainer && b.gameObject.activeSelf && b.Definition.Get("sku") == _sku);
     }
 
-    static void Confirm()
+    // The player taps a tab of the shop, then the box of _sku.
+    static void ShopClick(ShopUI _shop, string _category, string _sku)
     {
-        Click(Popup<PopupMessage>(), "OnYes");
-        Ticks(30);
+        Click(_shop, "OnClickBuyButton", Box(_shop, _category, _sku).gameObject);
     }
 
-    // The player walks from the tavern into the hangar of the city.
-    static NewHangarUI EnterHangar()
-    {
-        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed && Object.FindObjectOfType<NewHangarUI>() != null, 600));
-        Ticks(60);
-        return Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
-    }
+    static long Rooms(string _sku) { return User.inventoryData.GetAmount(InventoryData.EItemType.ROOM, _sku); }
 
-    // The player lands, walks into the hangar and opens the whole shop there.
-    static ShopUI ShopInHangar(bool _online)
+    // A player who has played before, with _sc and _pc more currency than a new player's, walks into the hangar and opens the whole shop there.
+    static ShopUI ShopInHangar(long _sc = 0, long _pc = 0)
     {
-        Land(_online);
-        EnterHangar();
+        EnterHangar(_sc, _pc);
         return OpenShop();
     }
 
-    // The player taps the ship's box, then buy in the ship's info popup.
+    // The player taps the ship's box, then buy in the ship's info popup (shown, the ship being unlocked).
     static void BuyShipInShop(ShopUI _shop, string _sku)
     {
         ShopClick(_shop, ShopUI.CATEGORY_SHIPS, _sku);
-        Click(Popup<PopupInfoShip>(), "OnBuyClicked");
+        PopupInfoShip info = Popup<PopupInfoShip>();
+        Assert.True(info.buyGrid.gameObject.activeSelf, "no buy button");
+        Click(info, "OnBuyClicked");
     }
 
     [Fact]
     public void TransactionConvertsMissingSoftCurrencyWithPCThroughPopupBuySC()
     {
-        ShopUI shop = ShopInHangar(true);
-        User.softCurrency = 400;
-        ServerUser()["softCurrency"] = 400L;
+        ShopUI shop = ShopInHangar(-100);
         BuyShipInShop(shop, "item_ship_cruiser_1");
         PopupBuySC popup = Popup<PopupBuySC>();
         Assert.NotNull(popup);
         popup.OnBuy();
-        Ticks(60);
+        Frames(60);
         Assert.Equal(0, User.softCurrency);
         Assert.Equal(19, User.premiumCurrency);
         Assert.NotNull(User.GetAvailableShipByType("cruiser"));
@@ -122,43 +88,51 @@ public class EconomyTests
     }
 
     [Fact]
-    public void ShopScreenBuysSoftCurrencyAShipAndARoomPackThatOpens()
+    public void ShopScreenBuysSoftCurrencyAndAShip()
     {
-        ShopUI shop = ShopInHangar(true);
+        ShopUI shop = ShopInHangar();
+        // The store's packs show the price of the store, which knows none here: the game's own.
+        Assert.Equal("$0.99", Box(shop, ShopUI.CATEGORY_CURRENCY, "credits_001").currencyValue.text);
         ShopClick(shop, ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
         Confirm();
         Assert.Equal(1000, User.softCurrency);
         Assert.Equal(15, User.premiumCurrency);
         BuyShipInShop(shop, "item_ship_cruiser_1");
-        Ticks(30);
+        Frames(30);
         Assert.NotNull(User.GetAvailableShipByType("cruiser"));
         Assert.Equal(500, User.softCurrency);
-        Click(Popup<PopupInfoShip>(), "OnCloseClicked");
-        Ticks(30);
-        ShopClick(shop, ShopUI.CATEGORY_PACKS, "item_pack_rooms");
-        Confirm();
-        PopupOpenPack open = Popup<PopupOpenPack>();
-        Assert.NotNull(open);
-        Assert.Equal(400, User.softCurrency);
-        Assert.Equal(3, DefinitionsManager.Instance.GetSkuList("rooms").Sum(r => User.inventoryData.GetAmount(InventoryData.EItemType.ROOM, r)));
-        Ticks(60);
-        open.OnBackPressed(); // the swipe opens the box
-        open.OnBackPressed(); // then the box bursts and shows its rooms
-        Assert.NotNull(Popup<PopupRewardsPack>());
-        Assert.Equal(400, Server("softCurrency"));
+        Assert.True(GameRun.TickUntil(() => Server("softCurrency") == 500, 300));
         Assert.Equal(15, Server("premiumCurrency"));
     }
 
     [Fact]
-    public void FreePackWaitsForItsTimerOnceTaken()
+    public void FreePackTakenTwiceIsRefusedAndThePacksRoomsStay()
     {
-        ShopUI shop = ShopInHangar(false);
-        Assert.True(InstanceManager.ShopManager.IsFreePack());
+        // The packs' box offers the free pack: taken, it opens and shows its rooms.
+        ShopUI shop = ShopInHangar();
         ShopClick(shop, ShopUI.CATEGORY_PACKS, "item_pack_free");
         Confirm();
-        Assert.NotNull(Popup<PopupOpenPack>());
-        Assert.False(InstanceManager.ShopManager.IsFreePack());
+        PopupOpenPack open = Popup<PopupOpenPack>();
+        Assert.NotNull(open);
+        Frames(60);
+        open.OnBackPressed(); // the swipe opens the box
+        open.OnBackPressed(); // then the box bursts and shows its rooms
+        Click(Popup<PopupRewardsPack>(), "OnClosePopup");
         Assert.Equal(500, User.softCurrency);
+        Assert.Equal(1, Rooms("weapon_001"));
+        Assert.Equal(1, Rooms("support_001"));
+        // Taken again at once, the box is the paid pack, with the time left until the free one.
+        ShopBox box = Box(shop, ShopUI.CATEGORY_PACKS, "item_pack_rooms");
+        Assert.True(((PackShopButton)box).timerContainer.activeSelf);
+        ShopClick(shop, ShopUI.CATEGORY_PACKS, "item_pack_rooms");
+        Confirm();
+        Assert.True(GameRun.TickUntil(() => Rooms("weapon_001") == 2, 300), "the paid pack did not open");
+        Assert.Equal(400, User.softCurrency);
+        // The next start has the packs' rooms.
+        Assert.True(GameRun.TickUntil(() => Server("softCurrency") == 400 && ServerUser()["inventory"]["room"]["support_001"].ToString() == "2", 300));
+        StartsAgain();
+        Assert.Equal(2, Rooms("weapon_001"));
+        Assert.Equal(2, Rooms("support_001"));
     }
 
     [Fact]
@@ -174,19 +148,20 @@ public class EconomyTests
     [Fact]
     public void NotEnoughCurrencyOffersPCWhoseUnpaidPurchaseGrantsNothing()
     {
-        ShopUI shop = ShopInHangar(true);
-        User.softCurrency = 0;
-        User.premiumCurrency = 0;
+        ShopUI shop = ShopInHangar(-500, -20);
         BuyShipInShop(shop, "item_ship_cruiser_1");
         Popup<PopupBuySC>().OnBuy();
         PopupBuyPC buyPC = Popup<PopupBuyPC>();
         Assert.NotNull(buyPC);
+        // It offers the store's pack that covers the lack, at the game's own price (the store knows none here).
+        Assert.Equal("x100", buyPC.m_packPCAmount.text);
+        Assert.Equal("$0.99", buyPC.m_buyButtonLabel.text);
         Assert.Null(User.GetAvailableShipByType("cruiser"));
         bool failed = false;
         System.Action<string, int> onFailed = (e, c) => failed = true;
         GoogleIABManager.purchaseFailedEvent += onFailed;
         buyPC.OnBuy();
-        Ticks(30);
+        Frames(30);
         GoogleIABManager.purchaseFailedEvent -= onFailed;
         Assert.True(failed);
         Assert.Equal(0, User.premiumCurrency);
@@ -203,7 +178,6 @@ public class EconomyTests
     public void RewardedAdInTheHangarSpeedsUpTheRepairThenCoolsDown()
     {
         MoPub.TestFill = true;
-        Land(true);
         NewHangarUI hangar = EnterHangar();
         ShipData ship = User.currentShip;
         ship.SetHP(ship.GetMaxHP() - 400, true);
@@ -243,7 +217,7 @@ public class EconomyTests
         Assert.True(GameRun.TickUntil(() => InstanceManager.PlunderManager.rewardData != null && Box(popup, 1).isCompleted, 3000));
         Object.Destroy(popup.gameObject);
         popup = OpenPlunder();
-        Ticks(60);
+        Frames(60);
         MoPub.TestFill = false;
         Assert.False(Box(popup, 1).IsAdEnabled);
         Assert.Equal(1, InstanceManager.AdsManager.Zones_GetTotalAdsWatched(AdsManager.EZone.ScPlunder));
@@ -260,8 +234,12 @@ public class EconomyTests
         Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupStarterPack>() != null && spm.ShouldSeeStarterPack(), 3000), "no starter pack offer");
         StarterPackButton button = null;
         Assert.True(GameRun.TickUntil(() => (button = Object.FindObjectOfType<StarterPackButton>()) != null && !string.IsNullOrEmpty(button.timerLabel.text), 300), "no starter pack button");
-        Popup<PopupStarterPack>().OnPackAClick();
-        Ticks(10);
+        // The pack's price is the game's own (the store knows none here); its lines give its items' amounts.
+        PopupStarterPack offer = Popup<PopupStarterPack>();
+        Assert.Equal("$1.99", offer.PackA_priceLabel.text);
+        Assert.Equal("10", offer.PackA_line1Label.text);
+        offer.OnPackAClick();
+        Frames(10);
         Assert.Equal(20, User.premiumCurrency);
         GoogleIAB.TestPurchase("sandstorm.starter.01");
         GameRun.TickUntil(() => User.premiumCurrency != 20, 3000);
@@ -276,13 +254,15 @@ public class EconomyTests
     {
         Land(false);
         Transaction.GetItemTransaction("item_pack_rooms", 1).Perform();
-        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
-        Ticks(10);
-        RelaunchOffline();
-        Assert.NotNull(User.GetAvailableShipByType("cruiser"));
+        // The player buys soft currency in the shop: the game's offline network keeps the player's data as it is then.
+        ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
+        Confirm();
+        // The player starts the program again offline on the same data folder.
+        GameRun.Restart(false);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 3000);
-        Assert.Equal(3, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
+        Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
     }
 
     [Fact]

@@ -33,12 +33,10 @@ public class EditShipTests
         return (System.Collections.Generic.List<EditShipSlot>)typeof(EditShipUI).GetField("editShipSlots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_ui);
     }
 
-    // From the hangar, with these rooms in the inventory (the server's user holds them too), the player opens the ship editing.
+    // From the hangar, with these rooms more in the inventory, the player opens the ship editing.
     static EditShipUI EditShip(params string[] _rooms)
     {
-        NewHangarUI hangar = EnterHangar();
-        foreach (string r in _rooms) InstanceManager.MyUserData.inventoryData.AddAmount(InventoryData.EItemType.ROOM, r, 1);
-        ServerUser()["inventory"] = JsonNode.Parse(InstanceManager.MyUserData.inventoryData.ToJSON().ToString());
+        NewHangarUI hangar = EnterHangar(0, 0, null, _rooms);
         Click(hangar, "OnEditShip");
         EditShipUI ui = hangar.editShipUI;
         Assert.True(GameRun.TickUntil(() => Slots(ui).Count == 5 && !ui.isMoveIn, 300));
@@ -62,9 +60,12 @@ public class EditShipTests
     {
         EditShipUI ui = EditShip("cannon_101", "laser_101");
         ShipData ship = InstanceManager.MyUserData.currentShip;
+        // The ship has the rooms of its default distribution: the cannon takes a laser's place, the laser is listed in the inventory.
+        Assert.Equal("weapon_001", Slots(ui)[0].asignedButton.data.sku);
         DropOnSlot(ui, "cannon_101", Slots(ui)[0]);
         Assert.Equal("cannon_101", ship.rooms[1].sku);
         Assert.Equal(0, Inventory("cannon_101"));
+        Assert.Contains(ui.roomInventory.GetRoomButtons(), x => x.gameObject.activeSelf && x.data != null && x.data.sku == "weapon_001");
         DropOnSlot(ui, "laser_101", Slots(ui)[0]);
         Assert.Equal("laser_101", ship.rooms[1].sku);
         Assert.Equal(1, Inventory("cannon_101"));
@@ -101,15 +102,22 @@ public class EditShipTests
     }
 
     [Fact]
-    public void ASlotThatDoesNotFitTheRoomRefusesIt()
+    public void ADefenceRoomIsRefusedByAnAttackSlotAndInstalledInADefenceSlot()
     {
         EditShipUI ui = EditShip("shield_101");
         ShipData ship = InstanceManager.MyUserData.currentShip;
         string[] before = ship.rooms.Select(r => r.sku).ToArray();
-        EditShipSlot attack = Slots(ui).First(x => x.category == RoomData.ERoomCategory.ATTACK);
+        EditShipSlot attack = Slots(ui).Last(x => x.category == RoomData.ERoomCategory.ATTACK);
         DropOnSlot(ui, "shield_101", attack);
         Assert.Equal(before, ship.rooms.Select(r => r.sku).ToArray());
         Assert.Equal("empty_001", attack.asignedButton.data.sku);
         Assert.Equal(1, Inventory("shield_101"));
+        EditShipSlot defence = Slots(ui).Last(x => x.category == RoomData.ERoomCategory.DEFENSE);
+        DropOnSlot(ui, "shield_101", defence);
+        Assert.Equal("shield_101", ship.rooms[defence.roomIndex].sku);
+        Assert.Equal("shield_101", defence.asignedButton.data.sku);
+        Assert.Equal(0, Inventory("shield_101"));
+        Click(ui, "OnAcceptButton");
+        Assert.True(GameRun.TickUntil(() => ServerRooms().Contains("shield_101") && ServerInventory("shield_101") == 0, 100));
     }
 }

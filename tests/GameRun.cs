@@ -10,20 +10,13 @@ using UnityEngine;
 public static class GameRun
 {
     static server::GameServer gameServer;
+    static string serverUrl;
     public static string DataPath;
 
     public static void Start(bool online, string serverResources = null)
     {
         if (gameServer != null) gameServer.Stop();
         gameServer = null;
-        // The previous run quits (Host.Reset sends OnApplicationQuit); a new process starts with its shutdown flags down.
-        Host.Reset();
-        foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
-            t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
-        foreach (Type t in new[] { typeof(EventManager), typeof(Session) })
-            t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        // A tutorial left before the energy bar starts leaves the player's energy switch off; a new process has it on.
-        ShipController.loadManaPlayer = true;
         DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
         // Two free ports of the system, the HTTP API's and the PvP socket's.
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0), probePvP = new TcpListener(IPAddress.Loopback, 0);
@@ -37,7 +30,22 @@ public static class GameRun
             gameServer = new server::GameServer(port, pvpPort, serverResources ?? Program.ResourcesRoot());
             gameServer.Start();
         }
-        Program.Start(DataPath, !online, "http://127.0.0.1:" + port);
+        serverUrl = "http://127.0.0.1:" + port;
+        Restart(online);
+    }
+
+    // The player starts the program again, on the same data folder and server.
+    public static void Restart(bool online)
+    {
+        // The previous run quits (Host.Reset sends OnApplicationQuit); a new process starts with its shutdown flags down.
+        Host.Reset();
+        foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
+            t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
+        foreach (Type t in new[] { typeof(EventManager), typeof(Session) })
+            t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        // A tutorial left before the energy bar starts leaves the player's energy switch off; a new process has it on.
+        ShipController.loadManaPlayer = true;
+        Program.Start(DataPath, !online, serverUrl);
     }
 
     // The served data, with a file of the server's answers beside it (customizer.json, config.json).

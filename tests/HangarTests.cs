@@ -1,5 +1,6 @@
 extern alias server;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,7 +8,7 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// The hangar from the landed user: ship selection, upgrades, repair, tuning (purchase, parts and skins), customizer overrides, and their rules.
+// The hangar, entered from the city by a player who has played before: ship purchase and selection, upgrades, repair, tuning (purchase, parts and skins), customizer overrides, and their rules.
 public class HangarTests
 {
     // A player's click on a button wired in the scene to a handler of the script.
@@ -16,28 +17,42 @@ public class HangarTests
         return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
     }
 
-    internal static JsonObject ServerUser()
-    {
-        object gs = typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return ((server::GameServer)gs).GetPlayer(InstanceManager.RequestNetwork.i_uid.ToString()).User;
-    }
+    internal static JsonObject ServerUser() { return MiscTests.ServerPlayer().User; }
 
     static long L(JsonNode _n) { return long.Parse(_n.ToString()); }
 
     internal static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
 
-    // The player walks from the tavern into the hangar of the city.
-    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null)
+    // The player starts the game again, on the same data folder and server, and lands in the city where the ship is docked.
+    internal static void StartsAgain()
+    {
+        GameRun.Restart(true);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed && UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
+    }
+
+    // A player who has played before: the server holds the player as it would after some play (the ship docked in the city, the first
+    // two main missions completed, the city's and the hangar's tutorials played) with _sc, _pc more currency and _rooms more rooms than a new player's.
+    internal static void Returns(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
     {
         GameRun.Start(true, _serverResources);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        UserData user = InstanceManager.MyUserData;
-        user.softCurrency += _sc;
-        user.premiumCurrency += _pc;
-        ServerUser()["softCurrency"] = user.softCurrency;
-        ServerUser()["premiumCurrency"] = user.premiumCurrency;
-        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed && UnityEngine.Object.FindObjectOfType<NewHangarUI>() != null, 600));
+        server::GameServer.Player p = MiscTests.ServerPlayer();
+        p.User["softCurrency"] = L(p.User["softCurrency"]) + _sc;
+        p.User["premiumCurrency"] = L(p.User["premiumCurrency"]) + _pc;
+        p.User["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
+        p.User["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
+        p.Flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
+        p.Flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
+        StartsAgain();
+    }
+
+    // A player who has played before walks from the city into its hangar.
+    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
+    {
+        Returns(_sc, _pc, _serverResources, _rooms);
+        CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
+        Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && UISceneController.Instance.GetFlowTaskIsEnabled(), 600), "the hangar button is off");
+        Click(city, "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
         Frames(60);
         return hangar;
@@ -106,18 +121,27 @@ public class HangarTests
         return ship;
     }
 
-    [Fact]
-    public void UpgradeSpeedUpPaysPremiumCurrency()
+    // The player starts the upgrade from its panel, then speeds it up.
+    static void UpgradeAndSpeedUp(NewHangarUI _hangar)
     {
-        NewHangarUI hangar = EnterHangar(0, 100);
-        ShipData ship = Upgrading();
-        int price = RulesManager.Instance.TimeToPC((long)ship.GetTimeToChageState());
+        Click(OpenUpgrade(_hangar), "OnStartUpgrade");
+        Assert.True(GameRun.TickUntil(() => IsOn(_hangar.infoPanel.shipOptions.speedUpBtn.gameObject), 300), "no speed-up button");
+        Click(_hangar, "OnSpeedUp");
+    }
+
+    [Fact]
+    public void UpgradeSpeedUpPaysPremiumCurrencyAndTheServerKeepsTheUpgrade()
+    {
+        NewHangarUI hangar = EnterHangar(500);
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        int price = RulesManager.Instance.TimeToPC(120);
         Assert.True(price > 0);
-        Click(hangar, "OnSpeedUp");
+        UpgradeAndSpeedUp(hangar);
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal("ship_fighter_2", ship.sku);
-        Assert.Equal(120 - price, InstanceManager.MyUserData.premiumCurrency);
-        Assert.True(GameRun.TickUntil(() => L(ServerUser()["premiumCurrency"]) == 120 - price, 100));
+        Assert.Equal(20 - price, InstanceManager.MyUserData.premiumCurrency);
+        Assert.True(GameRun.TickUntil(() => L(ServerUser()["premiumCurrency"]) == 20 - price, 100));
+        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["sku"].ToString() == "ship_fighter_2" && ServerShip(ship)["state"].ToString() == "IDLE", 100));
     }
 
     [Fact]
@@ -130,36 +154,6 @@ public class HangarTests
         ship.StartUpgrade("ship_fighter_1", 500);
         Assert.Equal("ship_fighter_2", ship.upgradeSku);
         Assert.Equal(end, ship.endUpgradingTime);
-    }
-
-    // CustomizationUI's buy button asks the shop for the selected box's item; the player confirms.
-    static void BuyTuning(string _sku)
-    {
-        InstanceManager.ShopManager.BuyItem(_sku, true, false);
-        Frames(5);
-        PopupMessage confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy);
-        Click(confirm, "OnYes");
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount(_sku) == 1, 1000));
-    }
-
-    [Fact]
-    public void BuyingATuningItemPaysAndStocksIt()
-    {
-        // The player picks the skin on the tuning screen, buys it and confirms.
-        NewHangarUI hangar = EnterHangar();
-        CustomizationUI ui = hangar.customizationUI;
-        Click(hangar, "OnTunningButtonClicked");
-        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage != CustomizationUI.ECustomizationPage.None && ui.scrollView.gameObject.activeSelf, 1000));
-        Click(ui, "OnButtonSkinsClicked");
-        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
-        GameObject skin = Box(ui, "skin_fighter_gold");
-        UIEventListener.Get(skin).onClick(skin);
-        Click(ui, "OnButtonBuyClicked");
-        Frames(5);
-        Click(UnityEngine.Object.FindObjectsOfType<PopupMessage>().First(p => p.gameObject.activeInHierarchy), "OnYes");
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold") == 1, 1000));
-        Assert.Equal(300, InstanceManager.MyUserData.softCurrency);
-        Assert.True(GameRun.TickUntil(() => L(ServerUser()["softCurrency"]) == 300, 100));
     }
 
     [Fact]
@@ -175,22 +169,50 @@ public class HangarTests
         Assert.Equal(500 - price, InstanceManager.MyUserData.softCurrency);
     }
 
-    [Fact]
-    public void SelectingTheOtherShipMakesItCurrentAndTellsTheServer()
+    // The player confirms the popup the game shows.
+    internal static void Confirm()
     {
+        PopupMessage confirm = null;
+        Assert.True(GameRun.TickUntil(() => (confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null, 300), "no popup to confirm");
+        Click(confirm, "OnYes");
+        Frames(30);
+    }
+
+    // A button of the ship's options that the player can tap.
+    static bool IsOn(GameObject _button)
+    {
+        return _button.activeInHierarchy && _button.GetComponent<VALLARAButton>().isEnabled;
+    }
+
+    [Fact]
+    public void TheShipBoughtInTheHangarIsSelectedAndTheServersCurrentShipAtTheNextStart()
+    {
+        // The player shows the cruiser on sale in the hangar and buys it: it is the ship selected.
         NewHangarUI hangar = EnterHangar();
-        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
-        ShipData cruiser = null;
-        Assert.True(GameRun.TickUntil(() => (cruiser = InstanceManager.MyUserData.GetAvailableShipByType("cruiser")) != null, 1000));
-        Assert.Equal("ship_fighter_1", InstanceManager.MyUserData.currentShip.sku);
         Click(hangar, "OnNextShip");
+        Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.buyBtn), 300), "no buy button");
+        Click(hangar, "OnBuyShip");
+        Confirm();
+        ShipData cruiser = null;
+        Assert.True(GameRun.TickUntil(() => (cruiser = InstanceManager.MyUserData.GetAvailableShipByType("cruiser")) != null && cruiser.sid != 0, 1000), "the bought ship has no sid");
+        Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
         Assert.Same(cruiser, InstanceManager.MyUserData.currentShip);
         Assert.Equal(cruiser.sid, InstanceManager.MyUserData.currentShipSid);
         Assert.True(GameRun.TickUntil(hangar.IsLastSelectedShipLoaded, 1000));
         Assert.Equal(cruiser.maxHP.ToString(), hangar.infoPanel.healthLabel.text);
-        // The player leaves the hangar: the game tells the server the ship selected.
+        // The player leaves the hangar: the game tells the server the ship selected. Back in the hangar, its ship panel shows again.
         Click(hangar, "OnBackFronHangarBtn");
         Assert.True(GameRun.TickUntil(() => L(ServerUser()["currentShip"]) == cruiser.sid, 1000));
+        Assert.Equal("ship_cruiser_1", ServerShip(cruiser)["sku"].ToString());
+        CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
+        Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && !hangar.shipRoot.activeSelf, 300), "not back in the city");
+        Click(city, "OnHangarBtn");
+        Frames(60);
+        Assert.True(hangar.shipRoot.activeSelf, "the ship panel is hidden");
+        // The next start has the ship bought and selected.
+        StartsAgain();
+        Assert.Equal(2, InstanceManager.MyUserData.availableShips.Count);
+        Assert.Equal("ship_cruiser_1", InstanceManager.MyUserData.currentShip.sku);
     }
 
     // The player opens the upgrade panel from the selected ship's options.
@@ -202,7 +224,7 @@ public class HangarTests
     }
 
     [Fact]
-    public void StartingAnUpgradePaysSoftCurrencyAndTellsTheServer()
+    public void AnUpgradeStartedIsPaidAndDoneAtTheNextStartOnceItsTimeIsOver()
     {
         NewHangarUI hangar = EnterHangar(500);
         ShipData ship = InstanceManager.MyUserData.currentShip;
@@ -212,6 +234,12 @@ public class HangarTests
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["state"].ToString() == "UPGRADING", 1000));
         Assert.Equal(0, L(ServerUser()["softCurrency"]));
+        // The upgrade's time is over while the game is closed: the next start finishes it and tells the server.
+        SocialTests.Server.ClockOffset += 120;
+        StartsAgain();
+        ship = InstanceManager.MyUserData.currentShip;
+        Assert.True(GameRun.TickUntil(() => ship.sku == "ship_fighter_2" && ServerShip(ship)["sku"].ToString() == "ship_fighter_2" && ServerShip(ship)["state"].ToString() == "IDLE", 300), "the upgrade was not done");
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
     }
 
     [Fact]
@@ -235,29 +263,45 @@ public class HangarTests
         return _ui.scrollView.itemsContainer.GetComponentsInChildren<CustomizationItemBox>().First(b => b.GetSku() == _sku).gameObject;
     }
 
-    [Fact]
-    public void EquippingAnOwnedPartAndSkinSavesThemOnTheShip()
+    // The player taps the item's box, buys it with the screen's buy button and confirms, then taps the box to put it on.
+    static void BuyAndPutOn(CustomizationUI _ui, string _sku)
     {
-        NewHangarUI hangar = EnterHangar();
-        // Parts are shown from level 2: the ship has been upgraded.
+        GameObject box = Box(_ui, _sku);
+        UIEventListener.Get(box).onClick(box);
+        Click(_ui, "OnButtonBuyClicked");
+        Confirm();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount(_sku) == 1, 1000));
+        UIEventListener.Get(box).onClick(box);
+    }
+
+    [Fact]
+    public void TuningItemsBoughtAndPutOnStayWithTheUpgradedShipAtTheNextStart()
+    {
+        // Parts are shown from level 2: the player upgrades the ship, then opens its tuning.
+        NewHangarUI hangar = EnterHangar(800);
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.StartUpgrade("ship_fighter_2", 1);
-        ship.EndUpgrade();
-        BuyTuning("part_fighter_red");
-        BuyTuning("skin_fighter_gold");
+        UpgradeAndSpeedUp(hangar);
+        Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.tunningBtn), 300), "no tuning button");
         CustomizationUI ui = hangar.customizationUI;
         Click(hangar, "OnTunningButtonClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Pieces && ui.scrollView.gameObject.activeSelf, 1000));
-        GameObject part = Box(ui, "part_fighter_red");
-        UIEventListener.Get(part).onClick(part);
+        BuyAndPutOn(ui, "part_fighter_red");
         Click(ui, "OnButtonSkinsClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
-        GameObject skin = Box(ui, "skin_fighter_gold");
-        UIEventListener.Get(skin).onClick(skin);
+        BuyAndPutOn(ui, "skin_fighter_gold");
         Click(ui, "OnButtonOkClicked");
         Assert.Equal("skin_fighter_gold", ship.GetSkin());
         Assert.Equal("part_fighter_red", ship.GetPartSku(0));
-        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold", 1000));
-        Assert.Equal("part_fighter_red", ServerShip(ship)["parts"][0].ToString());
+        Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold" && L(ServerUser()["softCurrency"]) == 0, 1000));
+        // The next start: the items owned, the ship upgraded, idle and tuned.
+        StartsAgain();
+        ship = InstanceManager.MyUserData.currentShip;
+        Assert.Equal("ship_fighter_2", ship.sku);
+        Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
+        Assert.Equal("skin_fighter_gold", ship.GetSkin());
+        Assert.Equal("part_fighter_red", ship.GetPartSku(0));
+        Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("part_fighter_red"));
+        Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold"));
     }
 }

@@ -22,7 +22,7 @@ public class MiscTests
         get { return InstanceManager.PopupManager; }
     }
 
-    static server::GameServer.Player ServerPlayer()
+    internal static server::GameServer.Player ServerPlayer()
     {
         server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         return gs.GetPlayer(InstanceManager.RequestNetwork.uid);

@@ -51,6 +51,8 @@ public class EditShipTests
         Camera cam = (Camera)typeof(EditShipUI).GetField("uiCamera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_ui);
         Input.mousePosition = cam.WorldToScreenPoint(_slot.asignedButton.transform.position);
         Frames(2);
+        // The finger is still over the slot's button (which follows the camera) as it lets go.
+        Input.mousePosition = cam.WorldToScreenPoint(_slot.asignedButton.transform.position);
         _ui.OnPressRoomButtonFromInventory(b.gameObject, false);
         Frames(2);
     }

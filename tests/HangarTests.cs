@@ -30,9 +30,10 @@ public class HangarTests
         Assert.True(GameRun.TickUntil(() => GameRun.Landed && UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
     }
 
-    // A player who has played before: the server holds the player as it would after some play (the ship docked in the city, the first
-    // two main missions completed, the city's and the hangar's tutorials played) with _sc, _pc more currency and _rooms more rooms than a new player's.
-    internal static void Returns(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
+    // A player who has played before walks from the city into its hangar. The server holds the player as it would after some play (the ship
+    // docked in the city, the first two main missions completed, the city's and the hangar's tutorials played), with _sc, _pc more currency
+    // and _rooms more rooms than a new player's.
+    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
     {
         GameRun.Start(true, _serverResources);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
@@ -44,12 +45,6 @@ public class HangarTests
         p.Flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
         p.Flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
         StartsAgain();
-    }
-
-    // A player who has played before walks from the city into its hangar.
-    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
-    {
-        Returns(_sc, _pc, _serverResources, _rooms);
         CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
         Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && UISceneController.Instance.GetFlowTaskIsEnabled(), 600), "the hangar button is off");
         Click(city, "OnHangarBtn");

@@ -10,6 +10,7 @@ using UnityEngine;
 public static class GameRun
 {
     static server::GameServer gameServer;
+    static string serverUrl;
     public static string DataPath;
 
     // sameServer: a second device, with its own data folder, against the server already running.
@@ -17,7 +18,6 @@ public static class GameRun
     {
         if (gameServer != null && !sameServer) gameServer.Stop();
         gameServer = sameServer ? gameServer : null;
-        NewProcess();
         DataPath = Path.Combine(Path.GetTempPath(), "sandstorm-test-" + Guid.NewGuid().ToString("N"));
         // Two free ports of the system, the HTTP API's and the PvP socket's.
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0), probePvP = new TcpListener(IPAddress.Loopback, 0);
@@ -31,7 +31,15 @@ public static class GameRun
             gameServer = new server::GameServer(port, pvpPort, serverResources ?? Program.ResourcesRoot());
             gameServer.Start();
         }
-        Program.Start(DataPath, !online, "http://127.0.0.1:" + (gameServer == null ? port : gameServer.Port));
+        serverUrl = "http://127.0.0.1:" + (gameServer == null ? port : gameServer.Port);
+        Restart(online);
+    }
+
+    // The player starts the program again, on the same data folder and server.
+    public static void Restart(bool online)
+    {
+        NewProcess();
+        Program.Start(DataPath, !online, serverUrl);
     }
 
     // The previous run quits (Host.Reset sends OnApplicationQuit); a new process starts with its shutdown flags down.
@@ -47,13 +55,6 @@ public static class GameRun
         // The social platforms manager (kept across the game's own restarts) and the sign-in record start afresh.
         typeof(InstanceManager).GetField("socialPlatformsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Facebook.Unity.FB.Calls.Clear();
-    }
-
-    // The player starts the program again on the same data folder, online with the same server.
-    public static void Restart()
-    {
-        NewProcess();
-        Program.Start(DataPath, false, "http://127.0.0.1:" + gameServer.Port);
     }
 
     // The served data, with a file written over it or beside it (the server's answers customizer.json, config.json).

@@ -20,7 +20,7 @@ public class MiscTests
         get { return InstanceManager.PopupManager; }
     }
 
-    static server::GameServer.Player ServerPlayer()
+    internal static server::GameServer.Player ServerPlayer()
     {
         server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         return gs.GetPlayer(InstanceManager.RequestNetwork.uid);
@@ -481,7 +481,7 @@ public class MiscTests
         Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "01.03_click_speech_battle1", 300), "the speech did not move the funnel");
         Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
         // The next start reads the step once the universe's flags are in.
-        GameRun.Restart();
+        GameRun.Restart(true);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
         Assert.Equal("01.03_click_speech_battle1", InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep());
     }

@@ -8,7 +8,7 @@ public static class SceneList
     static readonly Type[] flowScene = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI) };
     static readonly Type[] worldMap = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(WorldMapScene), typeof(PvPFightManager), typeof(ExternalViewUI), typeof(NavigationController), typeof(DefaultTraveler), typeof(WorldMapAndNavigationController), typeof(OnlineBattleController) };
     static readonly Type[] tavern = { typeof(MainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(TavernScene), typeof(TavernUI) };
-    static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityUI), typeof(NewHangarUI) };
+    static readonly Type[] city = { typeof(CityMainCamera), typeof(UISceneController), typeof(SceneUI), typeof(TopUI), typeof(CityScene), typeof(CityUI), typeof(NewHangarUI) };
 
     // The scene's main camera (tagged MainCamera, as Camera.main looks for).
     public class MainCamera : MonoBehaviour
@@ -65,7 +65,8 @@ public static class SceneList
         }
     }
 
-    // The tavern's table button prefab field holds the game's prefab.
+    // The tavern's table button prefab field holds the game's prefab, a table for each difficulty of side mission, and the map prefab;
+    // its camera plays the entry pass and moves to a table tapped.
     public class TavernScene : MonoBehaviour
     {
         public TavernUI tavern;
@@ -73,6 +74,20 @@ public static class SceneList
         void Awake()
         {
             tavern.tableButtonPrefab = Resources.Load("TableButton") as GameObject;
+            tavern.tablePositions = new[] { "easy", "mid", "hard" }.Select(d => new GameObject("Table_" + d) { transform = { parent = transform } }.transform).ToArray();
+            Camera.main.gameObject.AddComponent<TweenPosition>();
+            tavern.mapAndNavigationPrefab = Resources.Load("WorldMapAndNavigationController") as GameObject;
+        }
+    }
+
+    // The city's map button opens the map prefab.
+    public class CityScene : MonoBehaviour
+    {
+        public CityUI city;
+
+        void Awake()
+        {
+            city.mapAndNavigationPrefab = Resources.Load("WorldMapAndNavigationController") as GameObject;
         }
     }
 
@@ -95,6 +110,13 @@ public static class SceneList
         // The loading widget shows a terrain and its fill for each of the map's territories.
         Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Territories(w, "terrain"); ((LoadingWidget)w).filleds = Territories(w, "filled"); };
         Host.PrefabMade = PrefabContent;
+        // The missions log's rows show a mission each.
+        Host.BlankContent[typeof(MissionsLog)] = c => { Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).mainMissionInfoPrefab); Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).sideMissionInfoPrefab); };
+        // A speech view and its body's background enter and leave sliding.
+        Host.BlankContent[typeof(SpeechEnterExitStrategy)] = Host.BlankContent[typeof(SpeechBodyBackgroundView)] = c => c.gameObject.AddComponent<TweenPosition>();
+        // The jump's lightning spans its limits (start, end, height); the minimap draws its path with a line material.
+        Host.BlankContent[typeof(LightningController)] = c => ((LightningController)c).limits = new[] { "start", "end", "height" }.Select(n => Host.PrefabChild(c.gameObject, n).transform).ToArray();
+        Host.BlankContent[typeof(WorldMinimapController)] = c => ((WorldMinimapController)c).lineMaterial = new Material(Shader.Find("Sprites/Default"));
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         Host.RuntimeFields.Add("RoomButton.editShipUI");
         Host.InactiveRoots.Add(typeof(ExternalViewUI));
@@ -114,6 +136,13 @@ public static class SceneList
     // What the game's code shows a prefab holds.
     static void PrefabContent(string path, GameObject go)
     {
+        // The map that a settlement's map button opens shows the map-and-missions prefab.
+        WorldMapAndNavigationController map = go.GetComponent<WorldMapAndNavigationController>();
+        if (map != null)
+        {
+            map.mapAndMissionsPrefab = Resources.Load("WorldMapAndMissionsController") as GameObject;
+            map.topPrefab = Resources.Load("TopUI") as GameObject;
+        }
         // The unbolt outcome shows each resource gained with its icon and amount.
         if (go.name == "PopupUnboltDone")
         {
@@ -124,6 +153,19 @@ public static class SceneList
                 Host.PrefabScript<UILabel>(Host.PrefabChild(r, "Amount"));
             }
         }
+        // A sector's map holds a node view for each node of its sector (one for a link to another sector, named after it), each under its place.
+        DefinitionNode sector = path.StartsWith("Prefabs/WorldMapSectors/") ? DefinitionsManager.Instance.GetDefinitionByVariable("sectors", "asset", go.name) : null;
+        if (sector != null)
+        {
+            WorldMapView sectorView = Host.PrefabScript<WorldMap2DView>(go);
+            foreach (Graph.Node n in InstanceManager.WorldMapManager.GetGraphBySector(sector.sku).GetNodes())
+            {
+                string name = n.Type == Graph.Node.EType.Link ? n.SectorSku : n.Sku;
+                Host.PrefabScript<WorldMap2DNodeView>(Host.PrefabChild(Host.PrefabChild(sectorView.nodesRoot.gameObject, name), name));
+            }
+        }
+        // The speech's options are shown from an option view prefab.
+        if (go.name == "SpeechBodyOptionsSetView") Host.PrefabScript<SpeechBodyOptionView>(go.GetComponent<SpeechBodyOptionsSetView>().optionViewPrefab);
         // The battle's feedback text carries its script and the tweens it plays.
         if (go.name == "MainFeedBackText")
         {
@@ -151,6 +193,9 @@ public static class SceneList
             slot.parentShip = view;
             view.slots.Add(slot);
         }
+        // A wrecked ship explodes over an area of its hull, with an explosion's particles.
+        Host.PrefabChild(view.OnDestroyExplosionsRoot, "area");
+        view.explosionParticles.Add(Resources.Load("Prefabs/Particles/ship_explosion") as GameObject);
     }
 
     static UI2DSprite[] Territories(Component _widget, string _name)

@@ -659,6 +659,7 @@ public class FlowManager : EventListener
 		if (_type == EventManager.EventName.TutorialEvent)
 		{
 			TutorialEvent evt = _ev as TutorialEvent;
+			if (evt != null && evt.action == TutorialEvent.EAction.Start) CurrentTutorialType = evt.tutorialType;
 			if (evt != null && evt.action == TutorialEvent.EAction.Finish) FinishTutorial(evt.tutorialType);
 		}
 		ExtendedOnCustomEvent(_type, _ev);

@@ -417,6 +417,12 @@ public class GameServer
                 List<string> rooms = Skus("rooms.json", "rooms");
                 res["rooms"] = string.Join(",", Enumerable.Range(0, rooms.Count > 0 ? 3 : 0).Select(i => rooms[random.Next(rooms.Count)]));
                 break;
+            case "purchase/junkyard":
+                // The plunder's price was taken as its transaction; its rewards' currencies are given.
+                foreach (JsonNode reward in (_d["rewards"] as JsonArray) ?? new JsonArray())
+                    foreach (var c in new[] { ("sc", "softCurrency"), ("pc", "premiumCurrency"), ("R1", "R1"), ("R2", "R2"), ("R3", "R3") })
+                        if (reward?[c.Item1] != null) u[c.Item2] = L(u[c.Item2]) + L(reward[c.Item1]);
+                break;
             case "purchase/verify":
                 // A paid receipt grants the premium currency of its credits pack.
                 string product = S(JsonNode.Parse(S(_d, "receipt")) as JsonObject ?? new JsonObject(), "productId");

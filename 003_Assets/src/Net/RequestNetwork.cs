@@ -78,7 +78,7 @@ public abstract class RequestNetwork : MonoBehaviour
 			else if (v is System.Collections.IEnumerable && !(v is string))
 			{
 				JSONArray a = new JSONArray();
-				foreach (object e in (System.Collections.IEnumerable)v) a.Add(e.ToString());
+				foreach (object e in (System.Collections.IEnumerable)v) a.Add(e is Transaction ? ((Transaction)e).ToJSON() : (JSONNode)e.ToString());
 				o.Add((string)_kv[i], a);
 			}
 			else o.Add((string)_kv[i], Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));

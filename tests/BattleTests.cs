@@ -145,33 +145,38 @@ public class BattleTests
     // With _tutorialSteps, the battle tutorials before the _played-th are played, and the player waits, tapping nothing, at the tutorial's steps _waitAt.
     static PvPFightManager SceneBattle(bool _fire, out string _log, List<int> _tutorialSteps = null, int _played = 0, int[] _waitAt = null)
     {
-        GameRun.Start(false);
+        SailIntoTheMissionsBattle(_fire, true, _tutorialSteps == null ? 4 : _played);
+        return FightToTheEnd(_fire, out _log, _tutorialSteps, _waitAt);
+    }
+
+    // The ship (a level above the enemy's if _upgraded, with the enemy's layout if _fitted) of a player who played the first _played battle tutorials
+    // sails from the tavern's map on the main mission, whose last jump (town to city) is a battle; the world map's dice seeded.
+    static void SailIntoTheMissionsBattle(bool _upgraded, bool _fitted, int _played)
+    {
+        GameRun.Start(true);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        // The player's ship, a level above the enemy's, fitted with the enemy's layout.
-        if (_fire)
+        if (_upgraded)
         {
             ship.StartUpgrade("ship_fighter_2", 1);
             ship.EndUpgrade();
         }
-        ship.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
-        // The main mission accepted, its last jump (town to city) is a battle: the ship sails from the tavern's map and meets the enemy.
+        if (_fitted) ship.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
         Session.Instance.ResetJump();
         MissionData md = InstanceManager.MyUserData.missionData;
         md.AcceptMainMission(md.GetMainMission().Id, false);
         md.MarkMissionAsPresented(md.GetMainMission());
-        // A player past the battle tutorials; the world map's dice seeded.
-        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t <= FlowManager.ETutorialType.BattleSpecialStrike && (_tutorialSteps == null || t < FlowManager.ETutorialType.BattleEnergyAndShoot + _played); t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
+        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t < FlowManager.ETutorialType.BattleEnergyAndShoot + _played; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
         typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
-        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
-        tavern.GetType().GetMethod("OpenMap", Any).Invoke(tavern, new object[0]);
-        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
+        MapTests.SailTo(MapTests.OpenMapFromTheTavern(), "node_city");
+    }
+
+    // The jump's battle: the enemy comes and the player fights (with _fire) to the battle's end.
+    static PvPFightManager FightToTheEnd(bool _fire, out string _log, List<int> _tutorialSteps = null, int[] _waitAt = null)
+    {
         PvPFightManager fight = null;
         Assert.True(GameRun.TickUntil(() => (fight = Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.WAIT_START, 300), "the enemy did not come");
-        System.IO.TextWriter console = System.Console.Out;
-        System.IO.StringWriter log = new System.IO.StringWriter();
-        System.Console.SetOut(log);
-        try
+        _log = GameRun.Logged(() =>
         {
             Assert.True(GameRun.TickUntil(() => fight.state == PvPFightManager.EFightState.FIGHT, 300), "no fight, state " + fight.state);
             ShipControl control = fight.player1.GetComponent<ShipControl>();
@@ -197,9 +202,7 @@ public class BattleTests
                 }
                 return false;
             }, 6000);
-        }
-        finally { System.Console.SetOut(console); }
-        _log = log.ToString();
+        });
         Assert.Equal(PvPFightManager.EFightState.END, fight.state);
         return fight;
     }
@@ -218,26 +221,31 @@ public class BattleTests
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
         Assert.True((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
         Assert.DoesNotContain("Exception:", log);
-        // The end of battle: the plunder popup; the free box's reward lands in the player's soft currency.
-        PopupPlunder plunder = null;
-        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        // The end of battle: the plunder popup; the free box's reward lands in the player's soft currency, and on the server.
         long sc = InstanceManager.MyUserData.softCurrency;
-        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        TakeThePlunder();
         PlunderManager.RewardData reward = InstanceManager.PlunderManager.rewardData[0];
         Assert.Equal("sc", reward.type);
         Assert.True(reward.amount > 0);
         Assert.Equal(sc + reward.amount, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => (long)HangarTests.ServerUser()["softCurrency"] == sc + reward.amount, 300), "the server holds " + HangarTests.ServerUser()["softCurrency"]);
+    }
+
+    // The end of a won battle: the plunder popup, whose free box the player opens before closing it.
+    static void TakeThePlunder()
+    {
+        PopupPlunder plunder = null;
+        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
+        plunder.OnCloseClicked(plunder.gameObject);
     }
 
     // The battle goes on to the plunder; once the ship sails to the node the world map records the tutorial as played.
     static void PlunderTakenRecordsTheTutorial(FlowManager.ETutorialType _tutorial)
     {
-        PopupPlunder plunder = null;
-        Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
         Assert.False(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(_tutorial));
-        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
-        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
-        plunder.OnCloseClicked(plunder.gameObject);
+        TakeThePlunder();
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(_tutorial), 3000), "the tutorial was not recorded");
     }
 
@@ -284,16 +292,30 @@ public class BattleTests
     }
 
     [Fact]
-    public void SceneBattleToALossWhenThePlayerDoesNothing()
+    public void NextSceneBattleIsLostByTheEnemysFireWhenThePlayerDoesNothing()
     {
         string log;
-        PvPFightManager fight = SceneBattle(false, out log);
+        SceneBattle(true, out log);
+        // The first battle won, the ship sails on to the city, then back to the town: the dice bring the scene's next battle.
+        TakeThePlunder();
+        MapTests.SailTo(MapTests.ArrivedAt("node_city"), "node_town");
+        PvPFightManager fight = FightToTheEnd(false, out log);
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
         Assert.False((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
         Assert.True(Side(fight, "player1").model.currentHP < Side(fight, "player1").model.maxHP);
         Assert.Equal(Side(fight, "player2").model.maxHP, Side(fight, "player2").model.currentHP);
-        // The end of battle: the defeat's results popup.
-        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 600), "no results popup");
+        // The end of battle: the player's ship explodes, then the defeat's results popup.
+        Assert.DoesNotContain("Exception:", GameRun.Logged(() => Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 600), "no results popup")));
+    }
+
+    [Fact]
+    public void AShipWithNoRoomStandingLosesAtOnceAndGoesDown()
+    {
+        // A new ship holds only its special room: its battle is lost at once, and it goes down exploding.
+        SailIntoTheMissionsBattle(false, false, 4);
+        string log = GameRun.Logged(() => Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 900), "no results popup"));
+        Assert.Equal(ShipController.EShipState.DESTROYED, typeof(ShipController).GetField("state", Any).GetValue(Side(Object.FindObjectOfType<PvPFightManager>(), "player1")));
+        Assert.DoesNotContain("Exception:", log);
     }
 
     [Fact]

@@ -65,6 +65,20 @@ public static class GameRun
         return done();
     }
 
+    // What the game logs (its Debug output goes to the standard output) while _run runs.
+    public static string Logged(Action _run)
+    {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            _run();
+        }
+        finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
     public static bool Landed
     {
         get { return InstanceManager.FlowManager != null && InstanceManager.FlowManager.IsReady && UISceneController.Instance != null; }

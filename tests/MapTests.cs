@@ -10,11 +10,6 @@ public class MapTests
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-    static object Call(object _obj, string _method, params object[] _args)
-    {
-        return _obj.GetType().GetMethod(_method, Any).Invoke(_obj, _args);
-    }
-
     static T Field<T>(object _obj, string _name)
     {
         return (T)_obj.GetType().GetField(_name, Any).GetValue(_obj);
@@ -83,14 +78,27 @@ public class MapTests
         return Field<List<Mission>>(tavern, "candidateSideMissions");
     }
 
+    // The player taps the candidate's table and says yes to the offer the captain presents.
+    static void TakeTheOffer(TavernUI _tavern, Mission _candidate)
+    {
+        MissionPointerView pointer = Field<TableButton[]>(_tavern, "tableButtons")[Field<List<Mission>>(_tavern, "candidateSideMissions").IndexOf(_candidate)].button;
+        Assert.True(pointer.IsEnabled);
+        SpeechBodyOptionView[] options = MiscTests.ShowSpeechOptions(() => HangarTests.Click(pointer, "OnClicked"));
+        HangarTests.Click(options[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => _candidate.IsActive(), 600), "the mission was not taken");
+    }
+
     [Fact]
     public void TavernSideMissionIsPickedRunAndCompleted()
     {
         MissionData md = Land(true);
         TavernUI tavern;
         Mission candidate = TavernCandidates(out tavern).Find(m => m.Sku == "mission_side_002");
+        MissionPointerView pointer = Field<TableButton[]>(tavern, "tableButtons")[Field<List<Mission>>(tavern, "candidateSideMissions").IndexOf(candidate)].button;
+        Assert.Equal(candidate.DifficultyColor, pointer.difficultyIcon.color);
         long sc = InstanceManager.MyUserData.softCurrency;
-        Call(tavern, "PickCandidateSideMission", candidate);
+        TakeTheOffer(tavern, candidate);
+        Assert.False(pointer.IsEnabled);
         Assert.Equal(1, md.GetSideMissionsRunningAmount());
         Mission running = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
         Assert.Equal("mission_side_002", running.Sku);
@@ -111,34 +119,50 @@ public class MapTests
         MissionData md = Land(true);
         TavernUI tavern;
         Mission candidate = TavernCandidates(out tavern)[0];
-        Call(tavern, "PickCandidateSideMission", candidate);
-        Assert.True(candidate.IsActive());
+        TakeTheOffer(tavern, candidate);
         GameRun.TickUntil(() => ServerMissions().Contains(candidate.Sku), 5000);
-        Call(tavern, "CancelRunningSideMission", 0);
+        md.CancelSideMissionByServerId(md.GetSideMissionServerIds()[0], true);
         Assert.Equal(0, md.GetSideMissionsRunningAmount());
         Assert.True(candidate.CanBeAccepted());
         GameRun.TickUntil(() => !ServerMissions().Contains(candidate.Sku), 5000);
         Assert.DoesNotContain(candidate.Sku, ServerMissions());
     }
 
-    static WorldMapController BuildMap(string _sectorSku)
+    // The tavern's map button (its running log's) opens the map and its missions log once the tavern shows its buttons.
+    internal static WorldMapAndMissionsController OpenMapFromTheTavern()
     {
-        GameObject root = new GameObject("UIRoot");
-        root.AddComponent<UIRoot>();
-        GameObject holder = new GameObject("WorldMapAndMissions");
-        holder.transform.parent = root.transform;
-        WorldMapAndMissionsFactory factory = holder.AddComponent<WorldMapAndMissionsFactory>();
-        factory.Setup();
-        WorldMapController map = factory.GetMapController(_sectorSku);
-        map.Setup(_sectorSku, InstanceManager.MyUserData.missionData, true);
+        TavernUI tavern = UnityEngine.Object.FindObjectOfType<TavernUI>();
+        Assert.True(GameRun.TickUntil(() => tavern.runningLogBtn.IsEnabled && tavern.runningLogBtn.gameObject.activeInHierarchy, 300), "no map button");
+        HangarTests.Click(tavern, "OnLogBtn", (GameObject)null);
+        return OpenedMap();
+    }
+
+    static WorldMapAndMissionsController OpenedMap()
+    {
+        WorldMapAndMissionsController map = null;
+        Assert.True(GameRun.TickUntil(() => (map = UnityEngine.Object.FindObjectOfType<WorldMapAndMissionsController>()) != null && map.IsOpen(), 300), "the map did not open");
         return map;
+    }
+
+    static WorldMap2DNodeView NodeView(string _nodeSku)
+    {
+        return Array.Find(UnityEngine.Object.FindObjectsOfType<WorldMap2DNodeView>(), v => v.GetNodeSku() == _nodeSku);
+    }
+
+    // The player taps a node of the map, then the Go button it shows.
+    internal static void SailTo(WorldMapAndMissionsController _map, string _nodeSku)
+    {
+        GameObject node = NodeView(_nodeSku).nodeTypeSprite.gameObject;
+        UIEventListener.Get(node).onClick(node);
+        Assert.True(_map.btnGo.gameObject.activeInHierarchy, "no Go button");
+        HangarTests.Click(_map, "GoToNode");
     }
 
     [Fact]
     public void MapIsBuiltFromTheRulesGraph()
     {
         Land(false);
-        WorldMapController map = BuildMap("sector_1");
+        WorldMapController map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
         Graph sector = map.GetGraph();
         Assert.Equal(Graph.Node.EType.Normal, sector.GetNodeBySku("node_city").Type);
         Assert.Equal(Graph.Node.EType.Link, sector.GetNodeBySku("node_hangar").Type);
@@ -151,7 +175,7 @@ public class MapTests
     public void NodeAccessFollowsTheShipsNode()
     {
         Land(false);
-        WorldMapController map = BuildMap("sector_1");
+        WorldMapController map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
         map.SetModeShipStill(InstanceManager.WorldMapManager.GetShipCurrentNodeSku(), true, false);
         Assert.True(map.CanSailBetweenNodes("node_town", "node_city"));
         Assert.False(map.CanSailBetweenNodes("node_town", "node_hangar"));
@@ -162,7 +186,7 @@ public class MapTests
     public void NodeBehindALockedEdgeIsUnreachableUntilItsMissionIsCompleted()
     {
         MissionData md = Land(false);
-        WorldMapController map = BuildMap("sector_1");
+        WorldMapController map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
         Assert.False(map.CanSailBetweenNodes("node_city", "node_outpost"));
         Assert.Empty(map.GetGraph().SearchPath("node_town", "node_outpost", false));
         Mission main = md.GetMainMission();
@@ -195,13 +219,13 @@ public class MapTests
     public void SailingFromTheTavernMapStartsTheJump()
     {
         Land(false);
-        TavernUI tavern = UnityEngine.Object.FindObjectOfType<TavernUI>();
-        Call(tavern, "OpenMap");
-        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_city" });
+        SailTo(OpenMapFromTheTavern(), "node_city");
         Assert.Equal("node_town", Session.Instance.NodeSkuFromJump);
         Assert.Equal("node_city", Session.Instance.NodeSkuToJump);
         Assert.Equal(FlowManager.EScene.WorldMapAndNavigation, InstanceManager.FlowManager.GetCurrentScene());
-        GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200);
+        // The sector's scene loads and starts with what its code asks of it.
+        Assert.DoesNotContain("Exception:", GameRun.Logged(() => HangarTests.Frames(30)));
+        Assert.Equal("Suburbs_01", Host.ActiveScene);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapAndNavigationController>());
     }
 
@@ -209,8 +233,14 @@ public class MapTests
     static void SailFromTheTavern(string _nodeSku)
     {
         typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
-        Call(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OpenMap");
-        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = _nodeSku });
+        SailTo(OpenMapFromTheTavern(), _nodeSku);
+    }
+
+    // Once the ship has arrived, the world map shows the map at its node.
+    internal static WorldMapAndMissionsController ArrivedAt(string _nodeSku)
+    {
+        Assert.True(GameRun.TickUntil(() => InstanceManager.WorldMapManager.GetShipCurrentNodeSku() == _nodeSku && Session.Instance.NodeSkuToJump == null, 1000), "the ship did not arrive");
+        return OpenedMap();
     }
 
     [Fact]
@@ -221,58 +251,77 @@ public class MapTests
         Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "Suburbs_01", 200));
         DefaultTraveler traveler = UnityEngine.Object.FindObjectOfType<DefaultTraveler>();
         float x = traveler.transform.position.x;
-        Assert.True(GameRun.TickUntil(() => InstanceManager.WorldMapManager.GetShipCurrentNodeSku() == "node_city", 1000), "the ship did not arrive");
+        ArrivedAt("node_city");
         Assert.True(traveler.transform.position.x > x + 10f);
-        Assert.Null(Session.Instance.NodeSkuToJump);
         server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         Func<string> node = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).Flags["worldMap"]?["node"]?.ToString();
         Assert.True(GameRun.TickUntil(() => node() == "node_city", 5000), "the server holds node " + node());
     }
 
     [Fact]
-    public void SailingToANodeBehindALockedEdgeStartsNoJump()
+    public void ANodeBehindALockedEdgeIsNotShownToSailTo()
     {
         Land(false);
         SailFromTheTavern("node_city");
-        Assert.True(GameRun.TickUntil(() => InstanceManager.WorldMapManager.GetShipCurrentNodeSku() == "node_city" && Session.Instance.NodeSkuToJump == null, 1000));
-        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_outpost" });
-        Assert.Null(Session.Instance.NodeSkuToJump);
-        GameRun.TickUntil(() => false, 100);
-        Assert.Equal("node_city", InstanceManager.WorldMapManager.GetShipCurrentNodeSku());
+        ArrivedAt("node_city");
+        Assert.Null(NodeView("node_outpost"));
+        Assert.NotNull(NodeView("node_town"));
     }
 
-    static void EnterCity()
+    // The ship sails from the tavern's map to the city and docks there; a player past the city's tutorials unless new.
+    static CityUI EnterCity(bool _newPlayer = false)
     {
-        Session.Instance.ResetJump(); // the session outlives a test run
-        InstanceManager.WorldMapManager.SetShipCurrentNodeSku("node_city");
-        InstanceManager.FlowManager.GoToCurrentSettlement(true);
-        Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null, 200));
+        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.TeachTavern; !_newPlayer && t <= FlowManager.ETutorialType.TeachArena; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
+        SailFromTheTavern("node_city");
+        WorldMapAndMissionsController map = ArrivedAt("node_city");
+        Assert.True(GameRun.TickUntil(() => map.btnDock.gameObject.activeInHierarchy, 100), "no Dock button");
+        HangarTests.Click(map, "DockInNode");
+        CityUI city = null;
+        Assert.True(GameRun.TickUntil(() => (city = UnityEngine.Object.FindObjectOfType<CityUI>()) != null, 600), "the city was not entered");
+        return city;
     }
 
     [Fact]
-    public void EnteringACityLoadsTheCityHub()
+    public void DockingInACityStartsTheTavernTutorial()
     {
         Land(false);
-        EnterCity();
+        CityUI city = EnterCity(true);
         Assert.Equal(FlowManager.EScene.City, InstanceManager.FlowManager.GetCurrentScene());
         Assert.Equal("node_city", Session.Instance.NodeSku);
         Assert.Equal("Scavengers_01", Host.ActiveScene);
+        // A new player is led to the tavern, where the captain tells what its tables offer.
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachTavern, 300), "no tavern tutorial");
+        SpeechBodyOptionView[] ok = MiscTests.ShowSpeechOptions(() => HangarTests.Click(city, "OnTavernBtn"), 1);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<TavernUI>());
+        Assert.False(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.TeachTavern));
+        HangarTests.Click(ok[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.TeachTavern), 300), "the tutorial did not end");
+    }
+
+    // The player opens the city's map and sails back to the town; the ship's readiness is checked first.
+    static PopupRepairShip SailFromTheCity(CityUI _city)
+    {
+        HangarTests.Click(_city, "OnMapBtn");
+        SailTo(OpenedMap(), "node_town");
+        PopupRepairShip popup = null;
+        Assert.True(GameRun.TickUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupRepairShip>()) != null, 100), "no repair prompt");
+        return popup;
     }
 
     [Fact]
     public void DamagedShipIsRepairedBeforeSailingFromTheCity()
     {
         Land(true);
-        EnterCity();
+        CityUI city = EnterCity();
+        // Below the prompt's threshold (half the HP) by more than the ship repairs by the clock (a point a second) during the test;
+        // the player has the soft currency to pay for it.
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(ship.GetMaxHP() / 2, true);
-        long sc = InstanceManager.MyUserData.softCurrency;
-        int price = ship.GetRepairPrice();
-        Call(UnityEngine.Object.FindObjectOfType<CityUI>(), "OpenMap");
-        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_town" });
+        ship.SetHP(ship.GetMaxHP() * 2 / 5, true);
+        long sc = InstanceManager.MyUserData.softCurrency += 500;
+        ServerUser()["softCurrency"] = sc;
+        PopupRepairShip popup = SailFromTheCity(city);
         Assert.Null(Session.Instance.NodeSkuToJump);
-        PopupRepairShip popup = null;
-        Assert.True(GameRun.TickUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupRepairShip>()) != null, 100), "no repair prompt");
+        int price = ship.GetRepairPrice();
         popup.OnYesClicked();
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
         Assert.Equal(sc - price, InstanceManager.MyUserData.softCurrency);
@@ -281,20 +330,22 @@ public class MapTests
         Assert.True(GameRun.TickUntil(() => hp() == ship.GetMaxHP().ToString(), 5000), "the server holds hp " + hp());
     }
 
-    // The map-and-missions prefab (a placeholder carrying its script); its log's mission rows carry their view, as the prefab's do.
-    static WorldMapAndMissionsController OpenMapAndMissions(MissionData _md)
+    [Fact]
+    public void WreckedShipIsNotReadyToFightAndIsSentToTheHangar()
     {
-        GameObject root = new GameObject("UIRoot");
-        root.AddComponent<UIRoot>();
-        GameObject ob = NGUITools.AddChild(root, Resources.Load("WorldMapAndMissionsController") as GameObject);
-        WorldMapAndMissionsController c = ob.GetComponent<WorldMapAndMissionsController>();
-        MissionsLog log = c.factory.missionsLog;
-        log.mainMissionInfoPrefab.AddComponent<MissionInfoInLogView>();
-        log.sideMissionInfoPrefab.AddComponent<MissionInfoInLogView>();
-        c.factory.Setup();
-        c.Setup("sector_1", _md, WorldMapAndMissionsController.EMode.WorldMapAndNavigation, false);
-        c.Open();
-        return c;
+        Land(false);
+        CityUI city = EnterCity();
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        ship.SetHP(1, true);
+        long sc = InstanceManager.MyUserData.softCurrency;
+        PopupRepairShip popup = SailFromTheCity(city);
+        Assert.False(InstanceManager.FlowManager.IsInHangar);
+        popup.OnNoClicked();
+        Assert.True(InstanceManager.FlowManager.IsInHangar);
+        Assert.Null(Session.Instance.NodeSkuToJump);
+        Assert.Equal(1, ship.currentHP);
+        Assert.False(ship.repairingPaused);
+        Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
     }
 
     [Fact]
@@ -303,10 +354,10 @@ public class MapTests
         MissionData md = Land(true);
         TavernUI tavern;
         Mission candidate = TavernCandidates(out tavern).Find(m => m.IsAccumulative);
-        Call(tavern, "PickCandidateSideMission", candidate);
+        TakeTheOffer(tavern, candidate);
         Mission accum = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
-        WorldMapAndMissionsController map = OpenMapAndMissions(md);
-        MissionsLog log = map.factory.GetMissionsLog();
+        MissionsLog log = OpenMapFromTheTavern().factory.GetMissionsLog();
+        Assert.True(log.IsOpen());
         Assert.NotNull(log.GetMissionInfoViewByIndex(1));
         Assert.Equal(Mission.EState.Running, accum.State);
         Assert.True(GameRun.TickUntil(() => ServerMissions().Contains("RUNNING"), 5000));
@@ -320,44 +371,9 @@ public class MapTests
         md.AcceptMainMission(main.Id, false);
         md.MarkMissionAsPresented(main);
         md.CompleteMission(main.Id);
-        ChapterInfoView chapter = OpenMapAndMissions(md).factory.GetMissionsLog().chapterInfoView;
+        ChapterInfoView chapter = OpenMapFromTheTavern().factory.GetMissionsLog().chapterInfoView;
         Assert.Equal("Chapter 1 - Mission 2", chapter.title.text);
         Assert.Equal("Reach the city and fight the pirates.", chapter.subTitle.text);
         Assert.Equal("33/100", chapter.progressionRoot.transform.FindChild("number").GetComponent<UILabel>().text);
-    }
-
-    [Fact]
-    public void TavernTablePointerShowsTheCandidatesDifficultyUntilPicked()
-    {
-        Land(false);
-        TavernUI tavern;
-        Mission candidate = TavernCandidates(out tavern)[0];
-        MissionPointerView pointer = Field<TableButton[]>(tavern, "tableButtons")[0].button;
-        Assert.Equal(candidate.DifficultyColor, pointer.difficultyIcon.color);
-        Assert.False(pointer.mainMissionIcon.gameObject.activeSelf);
-        Assert.True(pointer.IsEnabled);
-        Call(tavern, "PickCandidateSideMission", candidate);
-        Assert.False(pointer.IsEnabled);
-    }
-
-    [Fact]
-    public void WreckedShipIsNotReadyToFightAndIsSentToTheHangar()
-    {
-        Land(false);
-        EnterCity();
-        ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(1, true);
-        long sc = InstanceManager.MyUserData.softCurrency;
-        Call(UnityEngine.Object.FindObjectOfType<CityUI>(), "OpenMap");
-        EventManager.Instance.DispatchEvent(new WorldMapGoToNode { nodeSku = "node_town" });
-        PopupRepairShip popup = null;
-        Assert.True(GameRun.TickUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupRepairShip>()) != null, 100), "no repair prompt");
-        Assert.False(InstanceManager.FlowManager.IsInHangar);
-        popup.OnNoClicked();
-        Assert.True(InstanceManager.FlowManager.IsInHangar);
-        Assert.Null(Session.Instance.NodeSkuToJump);
-        Assert.Equal(1, ship.currentHP);
-        Assert.False(ship.repairingPaused);
-        Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
     }
 }

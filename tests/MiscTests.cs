@@ -41,16 +41,14 @@ public class MiscTests
         foreach (string name in children) new GameObject(name, typeof(T)).transform.parent = prefab.transform;
     }
 
-    // Performs a speech of two options and returns their views once a player can pick one.
-    static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform)
+    // Performs a speech of two options (or _count) and returns their views once a player can pick one.
+    internal static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform, int _count = 2)
     {
         GameObject body = (GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView");
         SpeechBodyOptionsSetView view = body.GetComponent<SpeechBodyOptionsSetView>();
-        if (view.optionViewPrefab.GetComponent<SpeechBodyOptionView>() == null) view.optionViewPrefab.AddComponent<SpeechBodyOptionView>();
-        if (view.background.GetComponent<TweenPosition>() == null) view.background.gameObject.AddComponent<TweenPosition>();
         perform();
         SpeechBodyOptionView[] options = null;
-        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == 2, 300), "the options were not shown");
+        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == _count, 300), "the options were not shown");
         Host.Tick(60); // the body slides in before a player can pick
         return options;
     }
@@ -391,21 +389,6 @@ public class MiscTests
         Assert.True(GameRun.TickUntil(() => credits == null, 3000), "the credits did not close");
         Assert.True(GameRun.TickUntil(() => music.clip == before, 60), "the music was not given back");
         Assert.Same(settings, Popups.GetLastPopup());
-    }
-
-    [Fact]
-    public void ATavernMissionPresentedInASpeechIsTakenOnYes()
-    {
-        Land(false);
-        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
-        FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
-        Mission first = ((List<Mission>)candidates.GetValue(tavern))[0];
-        // The player picks the first mission on the table.
-        SpeechBodyOptionView[] options = ShowSpeechOptions(() => typeof(TavernUI).GetMethod("OnSideMissionSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tavern, new object[] { 0 }));
-        options[0].OnSelect();
-        Assert.True(GameRun.TickUntil(() => first.IsActive(), 600), "the mission was not taken");
-        Assert.Equal(1, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
     }
 
     [Fact]

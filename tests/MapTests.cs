@@ -78,10 +78,16 @@ public class MapTests
         return Field<List<Mission>>(tavern, "candidateSideMissions");
     }
 
+    // The pointer on the candidate's table.
+    static MissionPointerView Pointer(TavernUI _tavern, Mission _candidate)
+    {
+        return Field<TableButton[]>(_tavern, "tableButtons")[Field<List<Mission>>(_tavern, "candidateSideMissions").IndexOf(_candidate)].button;
+    }
+
     // The player taps the candidate's table and says yes to the offer the captain presents.
     static void TakeTheOffer(TavernUI _tavern, Mission _candidate)
     {
-        MissionPointerView pointer = Field<TableButton[]>(_tavern, "tableButtons")[Field<List<Mission>>(_tavern, "candidateSideMissions").IndexOf(_candidate)].button;
+        MissionPointerView pointer = Pointer(_tavern, _candidate);
         Assert.True(pointer.IsEnabled);
         SpeechBodyOptionView[] options = MiscTests.ShowSpeechOptions(() => HangarTests.Click(pointer, "OnClicked"));
         HangarTests.Click(options[0], "OnSelect");
@@ -94,7 +100,7 @@ public class MapTests
         MissionData md = Land(true);
         TavernUI tavern;
         Mission candidate = TavernCandidates(out tavern).Find(m => m.Sku == "mission_side_002");
-        MissionPointerView pointer = Field<TableButton[]>(tavern, "tableButtons")[Field<List<Mission>>(tavern, "candidateSideMissions").IndexOf(candidate)].button;
+        MissionPointerView pointer = Pointer(tavern, candidate);
         Assert.Equal(candidate.DifficultyColor, pointer.difficultyIcon.color);
         long sc = InstanceManager.MyUserData.softCurrency;
         TakeTheOffer(tavern, candidate);

@@ -39,13 +39,13 @@ public class MiscTests
         foreach (string name in children) new GameObject(name, typeof(T)).transform.parent = prefab.transform;
     }
 
-    // Performs a speech of two options and returns their views once a player can pick one.
-    static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform)
+    // Performs a speech of two options (or _count) and returns their views once a player can pick one.
+    internal static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform, int _count = 2)
     {
         SpeechBodyOptionsSetView view = ((GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView")).GetComponent<SpeechBodyOptionsSetView>();
         perform();
         SpeechBodyOptionView[] options = null;
-        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == 2, 300), "the options were not shown");
+        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == _count, 300), "the options were not shown");
         Host.Tick(60); // the body slides in before a player can pick
         return options;
     }
@@ -447,29 +447,6 @@ public class MiscTests
         Assert.Same(settings, Popups.GetLastPopup());
     }
 
-    // The player taps the first table of the tavern: the camera zooms to it and its mission is presented in a speech.
-    static void TapTavernTable()
-    {
-        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
-        FieldInfo tables = typeof(TavernUI).GetField("tableButtons", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.True(GameRun.TickUntil(() => tables.GetValue(tavern) != null, 500), "no tables");
-        HangarTests.Click(((TableButton[])tables.GetValue(tavern))[0].button, "OnClicked");
-    }
-
-    [Fact]
-    public void ATavernMissionPresentedInASpeechIsTakenOnYes()
-    {
-        Land(false);
-        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
-        FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
-        Mission first = ((List<Mission>)candidates.GetValue(tavern))[0];
-        SpeechBodyOptionView[] options = ShowSpeechOptions(TapTavernTable);
-        options[0].OnSelect();
-        Assert.True(GameRun.TickUntil(() => first.IsActive(), 600), "the mission was not taken");
-        Assert.Equal(1, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
-    }
-
     [Fact]
     public void TheTutorialFunnelKeepsItsStepOnTheNextStart()
     {
@@ -477,7 +454,9 @@ public class MiscTests
         TutorialFunnel funnel = InstanceManager.MetricsManager.tutorialFunnel;
         Assert.Equal("01.02_speech_battle1", funnel.GetWaittingForStep());
         // The first speech, from a tavern's table: the funnel moves on and the server keeps its place.
-        TapTavernTable();
+        TavernUI tavern;
+        Mission first = MapTests.TavernCandidates(out tavern)[0];
+        HangarTests.Click(MapTests.Pointer(tavern, first), "OnClicked");
         Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "01.03_click_speech_battle1", 300), "the speech did not move the funnel");
         Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
         // The next start reads the step once the universe's flags are in.

@@ -128,11 +128,12 @@ public class EconomyTests
         Confirm();
         Assert.True(GameRun.TickUntil(() => Rooms("weapon_001") == 2, 300), "the paid pack did not open");
         Assert.Equal(400, User.softCurrency);
-        // The next start has the packs' rooms.
+        // The next start has the packs' rooms, and the free pack is still refused: the box is the paid pack, with its time left.
         Assert.True(GameRun.TickUntil(() => Server("softCurrency") == 400 && ServerUser()["inventory"]["room"]["support_001"].ToString() == "2", 300));
         StartsAgain();
         Assert.Equal(2, Rooms("weapon_001"));
         Assert.Equal(2, Rooms("support_001"));
+        Assert.True(((PackShopButton)Box(OpenShop(), ShopUI.CATEGORY_PACKS, "item_pack_rooms")).timerContainer.activeSelf);
     }
 
     [Fact]

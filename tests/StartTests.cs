@@ -16,6 +16,7 @@ public class StartTests
         Assert.Equal(settings.GetAsLong("initialPremiumCurrency", -1), user.premiumCurrency);
         Assert.Single(user.availableShips);
         Assert.Equal(DefinitionsManager.Instance.GetSkuList("ships")[0], user.currentShip.sku);
+        Assert.Contains(user.currentShip.rooms, r => r.sku == "weapon_001"); // the rooms of the ship's default distribution
         Assert.Equal("Red Desert", Localization.Get("TID_SECTOR_1"));
     }
 

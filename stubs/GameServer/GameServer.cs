@@ -444,6 +444,10 @@ public class GameServer
             case "purchase/tuning":
                 AddRoom(u, S(_d, "sku"), 1, "tuning");
                 break;
+            case "purchase/roompack":
+                // The free pack taken: its time (ms), which the universe gives back.
+                if (S(_d, "sku") == Rules("settings.json")["settings"]?["gameSettings"]?["freePackSku"]?.ToString()) u["lastFreeRoomPack"] = Now * 1000;
+                break;
             case "roompack/open":
                 // A room for each element of the pack's context, into the inventory; in the shop's tutorial the first is the room it teaches to install.
                 JsonObject items = Category("items");

@@ -72,6 +72,7 @@ public class RequestNetworkOffline : RequestNetwork
 			ship.Add("sku", skus[0]);
 			ship.Add("hp", "-1");
 			ship.Add("state", "IDLE");
+			ship.Add("rooms", ShipData.GetShipDataBySku(skus[0]).ToJSON()["rooms"]);
 			ships.Add(ship);
 			u.Add("currentShip", "1");
 		}
@@ -109,6 +110,7 @@ public class RequestNetworkOffline : RequestNetwork
 		if (_u.inventoryData != null) u.Add("inventory", _u.inventoryData.ToJSON());
 		if (_u.missionData != null) u.Add("missions", _u.missionData.ToJSON());
 		if (_u.featManager != null) u.Add("featLog", _u.featManager.ToJSON());
+		u.Add("lastFreeRoomPack", ((long)(InstanceManager.ShopManager.LastFreeRoomPackBoughtAtTimeStamp * 1000)).ToString());
 		return u;
 	}
 

@@ -141,6 +141,7 @@ public class FlowManager : EventListener
 			u.featManager.LoadData(Obj(d["featLog"]));
 			InstanceManager.FleetManager.Init(d["fleet"]);
 			InstanceManager.FactionsManager.Profile_LoadData(d["factions"]);
+			InstanceManager.ShopManager.LoadData(d);
 		}
 		u.FlagsData.LoadData(Obj(_response["flags"]));
 		playIntroPending = _playIntro && InstanceManager.Config.IsIntroEnabled() && !u.FlagsData.GetFlagAsBool(FlagsData.DEFAULT_CATEGORY, FLAG_INTRO);

@@ -354,8 +354,9 @@ namespace UnityEngine
         static void DestroyGO(GameObject go)
         {
             if (go.destroyed) return;
-            foreach (Transform ch in go.tr.children.ToArray()) DestroyGO(ch.go);
+            // Its own scripts go before its children, as in Unity: an OnDestroy still finds the children it reaches.
             foreach (Component c in go.comps.ToArray()) DestroyComp(c);
+            foreach (Transform ch in go.tr.children.ToArray()) DestroyGO(ch.go);
             go.destroyed = true;
             if ((object)go.tr.parentT != null) go.tr.parentT.children.Remove(go.tr);
         }

@@ -33,12 +33,6 @@ public class MiscTests
         return s;
     }
 
-    // The prefab author's part: a child of each name carrying a widget of the given type.
-    static void Dress<T>(GameObject prefab, params string[] children) where T : Component
-    {
-        foreach (string name in children) new GameObject(name, typeof(T)).transform.parent = prefab.transform;
-    }
-
     // Performs a speech of two options (or _count) and returns their views once a player can pick one.
     internal static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform, int _count = 2)
     {
@@ -172,13 +166,8 @@ public class MiscTests
         Land(false);
         OpenSettingsFromTopBar().OnNotifications();
         NotificationsUI ui = Assert.IsType<NotificationsUI>(Popups.GetLastPopup());
-        GameObject item = ui.notificationItemPrefab;
-        Dress<UILabel>(item, "Label");
-        Dress<UISwitch>(item, "Switch");
-        item.AddComponent<NotificationItem>().notificationSwitch = item.transform.FindChild("Switch").GetComponent<UISwitch>();
-        ui.notificationsGrid.AddComponent<UIGrid>();
-        Dress<UILabel>(ui.gameObject, "TitleLabel", "Description");
         Host.Tick(10);
+        Assert.Equal("Ui notifications", ui.transform.FindChild("root/TitleLabel").GetComponent<UILabel>().text);
         NotificationItem[] items = ui.notificationsGrid.GetComponentsInChildren<NotificationItem>(true);
         Assert.Equal(9, items.Length);
         NotificationItem repair = System.Array.Find(items, i => i.notificationKey == "NOTIFICATION_TYPE_SHIP_REPAIR");

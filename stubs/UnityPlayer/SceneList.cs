@@ -174,6 +174,15 @@ public static class SceneList
             foreach (string n in new[] { "Background", "Image" }) Host.PrefabScript<UISprite>(Host.PrefabChild(languages.flagPrefab, n));
             Host.PrefabScript<UILabel>(Host.PrefabChild(languages.flagPrefab, "Label"));
         }
+        // The notifications popup: its title and description under its root, a grid of items, each a label and a switch.
+        NotificationsUI notifications = go.GetComponent<NotificationsUI>();
+        if (notifications != null)
+        {
+            foreach (string n in new[] { "TitleLabel", "Description" }) Host.PrefabScript<UILabel>(Host.PrefabChild(Host.PrefabChild(go, "root"), n));
+            Host.PrefabScript<UIGrid>(notifications.notificationsGrid);
+            Host.PrefabScript<UILabel>(Host.PrefabChild(notifications.notificationItemPrefab, "Label"));
+            Host.PrefabScript<NotificationItem>(notifications.notificationItemPrefab, false).notificationSwitch = Host.PrefabScript<UISwitch>(Host.PrefabChild(notifications.notificationItemPrefab, "Switch"));
+        }
         // A sector's map holds a node view for each node of its sector (one for a link to another sector, named after it), each under its place.
         DefinitionNode sector = path.StartsWith("Prefabs/WorldMapSectors/") ? DefinitionsManager.Instance.GetDefinitionByVariable("sectors", "asset", go.name) : null;
         if (sector != null)

@@ -313,6 +313,7 @@ public class SocialTests
         popup = OpenArena();
         RunningFactionWarBody running = (RunningFactionWarBody)popup.factionsWarBody.runningWarBody;
         Assert.Equal("100", running.userFrame.scoreLabel.text);
+        Assert.Equal("x2", running.userFrame.infoRewardGO.GetComponentInChildren<UILabel>(true).text); // the leading faction's reward multiplier
         Assert.Equal("TID_GENERAL_1ST", FactionShown<FactionPositionWidget>(popup, "faction_1").positionLabel.Tid);
         Assert.Equal(1, factions.Profile_GetFactionRankLevel("faction_1"));
         TimePasses(7 * 24 * 3600);

@@ -244,6 +244,8 @@ public static class SceneList
             war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
             UserFrame frame = Host.PrefabScript<UserFrame>(running.userFramePrefab);
             foreach (string label in new[] { "Title", "Score" }) Host.PrefabScript<UILabel>(Host.PrefabChild(frame.warScoreGO, label));
+            // The user frame's stamp of the faction's reward multiplier is a label.
+            Host.PrefabScript<UILabel>(Host.PrefabChild(frame.infoRewardGO, "Multiplier"));
         }
         // The shop's box of a pack is a PackShopButton, its voucher's circle in a box of its own.
         ShopUI shop = go.GetComponent<ShopUI>();

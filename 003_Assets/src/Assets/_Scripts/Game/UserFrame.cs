@@ -95,7 +95,7 @@ public class UserFrame : MonoBehaviour
 		SetRewards(InstanceManager.FactionsManager.UserWar_GetWar().GetRewardsPerUserFaction());
 		SetRewardBar(InstanceManager.FactionsManager.UserWar_GetWar().UserScore);
 		multiplier = InstanceManager.FactionsManager.UserWar_GetWar().GetRewardsMultiplierPerUserFaction();
-		infoRewardGO.GetComponentInChildren<UILabel>().text = "x"+multiplier;
+		infoRewardGO.GetComponentInChildren<UILabel>(true).text = "x"+multiplier;
 	}
 
 	private void Update ()

@@ -116,6 +116,8 @@ public static class SceneList
         Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Territories(w, "terrain"); ((LoadingWidget)w).filleds = Territories(w, "filled"); };
         Host.PrefabMade = PrefabContent;
         Host.BlankContent[typeof(UICamera)] = c => c.gameObject.AddComponent<Camera>().orthographic = true;
+        // A button's line animation plays on its own sprite.
+        Host.BlankContent[typeof(ButtonLineAnimation)] = c => c.gameObject.AddComponent<UISprite>();
         // The missions log's rows show a mission each.
         Host.BlankContent[typeof(MissionsLog)] = c => { Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).mainMissionInfoPrefab); Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).sideMissionInfoPrefab); };
         // The jump's lightning spans its limits (start, end, height); the minimap draws its path with a line material.

@@ -116,6 +116,8 @@ public static class SceneList
         Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Territories(w, "terrain"); ((LoadingWidget)w).filleds = Territories(w, "filled"); };
         Host.PrefabMade = PrefabContent;
         Host.BlankContent[typeof(UICamera)] = c => c.gameObject.AddComponent<Camera>().orthographic = true;
+        // A button's line animation plays on its own sprite.
+        Host.BlankContent[typeof(ButtonLineAnimation)] = c => c.gameObject.AddComponent<UISprite>();
         // The missions log's rows show a mission each.
         Host.BlankContent[typeof(MissionsLog)] = c => { Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).mainMissionInfoPrefab); Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).sideMissionInfoPrefab); };
         // The jump's lightning spans its limits (start, end, height); the minimap draws its path with a line material.
@@ -173,6 +175,15 @@ public static class SceneList
             Host.PrefabScript<UIEventTrigger>(languages.flagPrefab);
             foreach (string n in new[] { "Background", "Image" }) Host.PrefabScript<UISprite>(Host.PrefabChild(languages.flagPrefab, n));
             Host.PrefabScript<UILabel>(Host.PrefabChild(languages.flagPrefab, "Label"));
+        }
+        // The notifications popup: its title and description under its root, a grid of items, each a label and a switch.
+        NotificationsUI notifications = go.GetComponent<NotificationsUI>();
+        if (notifications != null)
+        {
+            foreach (string n in new[] { "TitleLabel", "Description" }) Host.PrefabScript<UILabel>(Host.PrefabChild(Host.PrefabChild(go, "root"), n));
+            Host.PrefabScript<UIGrid>(notifications.notificationsGrid);
+            Host.PrefabScript<UILabel>(Host.PrefabChild(notifications.notificationItemPrefab, "Label"));
+            Host.PrefabScript<NotificationItem>(notifications.notificationItemPrefab, false).notificationSwitch = Host.PrefabScript<UISwitch>(Host.PrefabChild(notifications.notificationItemPrefab, "Switch"));
         }
         // A sector's map holds a node view for each node of its sector (one for a link to another sector, named after it), each under its place.
         DefinitionNode sector = path.StartsWith("Prefabs/WorldMapSectors/") ? DefinitionsManager.Instance.GetDefinitionByVariable("sectors", "asset", go.name) : null;
@@ -235,6 +246,8 @@ public static class SceneList
             war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
             UserFrame frame = Host.PrefabScript<UserFrame>(running.userFramePrefab);
             foreach (string label in new[] { "Title", "Score" }) Host.PrefabScript<UILabel>(Host.PrefabChild(frame.warScoreGO, label));
+            // The user frame's stamp of the faction's reward multiplier is a label.
+            Host.PrefabScript<UILabel>(Host.PrefabChild(frame.infoRewardGO, "Multiplier"));
         }
         // The shop's box of a pack is a PackShopButton, its voucher's circle in a box of its own.
         ShopUI shop = go.GetComponent<ShopUI>();

@@ -222,7 +222,7 @@ public class BattleTests
         Assert.Equal("sc", reward.type);
         Assert.True(reward.amount > 0);
         Assert.Equal(sc + reward.amount, InstanceManager.MyUserData.softCurrency);
-        Assert.True(GameRun.TickUntil(() => (long)HangarTests.ServerUser()["softCurrency"] == sc + reward.amount, 300), "the server holds " + HangarTests.ServerUser()["softCurrency"]);
+        Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + reward.amount, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     // The end of a won battle: the plunder popup, whose free box the player opens before closing it.

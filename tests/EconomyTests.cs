@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 using static HangarTests;
 
 // Economy: transactions, the shop, store purchases, starter pack, plunder, ads, inventory.
@@ -9,13 +10,7 @@ public class EconomyTests
 {
     static UserData User { get { return InstanceManager.MyUserData; } }
 
-    static void Land(bool online)
-    {
-        GameRun.Start(online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
-    }
-
-    static long Server(string key) { return long.Parse(ServerUser()[key].ToString()); }
+    static long Server(string key) { return long.Parse(GameRun.ServerPlayer.User[key].ToString()); }
 
     static T Popup<T>() where T : Component
     {
@@ -129,7 +124,7 @@ public class EconomyTests
         Assert.True(GameRun.TickUntil(() => Rooms("weapon_001") == 2, 300), "the paid pack did not open");
         Assert.Equal(400, User.softCurrency);
         // The next start has the packs' rooms.
-        Assert.True(GameRun.TickUntil(() => Server("softCurrency") == 400 && ServerUser()["inventory"]["room"]["support_001"].ToString() == "2", 300));
+        Assert.True(GameRun.TickUntil(() => Server("softCurrency") == 400 && GameRun.ServerPlayer.User["inventory"]["room"]["support_001"].ToString() == "2", 300));
         StartsAgain();
         Assert.Equal(2, Rooms("weapon_001"));
         Assert.Equal(2, Rooms("support_001"));
@@ -228,8 +223,7 @@ public class EconomyTests
     {
         // The server's customizer sends a starter pack campaign; the landed game offers it.
         string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":5,\"content\":{\"popups\":{\"starterPack\":{\"params\":{\"duration\":\"24\",\"campaign\":\"test\"}}}}}]}");
-        GameRun.Start(true, copy);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Land(true, copy);
         StarterPackManager spm = InstanceManager.StarterPackManager;
         Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupStarterPack>() != null && spm.ShouldSeeStarterPack(), 3000), "no starter pack offer");
         StarterPackButton button = null;

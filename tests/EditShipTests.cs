@@ -17,14 +17,14 @@ public class EditShipTests
 
     static long ServerInventory(string _sku)
     {
-        return L(ServerUser()["inventory"]?["room"]?[_sku]);
+        return L(GameRun.ServerPlayer.User["inventory"]?["room"]?[_sku]);
     }
 
     static long L(JsonNode _n) { return _n == null ? 0 : long.Parse(_n.ToString()); }
 
     static string[] ServerRooms()
     {
-        JsonObject ship = ((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == InstanceManager.MyUserData.currentShip.sid);
+        JsonObject ship = ((JsonArray)GameRun.ServerPlayer.User["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == InstanceManager.MyUserData.currentShip.sid);
         return ((ship["rooms"] as JsonArray) ?? new JsonArray()).Select(r => r.ToString()).ToArray();
     }
 
@@ -83,7 +83,7 @@ public class EditShipTests
         Assert.Equal("laser_102", ship.rooms[1].sku);
         Assert.Equal(400, InstanceManager.MyUserData.softCurrency);
         Click(ui, "OnAcceptButton");
-        Assert.True(GameRun.TickUntil(() => ServerRooms().Contains("laser_102") && L(ServerUser()["softCurrency"]) == 400, 100));
+        Assert.True(GameRun.TickUntil(() => ServerRooms().Contains("laser_102") && L(GameRun.ServerPlayer.User["softCurrency"]) == 400, 100));
         Assert.Equal(1, ServerInventory("cannon_101"));
         Assert.Equal(0, ServerInventory("laser_101"));
     }
@@ -100,7 +100,7 @@ public class EditShipTests
         Click(confirm, "OnYes");
         Assert.True(GameRun.TickUntil(() => Inventory("laser_101") == 1, 300));
         Assert.Equal(4, InstanceManager.MyUserData.R1);
-        Assert.True(GameRun.TickUntil(() => ServerInventory("laser_101") == 1 && L(ServerUser()["R1"]) == 4, 100));
+        Assert.True(GameRun.TickUntil(() => ServerInventory("laser_101") == 1 && L(GameRun.ServerPlayer.User["R1"]) == 4, 100));
     }
 
     [Fact]

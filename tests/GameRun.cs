@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
+using Xunit;
 
 // Runs the program as the player does: a fresh data folder, the server stand-in on 127.0.0.1 when online, scene 0, frames.
 public static class GameRun
@@ -80,6 +81,24 @@ public static class GameRun
             System.Threading.Thread.Sleep(1);
         }
         return done();
+    }
+
+    // The player starts the program and lands.
+    public static void Land(bool online, string serverResources = null)
+    {
+        Start(online, serverResources);
+        Assert.True(TickUntil(() => Landed, 30000), "the user did not land");
+    }
+
+    // The server stand-in the game plays against, and the player it keeps for the game's user.
+    internal static server::GameServer Server
+    {
+        get { return gameServer; }
+    }
+
+    internal static server::GameServer.Player ServerPlayer
+    {
+        get { return gameServer.GetPlayer(InstanceManager.RequestNetwork.uid); }
     }
 
     // What the game logs (its Debug output goes to the standard output) while _run runs.

@@ -17,8 +17,6 @@ public class HangarTests
         return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
     }
 
-    internal static JsonObject ServerUser() { return MiscTests.ServerPlayer().User; }
-
     static long L(JsonNode _n) { return long.Parse(_n.ToString()); }
 
     internal static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
@@ -37,7 +35,7 @@ public class HangarTests
     {
         GameRun.Start(true, _serverResources);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        server::GameServer.Player p = MiscTests.ServerPlayer();
+        server::GameServer.Player p = GameRun.ServerPlayer;
         p.User["softCurrency"] = L(p.User["softCurrency"]) + _sc;
         p.User["premiumCurrency"] = L(p.User["premiumCurrency"]) + _pc;
         p.User["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
@@ -68,7 +66,7 @@ public class HangarTests
 
     static JsonObject ServerShip(ShipData _ship)
     {
-        return ((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid);
+        return ((JsonArray)GameRun.ServerPlayer.User["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid);
     }
 
     static long ServerHp(ShipData _ship) { return L(ServerShip(_ship)["hp"]); }
@@ -85,7 +83,7 @@ public class HangarTests
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
         Assert.Equal(1500 - price, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => ServerHp(ship) == ship.GetMaxHP(), 100));
-        Assert.Equal(1500 - price, L(ServerUser()["softCurrency"]));
+        Assert.Equal(1500 - price, L(GameRun.ServerPlayer.User["softCurrency"]));
     }
 
     [Fact]
@@ -139,7 +137,7 @@ public class HangarTests
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal("ship_fighter_2", ship.sku);
         Assert.Equal(20 - price, InstanceManager.MyUserData.premiumCurrency);
-        Assert.True(GameRun.TickUntil(() => L(ServerUser()["premiumCurrency"]) == 20 - price, 100));
+        Assert.True(GameRun.TickUntil(() => L(GameRun.ServerPlayer.User["premiumCurrency"]) == 20 - price, 100));
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["sku"].ToString() == "ship_fighter_2" && ServerShip(ship)["state"].ToString() == "IDLE", 100));
     }
 
@@ -201,7 +199,7 @@ public class HangarTests
         Assert.Equal(cruiser.maxHP.ToString(), hangar.infoPanel.healthLabel.text);
         // The player leaves the hangar: the game tells the server the ship selected. Back in the hangar, its ship panel shows again.
         Click(hangar, "OnBackFronHangarBtn");
-        Assert.True(GameRun.TickUntil(() => L(ServerUser()["currentShip"]) == cruiser.sid, 1000));
+        Assert.True(GameRun.TickUntil(() => L(GameRun.ServerPlayer.User["currentShip"]) == cruiser.sid, 1000));
         Assert.Equal("ship_cruiser_1", ServerShip(cruiser)["sku"].ToString());
         CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
         Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && !hangar.shipRoot.activeSelf, 300), "not back in the city");
@@ -232,9 +230,9 @@ public class HangarTests
         Assert.Equal("ship_fighter_2", ship.upgradeSku);
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["state"].ToString() == "UPGRADING", 1000));
-        Assert.Equal(0, L(ServerUser()["softCurrency"]));
+        Assert.Equal(0, L(GameRun.ServerPlayer.User["softCurrency"]));
         // The upgrade's time is over while the game is closed: the next start finishes it and tells the server.
-        SocialTests.Server.ClockOffset += 120;
+        GameRun.Server.ClockOffset += 120;
         StartsAgain();
         ship = InstanceManager.MyUserData.currentShip;
         Assert.True(GameRun.TickUntil(() => ship.sku == "ship_fighter_2" && ServerShip(ship)["sku"].ToString() == "ship_fighter_2" && ServerShip(ship)["state"].ToString() == "IDLE", 300), "the upgrade was not done");
@@ -254,7 +252,7 @@ public class HangarTests
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal(20 - price, InstanceManager.MyUserData.premiumCurrency);
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["sku"].ToString() == "ship_fighter_2", 1000));
-        Assert.Equal(20 - price, L(ServerUser()["premiumCurrency"]));
+        Assert.Equal(20 - price, L(GameRun.ServerPlayer.User["premiumCurrency"]));
     }
 
     static GameObject Box(CustomizationUI _ui, string _sku)
@@ -292,7 +290,7 @@ public class HangarTests
         Assert.Equal("skin_fighter_gold", ship.GetSkin());
         Assert.Equal("part_fighter_red", ship.GetPartSku(0));
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
-        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold" && L(ServerUser()["softCurrency"]) == 0, 1000));
+        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold" && L(GameRun.ServerPlayer.User["softCurrency"]) == 0, 1000));
         // The next start: the items owned, the ship upgraded, idle and tuned.
         StartsAgain();
         ship = InstanceManager.MyUserData.currentShip;

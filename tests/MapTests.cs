@@ -1,4 +1,3 @@
-extern alias server;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -17,21 +16,13 @@ public class MapTests
 
     static MissionData Land(bool _online)
     {
-        GameRun.Start(_online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
+        GameRun.Land(_online);
         return InstanceManager.MyUserData.missionData;
-    }
-
-    // What the server stand-in holds of the player.
-    static System.Text.Json.Nodes.JsonObject ServerUser()
-    {
-        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return s.GetPlayer(InstanceManager.RequestNetwork.uid).User;
     }
 
     static string ServerMissions()
     {
-        return ServerUser()["missions"].ToJsonString();
+        return GameRun.ServerPlayer.User["missions"].ToJsonString();
     }
 
     [Fact]
@@ -53,7 +44,7 @@ public class MapTests
         Assert.Equal(33, md.GetProgressInCurrentChapter(false));
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
-        Assert.Equal(sc + 100, (long)ServerUser()["softCurrency"]);
+        Assert.Equal(sc + 100, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
@@ -116,7 +107,7 @@ public class MapTests
         Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
         GameRun.TickUntil(() => !ServerMissions().Contains("mission_side_002"), 5000);
         Assert.DoesNotContain("mission_side_002", ServerMissions());
-        Assert.Equal(sc + reward, (long)ServerUser()["softCurrency"]);
+        Assert.Equal(sc + reward, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
@@ -259,8 +250,7 @@ public class MapTests
         float x = traveler.transform.position.x;
         ArrivedAt("node_city");
         Assert.True(traveler.transform.position.x > x + 10f);
-        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        Func<string> node = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).Flags["worldMap"]?["node"]?.ToString();
+        Func<string> node = () => GameRun.ServerPlayer.Flags["worldMap"]?["node"]?.ToString();
         Assert.True(GameRun.TickUntil(() => node() == "node_city", 5000), "the server holds node " + node());
     }
 
@@ -324,7 +314,7 @@ public class MapTests
         ShipData ship = InstanceManager.MyUserData.currentShip;
         ship.SetHP(ship.GetMaxHP() * 2 / 5, true);
         long sc = InstanceManager.MyUserData.softCurrency += 500;
-        ServerUser()["softCurrency"] = sc;
+        GameRun.ServerPlayer.User["softCurrency"] = sc;
         PopupRepairShip popup = SailFromTheCity(city);
         Assert.Null(Session.Instance.NodeSkuToJump);
         int price = ship.GetRepairPrice();
@@ -332,7 +322,7 @@ public class MapTests
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
         Assert.Equal(sc - price, InstanceManager.MyUserData.softCurrency);
         Assert.Equal("node_town", Session.Instance.NodeSkuToJump);
-        Func<string> hp = () => ServerUser()["ships"][0]["hp"].ToString();
+        Func<string> hp = () => GameRun.ServerPlayer.User["ships"][0]["hp"].ToString();
         Assert.True(GameRun.TickUntil(() => hp() == ship.GetMaxHP().ToString(), 5000), "the server holds hp " + hp());
     }
 

@@ -1,29 +1,16 @@
-extern alias server;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // Popups and top bar, the start's permissions, speech and tasks, settings and languages, profile and rename, social, notifications, demo and profiler.
 public class MiscTests
 {
-    static void Land(bool online, string _served = null)
-    {
-        GameRun.Start(online, _served);
-        // Online, frames run while the server answers on its own time.
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
-    }
-
     static PopupManager Popups
     {
         get { return InstanceManager.PopupManager; }
-    }
-
-    internal static server::GameServer.Player ServerPlayer()
-    {
-        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return gs.GetPlayer(InstanceManager.RequestNetwork.uid);
     }
 
     static SSString Text(string text)
@@ -31,12 +18,6 @@ public class MiscTests
         SSString s = SSString.GetSSString();
         s.Text = text;
         return s;
-    }
-
-    // The prefab author's part: a child of each name carrying a widget of the given type.
-    static void Dress<T>(GameObject prefab, params string[] children) where T : Component
-    {
-        foreach (string name in children) new GameObject(name, typeof(T)).transform.parent = prefab.transform;
     }
 
     // Performs a speech of two options (or _count) and returns their views once a player can pick one.
@@ -99,7 +80,7 @@ public class MiscTests
             // The settings show their texts in Spanish.
             Assert.Equal("Español", settings.languageLabel.text);
             Assert.Equal("Desconectado", settings.gameCenterButtonLabel.text);
-            Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["language"] == "es", 30000), "the server was not told the language");
+            Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["language"] == "es", 30000), "the server was not told the language");
         }
         finally
         {
@@ -160,7 +141,7 @@ public class MiscTests
         rename.OnInsertText();
         Assert.True(rename.confirmButton.isEnabled);
         rename.OnConfirm();
-        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
+        Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
         inbox.OnCloseButton();
         Host.Tick(30);
         Assert.Equal("Captain Nemo", OpenInbox().popupProfile.playerName.text);
@@ -172,12 +153,6 @@ public class MiscTests
         Land(false);
         OpenSettingsFromTopBar().OnNotifications();
         NotificationsUI ui = Assert.IsType<NotificationsUI>(Popups.GetLastPopup());
-        GameObject item = ui.notificationItemPrefab;
-        Dress<UILabel>(item, "Label");
-        Dress<UISwitch>(item, "Switch");
-        item.AddComponent<NotificationItem>().notificationSwitch = item.transform.FindChild("Switch").GetComponent<UISwitch>();
-        ui.notificationsGrid.AddComponent<UIGrid>();
-        Dress<UILabel>(ui.gameObject, "TitleLabel", "Description");
         Host.Tick(10);
         NotificationItem[] items = ui.notificationsGrid.GetComponentsInChildren<NotificationItem>(true);
         Assert.Equal(9, items.Length);
@@ -313,9 +288,8 @@ public class MiscTests
     // Another player's game signs in to the server with a Facebook account.
     static void OtherPlayerOnFacebook(string _facebookId)
     {
-        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
-            http.PostAsync("http://127.0.0.1:" + gs.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.EnsureSuccessStatusCode();
+            http.PostAsync("http://127.0.0.1:" + GameRun.Server.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.EnsureSuccessStatusCode();
     }
 
     static void SignedInToFacebook(System.Action _test, params string[] _friends)
@@ -373,7 +347,7 @@ public class MiscTests
         Land(true);
         UserData user = InstanceManager.MyUserData;
         user.softCurrency += 1000;
-        ServerPlayer().User["softCurrency"] = user.softCurrency;
+        GameRun.ServerPlayer.User["softCurrency"] = user.softCurrency;
         InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFleet); // a player who has seen the fleet
         InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed, 600), "not in the city");
@@ -458,7 +432,7 @@ public class MiscTests
         Mission first = MapTests.TavernCandidates(out tavern)[0];
         HangarTests.Click(MapTests.Pointer(tavern, first), "OnClicked");
         Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "01.03_click_speech_battle1", 300), "the speech did not move the funnel");
-        Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
         // The next start reads the step once the universe's flags are in.
         GameRun.Restart(true);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
@@ -470,8 +444,7 @@ public class MiscTests
     {
         // The server's customizer sends a popup with a link.
         string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
-        GameRun.Start(true, copy);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Land(true, copy);
         Assert.True(GameRun.TickUntil(() => Popups.GetLastPopup() is PopupWelcomeUI, 300), "no welcome popup");
         PopupWelcomeUI popup = (PopupWelcomeUI)Popups.GetLastPopup();
         Assert.Equal("News", popup.popupTitle.text);
@@ -487,8 +460,7 @@ public class MiscTests
     {
         CrossPromo2Android.Calls.Clear();
         string copy = GameRun.ServedWith("config.json", "{\"useCrosspromotion\":\"true\",\"crossPromoCode\":\"sandstorm-cp\"}");
-        GameRun.Start(true, copy);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Land(true, copy);
         Assert.True(GameRun.TickUntil(() => CrossPromo2Android.Calls.Count > 0, 300), "the plug-in was not started");
         Assert.NotNull(GameObject.Find("CrossPromo2GameObject").GetComponent<CrosspromotionManager>());
         Assert.StartsWith("init sandstorm-cp ", CrossPromo2Android.Calls[0]);

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static GameRun;
 using static SocialTests;
 
 // The PvP arena: from the city's arena button to the battle scene over the real-time socket, its results and back.
@@ -45,9 +46,9 @@ public class PvPTests
         RetreatedFight(OpenArena(), results =>
         {
             long points;
-            Server.League(Server.GetPlayer(InstanceManager.RequestNetwork.uid), out points);
+            GameRun.Server.League(GameRun.ServerPlayer, out points);
             Assert.Equal(points.ToString(), results.player1.score.text);
-            Assert.Equal((long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["elo"], InstanceManager.MyUserData.elo);
+            Assert.Equal((long)GameRun.ServerPlayer.User["elo"], InstanceManager.MyUserData.elo);
         });
         // The arena opened again shows the league the player joined.
         RankingsPopup arena = BackInTheArena();
@@ -55,7 +56,7 @@ public class PvPTests
         Assert.True(GameRun.TickUntil(() => (page = arena.leaguesBody.GetComponentInChildren<PopupLeagues>()) != null && page.promotionUpTitleLabel.Tid == "TID_PVP_LEAGUE_JOINED_NAME" && page.promotionUpTitleLabel.alpha == 1, 300), "the league joined is not shown");
         RetreatedFight(arena);
         BackInTheArena();
-        Assert.Equal(2, (long)Server.GetPlayer(InstanceManager.RequestNetwork.uid).User["totalLosses"]);
+        Assert.Equal(2, (long)GameRun.ServerPlayer.User["totalLosses"]);
     }
 
     [Fact]

@@ -5,26 +5,11 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // Factions, leagues and rankings, daily missions, feats and achievements, fleet explorations.
 public class SocialTests
 {
-    internal static server::GameServer Server
-    {
-        get { return (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
-    }
-
-    static JsonObject ServerUser
-    {
-        get { return Server.GetPlayer(InstanceManager.RequestNetwork.uid).User; }
-    }
-
-    internal static void Land(bool _online)
-    {
-        GameRun.Start(_online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
-    }
-
     static void Ticks(int _n)
     {
         for (int i = 0; i < _n; i++) Host.Tick();
@@ -34,7 +19,7 @@ public class SocialTests
     static void TimePasses(long _seconds)
     {
         long then = InstanceManager.RequestNetwork.GetServerTime() + _seconds;
-        Server.ClockOffset += _seconds;
+        GameRun.Server.ClockOffset += _seconds;
         InstanceManager.RequestNetwork.Login();
         Assert.True(GameRun.TickUntil(() => InstanceManager.RequestNetwork.GetServerTime() >= then, 5000));
         Ticks(2);
@@ -57,7 +42,7 @@ public class SocialTests
         FleetExploreWidget widget = Exploration(ui, 0);
         Assert.True(widget.buttonAccept.isEnabled, "the accept button is off");
         widget.OnButtonAccept();
-        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["fleet"]?["0"] != null, 5000));
         return ui;
     }
 
@@ -71,7 +56,7 @@ public class SocialTests
     {
         FleetUI ui = SendShipExploring();
         string ship = InstanceManager.MyUserData.currentShip.sku;
-        Assert.Equal(ship, ServerUser["fleet"]["0"]["shipSku"].ToString());
+        Assert.Equal(ship, GameRun.ServerPlayer.User["fleet"]["0"]["shipSku"].ToString());
         Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));
         TimePasses(3601);
         FleetExploreWidget widget = Exploration(ui, 0);
@@ -79,10 +64,10 @@ public class SocialTests
         Assert.Equal("50", widget.Completed_RewardSCLabel.text);
         long sc = InstanceManager.MyUserData.softCurrency;
         widget.OnButtonCollectReward();
-        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["fleet"]["0"] == null, 5000));
         Assert.Equal(sc + 50, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
-        Assert.Null(ServerUser["fleet"]["0"]);
+        Assert.Equal(sc + 50, (long)GameRun.ServerPlayer.User["softCurrency"]);
+        Assert.Null(GameRun.ServerPlayer.User["fleet"]["0"]);
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
     }
 
@@ -95,13 +80,13 @@ public class SocialTests
         Ticks(10);
         FleetCancelConfirmationPopup popup = InstanceManager.PopupManager.GetLastPopup() as FleetCancelConfirmationPopup;
         popup.OnAcceptButton();
-        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["fleet"]["0"] == null, 5000));
         Assert.False(InstanceManager.FleetManager.IsShipExploring(InstanceManager.MyUserData.currentShip.sku));
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
         TimePasses(3601);
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
         Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc, (long)ServerUser["softCurrency"]);
+        Assert.Equal(sc, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
@@ -121,7 +106,7 @@ public class SocialTests
 
     static JsonNode ServerMission(string _sku)
     {
-        foreach (JsonNode m in ServerUser["daily"]["missions"].AsArray()) if (m["sku"].ToString() == _sku) return m;
+        foreach (JsonNode m in GameRun.ServerPlayer.User["daily"]["missions"].AsArray()) if (m["sku"].ToString() == _sku) return m;
         return null;
     }
 
@@ -172,7 +157,7 @@ public class SocialTests
         widget.OnClick();
         Assert.True(GameRun.TickUntil(() => ServerMission("dm_002")["status"].ToString() == "COLLECTED", 5000));
         Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 100, (long)ServerUser["softCurrency"]);
+        Assert.Equal(sc + 100, (long)GameRun.ServerPlayer.User["softCurrency"]);
         Assert.Equal(DailyMission.EState.rewarded, Mission("dm_002").state);
         inbox.OnCloseButton();
         PvPTests.BackInTheArena();
@@ -186,10 +171,10 @@ public class SocialTests
         DailyMissionsController dm = InstanceManager.DailyMissionsController;
         TimePasses(24 * 3600 + 1);
         Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
-        Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 5000));
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["daily"]["status"].ToString() == "EXPIRED", 5000));
         body.OnRenewButton();
         Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
-        Assert.Equal("RUNNING", ServerUser["daily"]["status"].ToString());
+        Assert.Equal("RUNNING", GameRun.ServerPlayer.User["daily"]["status"].ToString());
         Assert.True(dm.GetTimeLeft() > 24 * 3600 - 60);
     }
 
@@ -203,7 +188,7 @@ public class SocialTests
         {
             // As PvPFlowManager does at the end of a battle.
             feats.NotifyBattleEnd(false, true, InstanceManager.MyUserData.currentShip.sku, InstanceManager.MyUserData.currentShip.sku);
-            Assert.True(GameRun.TickUntil(() => ServerUser["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
+            Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
         }
         Assert.True(GameRun.TickUntil(() => inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat") == 1, 5000));
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
@@ -212,7 +197,7 @@ public class SocialTests
     // A PvP battle ends on the server with the given score change; the game's league info is then old, as PvPFightManager leaves it.
     static void LeagueBattle(bool _won, int _score)
     {
-        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _score);
+        GameRun.Server.RecordBattle(GameRun.ServerPlayer, _won, _score);
         InstanceManager.LeaguesManager.OnNewBattleFinished();
     }
 
@@ -301,11 +286,11 @@ public class SocialTests
         FactionsManager factions = InstanceManager.FactionsManager;
         FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
         Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "the war was not joined");
-        Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
+        Assert.Equal("faction_1", GameRun.ServerPlayer.User["war"]["factionSku"].ToString());
         for (int i = 0; i < 10; i++)
         {
             // As PvPFightManager does when a battle is won.
-            Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
+            GameRun.Server.RecordBattle(GameRun.ServerPlayer, true, 10);
             factions.UserWar_NotifyPvPResult(true);
         }
         popup.OnCloseBtn();
@@ -319,9 +304,9 @@ public class SocialTests
         Assert.True(GameRun.TickUntil(() => running.claimRewardBtn.gameObject.activeInHierarchy, 5000), "the war's end was not shown");
         long sc = InstanceManager.MyUserData.softCurrency;
         running.OnClaimReward();
-        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000), "the war was not closed");
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["war"] == null, 5000), "the war was not closed");
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
+        Assert.Equal(sc + 200, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
@@ -338,7 +323,7 @@ public class SocialTests
         FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
         Ticks(30);
         Assert.True(InstanceManager.FactionsManager.UserWar_IsNone);
-        Assert.Null(ServerUser["war"]);
+        Assert.Null(GameRun.ServerPlayer.User["war"]);
     }
 
     // A tab or sub-tab of the popup tapped: its toggle turns on and tells what it is wired to.
@@ -364,7 +349,7 @@ public class SocialTests
         Land(true);
         InstanceManager.MyUserData.userName = "Me";
         // Another player, of another country, stronger than the player.
-        IDictionary<string, server::GameServer.Player> players = (IDictionary<string, server::GameServer.Player>)typeof(server::GameServer).GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Server);
+        IDictionary<string, server::GameServer.Player> players = (IDictionary<string, server::GameServer.Player>)typeof(server::GameServer).GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameRun.Server);
         players["77"] = new server::GameServer.Player { Uid = "77", User = new JsonObject { ["userName"] = "Rival", ["elo"] = 1500, ["country"] = "zz", ["totalWins"] = 3, ["totalLosses"] = 1 } };
         ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // signed in to the platform: friends are shown
         RankingsPopup popup = OpenArena();

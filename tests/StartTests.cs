@@ -52,13 +52,13 @@ public class StartTests
     public void WithNoServerTheNoConnectionPopupOpensAndItsRetryLogsInOnceTheServerAnswers()
     {
         GameRun.Start(true);
-        SocialTests.Server.Stop(); // nothing listens at the server setting
+        GameRun.Server.Stop(); // nothing listens at the server setting
         PopupMessage popup = null;
         Assert.True(GameRun.TickUntil(() => (popup = InstanceManager.PopupManager.GetLastPopup() as PopupMessage) != null, 3000), "no no-connection popup");
         Assert.Equal(Localization.Get("TID_POPUP_WARNING_NO_CONNECTION_TITLE"), popup.title.text);
         // The failed download is not taken for one: the start went on with the shipped data.
         Assert.False(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));
-        SocialTests.Server.Start();
+        GameRun.Server.Start();
         HangarTests.Click(popup, "OnClose");
         AssertLandedNewUser();
         Assert.True(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));
@@ -76,7 +76,7 @@ public class StartTests
             string served = GameRun.ServedWith("config.json", "{\"useSocialPlatforms\":\"true\"}");
             GameRun.Start(true, served);
             Assert.True(GameRun.TickUntil(() => GameRun.Landed && LoginManager.Instance.hasMergedWithExternal()), "the first device did not merge");
-            HangarTests.ServerUser()["softCurrency"] = 777;
+            GameRun.ServerPlayer.User["softCurrency"] = 777;
             GameRun.Start(true, served, true);
             PopupMergingAccounts popup = null;
             Assert.True(GameRun.TickUntil(() => (popup = InstanceManager.PopupManager.GetLastPopup() as PopupMergingAccounts) != null), "no merge popup");

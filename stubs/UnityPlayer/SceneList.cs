@@ -174,6 +174,9 @@ public static class SceneList
             foreach (string n in new[] { "Background", "Image" }) Host.PrefabScript<UISprite>(Host.PrefabChild(languages.flagPrefab, n));
             Host.PrefabScript<UILabel>(Host.PrefabChild(languages.flagPrefab, "Label"));
         }
+        // A notification's line: its NotificationItem turns the line's switch.
+        NotificationsUI notifications = go.GetComponent<NotificationsUI>();
+        if (notifications != null) Host.PrefabScript<NotificationItem>(notifications.notificationItemPrefab, false).notificationSwitch = Host.PrefabScript<UISwitch>(Host.PrefabChild(notifications.notificationItemPrefab, "Switch"));
         // A sector's map holds a node view for each node of its sector (one for a link to another sector, named after it), each under its place.
         DefinitionNode sector = path.StartsWith("Prefabs/WorldMapSectors/") ? DefinitionsManager.Instance.GetDefinitionByVariable("sectors", "asset", go.name) : null;
         if (sector != null)

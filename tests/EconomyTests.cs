@@ -252,8 +252,7 @@ public class EconomyTests
         ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
         Confirm();
         // The player starts the program again offline on the same data folder.
-        GameRun.Restart(false);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
+        LandAgain(false);
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 3000);
         Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -90,6 +91,13 @@ public static class GameRun
         Assert.True(TickUntil(() => Landed, 30000), "the user did not land");
     }
 
+    // The player starts the program again, on the same data folder and server, and lands.
+    public static void LandAgain(bool online)
+    {
+        Restart(online);
+        Assert.True(TickUntil(() => Landed, 30000), "the user did not land again");
+    }
+
     // The server stand-in the game plays against, and the player it keeps for the game's user.
     internal static server::GameServer Server
     {
@@ -99,6 +107,20 @@ public static class GameRun
     internal static server::GameServer.Player ServerPlayer
     {
         get { return gameServer.GetPlayer(InstanceManager.RequestNetwork.uid); }
+    }
+
+    // The player's state (the user, the flags) as the server keeps it, or offline as the game's offline network keeps it on the device, changed
+    // by _change before the player's next start.
+    public static void ChangeState(bool online, Action<JsonObject, JsonObject> _change)
+    {
+        if (online)
+        {
+            _change(ServerPlayer.User, ServerPlayer.Flags);
+            return;
+        }
+        JsonObject state = JsonNode.Parse(PlayerPrefs.GetString("offlineUniverse")).AsObject();
+        _change(state["user"].AsObject(), state["flags"].AsObject());
+        PlayerPrefs.SetString("offlineUniverse", state.ToJsonString());
     }
 
     // What the game logs (its Debug output goes to the standard output) while _run runs.

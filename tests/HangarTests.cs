@@ -1,4 +1,3 @@
-extern alias server;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,32 +21,33 @@ public class HangarTests
     internal static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
 
     // The player starts the game again, on the same data folder and server, and lands in the city where the ship is docked.
-    internal static void StartsAgain()
+    internal static void StartsAgain(bool _online = true)
     {
-        GameRun.Restart(true);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed && UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
+        GameRun.LandAgain(_online);
+        Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
     }
 
-    // A player who has played before walks from the city into its hangar. The server holds the player as it would after some play (the ship
-    // docked in the city, the first two main missions completed, the city's and the hangar's tutorials played), with _sc, _pc more currency
-    // and _rooms more rooms than a new player's.
-    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
+    // A player who has played before walks from the city into its hangar. The server (offline: the game's offline network) holds the player as
+    // it would after some play (the ship docked in the city, the first two main missions completed, the city's and the hangar's tutorials played),
+    // with _sc, _pc more currency and _rooms more rooms than a new player's.
+    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, params string[] _rooms)
     {
-        GameRun.Start(true, _serverResources);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        server::GameServer.Player p = GameRun.ServerPlayer;
-        p.User["softCurrency"] = L(p.User["softCurrency"]) + _sc;
-        p.User["premiumCurrency"] = L(p.User["premiumCurrency"]) + _pc;
-        p.User["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
-        p.User["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
-        p.Flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
-        p.Flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
-        StartsAgain();
+        GameRun.Land(_online, _serverResources);
+        GameRun.ChangeState(_online, (user, flags) =>
+        {
+            user["softCurrency"] = L(user["softCurrency"]) + _sc;
+            user["premiumCurrency"] = L(user["premiumCurrency"]) + _pc;
+            user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
+            user["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
+            flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
+            flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
+        });
+        StartsAgain(_online);
         CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
-        // The city first shows the day's new daily missions in the inbox; the player closes it.
+        // Online, the city first shows the day's new daily missions in the inbox; the player closes it.
         PopupInbox inbox = null;
-        Assert.True(GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
-        inbox.OnCloseButton();
+        Assert.True(!_online || GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
+        inbox?.OnCloseButton();
         Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && UISceneController.Instance.GetFlowTaskIsEnabled() && InstanceManager.PopupManager.GetLastPopup() == null, 600), "the hangar button is off");
         Click(city, "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
@@ -176,7 +176,7 @@ public class HangarTests
     }
 
     // A button of the ship's options that the player can tap.
-    static bool IsOn(GameObject _button)
+    internal static bool IsOn(GameObject _button)
     {
         return _button.activeInHierarchy && _button.GetComponent<VALLARAButton>().isEnabled;
     }
@@ -186,10 +186,7 @@ public class HangarTests
     {
         // The player shows the cruiser on sale in the hangar and buys it: it is the ship selected.
         NewHangarUI hangar = EnterHangar();
-        Click(hangar, "OnNextShip");
-        Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.buyBtn), 300), "no buy button");
-        Click(hangar, "OnBuyShip");
-        Confirm();
+        BuyTheCruiser(hangar);
         ShipData cruiser = null;
         Assert.True(GameRun.TickUntil(() => (cruiser = InstanceManager.MyUserData.GetAvailableShipByType("cruiser")) != null && cruiser.sid != 0, 1000), "the bought ship has no sid");
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
@@ -210,6 +207,15 @@ public class HangarTests
         StartsAgain();
         Assert.Equal(2, InstanceManager.MyUserData.availableShips.Count);
         Assert.Equal("ship_cruiser_1", InstanceManager.MyUserData.currentShip.sku);
+    }
+
+    // The player shows the cruiser on sale in the hangar and buys it with the hangar's buy button.
+    internal static void BuyTheCruiser(NewHangarUI _hangar)
+    {
+        Click(_hangar, "OnNextShip");
+        Assert.True(GameRun.TickUntil(() => IsOn(_hangar.infoPanel.shipOptions.buyBtn), 300), "no buy button");
+        Click(_hangar, "OnBuyShip");
+        Confirm();
     }
 
     // The player opens the upgrade panel from the selected ship's options.

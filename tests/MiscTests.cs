@@ -1,3 +1,4 @@
+extern alias server;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -285,11 +286,11 @@ public class MiscTests
         Assert.StartsWith("TID_TIP_", InstanceManager.LoadingTipsManager.GetTip());
     }
 
-    // Another player's game signs in to the server with a Facebook account.
-    static void OtherPlayerOnFacebook(string _facebookId)
+    // Another player's game signs in to the server with a Facebook account: the player the server keeps for it.
+    internal static server::GameServer.Player OtherPlayerOnFacebook(string _facebookId)
     {
         using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
-            http.PostAsync("http://127.0.0.1:" + GameRun.Server.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.EnsureSuccessStatusCode();
+            return GameRun.Server.GetPlayer(System.Text.Json.Nodes.JsonNode.Parse(http.PostAsync("http://127.0.0.1:" + GameRun.Server.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.Content.ReadAsStringAsync().Result)["uid"].ToString());
     }
 
     static void SignedInToFacebook(System.Action _test, params string[] _friends)
@@ -434,8 +435,7 @@ public class MiscTests
         Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "01.03_click_speech_battle1", 300), "the speech did not move the funnel");
         Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
         // The next start reads the step once the universe's flags are in.
-        GameRun.Restart(true);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
+        LandAgain(true);
         Assert.Equal("01.03_click_speech_battle1", InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep());
     }
 

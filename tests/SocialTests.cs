@@ -25,24 +25,20 @@ public class SocialTests
         Ticks(2);
     }
 
-    // The player walks into the hangar, buys in the shop the cruiser that the server's customizer unlocks, opens the fleet from its button and sends
-    // the current ship on the first exploration (the accept button is on, a second ship being left).
-    static FleetUI SendShipExploring()
+    // A player who has played before (online or offline) walks into the hangar, buys the cruiser with its buy button, opens the fleet from its
+    // button and sends the current ship on exploration _index (the accept button is on, a second ship being left); the game answers its loot.
+    static FleetUI SendShipExploring(bool _online = true, int _index = 0)
     {
-        NewHangarUI hangar = HangarTests.EnterHangar(0, 0, GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"items\":{\"item_ship_cruiser_1\":{\"requirement\":\"\"}}}}}]}"));
-        ShopUI shop = EconomyTests.OpenShop();
-        EconomyTests.BuyShipInShop(shop, "item_ship_cruiser_1");
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 300), "the cruiser was not bought");
-        ((PopupInfoShip)InstanceManager.PopupManager.GetLastPopup()).OnCloseClicked();
-        HangarTests.Click(shop, "OnCloseClicked", shop.closeButton);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() == null, 300), "the shop is still open");
+        NewHangarUI hangar = HangarTests.EnterHangar(_online: _online);
+        HangarTests.BuyTheCruiser(hangar);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null && HangarTests.IsOn(hangar.FleetManagementButtonGO), 300), "no fleet button");
         hangar.OnFleetManagementButtonClicked();
         FleetUI ui = Assert.IsType<FleetUI>(InstanceManager.PopupManager.GetLastPopup());
         Ticks(10);
-        FleetExploreWidget widget = Exploration(ui, 0);
+        FleetExploreWidget widget = Exploration(ui, _index);
         Assert.True(widget.buttonAccept.isEnabled, "the accept button is off");
         widget.OnButtonAccept();
-        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["fleet"]?["0"] != null, 5000));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FleetManager.GetExplorationData(_index).lootSC != 0, 5000), "no loot");
         return ui;
     }
 
@@ -92,10 +88,7 @@ public class SocialTests
     [Fact]
     public void OfflineTheGameAnswersAnExplorationWithTheLootOfItsSlot()
     {
-        Land(false);
-        ShipData ship = InstanceManager.MyUserData.currentShip;
-        InstanceManager.FleetManager.AcceptExploration(1, "fleet_001", ship.sku, ship.sid);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FleetManager.GetExplorationData(1).lootSC != 0, 100), "no loot");
+        SendShipExploring(false, 1);
         Assert.Equal(120, InstanceManager.FleetManager.GetExplorationData(1).lootSC);
     }
 
@@ -253,12 +246,21 @@ public class SocialTests
         Assert.Equal(PvPFlowManager.PvPFlowState.NONE, InstanceManager.PvPFlowManager.State);
     }
 
-    static FactionsManager FactionWarAsked()
+    // A player who has had the factions wars' tutorial (the server keeps it played) starts again.
+    static void HadTheWarsTutorial()
     {
-        FactionsManager factions = InstanceManager.FactionsManager;
-        factions.NextAvailableWar_Request();
-        Assert.True(GameRun.TickUntil(() => factions.NextAvailableWar_IsReady, 5000));
-        return factions;
+        Land(true);
+        GameRun.ServerPlayer.Flags["tutorial"] = new JsonObject { ["TeachFactionsWars"] = "1" };
+        LandAgain(true);
+    }
+
+    // The player taps the arena's factions tab: the widget it shows for the faction.
+    static W FactionTab<W>(RankingsPopup _popup, string _sku) where W : FactionWidget
+    {
+        Tap(_popup.factionsWarTab);
+        W widget = null;
+        Assert.True(GameRun.TickUntil(() => (widget = FactionShown<W>(_popup, _sku)) != null, 5000), "the factions tab shows no " + _sku);
+        return widget;
     }
 
     // The player walks out of the tavern into the city and taps its arena button: the rankings popup opens on the tab the game picks.
@@ -280,11 +282,10 @@ public class SocialTests
     [Fact]
     public void AFactionWarJoinedFromTheArenaScoresPvPWinsAndRewardsTheLeadingFaction()
     {
-        Land(true);
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars); // the player has had the wars' tutorial
+        HadTheWarsTutorial();
         RankingsPopup popup = OpenArena();
         FactionsManager factions = InstanceManager.FactionsManager;
-        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        FactionTab<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
         Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "the war was not joined");
         Assert.Equal("faction_1", GameRun.ServerPlayer.User["war"]["factionSku"].ToString());
         for (int i = 0; i < 10; i++)
@@ -312,25 +313,25 @@ public class SocialTests
     [Fact]
     public void AFactionWarCannotBeJoinedFromTheArenaAfterItsDeadline()
     {
-        Land(true);
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars);
-        FactionWarAsked();
+        // The arena opened asks for the next war; the player closes it and comes back near the war's deadline.
+        HadTheWarsTutorial();
+        OpenArena().OnCloseBtn();
+        Ticks(30);
         TimePasses(7 * 24 * 3600 - 1800);
         RankingsPopup popup = OpenArena();
-        Tap(popup.factionsWarTab);
+        FactionJoinOptionWidget option = FactionTab<FactionJoinOptionWidget>(popup, "faction_1");
         JoinFactionWarBody join = (JoinFactionWarBody)popup.factionsWarBody.joinWarNotAllowedBody;
         Assert.True(GameRun.TickUntil(() => join.titleLabel.Tid == "TID_FACTION_WAR_JOIN_WAIT", 5000), "the war was still open to join");
-        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        option.OnOptionClicked();
         Ticks(30);
         Assert.True(InstanceManager.FactionsManager.UserWar_IsNone);
         Assert.Null(GameRun.ServerPlayer.User["war"]);
     }
 
     // A tab or sub-tab of the popup tapped: its toggle turns on and tells what it is wired to.
-    static void Tap(GameObject _tab, EventDelegate.Callback _wired = null)
+    static void Tap(GameObject _tab)
     {
-        UIToggle toggle = _tab.GetComponent<UIToggle>() ?? _tab.AddComponent<UIToggle>();
-        if (_wired != null) EventDelegate.Add(toggle.onChange, _wired);
+        UIToggle toggle = _tab.GetComponent<UIToggle>();
         Ticks(1);
         toggle.value = true;
         Ticks(1);
@@ -346,19 +347,22 @@ public class SocialTests
     [Fact]
     public void TheArenaPopupFillsItsGlobalRegionAndFriendsRankings()
     {
+        // The player, named Me, starts again; another player, of another country, is stronger.
         Land(true);
-        InstanceManager.MyUserData.userName = "Me";
-        // Another player, of another country, stronger than the player.
-        IDictionary<string, server::GameServer.Player> players = (IDictionary<string, server::GameServer.Player>)typeof(server::GameServer).GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameRun.Server);
-        players["77"] = new server::GameServer.Player { Uid = "77", User = new JsonObject { ["userName"] = "Rival", ["elo"] = 1500, ["country"] = "zz", ["totalWins"] = 3, ["totalLosses"] = 1 } };
+        GameRun.ServerPlayer.User["userName"] = "Me";
+        server::GameServer.Player rival = MiscTests.OtherPlayerOnFacebook("fb_2002");
+        rival.User["userName"] = "Rival";
+        rival.User["elo"] = 1500;
+        rival.User["country"] = "zz";
+        LandAgain(true);
         ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // signed in to the platform: friends are shown
         RankingsPopup popup = OpenArena();
         Tap(popup.topPlayerTab);
-        GameObject options = popup.leaderboardBody.topPlayerOptions;
-        Tap(new GameObject("Global") { transform = { parent = options.transform } }, popup.leaderboardBody.OnGlobalTab);
+        Transform options = popup.leaderboardBody.topPlayerOptions.transform;
+        Tap(options.FindChild("Global").gameObject);
         Assert.Equal(new[] { "Rival:1500", "Me:1000" }, RankingLines(popup, 2));
         Assert.Equal("2", popup.leaderboardBody.rankValue.text);
-        Tap(new GameObject("Region") { transform = { parent = options.transform } }, popup.leaderboardBody.OnRegionTab);
+        Tap(options.FindChild("Region").gameObject);
         Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));
         Tap(popup.friendsTab);
         Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));

@@ -223,7 +223,7 @@ public static class SceneList
             explore.Ready_MinutesLabel.transform.parent = explore.buttonAccept.transform;
         }
         // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
-        // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets.
+        // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets; the top players' sub-tabs.
         RankingsPopup rankings = go.GetComponent<RankingsPopup>();
         if (rankings != null)
         {
@@ -238,6 +238,13 @@ public static class SceneList
             war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
             UserFrame frame = Host.PrefabScript<UserFrame>(running.userFramePrefab);
             foreach (string label in new[] { "Title", "Score" }) Host.PrefabScript<UILabel>(Host.PrefabChild(frame.warScoreGO, label));
+            // The top players' tab shows its Global and Region rankings by toggles of one group calling the leaderboard's handlers.
+            foreach (var sub in new[] { ("Global", "OnGlobalTab"), ("Region", "OnRegionTab") })
+            {
+                UIToggle toggle = Host.PrefabScript<UIToggle>(Host.PrefabChild(rankings.leaderboardBody.topPlayerOptions, sub.Item1));
+                toggle.group = 2;
+                EventDelegate.Add(toggle.onChange, new EventDelegate(rankings.leaderboardBody, sub.Item2));
+            }
         }
         // The shop's box of a pack is a PackShopButton, its voucher's circle in a box of its own.
         ShopUI shop = go.GetComponent<ShopUI>();

@@ -35,9 +35,8 @@ public class EconomyTests
     // The player taps a tab of the shop; the box it shows for _sku.
     static ShopBox Box(ShopUI _shop, string _category, string _sku)
     {
-        UIToggle.current = ((UIToggle[])Field(_shop, "tabButtons"))[System.Array.IndexOf((string[])Field(_shop, "categories"), _category)];
-        UIToggle.current.value = true;
-        Click(_shop, "CategoryTab");
+        Frames(1);
+        ((UIToggle[])Field(_shop, "tabButtons"))[System.Array.IndexOf((string[])Field(_shop, "categories"), _category)].value = true;
         return Object.FindObjectsOfType<ShopBox>().First(b => b.transform.parent == _shop.itemsContainer && b.gameObject.activeSelf && b.Definition.Get("sku") == _sku);
     }
 
@@ -133,7 +132,11 @@ public class EconomyTests
     [Fact]
     public void PaidStorePurchaseGrantsThePremiumCurrency()
     {
+        // The player taps the store's pack in the shop; the store answers it paid.
         Land(true);
+        ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "credits_001");
+        Frames(10);
+        Assert.Equal(20, User.premiumCurrency);
         GoogleIAB.TestPurchase("sandstorm.gems.100");
         GameRun.TickUntil(() => User.premiumCurrency != 20, 3000);
         Assert.Equal(120, User.premiumCurrency);
@@ -247,12 +250,13 @@ public class EconomyTests
     public void InventoryKeepsItsItemsAndOpensAHeldPackOnLoad()
     {
         Land(false);
-        Transaction.GetItemTransaction("item_pack_rooms", 1).Perform();
-        // The player buys soft currency in the shop: the game's offline network keeps the player's data as it is then.
+        // The player buys soft currency in the shop: the game's offline network keeps the player's data as it is then; it also holds a pack.
         ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
         Confirm();
+        GameRun.ChangeState(false, (user, flags) => user["inventory"]["item"]["item_pack_rooms"] = 1);
         // The player starts the program again offline on the same data folder.
         LandAgain(false);
+        Assert.Equal(1000, User.softCurrency);
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 3000);
         Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());

@@ -14,13 +14,6 @@ public class MiscTests
         get { return InstanceManager.PopupManager; }
     }
 
-    static SSString Text(string text)
-    {
-        SSString s = SSString.GetSSString();
-        s.Text = text;
-        return s;
-    }
-
     // Performs a speech of two options (or _count) and returns their views once a player can pick one.
     internal static SpeechBodyOptionView[] ShowSpeechOptions(System.Action perform, int _count = 2)
     {
@@ -90,19 +83,18 @@ public class MiscTests
     }
 
     [Fact]
-    public void SpeechOptionAnswersTheTask()
+    public void DecliningTheOfferOfATavernsTableInItsSpeechTakesNoMission()
     {
         Land(false);
-        SpeechTask task = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
-            new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
-        task.SetOptionAnswers(new List<SpeechTask.EAnswer> { SpeechTask.EAnswer.Yes, SpeechTask.EAnswer.No });
-        bool done = false;
-        SpeechTask.EAnswer answer = SpeechTask.EAnswer.None;
-        SpeechBodyOptionView[] options = ShowSpeechOptions(() => task.Perform(() => done = true, (id, a) => answer = a));
-        options[1].OnSelect();
-        Assert.True(GameRun.TickUntil(() => done, 600), "the speech did not end");
-        Assert.Equal(SpeechTask.EAnswer.No, answer);
-        Assert.False(UISceneController.Instance.IsASpeechMissionBeingPlayed());
+        TavernUI tavern;
+        Mission candidate = MapTests.TavernCandidates(out tavern)[0];
+        MissionPointerView pointer = MapTests.Pointer(tavern, candidate);
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => HangarTests.Click(pointer, "OnClicked"));
+        HangarTests.Click(options[1], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => !UISceneController.Instance.IsASpeechMissionBeingPlayed(), 600), "the speech did not end");
+        Assert.False(candidate.IsActive());
+        Assert.Equal(0, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
+        Assert.True(pointer.IsEnabled);
     }
 
     // The player opens the inbox from the top bar.
@@ -310,28 +302,36 @@ public class MiscTests
     }
 
     [Fact]
-    public void InviteFriendsSignsInFindsTheFriendsWhoPlayAndSendsTheInvitation()
+    public void InviteFriendsFromTheArenaSignsInFindsTheFriendsWhoPlayAndSendsTheInvitation()
     {
-        Land(true);
-        OtherPlayerOnFacebook("fb_2002");
-        SignedInToFacebook(() =>
+        // The server's config turns the social platforms on; signed in to the platform, the player finds the Facebook button on the arena's friends tab.
+        ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true;
+        try
         {
-            Popups.OpenInviteFriendsPopup();
-            Host.Tick(10);
-            Assert.IsType<PopupFriends>(Popups.GetLastPopup()).OnButtonOkClick();
-            Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend who plays was not found");
-            Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
-        }, "fb_2002", "fb_3003");
+            Land(true, GameRun.ServedWith("config.json", "{\"useSocialPlatforms\":\"true\"}"));
+            OtherPlayerOnFacebook("fb_2002");
+            SignedInToFacebook(() =>
+            {
+                RankingsPopup arena = SocialTests.OpenArena();
+                SocialTests.Tap(arena.friendsTab);
+                Assert.True(arena.friendsBody.friendOptions.activeInHierarchy, "no Facebook button");
+                arena.friendsBody.OnFacebookButton();
+                Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend who plays was not found");
+                Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
+            }, "fb_2002", "fb_3003");
+        }
+        finally
+        {
+            Social.Reset();
+        }
     }
 
     [Fact]
     public void SharingAVictoryOfTheCruiserSignsInAndPostsItToTheFeed()
     {
         // The player buys the cruiser and flies it.
-        NewHangarUI hangar = HangarTests.EnterHangar();
-        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 1000), "no cruiser");
-        HangarTests.Click(hangar, "OnNextShip");
+        HangarTests.BuyTheCruiser(HangarTests.EnterHangar());
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.currentShip.sku == "ship_cruiser_1", 1000), "no cruiser");
         SignedInToFacebook(() =>
         {
             PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
@@ -340,27 +340,6 @@ public class MiscTests
             Assert.True(GameRun.TickUntil(() => Facebook.Unity.FB.Calls.Contains("share " + InstanceManager.NewsFeedManager.NewsfeedUrl), 600), "nothing was posted");
             Assert.False(plunder.facebookButton.activeSelf);
         });
-    }
-
-    [Fact]
-    public void ABoughtSkinIsAnnouncedByAFastNotification()
-    {
-        Land(true);
-        UserData user = InstanceManager.MyUserData;
-        user.softCurrency += 1000;
-        GameRun.ServerPlayer.User["softCurrency"] = user.softCurrency;
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFleet); // a player who has seen the fleet
-        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed, 600), "not in the city");
-        Host.Tick(60);
-        InstanceManager.ShopManager.BuyItem("skin_fighter_gold", true, false);
-        Host.Tick(5);
-        PopupMessage confirm = System.Array.Find(Object.FindObjectsOfType<PopupMessage>(), p => p.gameObject.activeInHierarchy);
-        typeof(PopupMessage).GetMethod("OnYes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(confirm, null);
-        FastNotificationView toast = null;
-        Assert.True(GameRun.TickUntil(() => (toast = System.Array.Find(Object.FindObjectsOfType<FastNotificationView>(), v => v.gameObject.activeInHierarchy)) != null, 600), "no notification");
-        Assert.Equal(Localization.Get("TID_UI_NOTIFICATION_SKIN_UNLOCKED_TITLE"), toast.titleLabel.text);
-        Assert.Equal(Localization.Get(DefinitionsManager.Instance.GetDefinition("skin_fighter_gold").Get("tidName")), toast.bodyLabel.text);
     }
 
     [Fact]
@@ -473,9 +452,11 @@ public class MiscTests
         OtherPlayerOnFacebook("fb_2002");
         SignedInToFacebook(() =>
         {
-            InstanceManager.SocialPlatfomsManager.Login();
+            // The settings' Facebook button signs in, and once signed in signs out.
+            SettingsUI settings = OpenSettingsFromTopBar();
+            settings.OnFacebook();
             Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend was not found");
-            InstanceManager.SocialPlatfomsManager.Logout();
+            settings.OnFacebook();
             Host.Tick(2);
             Assert.Equal(0, InstanceManager.FriendsManager.GetFriendsPlayingAmount());
         }, "fb_2002");

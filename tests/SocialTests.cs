@@ -329,7 +329,7 @@ public class SocialTests
     }
 
     // A tab or sub-tab of the popup tapped: its toggle turns on and tells what it is wired to.
-    static void Tap(GameObject _tab)
+    internal static void Tap(GameObject _tab)
     {
         UIToggle toggle = _tab.GetComponent<UIToggle>();
         Ticks(1);
@@ -372,11 +372,12 @@ public class SocialTests
     [Fact]
     public void ShipLevelsReportAchievementProgressToThePlatform()
     {
-        Land(true);
+        NewHangarUI hangar = HangarTests.EnterHangar();
         Social.Reset();
         ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // the player signed in to the platform
-        // As ShopManager does once a ship is bought: the level 1 fighter is half way to the level 2 achievement.
-        EventManager.Instance.DispatchEvent(EventManager.EventName.HangarRefreshShips);
+        // A ship bought: the level 1 fighter is half way to the level 2 achievement.
+        HangarTests.BuyTheCruiser(hangar);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 300), "the cruiser was not bought");
         Assert.Contains(new KeyValuePair<string, double>("ach_fighter_2_google", 50.0), Social.ReportedProgress);
         Social.Reset();
     }

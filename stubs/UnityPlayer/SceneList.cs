@@ -246,9 +246,16 @@ public static class SceneList
                 EventDelegate.Add(toggle.onChange, new EventDelegate(rankings.leaderboardBody, sub.Item2));
             }
         }
-        // The shop's box of a pack is a PackShopButton, its voucher's circle in a box of its own.
+        // The shop's box of a pack is a PackShopButton, its voucher's circle in a box of its own; its tab button is a toggle of one group calling
+        // the shop's CategoryTab.
         ShopUI shop = go.GetComponent<ShopUI>();
-        if (shop != null) Host.PrefabScript<PackShopButton>(shop.packShopButtonPrefab).voucherCircle1Sprite.transform.parent = Host.PrefabChild(shop.packShopButtonPrefab, "voucher").transform;
+        if (shop != null)
+        {
+            Host.PrefabScript<PackShopButton>(shop.packShopButtonPrefab).voucherCircle1Sprite.transform.parent = Host.PrefabChild(shop.packShopButtonPrefab, "voucher").transform;
+            UIToggle tab = Host.PrefabScript<UIToggle>(shop.tabButtonPrefab);
+            tab.group = 3;
+            EventDelegate.Add(tab.onChange, new EventDelegate(shop, "CategoryTab"));
+        }
         // A ship's prefab holds its ShipView with the slots of its rooms side by side: the special one, then as many attack and defense slots as its definition allows.
         DefinitionNode def = path.StartsWith("Prefabs/Ships/") ? DefinitionsManager.Instance.GetDefinitionByVariable("ships", "assetName", go.name) : null;
         if (def == null) return;

@@ -176,9 +176,8 @@ public class EconomyTests
     public void RewardedAdInTheHangarSpeedsUpTheRepairThenCoolsDown()
     {
         MoPub.TestFill = true;
-        NewHangarUI hangar = EnterHangar();
+        NewHangarUI hangar = EnterHangar(_hpLost: 400);
         ShipData ship = User.currentShip;
-        ship.SetHP(ship.GetMaxHP() - 400, true);
         Assert.True(GameRun.TickUntil(() => AdOffered(hangar), 3000), "the hangar offers no ad");
         Click(hangar, "OnPlayAd");
         GameRun.TickUntil(() => ship.currentHP == ship.GetMaxHP(), 600);

@@ -36,7 +36,7 @@ public class EditShipTests
     // From the hangar, with these rooms more in the inventory, the player opens the ship editing.
     static EditShipUI EditShip(params string[] _rooms)
     {
-        NewHangarUI hangar = EnterHangar(0, 0, null, true, _rooms);
+        NewHangarUI hangar = EnterHangar(0, 0, null, true, 0, _rooms);
         Click(hangar, "OnEditShip");
         EditShipUI ui = hangar.editShipUI;
         Assert.True(GameRun.TickUntil(() => Slots(ui).Count == 5 && !ui.isMoveIn, 300));

@@ -27,10 +27,10 @@ public class HangarTests
         Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
     }
 
-    // A player who has played before walks from the city into its hangar. The server (offline: the game's offline network) holds the player as
-    // it would after some play (the ship docked in the city, the first two main missions completed, the city's and the hangar's tutorials played),
-    // with _sc, _pc more currency and _rooms more rooms than a new player's.
-    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, params string[] _rooms)
+    // A player who has played before lands in the city. The server (offline: the game's offline network) holds the player as it would after some
+    // play (the ship docked in the city, the first two main missions completed, the city's and the hangar's tutorials played), with _sc, _pc
+    // more currency and _rooms more rooms than a new player's, its ship back from a battle with _hpLost HP less, repairing.
+    internal static CityUI LandInTheCity(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, params string[] _rooms)
     {
         GameRun.Land(_online, _serverResources);
         GameRun.ChangeState(_online, (user, flags) =>
@@ -39,6 +39,13 @@ public class HangarTests
             user["premiumCurrency"] = L(user["premiumCurrency"]) + _pc;
             user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
             user["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
+            if (_hpLost > 0)
+            {
+                JsonNode ship = user["ships"][0];
+                ship["hp"] = InstanceManager.MyUserData.currentShip.GetMaxHP() - _hpLost;
+                ship["state"] = "REPAIRING";
+                ship["startRepairingTime"] = InstanceManager.RequestNetwork.GetServerTime() * 1000;
+            }
             flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
             flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
         });
@@ -49,17 +56,22 @@ public class HangarTests
         Assert.True(!_online || GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
         inbox?.OnCloseButton();
         Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && UISceneController.Instance.GetFlowTaskIsEnabled() && InstanceManager.PopupManager.GetLastPopup() == null, 600), "the hangar button is off");
-        Click(city, "OnHangarBtn");
+        return city;
+    }
+
+    // That player walks from the city into its hangar.
+    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, params string[] _rooms)
+    {
+        Click(LandInTheCity(_sc, _pc, _serverResources, _online, _hpLost, _rooms), "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
         Frames(60);
         return hangar;
     }
 
-    // The ship comes back from a battle with _lost HP less.
-    static ShipData Damage(int _lost)
+    // The ship back from a battle, repairing.
+    static ShipData Repairing()
     {
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(ship.GetMaxHP() - _lost, true);
         Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
         return ship;
     }
@@ -74,8 +86,8 @@ public class HangarTests
     [Fact]
     public void RepairSpeedUpPaysSoftCurrency()
     {
-        NewHangarUI hangar = EnterHangar(1000);
-        ShipData ship = Damage(400);
+        NewHangarUI hangar = EnterHangar(1000, _hpLost: 400);
+        ShipData ship = Repairing();
         int price = ship.GetRepairPrice();
         Assert.True(price > 300);
         Click(hangar, "OnSpeedUp");
@@ -89,8 +101,8 @@ public class HangarTests
     [Fact]
     public void RepairIsFreeWhenCheap()
     {
-        NewHangarUI hangar = EnterHangar();
-        ShipData ship = Damage(30);
+        NewHangarUI hangar = EnterHangar(_hpLost: 30);
+        ShipData ship = Repairing();
         Click(hangar, "OnSpeedUp");
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
@@ -100,22 +112,13 @@ public class HangarTests
     [Fact]
     public void RepairWithoutEnoughCurrencyTakesTheLackOfResourcesPath()
     {
-        NewHangarUI hangar = EnterHangar();
-        ShipData ship = Damage(900);
+        NewHangarUI hangar = EnterHangar(_hpLost: 900);
+        ShipData ship = Repairing();
         Click(hangar, "OnSpeedUp");
         Frames(5);
         Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
         Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBuySC>());
-    }
-
-    // An upgrade to fighter_2 runs (started as the upgrade panel does once paid).
-    static ShipData Upgrading()
-    {
-        ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.StartUpgrade("ship_fighter_2", 120);
-        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
-        return ship;
     }
 
     // The player starts the upgrade from its panel, then speeds it up.
@@ -144,8 +147,11 @@ public class HangarTests
     [Fact]
     public void AnUpgradeAlreadyRunningIsNotRestarted()
     {
-        EnterHangar();
-        ShipData ship = Upgrading();
+        // The player starts the upgrade to fighter_2 from its panel.
+        NewHangarUI hangar = EnterHangar(500);
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        Click(OpenUpgrade(hangar), "OnStartUpgrade");
+        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
         double end = ship.endUpgradingTime;
         Frames(30);
         ship.StartUpgrade("ship_fighter_1", 500);
@@ -157,9 +163,9 @@ public class HangarTests
     public void CustomizerOverridesTheRulesTheHangarUses()
     {
         string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
-        NewHangarUI hangar = EnterHangar(0, 0, copy);
+        NewHangarUI hangar = EnterHangar(0, 0, copy, _hpLost: 100);
         Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
-        ShipData ship = Damage(100);
+        ShipData ship = Repairing();
         int price = ship.GetRepairPrice();
         Assert.Equal(2 * (ship.GetMaxHP() - ship.currentHP), price);
         Click(hangar, "OnSpeedUp");

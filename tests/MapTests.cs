@@ -50,15 +50,18 @@ public class MapTests
     [Fact]
     public void SideMissionWhoseRequirementIsNotMetIsNotOffered()
     {
-        MissionData md = Land(false);
+        Land(false);
         TavernUI tavern;
         Assert.DoesNotContain(TavernCandidates(out tavern), m => m.Sku == "mission_side_map");
-        Mission main = md.GetMainMission();
-        md.AcceptMainMission(main.Id, false);
-        md.MarkMissionAsPresented(main);
-        md.CompleteMission(main.Id);
-        InstanceManager.TavernController.ClearCandidateSideMissions();
-        Assert.Contains(InstanceManager.TavernController.GetCandidateSideMissions("node_town", false, true), m => m.Sku == "mission_side_map");
+        FirstMainMissionCompleted();
+        Assert.Contains(TavernCandidates(out tavern), m => m.Sku == "mission_side_map");
+    }
+
+    // The player, whose first main mission the game's offline network keeps completed, starts again.
+    static void FirstMainMissionCompleted()
+    {
+        GameRun.ChangeState(false, (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}"));
+        GameRun.LandAgain(false);
     }
 
     internal static List<Mission> TavernCandidates(out TavernUI _tavern)
@@ -173,7 +176,6 @@ public class MapTests
     {
         Land(false);
         WorldMapController map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
-        map.SetModeShipStill(InstanceManager.WorldMapManager.GetShipCurrentNodeSku(), true, false);
         Assert.True(map.CanSailBetweenNodes("node_town", "node_city"));
         Assert.False(map.CanSailBetweenNodes("node_town", "node_hangar"));
         Assert.Equal(new List<string> { "node_city" }, InstanceManager.WorldMapManager.GetNavigableNodeSkusLinked("node_town", false));
@@ -182,14 +184,12 @@ public class MapTests
     [Fact]
     public void NodeBehindALockedEdgeIsUnreachableUntilItsMissionIsCompleted()
     {
-        MissionData md = Land(false);
+        Land(false);
         WorldMapController map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
         Assert.False(map.CanSailBetweenNodes("node_city", "node_outpost"));
         Assert.Empty(map.GetGraph().SearchPath("node_town", "node_outpost", false));
-        Mission main = md.GetMainMission();
-        md.AcceptMainMission(main.Id, false);
-        md.MarkMissionAsPresented(main);
-        md.CompleteMission(main.Id);
+        FirstMainMissionCompleted();
+        map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
         Assert.True(map.CanSailBetweenNodes("node_city", "node_outpost"));
         Assert.Equal(3, map.GetGraph().SearchPath("node_town", "node_outpost", false).Count);
     }
@@ -264,10 +264,9 @@ public class MapTests
         Assert.NotNull(NodeView("node_town"));
     }
 
-    // The ship sails from the tavern's map to the city and docks there; a player past the city's tutorials unless new.
-    static CityUI EnterCity(bool _newPlayer = false)
+    // The ship sails from the tavern's map to the city and docks there.
+    static CityUI EnterCity()
     {
-        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.TeachTavern; !_newPlayer && t <= FlowManager.ETutorialType.TeachArena; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
         SailFromTheTavern("node_city");
         WorldMapAndMissionsController map = ArrivedAt("node_city");
         Assert.True(GameRun.TickUntil(() => map.btnDock.gameObject.activeInHierarchy, 100), "no Dock button");
@@ -281,7 +280,7 @@ public class MapTests
     public void DockingInACityStartsTheTavernTutorial()
     {
         Land(false);
-        CityUI city = EnterCity(true);
+        CityUI city = EnterCity();
         Assert.Equal(FlowManager.EScene.City, InstanceManager.FlowManager.GetCurrentScene());
         Assert.Equal("node_city", Session.Instance.NodeSku);
         Assert.Equal("Scavengers_01", Host.ActiveScene);
@@ -307,14 +306,11 @@ public class MapTests
     [Fact]
     public void DamagedShipIsRepairedBeforeSailingFromTheCity()
     {
-        Land(true);
-        CityUI city = EnterCity();
         // Below the prompt's threshold (half the HP) by more than the ship repairs by the clock (a point a second) during the test;
         // the player has the soft currency to pay for it.
+        CityUI city = HangarTests.LandInTheCity(500, _hpLost: 600);
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(ship.GetMaxHP() * 2 / 5, true);
-        long sc = InstanceManager.MyUserData.softCurrency += 500;
-        GameRun.ServerPlayer.User["softCurrency"] = sc;
+        long sc = InstanceManager.MyUserData.softCurrency;
         PopupRepairShip popup = SailFromTheCity(city);
         Assert.Null(Session.Instance.NodeSkuToJump);
         int price = ship.GetRepairPrice();
@@ -329,17 +325,17 @@ public class MapTests
     [Fact]
     public void WreckedShipIsNotReadyToFightAndIsSentToTheHangar()
     {
-        Land(false);
-        CityUI city = EnterCity();
+        // The ship back from a battle with 1 HP.
+        CityUI city = HangarTests.LandInTheCity(_online: false, _hpLost: 999);
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(1, true);
         long sc = InstanceManager.MyUserData.softCurrency;
         PopupRepairShip popup = SailFromTheCity(city);
         Assert.False(InstanceManager.FlowManager.IsInHangar);
+        int hp = ship.currentHP;
         popup.OnNoClicked();
         Assert.True(InstanceManager.FlowManager.IsInHangar);
         Assert.Null(Session.Instance.NodeSkuToJump);
-        Assert.Equal(1, ship.currentHP);
+        Assert.Equal(hp, ship.currentHP);
         Assert.False(ship.repairingPaused);
         Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
     }
@@ -362,11 +358,8 @@ public class MapTests
     [Fact]
     public void ChapterInfoShowsTheRunningMissionAndTheChaptersProgress()
     {
-        MissionData md = Land(false);
-        Mission main = md.GetMainMission();
-        md.AcceptMainMission(main.Id, false);
-        md.MarkMissionAsPresented(main);
-        md.CompleteMission(main.Id);
+        Land(false);
+        FirstMainMissionCompleted();
         ChapterInfoView chapter = OpenMapFromTheTavern().factory.GetMissionsLog().chapterInfoView;
         Assert.Equal("Chapter 1 - Mission 2", chapter.title.text);
         Assert.Equal("Reach the city and fight the pirates.", chapter.subTitle.text);

@@ -110,16 +110,16 @@ public static class GameRun
     }
 
     // The player's state (the user, the flags) as the server keeps it, or offline as the game's offline network keeps it on the device, changed
-    // by _change before the player's next start.
-    public static void ChangeState(bool online, Action<JsonObject, JsonObject> _change)
+    // by change before the player's next start.
+    public static void ChangeState(bool online, Action<JsonObject, JsonObject> change)
     {
         if (online)
         {
-            _change(ServerPlayer.User, ServerPlayer.Flags);
+            change(ServerPlayer.User, ServerPlayer.Flags);
             return;
         }
         JsonObject state = JsonNode.Parse(PlayerPrefs.GetString("offlineUniverse")).AsObject();
-        _change(state["user"].AsObject(), state["flags"].AsObject());
+        change(state["user"].AsObject(), state["flags"].AsObject());
         PlayerPrefs.SetString("offlineUniverse", state.ToJsonString());
     }
 

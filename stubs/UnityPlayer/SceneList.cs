@@ -223,7 +223,7 @@ public static class SceneList
             explore.Ready_MinutesLabel.transform.parent = explore.buttonAccept.transform;
         }
         // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
-        // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets; the top players' sub-tabs.
+        // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets.
         RankingsPopup rankings = go.GetComponent<RankingsPopup>();
         if (rankings != null)
         {

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 using static HangarTests;
 
 // Economy: transactions, the shop, store purchases, starter pack, plunder, ads, inventory.
@@ -9,13 +10,7 @@ public class EconomyTests
 {
     static UserData User { get { return InstanceManager.MyUserData; } }
 
-    static void Land(bool online)
-    {
-        GameRun.Start(online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
-    }
-
-    static long Server(string key) { return long.Parse(ServerUser()[key].ToString()); }
+    static long Server(string key) { return long.Parse(GameRun.ServerPlayer.User[key].ToString()); }
 
     static T Popup<T>() where T : Component
     {
@@ -40,9 +35,8 @@ public class EconomyTests
     // The player taps a tab of the shop; the box it shows for _sku.
     static ShopBox Box(ShopUI _shop, string _category, string _sku)
     {
-        UIToggle.current = ((UIToggle[])Field(_shop, "tabButtons"))[System.Array.IndexOf((string[])Field(_shop, "categories"), _category)];
-        UIToggle.current.value = true;
-        Click(_shop, "CategoryTab");
+        Frames(1);
+        ((UIToggle[])Field(_shop, "tabButtons"))[System.Array.IndexOf((string[])Field(_shop, "categories"), _category)].value = true;
         return Object.FindObjectsOfType<ShopBox>().First(b => b.transform.parent == _shop.itemsContainer && b.gameObject.activeSelf && b.Definition.Get("sku") == _sku);
     }
 
@@ -129,7 +123,7 @@ public class EconomyTests
         Assert.True(GameRun.TickUntil(() => Rooms("weapon_001") == 2, 300), "the paid pack did not open");
         Assert.Equal(400, User.softCurrency);
         // The next start has the packs' rooms, and the free pack is still refused: the box is the paid pack, with its time left.
-        Assert.True(GameRun.TickUntil(() => Server("softCurrency") == 400 && ServerUser()["inventory"]["room"]["support_001"].ToString() == "2", 300));
+        Assert.True(GameRun.TickUntil(() => Server("softCurrency") == 400 && GameRun.ServerPlayer.User["inventory"]["room"]["support_001"].ToString() == "2", 300));
         StartsAgain();
         Assert.Equal(2, Rooms("weapon_001"));
         Assert.Equal(2, Rooms("support_001"));
@@ -139,7 +133,11 @@ public class EconomyTests
     [Fact]
     public void PaidStorePurchaseGrantsThePremiumCurrency()
     {
+        // The player taps the store's pack in the shop; the store answers it paid.
         Land(true);
+        ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "credits_001");
+        Frames(10);
+        Assert.Equal(20, User.premiumCurrency);
         GoogleIAB.TestPurchase("sandstorm.gems.100");
         GameRun.TickUntil(() => User.premiumCurrency != 20, 3000);
         Assert.Equal(120, User.premiumCurrency);
@@ -179,9 +177,8 @@ public class EconomyTests
     public void RewardedAdInTheHangarSpeedsUpTheRepairThenCoolsDown()
     {
         MoPub.TestFill = true;
-        NewHangarUI hangar = EnterHangar();
+        NewHangarUI hangar = EnterHangar(_hpLost: 400);
         ShipData ship = User.currentShip;
-        ship.SetHP(ship.GetMaxHP() - 400, true);
         Assert.True(GameRun.TickUntil(() => AdOffered(hangar), 3000), "the hangar offers no ad");
         Click(hangar, "OnPlayAd");
         GameRun.TickUntil(() => ship.currentHP == ship.GetMaxHP(), 600);
@@ -229,8 +226,7 @@ public class EconomyTests
     {
         // The server's customizer sends a starter pack campaign; the landed game offers it.
         string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":5,\"content\":{\"popups\":{\"starterPack\":{\"params\":{\"duration\":\"24\",\"campaign\":\"test\"}}}}}]}");
-        GameRun.Start(true, copy);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Land(true, copy);
         StarterPackManager spm = InstanceManager.StarterPackManager;
         Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupStarterPack>() != null && spm.ShouldSeeStarterPack(), 3000), "no starter pack offer");
         StarterPackButton button = null;
@@ -254,13 +250,13 @@ public class EconomyTests
     public void InventoryKeepsItsItemsAndOpensAHeldPackOnLoad()
     {
         Land(false);
-        Transaction.GetItemTransaction("item_pack_rooms", 1).Perform();
-        // The player buys soft currency in the shop: the game's offline network keeps the player's data as it is then.
+        // The player buys soft currency in the shop: the game's offline network keeps the player's data as it is then; it also holds a pack.
         ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
         Confirm();
+        GameRun.ChangeState(false, (user, flags) => user["inventory"]["item"]["item_pack_rooms"] = 1);
         // The player starts the program again offline on the same data folder.
-        GameRun.Restart(false);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
+        LandAgain(false);
+        Assert.Equal(1000, User.softCurrency);
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 3000);
         Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());

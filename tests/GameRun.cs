@@ -4,7 +4,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
+using Xunit;
 
 // Runs the program as the player does: a fresh data folder, the server stand-in on 127.0.0.1 when online, scene 0, frames.
 public static class GameRun
@@ -80,6 +82,45 @@ public static class GameRun
             System.Threading.Thread.Sleep(1);
         }
         return done();
+    }
+
+    // The player starts the program and lands.
+    public static void Land(bool online, string serverResources = null)
+    {
+        Start(online, serverResources);
+        Assert.True(TickUntil(() => Landed, 30000), "the user did not land");
+    }
+
+    // The player starts the program again, on the same data folder and server, and lands.
+    public static void LandAgain(bool online)
+    {
+        Restart(online);
+        Assert.True(TickUntil(() => Landed, 30000), "the user did not land again");
+    }
+
+    // The server stand-in the game plays against, and the player it keeps for the game's user.
+    internal static server::GameServer Server
+    {
+        get { return gameServer; }
+    }
+
+    internal static server::GameServer.Player ServerPlayer
+    {
+        get { return gameServer.GetPlayer(InstanceManager.RequestNetwork.uid); }
+    }
+
+    // The player's state (the user, the flags) as the server keeps it, or offline as the game's offline network keeps it on the device, changed
+    // by change before the player's next start.
+    public static void ChangeState(bool online, Action<JsonObject, JsonObject> change)
+    {
+        if (online)
+        {
+            change(ServerPlayer.User, ServerPlayer.Flags);
+            return;
+        }
+        JsonObject state = JsonNode.Parse(PlayerPrefs.GetString("offlineUniverse")).AsObject();
+        change(state["user"].AsObject(), state["flags"].AsObject());
+        PlayerPrefs.SetString("offlineUniverse", state.ToJsonString());
     }
 
     // What the game logs (its Debug output goes to the standard output) while _run runs.

@@ -1,4 +1,3 @@
-extern alias server;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,58 +16,69 @@ public class HangarTests
         return _target.GetType().GetMethod(_handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(_target, _args);
     }
 
-    internal static JsonObject ServerUser() { return MiscTests.ServerPlayer().User; }
-
     static long L(JsonNode _n) { return long.Parse(_n.ToString()); }
 
     internal static void Frames(int _n) { GameRun.TickUntil(() => false, _n); }
 
     // The player starts the game again, on the same data folder and server, and lands in the city where the ship is docked.
-    internal static void StartsAgain()
+    internal static void StartsAgain(bool _online = true)
     {
-        GameRun.Restart(true);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed && UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
+        GameRun.LandAgain(_online);
+        Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
     }
 
-    // A player who has played before walks from the city into its hangar. The server holds the player as it would after some play (the ship
-    // docked in the city, the first two main missions completed, the city's and the hangar's tutorials played), with _sc, _pc more currency
-    // and _rooms more rooms than a new player's.
-    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
+    // A player who has played before lands in the city. The server (offline: the game's offline network) holds the player as it would after some
+    // play (the ship docked in the city, the first two main missions completed, the city's and the hangar's tutorials played), with _sc, _pc
+    // more currency and _rooms more rooms than a new player's, its ship back from a battle with _hpLost HP less, repairing.
+    internal static CityUI LandInTheCity(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, params string[] _rooms)
     {
-        GameRun.Start(true, _serverResources);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        server::GameServer.Player p = MiscTests.ServerPlayer();
-        p.User["softCurrency"] = L(p.User["softCurrency"]) + _sc;
-        p.User["premiumCurrency"] = L(p.User["premiumCurrency"]) + _pc;
-        p.User["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
-        p.User["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
-        p.Flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
-        p.Flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
-        StartsAgain();
+        GameRun.Land(_online, _serverResources);
+        GameRun.ChangeState(_online, (user, flags) =>
+        {
+            user["softCurrency"] = L(user["softCurrency"]) + _sc;
+            user["premiumCurrency"] = L(user["premiumCurrency"]) + _pc;
+            user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
+            user["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
+            if (_hpLost > 0)
+            {
+                JsonNode ship = user["ships"][0];
+                ship["hp"] = InstanceManager.MyUserData.currentShip.GetMaxHP() - _hpLost;
+                ship["state"] = "REPAIRING";
+                ship["startRepairingTime"] = InstanceManager.RequestNetwork.GetServerTime() * 1000;
+            }
+            flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
+            flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
+        });
+        StartsAgain(_online);
         CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
-        // The city first shows the day's new daily missions in the inbox; the player closes it.
+        // Online, the city first shows the day's new daily missions in the inbox; the player closes it.
         PopupInbox inbox = null;
-        Assert.True(GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
-        inbox.OnCloseButton();
+        Assert.True(!_online || GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
+        inbox?.OnCloseButton();
         Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && UISceneController.Instance.GetFlowTaskIsEnabled() && InstanceManager.PopupManager.GetLastPopup() == null, 600), "the hangar button is off");
-        Click(city, "OnHangarBtn");
+        return city;
+    }
+
+    // That player walks from the city into its hangar.
+    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, params string[] _rooms)
+    {
+        Click(LandInTheCity(_sc, _pc, _serverResources, _online, _hpLost, _rooms), "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
         Frames(60);
         return hangar;
     }
 
-    // The ship comes back from a battle with _lost HP less.
-    static ShipData Damage(int _lost)
+    // The ship back from a battle, repairing.
+    static ShipData Repairing()
     {
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(ship.GetMaxHP() - _lost, true);
         Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
         return ship;
     }
 
     static JsonObject ServerShip(ShipData _ship)
     {
-        return ((JsonArray)ServerUser()["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid);
+        return ((JsonArray)GameRun.ServerPlayer.User["ships"]).OfType<JsonObject>().First(x => L(x["sid"]) == _ship.sid);
     }
 
     static long ServerHp(ShipData _ship) { return L(ServerShip(_ship)["hp"]); }
@@ -76,8 +86,8 @@ public class HangarTests
     [Fact]
     public void RepairSpeedUpPaysSoftCurrency()
     {
-        NewHangarUI hangar = EnterHangar(1000);
-        ShipData ship = Damage(400);
+        NewHangarUI hangar = EnterHangar(1000, _hpLost: 400);
+        ShipData ship = Repairing();
         int price = ship.GetRepairPrice();
         Assert.True(price > 300);
         Click(hangar, "OnSpeedUp");
@@ -85,14 +95,14 @@ public class HangarTests
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
         Assert.Equal(1500 - price, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => ServerHp(ship) == ship.GetMaxHP(), 100));
-        Assert.Equal(1500 - price, L(ServerUser()["softCurrency"]));
+        Assert.Equal(1500 - price, L(GameRun.ServerPlayer.User["softCurrency"]));
     }
 
     [Fact]
     public void RepairIsFreeWhenCheap()
     {
-        NewHangarUI hangar = EnterHangar();
-        ShipData ship = Damage(30);
+        NewHangarUI hangar = EnterHangar(_hpLost: 30);
+        ShipData ship = Repairing();
         Click(hangar, "OnSpeedUp");
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
@@ -102,22 +112,13 @@ public class HangarTests
     [Fact]
     public void RepairWithoutEnoughCurrencyTakesTheLackOfResourcesPath()
     {
-        NewHangarUI hangar = EnterHangar();
-        ShipData ship = Damage(900);
+        NewHangarUI hangar = EnterHangar(_hpLost: 900);
+        ShipData ship = Repairing();
         Click(hangar, "OnSpeedUp");
         Frames(5);
         Assert.Equal(ShipData.EState.REPAIRING, ship.CurrentState);
         Assert.Equal(500, InstanceManager.MyUserData.softCurrency);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBuySC>());
-    }
-
-    // An upgrade to fighter_2 runs (started as the upgrade panel does once paid).
-    static ShipData Upgrading()
-    {
-        ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.StartUpgrade("ship_fighter_2", 120);
-        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
-        return ship;
     }
 
     // The player starts the upgrade from its panel, then speeds it up.
@@ -139,15 +140,18 @@ public class HangarTests
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal("ship_fighter_2", ship.sku);
         Assert.Equal(20 - price, InstanceManager.MyUserData.premiumCurrency);
-        Assert.True(GameRun.TickUntil(() => L(ServerUser()["premiumCurrency"]) == 20 - price, 100));
+        Assert.True(GameRun.TickUntil(() => L(GameRun.ServerPlayer.User["premiumCurrency"]) == 20 - price, 100));
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["sku"].ToString() == "ship_fighter_2" && ServerShip(ship)["state"].ToString() == "IDLE", 100));
     }
 
     [Fact]
     public void AnUpgradeAlreadyRunningIsNotRestarted()
     {
-        EnterHangar();
-        ShipData ship = Upgrading();
+        // The player starts the upgrade to fighter_2 from its panel.
+        NewHangarUI hangar = EnterHangar(500);
+        ShipData ship = InstanceManager.MyUserData.currentShip;
+        Click(OpenUpgrade(hangar), "OnStartUpgrade");
+        Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
         double end = ship.endUpgradingTime;
         Frames(30);
         ship.StartUpgrade("ship_fighter_1", 500);
@@ -159,9 +163,9 @@ public class HangarTests
     public void CustomizerOverridesTheRulesTheHangarUses()
     {
         string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"ships\":{\"ship_fighter_1\":{\"repairCostSC\":\"2\"}}}}}]}");
-        NewHangarUI hangar = EnterHangar(0, 0, copy);
+        NewHangarUI hangar = EnterHangar(0, 0, copy, _hpLost: 100);
         Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
-        ShipData ship = Damage(100);
+        ShipData ship = Repairing();
         int price = ship.GetRepairPrice();
         Assert.Equal(2 * (ship.GetMaxHP() - ship.currentHP), price);
         Click(hangar, "OnSpeedUp");
@@ -178,7 +182,7 @@ public class HangarTests
     }
 
     // A button of the ship's options that the player can tap.
-    static bool IsOn(GameObject _button)
+    internal static bool IsOn(GameObject _button)
     {
         return _button.activeInHierarchy && _button.GetComponent<VALLARAButton>().isEnabled;
     }
@@ -188,10 +192,7 @@ public class HangarTests
     {
         // The player shows the cruiser on sale in the hangar and buys it: it is the ship selected.
         NewHangarUI hangar = EnterHangar();
-        Click(hangar, "OnNextShip");
-        Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.buyBtn), 300), "no buy button");
-        Click(hangar, "OnBuyShip");
-        Confirm();
+        BuyTheCruiser(hangar);
         ShipData cruiser = null;
         Assert.True(GameRun.TickUntil(() => (cruiser = InstanceManager.MyUserData.GetAvailableShipByType("cruiser")) != null && cruiser.sid != 0, 1000), "the bought ship has no sid");
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
@@ -201,7 +202,7 @@ public class HangarTests
         Assert.Equal(cruiser.maxHP.ToString(), hangar.infoPanel.healthLabel.text);
         // The player leaves the hangar: the game tells the server the ship selected. Back in the hangar, its ship panel shows again.
         Click(hangar, "OnBackFronHangarBtn");
-        Assert.True(GameRun.TickUntil(() => L(ServerUser()["currentShip"]) == cruiser.sid, 1000));
+        Assert.True(GameRun.TickUntil(() => L(GameRun.ServerPlayer.User["currentShip"]) == cruiser.sid, 1000));
         Assert.Equal("ship_cruiser_1", ServerShip(cruiser)["sku"].ToString());
         CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
         Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && !hangar.shipRoot.activeSelf, 300), "not back in the city");
@@ -212,6 +213,15 @@ public class HangarTests
         StartsAgain();
         Assert.Equal(2, InstanceManager.MyUserData.availableShips.Count);
         Assert.Equal("ship_cruiser_1", InstanceManager.MyUserData.currentShip.sku);
+    }
+
+    // The player shows the cruiser on sale in the hangar and buys it with the hangar's buy button.
+    internal static void BuyTheCruiser(NewHangarUI _hangar)
+    {
+        Click(_hangar, "OnNextShip");
+        Assert.True(GameRun.TickUntil(() => IsOn(_hangar.infoPanel.shipOptions.buyBtn), 300), "no buy button");
+        Click(_hangar, "OnBuyShip");
+        Confirm();
     }
 
     // The player opens the upgrade panel from the selected ship's options.
@@ -232,9 +242,9 @@ public class HangarTests
         Assert.Equal("ship_fighter_2", ship.upgradeSku);
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["state"].ToString() == "UPGRADING", 1000));
-        Assert.Equal(0, L(ServerUser()["softCurrency"]));
+        Assert.Equal(0, L(GameRun.ServerPlayer.User["softCurrency"]));
         // The upgrade's time is over while the game is closed: the next start finishes it and tells the server.
-        SocialTests.Server.ClockOffset += 120;
+        GameRun.Server.ClockOffset += 120;
         StartsAgain();
         ship = InstanceManager.MyUserData.currentShip;
         Assert.True(GameRun.TickUntil(() => ship.sku == "ship_fighter_2" && ServerShip(ship)["sku"].ToString() == "ship_fighter_2" && ServerShip(ship)["state"].ToString() == "IDLE", 300), "the upgrade was not done");
@@ -254,7 +264,7 @@ public class HangarTests
         Assert.Equal(ShipData.EState.IDLE, ship.CurrentState);
         Assert.Equal(20 - price, InstanceManager.MyUserData.premiumCurrency);
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["sku"].ToString() == "ship_fighter_2", 1000));
-        Assert.Equal(20 - price, L(ServerUser()["premiumCurrency"]));
+        Assert.Equal(20 - price, L(GameRun.ServerPlayer.User["premiumCurrency"]));
     }
 
     static GameObject Box(CustomizationUI _ui, string _sku)
@@ -288,11 +298,15 @@ public class HangarTests
         Click(ui, "OnButtonSkinsClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
         BuyAndPutOn(ui, "skin_fighter_gold");
+        // The skin bought is announced by a fast notification.
+        FastNotificationView toast = null;
+        Assert.True(GameRun.TickUntil(() => (toast = UnityEngine.Object.FindObjectsOfType<FastNotificationView>().FirstOrDefault(v => v.gameObject.activeInHierarchy && v.titleLabel.text == Localization.Get("TID_UI_NOTIFICATION_SKIN_UNLOCKED_TITLE"))) != null, 600), "the skin is not announced");
+        Assert.Equal(Localization.Get(DefinitionsManager.Instance.GetDefinition("skin_fighter_gold").Get("tidName")), toast.bodyLabel.text);
         Click(ui, "OnButtonOkClicked");
         Assert.Equal("skin_fighter_gold", ship.GetSkin());
         Assert.Equal("part_fighter_red", ship.GetPartSku(0));
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
-        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold" && L(ServerUser()["softCurrency"]) == 0, 1000));
+        Assert.True(GameRun.TickUntil(() => ServerShip(ship)["skin"]?.ToString() == "skin_fighter_gold" && L(GameRun.ServerPlayer.User["softCurrency"]) == 0, 1000));
         // The next start: the items owned, the ship upgraded, idle and tuned.
         StartsAgain();
         ship = InstanceManager.MyUserData.currentShip;

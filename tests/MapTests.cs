@@ -1,4 +1,3 @@
-extern alias server;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -17,21 +16,13 @@ public class MapTests
 
     static MissionData Land(bool _online)
     {
-        GameRun.Start(_online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
+        GameRun.Land(_online);
         return InstanceManager.MyUserData.missionData;
-    }
-
-    // What the server stand-in holds of the player.
-    static System.Text.Json.Nodes.JsonObject ServerUser()
-    {
-        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return s.GetPlayer(InstanceManager.RequestNetwork.uid).User;
     }
 
     static string ServerMissions()
     {
-        return ServerUser()["missions"].ToJsonString();
+        return GameRun.ServerPlayer.User["missions"].ToJsonString();
     }
 
     [Fact]
@@ -53,21 +44,24 @@ public class MapTests
         Assert.Equal(33, md.GetProgressInCurrentChapter(false));
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
-        Assert.Equal(sc + 100, (long)ServerUser()["softCurrency"]);
+        Assert.Equal(sc + 100, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
     public void SideMissionWhoseRequirementIsNotMetIsNotOffered()
     {
-        MissionData md = Land(false);
+        Land(false);
         TavernUI tavern;
         Assert.DoesNotContain(TavernCandidates(out tavern), m => m.Sku == "mission_side_map");
-        Mission main = md.GetMainMission();
-        md.AcceptMainMission(main.Id, false);
-        md.MarkMissionAsPresented(main);
-        md.CompleteMission(main.Id);
-        InstanceManager.TavernController.ClearCandidateSideMissions();
-        Assert.Contains(InstanceManager.TavernController.GetCandidateSideMissions("node_town", false, true), m => m.Sku == "mission_side_map");
+        FirstMainMissionCompleted();
+        Assert.Contains(TavernCandidates(out tavern), m => m.Sku == "mission_side_map");
+    }
+
+    // The player, whose first main mission the game's offline network keeps completed, starts again.
+    static void FirstMainMissionCompleted()
+    {
+        GameRun.ChangeState(false, (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}"));
+        GameRun.LandAgain(false);
     }
 
     internal static List<Mission> TavernCandidates(out TavernUI _tavern)
@@ -116,7 +110,7 @@ public class MapTests
         Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
         GameRun.TickUntil(() => !ServerMissions().Contains("mission_side_002"), 5000);
         Assert.DoesNotContain("mission_side_002", ServerMissions());
-        Assert.Equal(sc + reward, (long)ServerUser()["softCurrency"]);
+        Assert.Equal(sc + reward, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
@@ -182,7 +176,6 @@ public class MapTests
     {
         Land(false);
         WorldMapController map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
-        map.SetModeShipStill(InstanceManager.WorldMapManager.GetShipCurrentNodeSku(), true, false);
         Assert.True(map.CanSailBetweenNodes("node_town", "node_city"));
         Assert.False(map.CanSailBetweenNodes("node_town", "node_hangar"));
         Assert.Equal(new List<string> { "node_city" }, InstanceManager.WorldMapManager.GetNavigableNodeSkusLinked("node_town", false));
@@ -191,14 +184,12 @@ public class MapTests
     [Fact]
     public void NodeBehindALockedEdgeIsUnreachableUntilItsMissionIsCompleted()
     {
-        MissionData md = Land(false);
+        Land(false);
         WorldMapController map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
         Assert.False(map.CanSailBetweenNodes("node_city", "node_outpost"));
         Assert.Empty(map.GetGraph().SearchPath("node_town", "node_outpost", false));
-        Mission main = md.GetMainMission();
-        md.AcceptMainMission(main.Id, false);
-        md.MarkMissionAsPresented(main);
-        md.CompleteMission(main.Id);
+        FirstMainMissionCompleted();
+        map = OpenMapFromTheTavern().factory.GetMapController("sector_1");
         Assert.True(map.CanSailBetweenNodes("node_city", "node_outpost"));
         Assert.Equal(3, map.GetGraph().SearchPath("node_town", "node_outpost", false).Count);
     }
@@ -259,8 +250,7 @@ public class MapTests
         float x = traveler.transform.position.x;
         ArrivedAt("node_city");
         Assert.True(traveler.transform.position.x > x + 10f);
-        server::GameServer s = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        Func<string> node = () => s.GetPlayer(InstanceManager.RequestNetwork.uid).Flags["worldMap"]?["node"]?.ToString();
+        Func<string> node = () => GameRun.ServerPlayer.Flags["worldMap"]?["node"]?.ToString();
         Assert.True(GameRun.TickUntil(() => node() == "node_city", 5000), "the server holds node " + node());
     }
 
@@ -274,10 +264,9 @@ public class MapTests
         Assert.NotNull(NodeView("node_town"));
     }
 
-    // The ship sails from the tavern's map to the city and docks there; a player past the city's tutorials unless new.
-    static CityUI EnterCity(bool _newPlayer = false)
+    // The ship sails from the tavern's map to the city and docks there.
+    static CityUI EnterCity()
     {
-        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.TeachTavern; !_newPlayer && t <= FlowManager.ETutorialType.TeachArena; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
         SailFromTheTavern("node_city");
         WorldMapAndMissionsController map = ArrivedAt("node_city");
         Assert.True(GameRun.TickUntil(() => map.btnDock.gameObject.activeInHierarchy, 100), "no Dock button");
@@ -291,7 +280,7 @@ public class MapTests
     public void DockingInACityStartsTheTavernTutorial()
     {
         Land(false);
-        CityUI city = EnterCity(true);
+        CityUI city = EnterCity();
         Assert.Equal(FlowManager.EScene.City, InstanceManager.FlowManager.GetCurrentScene());
         Assert.Equal("node_city", Session.Instance.NodeSku);
         Assert.Equal("Scavengers_01", Host.ActiveScene);
@@ -317,14 +306,11 @@ public class MapTests
     [Fact]
     public void DamagedShipIsRepairedBeforeSailingFromTheCity()
     {
-        Land(true);
-        CityUI city = EnterCity();
         // Below the prompt's threshold (half the HP) by more than the ship repairs by the clock (a point a second) during the test;
         // the player has the soft currency to pay for it.
+        CityUI city = HangarTests.LandInTheCity(500, _hpLost: 600);
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(ship.GetMaxHP() * 2 / 5, true);
-        long sc = InstanceManager.MyUserData.softCurrency += 500;
-        ServerUser()["softCurrency"] = sc;
+        long sc = InstanceManager.MyUserData.softCurrency;
         PopupRepairShip popup = SailFromTheCity(city);
         Assert.Null(Session.Instance.NodeSkuToJump);
         int price = ship.GetRepairPrice();
@@ -332,24 +318,24 @@ public class MapTests
         Assert.Equal(ship.GetMaxHP(), ship.currentHP);
         Assert.Equal(sc - price, InstanceManager.MyUserData.softCurrency);
         Assert.Equal("node_town", Session.Instance.NodeSkuToJump);
-        Func<string> hp = () => ServerUser()["ships"][0]["hp"].ToString();
+        Func<string> hp = () => GameRun.ServerPlayer.User["ships"][0]["hp"].ToString();
         Assert.True(GameRun.TickUntil(() => hp() == ship.GetMaxHP().ToString(), 5000), "the server holds hp " + hp());
     }
 
     [Fact]
     public void WreckedShipIsNotReadyToFightAndIsSentToTheHangar()
     {
-        Land(false);
-        CityUI city = EnterCity();
+        // The ship back from a battle with 1 HP.
+        CityUI city = HangarTests.LandInTheCity(_online: false, _hpLost: 999);
         ShipData ship = InstanceManager.MyUserData.currentShip;
-        ship.SetHP(1, true);
         long sc = InstanceManager.MyUserData.softCurrency;
         PopupRepairShip popup = SailFromTheCity(city);
         Assert.False(InstanceManager.FlowManager.IsInHangar);
+        int hp = ship.currentHP;
         popup.OnNoClicked();
         Assert.True(InstanceManager.FlowManager.IsInHangar);
         Assert.Null(Session.Instance.NodeSkuToJump);
-        Assert.Equal(1, ship.currentHP);
+        Assert.Equal(hp, ship.currentHP);
         Assert.False(ship.repairingPaused);
         Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
     }
@@ -372,11 +358,8 @@ public class MapTests
     [Fact]
     public void ChapterInfoShowsTheRunningMissionAndTheChaptersProgress()
     {
-        MissionData md = Land(false);
-        Mission main = md.GetMainMission();
-        md.AcceptMainMission(main.Id, false);
-        md.MarkMissionAsPresented(main);
-        md.CompleteMission(main.Id);
+        Land(false);
+        FirstMainMissionCompleted();
         ChapterInfoView chapter = OpenMapFromTheTavern().factory.GetMissionsLog().chapterInfoView;
         Assert.Equal("Chapter 1 - Mission 2", chapter.title.text);
         Assert.Equal("Reach the city and fight the pirates.", chapter.subTitle.text);

@@ -4,33 +4,14 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // Popups and top bar, the start's permissions, speech and tasks, settings and languages, profile and rename, social, notifications, demo and profiler.
 public class MiscTests
 {
-    static void Land(bool online, string _served = null)
-    {
-        GameRun.Start(online, _served);
-        // Online, frames run while the server answers on its own time.
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
-    }
-
     static PopupManager Popups
     {
         get { return InstanceManager.PopupManager; }
-    }
-
-    internal static server::GameServer.Player ServerPlayer()
-    {
-        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        return gs.GetPlayer(InstanceManager.RequestNetwork.uid);
-    }
-
-    static SSString Text(string text)
-    {
-        SSString s = SSString.GetSSString();
-        s.Text = text;
-        return s;
     }
 
     // Performs a speech of two options (or _count) and returns their views once a player can pick one.
@@ -93,7 +74,7 @@ public class MiscTests
             // The settings show their texts in Spanish.
             Assert.Equal("Español", settings.languageLabel.text);
             Assert.Equal("Desconectado", settings.gameCenterButtonLabel.text);
-            Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["language"] == "es", 30000), "the server was not told the language");
+            Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["language"] == "es", 30000), "the server was not told the language");
         }
         finally
         {
@@ -102,19 +83,18 @@ public class MiscTests
     }
 
     [Fact]
-    public void SpeechOptionAnswersTheTask()
+    public void DecliningTheOfferOfATavernsTableInItsSpeechTakesNoMission()
     {
         Land(false);
-        SpeechTask task = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromParams("character_1", new List<SSString> { Text("Go?") },
-            new List<SSString> { Text("Yes"), Text("No") }, new List<SpeechOption.EIconType> { SpeechOption.EIconType.Ok, SpeechOption.EIconType.No });
-        task.SetOptionAnswers(new List<SpeechTask.EAnswer> { SpeechTask.EAnswer.Yes, SpeechTask.EAnswer.No });
-        bool done = false;
-        SpeechTask.EAnswer answer = SpeechTask.EAnswer.None;
-        SpeechBodyOptionView[] options = ShowSpeechOptions(() => task.Perform(() => done = true, (id, a) => answer = a));
-        options[1].OnSelect();
-        Assert.True(GameRun.TickUntil(() => done, 600), "the speech did not end");
-        Assert.Equal(SpeechTask.EAnswer.No, answer);
-        Assert.False(UISceneController.Instance.IsASpeechMissionBeingPlayed());
+        TavernUI tavern;
+        Mission candidate = MapTests.TavernCandidates(out tavern)[0];
+        MissionPointerView pointer = MapTests.Pointer(tavern, candidate);
+        SpeechBodyOptionView[] options = ShowSpeechOptions(() => HangarTests.Click(pointer, "OnClicked"));
+        HangarTests.Click(options[1], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => !UISceneController.Instance.IsASpeechMissionBeingPlayed(), 600), "the speech did not end");
+        Assert.False(candidate.IsActive());
+        Assert.Equal(0, InstanceManager.MyUserData.missionData.GetSideMissionsRunningAmount());
+        Assert.True(pointer.IsEnabled);
     }
 
     // The player opens the inbox from the top bar.
@@ -154,7 +134,7 @@ public class MiscTests
         rename.OnInsertText();
         Assert.True(rename.confirmButton.isEnabled);
         rename.OnConfirm();
-        Assert.True(GameRun.TickUntil(() => (string)ServerPlayer().User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
+        Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
         inbox.OnCloseButton();
         Host.Tick(30);
         Assert.Equal("Captain Nemo", OpenInbox().popupProfile.playerName.text);
@@ -299,12 +279,11 @@ public class MiscTests
         Assert.StartsWith("TID_TIP_", InstanceManager.LoadingTipsManager.GetTip());
     }
 
-    // Another player's game signs in to the server with a Facebook account.
-    static void OtherPlayerOnFacebook(string _facebookId)
+    // Another player's game signs in to the server with a Facebook account: the player the server keeps for it.
+    internal static server::GameServer.Player OtherPlayerOnFacebook(string _facebookId)
     {
-        server::GameServer gs = (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
-            http.PostAsync("http://127.0.0.1:" + gs.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.EnsureSuccessStatusCode();
+            return GameRun.Server.GetPlayer(System.Text.Json.Nodes.JsonNode.Parse(http.PostAsync("http://127.0.0.1:" + GameRun.Server.Port + "/auth", new System.Net.Http.StringContent("{\"platform\":\"facebook\",\"id\":\"" + _facebookId + "\"}")).Result.Content.ReadAsStringAsync().Result)["uid"].ToString());
     }
 
     static void SignedInToFacebook(System.Action _test, params string[] _friends)
@@ -324,28 +303,36 @@ public class MiscTests
     }
 
     [Fact]
-    public void InviteFriendsSignsInFindsTheFriendsWhoPlayAndSendsTheInvitation()
+    public void InviteFriendsFromTheArenaSignsInFindsTheFriendsWhoPlayAndSendsTheInvitation()
     {
-        Land(true);
-        OtherPlayerOnFacebook("fb_2002");
-        SignedInToFacebook(() =>
+        // The server's config turns the social platforms on; signed in to the platform, the player finds the Facebook button on the arena's friends tab.
+        ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true;
+        try
         {
-            Popups.OpenInviteFriendsPopup();
-            Host.Tick(10);
-            Assert.IsType<PopupFriends>(Popups.GetLastPopup()).OnButtonOkClick();
-            Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend who plays was not found");
-            Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
-        }, "fb_2002", "fb_3003");
+            Land(true, GameRun.ServedWith("config.json", "{\"useSocialPlatforms\":\"true\"}"));
+            OtherPlayerOnFacebook("fb_2002");
+            SignedInToFacebook(() =>
+            {
+                RankingsPopup arena = SocialTests.OpenArena();
+                SocialTests.Tap(arena.friendsTab);
+                Assert.True(arena.friendsBody.friendOptions.activeInHierarchy, "no Facebook button");
+                arena.friendsBody.OnFacebookButton();
+                Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend who plays was not found");
+                Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
+            }, "fb_2002", "fb_3003");
+        }
+        finally
+        {
+            Social.Reset();
+        }
     }
 
     [Fact]
     public void SharingAVictoryOfTheCruiserSignsInAndPostsItToTheFeed()
     {
         // The player buys the cruiser and flies it.
-        NewHangarUI hangar = HangarTests.EnterHangar();
-        InstanceManager.ShopManager.BuyItem("item_ship_cruiser_1", false);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 1000), "no cruiser");
-        HangarTests.Click(hangar, "OnNextShip");
+        HangarTests.BuyTheCruiser(HangarTests.EnterHangar());
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.currentShip.sku == "ship_cruiser_1", 1000), "no cruiser");
         SignedInToFacebook(() =>
         {
             PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
@@ -354,27 +341,6 @@ public class MiscTests
             Assert.True(GameRun.TickUntil(() => Facebook.Unity.FB.Calls.Contains("share " + InstanceManager.NewsFeedManager.NewsfeedUrl), 600), "nothing was posted");
             Assert.False(plunder.facebookButton.activeSelf);
         });
-    }
-
-    [Fact]
-    public void ABoughtSkinIsAnnouncedByAFastNotification()
-    {
-        Land(true);
-        UserData user = InstanceManager.MyUserData;
-        user.softCurrency += 1000;
-        ServerPlayer().User["softCurrency"] = user.softCurrency;
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFleet); // a player who has seen the fleet
-        InstanceManager.FlowManager.GoToLatestHangar(FlowManager.EGoToLatestHangarReason.None);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.City && GameRun.Landed, 600), "not in the city");
-        Host.Tick(60);
-        InstanceManager.ShopManager.BuyItem("skin_fighter_gold", true, false);
-        Host.Tick(5);
-        PopupMessage confirm = System.Array.Find(Object.FindObjectsOfType<PopupMessage>(), p => p.gameObject.activeInHierarchy);
-        typeof(PopupMessage).GetMethod("OnYes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(confirm, null);
-        FastNotificationView toast = null;
-        Assert.True(GameRun.TickUntil(() => (toast = System.Array.Find(Object.FindObjectsOfType<FastNotificationView>(), v => v.gameObject.activeInHierarchy)) != null, 600), "no notification");
-        Assert.Equal(Localization.Get("TID_UI_NOTIFICATION_SKIN_UNLOCKED_TITLE"), toast.titleLabel.text);
-        Assert.Equal(Localization.Get(DefinitionsManager.Instance.GetDefinition("skin_fighter_gold").Get("tidName")), toast.bodyLabel.text);
     }
 
     [Fact]
@@ -447,10 +413,9 @@ public class MiscTests
         Mission first = MapTests.TavernCandidates(out tavern)[0];
         HangarTests.Click(MapTests.Pointer(tavern, first), "OnClicked");
         Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "01.03_click_speech_battle1", 300), "the speech did not move the funnel");
-        Assert.True(GameRun.TickUntil(() => ServerPlayer().Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
         // The next start reads the step once the universe's flags are in.
-        GameRun.Restart(true);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land again");
+        LandAgain(true);
         Assert.Equal("01.03_click_speech_battle1", InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep());
     }
 
@@ -459,8 +424,7 @@ public class MiscTests
     {
         // The server's customizer sends a popup with a link.
         string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":9,\"content\":{\"popups\":{\"url\":{\"texts\":{\"title\":\"News\",\"message\":\"Read it\",\"buttonAccept\":\"Open\",\"buttonCancel\":\"Later\"},\"buttons\":{\"buttonAccept\":{\"action\":\"url\",\"param\":\"http://news.example/\"}}}}}}]}");
-        GameRun.Start(true, copy);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Land(true, copy);
         Assert.True(GameRun.TickUntil(() => Popups.GetLastPopup() is PopupWelcomeUI, 300), "no welcome popup");
         PopupWelcomeUI popup = (PopupWelcomeUI)Popups.GetLastPopup();
         Assert.Equal("News", popup.popupTitle.text);
@@ -476,8 +440,7 @@ public class MiscTests
     {
         CrossPromo2Android.Calls.Clear();
         string copy = GameRun.ServedWith("config.json", "{\"useCrosspromotion\":\"true\",\"crossPromoCode\":\"sandstorm-cp\"}");
-        GameRun.Start(true, copy);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 30000), "the user did not land");
+        Land(true, copy);
         Assert.True(GameRun.TickUntil(() => CrossPromo2Android.Calls.Count > 0, 300), "the plug-in was not started");
         Assert.NotNull(GameObject.Find("CrossPromo2GameObject").GetComponent<CrosspromotionManager>());
         Assert.StartsWith("init sandstorm-cp ", CrossPromo2Android.Calls[0]);
@@ -490,9 +453,11 @@ public class MiscTests
         OtherPlayerOnFacebook("fb_2002");
         SignedInToFacebook(() =>
         {
-            InstanceManager.SocialPlatfomsManager.Login();
+            // The settings' Facebook button signs in, and once signed in signs out.
+            SettingsUI settings = OpenSettingsFromTopBar();
+            settings.OnFacebook();
             Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend was not found");
-            InstanceManager.SocialPlatfomsManager.Logout();
+            settings.OnFacebook();
             Host.Tick(2);
             Assert.Equal(0, InstanceManager.FriendsManager.GetFriendsPlayingAmount());
         }, "fb_2002");

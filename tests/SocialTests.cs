@@ -5,26 +5,11 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // Factions, leagues and rankings, daily missions, feats and achievements, fleet explorations.
 public class SocialTests
 {
-    internal static server::GameServer Server
-    {
-        get { return (server::GameServer)typeof(GameRun).GetField("gameServer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null); }
-    }
-
-    static JsonObject ServerUser
-    {
-        get { return Server.GetPlayer(InstanceManager.RequestNetwork.uid).User; }
-    }
-
-    internal static void Land(bool _online)
-    {
-        GameRun.Start(_online);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed, 20000), "the user did not land");
-    }
-
     static void Ticks(int _n)
     {
         for (int i = 0; i < _n; i++) Host.Tick();
@@ -34,30 +19,26 @@ public class SocialTests
     static void TimePasses(long _seconds)
     {
         long then = InstanceManager.RequestNetwork.GetServerTime() + _seconds;
-        Server.ClockOffset += _seconds;
+        GameRun.Server.ClockOffset += _seconds;
         InstanceManager.RequestNetwork.Login();
         Assert.True(GameRun.TickUntil(() => InstanceManager.RequestNetwork.GetServerTime() >= then, 5000));
         Ticks(2);
     }
 
-    // The player walks into the hangar, buys in the shop the cruiser that the server's customizer unlocks, opens the fleet from its button and sends
-    // the current ship on the first exploration (the accept button is on, a second ship being left).
-    static FleetUI SendShipExploring()
+    // A player who has played before (online or offline) walks into the hangar, buys the cruiser with its buy button, opens the fleet from its
+    // button and sends the current ship on exploration _index (the accept button is on, a second ship being left); the game answers its loot.
+    static FleetUI SendShipExploring(bool _online = true, int _index = 0)
     {
-        NewHangarUI hangar = HangarTests.EnterHangar(0, 0, GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":7,\"content\":{\"rules\":{\"items\":{\"item_ship_cruiser_1\":{\"requirement\":\"\"}}}}}]}"));
-        ShopUI shop = EconomyTests.OpenShop();
-        EconomyTests.BuyShipInShop(shop, "item_ship_cruiser_1");
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 300), "the cruiser was not bought");
-        ((PopupInfoShip)InstanceManager.PopupManager.GetLastPopup()).OnCloseClicked();
-        HangarTests.Click(shop, "OnCloseClicked", shop.closeButton);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() == null, 300), "the shop is still open");
+        NewHangarUI hangar = HangarTests.EnterHangar(_online: _online);
+        HangarTests.BuyTheCruiser(hangar);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null && HangarTests.IsOn(hangar.FleetManagementButtonGO), 300), "no fleet button");
         hangar.OnFleetManagementButtonClicked();
         FleetUI ui = Assert.IsType<FleetUI>(InstanceManager.PopupManager.GetLastPopup());
         Ticks(10);
-        FleetExploreWidget widget = Exploration(ui, 0);
+        FleetExploreWidget widget = Exploration(ui, _index);
         Assert.True(widget.buttonAccept.isEnabled, "the accept button is off");
         widget.OnButtonAccept();
-        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]?["0"] != null, 5000));
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FleetManager.GetExplorationData(_index).lootSC != 0, 5000), "no loot");
         return ui;
     }
 
@@ -71,7 +52,7 @@ public class SocialTests
     {
         FleetUI ui = SendShipExploring();
         string ship = InstanceManager.MyUserData.currentShip.sku;
-        Assert.Equal(ship, ServerUser["fleet"]["0"]["shipSku"].ToString());
+        Assert.Equal(ship, GameRun.ServerPlayer.User["fleet"]["0"]["shipSku"].ToString());
         Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));
         TimePasses(3601);
         FleetExploreWidget widget = Exploration(ui, 0);
@@ -79,10 +60,10 @@ public class SocialTests
         Assert.Equal("50", widget.Completed_RewardSCLabel.text);
         long sc = InstanceManager.MyUserData.softCurrency;
         widget.OnButtonCollectReward();
-        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["fleet"]["0"] == null, 5000));
         Assert.Equal(sc + 50, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 50, (long)ServerUser["softCurrency"]);
-        Assert.Null(ServerUser["fleet"]["0"]);
+        Assert.Equal(sc + 50, (long)GameRun.ServerPlayer.User["softCurrency"]);
+        Assert.Null(GameRun.ServerPlayer.User["fleet"]["0"]);
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
     }
 
@@ -95,22 +76,19 @@ public class SocialTests
         Ticks(10);
         FleetCancelConfirmationPopup popup = InstanceManager.PopupManager.GetLastPopup() as FleetCancelConfirmationPopup;
         popup.OnAcceptButton();
-        Assert.True(GameRun.TickUntil(() => ServerUser["fleet"]["0"] == null, 5000));
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["fleet"]["0"] == null, 5000));
         Assert.False(InstanceManager.FleetManager.IsShipExploring(InstanceManager.MyUserData.currentShip.sku));
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
         TimePasses(3601);
         Assert.Equal(FleetManager.EExplorationState.READY, InstanceManager.FleetManager.GetExplorationState(0));
         Assert.Equal(sc, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc, (long)ServerUser["softCurrency"]);
+        Assert.Equal(sc, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
     public void OfflineTheGameAnswersAnExplorationWithTheLootOfItsSlot()
     {
-        Land(false);
-        ShipData ship = InstanceManager.MyUserData.currentShip;
-        InstanceManager.FleetManager.AcceptExploration(1, "fleet_001", ship.sku, ship.sid);
-        Assert.True(GameRun.TickUntil(() => InstanceManager.FleetManager.GetExplorationData(1).lootSC != 0, 100), "no loot");
+        SendShipExploring(false, 1);
         Assert.Equal(120, InstanceManager.FleetManager.GetExplorationData(1).lootSC);
     }
 
@@ -121,7 +99,7 @@ public class SocialTests
 
     static JsonNode ServerMission(string _sku)
     {
-        foreach (JsonNode m in ServerUser["daily"]["missions"].AsArray()) if (m["sku"].ToString() == _sku) return m;
+        foreach (JsonNode m in GameRun.ServerPlayer.User["daily"]["missions"].AsArray()) if (m["sku"].ToString() == _sku) return m;
         return null;
     }
 
@@ -172,7 +150,7 @@ public class SocialTests
         widget.OnClick();
         Assert.True(GameRun.TickUntil(() => ServerMission("dm_002")["status"].ToString() == "COLLECTED", 5000));
         Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 100, (long)ServerUser["softCurrency"]);
+        Assert.Equal(sc + 100, (long)GameRun.ServerPlayer.User["softCurrency"]);
         Assert.Equal(DailyMission.EState.rewarded, Mission("dm_002").state);
         inbox.OnCloseButton();
         PvPTests.BackInTheArena();
@@ -186,10 +164,10 @@ public class SocialTests
         DailyMissionsController dm = InstanceManager.DailyMissionsController;
         TimePasses(24 * 3600 + 1);
         Assert.Equal(DailyMissionsEngine.EStatus.expired, dm.GetStatus());
-        Assert.True(GameRun.TickUntil(() => ServerUser["daily"]["status"].ToString() == "EXPIRED", 5000));
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["daily"]["status"].ToString() == "EXPIRED", 5000));
         body.OnRenewButton();
         Assert.True(GameRun.TickUntil(() => dm.GetStatus() == DailyMissionsEngine.EStatus.running, 5000));
-        Assert.Equal("RUNNING", ServerUser["daily"]["status"].ToString());
+        Assert.Equal("RUNNING", GameRun.ServerPlayer.User["daily"]["status"].ToString());
         Assert.True(dm.GetTimeLeft() > 24 * 3600 - 60);
     }
 
@@ -203,7 +181,7 @@ public class SocialTests
         {
             // As PvPFlowManager does at the end of a battle.
             feats.NotifyBattleEnd(false, true, InstanceManager.MyUserData.currentShip.sku, InstanceManager.MyUserData.currentShip.sku);
-            Assert.True(GameRun.TickUntil(() => ServerUser["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
+            Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
         }
         Assert.True(GameRun.TickUntil(() => inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat") == 1, 5000));
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
@@ -212,7 +190,7 @@ public class SocialTests
     // A PvP battle ends on the server with the given score change; the game's league info is then old, as PvPFightManager leaves it.
     static void LeagueBattle(bool _won, int _score)
     {
-        Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), _won, _score);
+        GameRun.Server.RecordBattle(GameRun.ServerPlayer, _won, _score);
         InstanceManager.LeaguesManager.OnNewBattleFinished();
     }
 
@@ -268,12 +246,21 @@ public class SocialTests
         Assert.Equal(PvPFlowManager.PvPFlowState.NONE, InstanceManager.PvPFlowManager.State);
     }
 
-    static FactionsManager FactionWarAsked()
+    // A player who has had the factions wars' tutorial (the server keeps it played) starts again.
+    static void HadTheWarsTutorial()
     {
-        FactionsManager factions = InstanceManager.FactionsManager;
-        factions.NextAvailableWar_Request();
-        Assert.True(GameRun.TickUntil(() => factions.NextAvailableWar_IsReady, 5000));
-        return factions;
+        Land(true);
+        GameRun.ServerPlayer.Flags["tutorial"] = new JsonObject { ["TeachFactionsWars"] = "1" };
+        LandAgain(true);
+    }
+
+    // The player taps the arena's factions tab: the widget it shows for the faction.
+    static W FactionTab<W>(RankingsPopup _popup, string _sku) where W : FactionWidget
+    {
+        Tap(_popup.factionsWarTab);
+        W widget = null;
+        Assert.True(GameRun.TickUntil(() => (widget = FactionShown<W>(_popup, _sku)) != null, 5000), "the factions tab shows no " + _sku);
+        return widget;
     }
 
     // The player walks out of the tavern into the city and taps its arena button: the rankings popup opens on the tab the game picks.
@@ -295,17 +282,16 @@ public class SocialTests
     [Fact]
     public void AFactionWarJoinedFromTheArenaScoresPvPWinsAndRewardsTheLeadingFaction()
     {
-        Land(true);
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars); // the player has had the wars' tutorial
+        HadTheWarsTutorial();
         RankingsPopup popup = OpenArena();
         FactionsManager factions = InstanceManager.FactionsManager;
-        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        FactionTab<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
         Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "the war was not joined");
-        Assert.Equal("faction_1", ServerUser["war"]["factionSku"].ToString());
+        Assert.Equal("faction_1", GameRun.ServerPlayer.User["war"]["factionSku"].ToString());
         for (int i = 0; i < 10; i++)
         {
             // As PvPFightManager does when a battle is won.
-            Server.RecordBattle(Server.GetPlayer(InstanceManager.RequestNetwork.uid), true, 10);
+            GameRun.Server.RecordBattle(GameRun.ServerPlayer, true, 10);
             factions.UserWar_NotifyPvPResult(true);
         }
         popup.OnCloseBtn();
@@ -320,33 +306,33 @@ public class SocialTests
         Assert.True(GameRun.TickUntil(() => running.claimRewardBtn.gameObject.activeInHierarchy, 5000), "the war's end was not shown");
         long sc = InstanceManager.MyUserData.softCurrency;
         running.OnClaimReward();
-        Assert.True(GameRun.TickUntil(() => ServerUser["war"] == null, 5000), "the war was not closed");
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["war"] == null, 5000), "the war was not closed");
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
-        Assert.Equal(sc + 200, (long)ServerUser["softCurrency"]);
+        Assert.Equal(sc + 200, (long)GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
     public void AFactionWarCannotBeJoinedFromTheArenaAfterItsDeadline()
     {
-        Land(true);
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars);
-        FactionWarAsked();
+        // The arena opened asks for the next war; the player closes it and comes back near the war's deadline.
+        HadTheWarsTutorial();
+        OpenArena().OnCloseBtn();
+        Ticks(30);
         TimePasses(7 * 24 * 3600 - 1800);
         RankingsPopup popup = OpenArena();
-        Tap(popup.factionsWarTab);
+        FactionJoinOptionWidget option = FactionTab<FactionJoinOptionWidget>(popup, "faction_1");
         JoinFactionWarBody join = (JoinFactionWarBody)popup.factionsWarBody.joinWarNotAllowedBody;
         Assert.True(GameRun.TickUntil(() => join.titleLabel.Tid == "TID_FACTION_WAR_JOIN_WAIT", 5000), "the war was still open to join");
-        FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
+        option.OnOptionClicked();
         Ticks(30);
         Assert.True(InstanceManager.FactionsManager.UserWar_IsNone);
-        Assert.Null(ServerUser["war"]);
+        Assert.Null(GameRun.ServerPlayer.User["war"]);
     }
 
     // A tab or sub-tab of the popup tapped: its toggle turns on and tells what it is wired to.
-    static void Tap(GameObject _tab, EventDelegate.Callback _wired = null)
+    internal static void Tap(GameObject _tab)
     {
-        UIToggle toggle = _tab.GetComponent<UIToggle>() ?? _tab.AddComponent<UIToggle>();
-        if (_wired != null) EventDelegate.Add(toggle.onChange, _wired);
+        UIToggle toggle = _tab.GetComponent<UIToggle>();
         Ticks(1);
         toggle.value = true;
         Ticks(1);
@@ -362,19 +348,22 @@ public class SocialTests
     [Fact]
     public void TheArenaPopupFillsItsGlobalRegionAndFriendsRankings()
     {
+        // The player, named Me, starts again; another player, of another country, is stronger.
         Land(true);
-        InstanceManager.MyUserData.userName = "Me";
-        // Another player, of another country, stronger than the player.
-        IDictionary<string, server::GameServer.Player> players = (IDictionary<string, server::GameServer.Player>)typeof(server::GameServer).GetField("players", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Server);
-        players["77"] = new server::GameServer.Player { Uid = "77", User = new JsonObject { ["userName"] = "Rival", ["elo"] = 1500, ["country"] = "zz", ["totalWins"] = 3, ["totalLosses"] = 1 } };
+        GameRun.ServerPlayer.User["userName"] = "Me";
+        server::GameServer.Player rival = MiscTests.OtherPlayerOnFacebook("fb_2002");
+        rival.User["userName"] = "Rival";
+        rival.User["elo"] = 1500;
+        rival.User["country"] = "zz";
+        LandAgain(true);
         ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // signed in to the platform: friends are shown
         RankingsPopup popup = OpenArena();
         Tap(popup.topPlayerTab);
-        GameObject options = popup.leaderboardBody.topPlayerOptions;
-        Tap(new GameObject("Global") { transform = { parent = options.transform } }, popup.leaderboardBody.OnGlobalTab);
+        Transform options = popup.leaderboardBody.topPlayerOptions.transform;
+        Tap(options.FindChild("Global").gameObject);
         Assert.Equal(new[] { "Rival:1500", "Me:1000" }, RankingLines(popup, 2));
         Assert.Equal("2", popup.leaderboardBody.rankValue.text);
-        Tap(new GameObject("Region") { transform = { parent = options.transform } }, popup.leaderboardBody.OnRegionTab);
+        Tap(options.FindChild("Region").gameObject);
         Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));
         Tap(popup.friendsTab);
         Assert.Equal(new[] { "Me:1000" }, RankingLines(popup, 1));
@@ -384,11 +373,12 @@ public class SocialTests
     [Fact]
     public void ShipLevelsReportAchievementProgressToThePlatform()
     {
-        Land(true);
+        NewHangarUI hangar = HangarTests.EnterHangar();
         Social.Reset();
         ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // the player signed in to the platform
-        // As ShopManager does once a ship is bought: the level 1 fighter is half way to the level 2 achievement.
-        EventManager.Instance.DispatchEvent(EventManager.EventName.HangarRefreshShips);
+        // A ship bought: the level 1 fighter is half way to the level 2 achievement.
+        HangarTests.BuyTheCruiser(hangar);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.GetAvailableShipByType("cruiser") != null, 300), "the cruiser was not bought");
         Assert.Contains(new KeyValuePair<string, double>("ach_fighter_2_google", 50.0), Social.ReportedProgress);
         Social.Reset();
     }

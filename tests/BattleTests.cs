@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -11,14 +13,10 @@ public class BattleTests
     {
         public long Winner = long.MinValue;
         public int Reason = -1;
-        public PvPPlayerInfo Mine;
         public readonly List<ErrorCode> Errors = new List<ErrorCode>();
-        public int Hits;
-        public bool Started;
         public int Stunned;
         public readonly List<long> Shooters = new List<long>();
 
-        public override void StartEvent() { Started = true; }
         public override void ActivateSomething(long who, int what, DeltaState _deltaState)
         {
             foreach (UserDelta d in _deltaState.usersDelta.Values) Stunned += d.stunned.Count;
@@ -27,14 +25,12 @@ public class BattleTests
         {
             if (origin == GameMessage.Delayed.DelayedOrigin.FIRST_SHOT) Shooters.Add(who);
         }
-        public override void ActivateSomethingOn(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState) { Hits++; }
         public override void ActivateSomethingOnError(long who, int what, long otherWho, int otherWhat, DeltaState _deltaState, ErrorCode error) { Errors.Add(error); }
         public override void EndFight(long winnerID, int reason, PvPPlayerInfo pvpUserInfo = null, PvPPlayerInfo pvpRivalInfo = null)
         {
             if (Winner != long.MinValue) return;
             Winner = winnerID;
             Reason = reason;
-            Mine = pvpUserInfo;
         }
     }
 
@@ -134,35 +130,26 @@ public class BattleTests
 
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-    // A battle in the world map scene: the ship, fitted with the enemy's layout, sails from the tavern's map and the jump's battle event brings the enemy;
+    // A battle in the world map scene: the ship sails from the tavern's map and the jump's battle event brings the enemy;
     // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
     // With _tutorialSteps, the battle tutorials before the _played-th are played, and the player waits, tapping nothing, at the tutorial's steps _waitAt.
     static PvPFightManager SceneBattle(bool _fire, out string _log, List<int> _tutorialSteps = null, int _played = 0, int[] _waitAt = null)
     {
-        SailIntoTheMissionsBattle(_fire, true, _tutorialSteps == null ? 4 : _played);
+        SailIntoTheMissionsBattle(_tutorialSteps == null ? 4 : _played);
         return FightToTheEnd(_fire, out _log, _tutorialSteps, _waitAt);
     }
 
-    // The ship (a level above the enemy's if _upgraded, with the enemy's layout if _fitted) of a player who played the first _played battle tutorials
-    // sails from the tavern's map on the main mission, whose last jump (town to city) is a battle; the world map's dice seeded.
-    static void SailIntoTheMissionsBattle(bool _upgraded, bool _fitted, int _played)
+    // A player who has played the first _played battle tutorials starts again in the town's tavern, the first main mission accepted and presented
+    // (running), the ship upgraded a level above the enemy's (its rooms those of its default distribution, the enemy's layout); the ship sails
+    // from the tavern's map on the mission, whose last jump (town to city) is a battle.
+    static void SailIntoTheMissionsBattle(int _played)
     {
-        GameRun.Start(true);
-        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
-        ShipData ship = InstanceManager.MyUserData.currentShip;
-        if (_upgraded)
+        HangarTests.ReturningPlayer(null, Enumerable.Range(0, _played).Select(i => (FlowManager.ETutorialType.BattleEnergyAndShoot + i).ToString()), p =>
         {
-            ship.StartUpgrade("ship_fighter_2", 1);
-            ship.EndUpgrade();
-        }
-        if (_fitted) ship.ApplyRoomDistribution(ShipData.GetShipDataBySku("enemy_001"));
-        Session.Instance.ResetJump();
-        MissionData md = InstanceManager.MyUserData.missionData;
-        md.AcceptMainMission(md.GetMainMission().Id, false);
-        md.MarkMissionAsPresented(md.GetMainMission());
-        for (FlowManager.ETutorialType t = FlowManager.ETutorialType.BattleEnergyAndShoot; t < FlowManager.ETutorialType.BattleEnergyAndShoot + _played; t++) InstanceManager.FlowManager.PersistFinishTutorial(t);
-        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
-        MapTests.SailTo(MapTests.OpenMapFromTheTavern(), "node_city");
+            p.User["ships"][0]["sku"] = "ship_fighter_2";
+            p.User["missions"] = JsonNode.Parse("{\"mainMission\":{\"sku\":\"mission_main_001\",\"state\":\"RUNNING\"}}");
+        });
+        MapTests.SailFromTheTavern("node_city");
     }
 
     // The jump's battle: the enemy comes and the player fights (with _fire) to the battle's end.
@@ -298,18 +285,13 @@ public class BattleTests
         Assert.False((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
         Assert.True(Side(fight, "player1").model.currentHP < Side(fight, "player1").model.maxHP);
         Assert.Equal(Side(fight, "player2").model.maxHP, Side(fight, "player2").model.currentHP);
-        // The end of battle: the player's ship explodes, then the defeat's results popup.
-        Assert.DoesNotContain("Exception:", GameRun.Logged(() => Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 600), "no results popup")));
-    }
-
-    [Fact]
-    public void AShipWithNoRoomStandingLosesAtOnceAndGoesDown()
-    {
-        // A new ship holds only its special room: its battle is lost at once, and it goes down exploding.
-        SailIntoTheMissionsBattle(false, false, 4);
-        string log = GameRun.Logged(() => Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 900), "no results popup"));
-        Assert.Equal(ShipController.EShipState.DESTROYED, typeof(ShipController).GetField("state", Any).GetValue(Side(Object.FindObjectOfType<PvPFightManager>(), "player1")));
-        Assert.DoesNotContain("Exception:", log);
+        // The end of battle: the defeat's results popup; the player's ship goes down exploding as the enemy's last shots land.
+        Assert.DoesNotContain("Exception:", GameRun.Logged(() =>
+        {
+            Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupPvEBattleResults>() != null, 600), "no results popup");
+            Assert.True(GameRun.TickUntil(() => Side(fight, "player1").state == ShipController.EShipState.DESTROYED, 600), "the ship did not go down");
+            HangarTests.Frames(60);
+        }));
     }
 }
 

@@ -30,27 +30,46 @@ public class HangarTests
         Assert.True(GameRun.TickUntil(() => GameRun.Landed && UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
     }
 
-    // A player who has played before walks from the city into its hangar. The server holds the player as it would after some play (the ship
-    // docked in the city, the first two main missions completed, the city's and the hangar's tutorials played), with _sc, _pc more currency
-    // and _rooms more rooms than a new player's.
-    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
+    // A player who has played before starts the game again: the server holds the player as it would after some play, the tutorials _played
+    // played, and what _state sets.
+    internal static void ReturningPlayer(string _serverResources, IEnumerable<string> _played, Action<server::GameServer.Player> _state)
     {
         GameRun.Start(true, _serverResources);
         Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
         server::GameServer.Player p = MiscTests.ServerPlayer();
-        p.User["softCurrency"] = L(p.User["softCurrency"]) + _sc;
-        p.User["premiumCurrency"] = L(p.User["premiumCurrency"]) + _pc;
-        p.User["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
-        p.User["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
-        p.Flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
-        p.Flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
-        StartsAgain();
-        CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
-        // The city first shows the day's new daily missions in the inbox; the player closes it.
+        p.Flags["tutorial"] = new JsonObject(_played.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
+        _state(p);
+        GameRun.Restart(true);
+        Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the user did not land");
+    }
+
+    // A player who has played before lands in the city where the ship is docked (the first two main missions completed, the city's and the
+    // hangar's tutorials played, and _tutorials), with _sc, _pc more currency and _rooms more rooms than a new player's. The city first shows
+    // the day's new daily missions in the inbox; the player closes it.
+    internal static CityUI InTheCity(string[] _tutorials, long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
+    {
+        ReturningPlayer(_serverResources, new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Concat(_tutorials), p =>
+        {
+            p.User["softCurrency"] = L(p.User["softCurrency"]) + _sc;
+            p.User["premiumCurrency"] = L(p.User["premiumCurrency"]) + _pc;
+            p.User["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
+            p.User["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
+            p.Flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
+        });
+        CityUI city = null;
+        Assert.True(GameRun.TickUntil(() => (city = UnityEngine.Object.FindObjectOfType<CityUI>()) != null), "the user did not land in the city");
         PopupInbox inbox = null;
         Assert.True(GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
         inbox.OnCloseButton();
-        Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && UISceneController.Instance.GetFlowTaskIsEnabled() && InstanceManager.PopupManager.GetLastPopup() == null, 600), "the hangar button is off");
+        Assert.True(GameRun.TickUntil(() => UISceneController.Instance.GetFlowTaskIsEnabled() && InstanceManager.PopupManager.GetLastPopup() == null, 600), "the city is not free");
+        return city;
+    }
+
+    // The returning player of InTheCity walks from the city into its hangar.
+    internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, params string[] _rooms)
+    {
+        CityUI city = InTheCity(new string[0], _sc, _pc, _serverResources, _rooms);
+        Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled, 600), "the hangar button is off");
         Click(city, "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
         Frames(60);

@@ -235,8 +235,9 @@ public class MapTests
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<WorldMapAndNavigationController>());
     }
 
-    // Sails from the tavern's map; the world map's dice (seeded from the clock) roll a calm jump (no event on the town-city edge).
-    static void SailFromTheTavern(string _nodeSku)
+    // Sails from the tavern's map, the world map's dice (which the game seeds from the clock) seeded: a calm jump on the town-city edge, or
+    // enemy_001 for the main mission's battle.
+    internal static void SailFromTheTavern(string _nodeSku)
     {
         typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
         SailTo(OpenMapFromTheTavern(), _nodeSku);

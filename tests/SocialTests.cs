@@ -295,8 +295,7 @@ public class SocialTests
     [Fact]
     public void AFactionWarJoinedFromTheArenaScoresPvPWinsAndRewardsTheLeadingFaction()
     {
-        Land(true);
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars); // the player has had the wars' tutorial
+        HangarTests.InTheCity(new[] { "TeachFactionsWars" }); // a player who has had the wars' tutorial
         RankingsPopup popup = OpenArena();
         FactionsManager factions = InstanceManager.FactionsManager;
         FactionShown<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
@@ -327,8 +326,7 @@ public class SocialTests
     [Fact]
     public void AFactionWarCannotBeJoinedFromTheArenaAfterItsDeadline()
     {
-        Land(true);
-        InstanceManager.FlowManager.PersistFinishTutorial(FlowManager.ETutorialType.TeachFactionsWars);
+        HangarTests.InTheCity(new[] { "TeachFactionsWars" });
         FactionWarAsked();
         TimePasses(7 * 24 * 3600 - 1800);
         RankingsPopup popup = OpenArena();

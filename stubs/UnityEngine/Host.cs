@@ -162,6 +162,7 @@ namespace UnityEngine
             Time.unscaledTime += FrameDelta;
             RunStarts();
             Call("FixedUpdate");
+            Physics.Step();
             Resume(1);
             Call("Update");
             List<Invocation> due = invokes.FindAll(v => v.at <= Time.time);

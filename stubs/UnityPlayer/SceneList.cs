@@ -252,6 +252,8 @@ public static class SceneList
             slot.parentShip = view;
             view.slots.Add(slot);
         }
+        // The ship's body is the target that another ship's strike collides with.
+        Host.PrefabScript<ShipTarget>(view.shipBody);
         // A wrecked ship explodes over an area of its hull, with an explosion's particles.
         Host.PrefabChild(view.OnDestroyExplosionsRoot, "area");
         view.explosionParticles.Add(Resources.Load("Prefabs/Particles/ship_explosion") as GameObject);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.dll): colliders, rigidbodies and ray casts against the colliders' bounds.
+// Stand-in for the Unity engine (UnityEngine.dll): colliders, rigidbodies, ray casts against the colliders' bounds and the triggers' contacts.
 using System;
 using System.Collections.Generic;
 
@@ -174,6 +174,36 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return RaycastAll(ray, maxDistance, layerMask).Length > 0;
+        }
+
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        // The physics step after FixedUpdate: two triggers (one of them on a rigidbody, not the same) that come to overlap each tell their own
+        // object and their rigidbody's OnTriggerEnter with the other.
+        internal static void Step()
+        {
+            Collider[] triggers = Array.FindAll(Object.FindObjectsOfType<Collider>(), c => c.enabled && c.isTrigger);
+            HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < triggers.Length; i++)
+            {
+                for (int j = i + 1; j < triggers.Length; j++)
+                {
+                    Collider a = triggers[i], b = triggers[j];
+                    Rigidbody ra = a.GetComponentInParent<Rigidbody>(), rb = b.GetComponentInParent<Rigidbody>();
+                    if (ra == rb || !a.bounds.Intersects(b.bounds)) continue;
+                    now.Add((a, b));
+                    if (touching.Contains((a, b))) continue;
+                    Enter(a, ra, b);
+                    Enter(b, rb, a);
+                }
+            }
+            touching = now;
+        }
+
+        static void Enter(Collider _collider, Rigidbody _body, Collider _other)
+        {
+            _collider.gameObject.SendMessage("OnTriggerEnter", _other, SendMessageOptions.DontRequireReceiver);
+            if (_body != null && _body.gameObject != _collider.gameObject) _body.gameObject.SendMessage("OnTriggerEnter", _other, SendMessageOptions.DontRequireReceiver);
         }
     }
 }

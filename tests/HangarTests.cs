@@ -27,13 +27,25 @@ public class HangarTests
         Assert.True(GameRun.TickUntil(() => UnityEngine.Object.FindObjectOfType<CityUI>() != null), "the user did not land in the city");
     }
 
-    // A player who has played before lands in the city. The server (offline: the game's offline network) holds the player as it would after some
-    // play (the ship docked in the city, the first two main missions completed, the city's and the hangar's tutorials played), with _sc, _pc
-    // more currency and _rooms more rooms than a new player's, its ship back from a battle with _hpLost HP less, repairing.
-    internal static CityUI LandInTheCity(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, params string[] _rooms)
+    // A player who has played before starts the game again: the server (offline: the game's offline network) holds the player as it would after
+    // some play, the tutorials _played played, and what _state sets of the user and flags.
+    internal static void ReturningPlayer(bool _online, string _serverResources, IEnumerable<string> _played, Action<JsonObject, JsonObject> _state)
     {
         GameRun.Land(_online, _serverResources);
         GameRun.ChangeState(_online, (user, flags) =>
+        {
+            flags["tutorial"] = new JsonObject(_played.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
+            _state(user, flags);
+        });
+        GameRun.LandAgain(_online);
+    }
+
+    // A returning player lands in the city (the ship docked there, the first two main missions completed, the city's and the hangar's tutorials
+    // played, and _tutorials), with _sc, _pc more currency and _rooms more rooms than a new player's, its ship back from a battle with _hpLost HP
+    // less, repairing.
+    internal static CityUI LandInTheCity(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, string[] _tutorials = null, params string[] _rooms)
+    {
+        ReturningPlayer(_online, _serverResources, new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Concat(_tutorials ?? new string[0]), (user, flags) =>
         {
             user["softCurrency"] = L(user["softCurrency"]) + _sc;
             user["premiumCurrency"] = L(user["premiumCurrency"]) + _pc;
@@ -47,10 +59,9 @@ public class HangarTests
                 ship["startRepairingTime"] = InstanceManager.RequestNetwork.GetServerTime() * 1000;
             }
             flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
-            flags["tutorial"] = new JsonObject(new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Select(t => KeyValuePair.Create(t, (JsonNode)"1")));
         });
-        StartsAgain(_online);
-        CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
+        CityUI city = null;
+        Assert.True(GameRun.TickUntil(() => (city = UnityEngine.Object.FindObjectOfType<CityUI>()) != null), "the user did not land in the city");
         // Online, the city first shows the day's new daily missions in the inbox; the player closes it.
         PopupInbox inbox = null;
         Assert.True(!_online || GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
@@ -62,7 +73,7 @@ public class HangarTests
     // That player walks from the city into its hangar.
     internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, params string[] _rooms)
     {
-        Click(LandInTheCity(_sc, _pc, _serverResources, _online, _hpLost, _rooms), "OnHangarBtn");
+        Click(LandInTheCity(_sc, _pc, _serverResources, _online, _hpLost, null, _rooms), "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
         Frames(60);
         return hangar;

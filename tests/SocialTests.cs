@@ -249,9 +249,7 @@ public class SocialTests
     // A player who has had the factions wars' tutorial (the server keeps it played) starts again.
     static void HadTheWarsTutorial()
     {
-        Land(true);
-        GameRun.ServerPlayer.Flags["tutorial"] = new JsonObject { ["TeachFactionsWars"] = "1" };
-        LandAgain(true);
+        HangarTests.LandInTheCity(_tutorials: new[] { "TeachFactionsWars" });
     }
 
     // The player taps the arena's factions tab: the widget it shows for the faction.

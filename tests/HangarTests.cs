@@ -42,8 +42,8 @@ public class HangarTests
 
     // A returning player lands in the city (the ship docked there, the first two main missions completed, the city's and the hangar's tutorials
     // played, and _tutorials), with _sc, _pc more currency and _rooms more rooms than a new player's, its ship back from a battle with _hpLost HP
-    // less, repairing.
-    internal static CityUI LandInTheCity(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, string[] _tutorials = null, params string[] _rooms)
+    // less, repairing, and what _state sets.
+    internal static CityUI LandInTheCity(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, string[] _tutorials = null, Action<JsonObject, JsonObject> _state = null, params string[] _rooms)
     {
         ReturningPlayer(_online, _serverResources, new[] { "TeachTavern", "TeachShop", "TeachArena", "TeachFleet", "EditShip", "UpgradeShip" }.Concat(_tutorials ?? new string[0]), (user, flags) =>
         {
@@ -59,6 +59,7 @@ public class HangarTests
                 ship["startRepairingTime"] = InstanceManager.RequestNetwork.GetServerTime() * 1000;
             }
             flags["worldMap"] = new JsonObject { ["node"] = "node_city" };
+            _state?.Invoke(user, flags);
         });
         CityUI city = null;
         Assert.True(GameRun.TickUntil(() => (city = UnityEngine.Object.FindObjectOfType<CityUI>()) != null), "the user did not land in the city");
@@ -73,7 +74,7 @@ public class HangarTests
     // That player walks from the city into its hangar.
     internal static NewHangarUI EnterHangar(long _sc = 0, long _pc = 0, string _serverResources = null, bool _online = true, int _hpLost = 0, params string[] _rooms)
     {
-        Click(LandInTheCity(_sc, _pc, _serverResources, _online, _hpLost, null, _rooms), "OnHangarBtn");
+        Click(LandInTheCity(_sc, _pc, _serverResources, _online, _hpLost, null, null, _rooms), "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
         Frames(60);
         return hangar;

@@ -309,7 +309,7 @@ public class MiscTests
         ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true;
         try
         {
-            Land(true, GameRun.ServedWith("config.json", "{\"useSocialPlatforms\":\"true\"}"));
+            HangarTests.LandInTheCity(_serverResources: GameRun.ServedWith("config.json", "{\"useSocialPlatforms\":\"true\"}"));
             OtherPlayerOnFacebook("fb_2002");
             SignedInToFacebook(() =>
             {

@@ -41,7 +41,7 @@ public class PvPTests
     [Fact]
     public void ArenaFightToItsResultsBackToTheCityThenASecondFight()
     {
-        Land(true);
+        HangarTests.LandInTheCity();
         // The results show the league score the server keeps, and the elo it sent is the player's.
         RetreatedFight(OpenArena(), results =>
         {
@@ -62,7 +62,7 @@ public class PvPTests
     [Fact]
     public void OfflineArenaFightMeetsTheFakeEnemy()
     {
-        Land(false);
+        HangarTests.LandInTheCity(_online: false);
         OpenArena().OnFightBtn();
         PvPFlowManager pvp = InstanceManager.PvPFlowManager;
         Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 2000), "no PvP loading, state " + pvp.State);

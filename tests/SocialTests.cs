@@ -126,10 +126,7 @@ public class SocialTests
     [Fact]
     public void ADailyMissionFinishedInTheArenaIsRewardedFromTheInboxDailyTab()
     {
-        Land(true);
-        ShowDailyMissions();
-        ((PopupInbox)InstanceManager.PopupManager.GetLastPopup()).OnCloseButton();
-        Ticks(30);
+        HangarTests.LandInTheCity();
         // Five PvP battles fought to their end in the arena finish the mission of five: after the fifth, the game opens the inbox's daily tab.
         RankingsPopup arena = OpenArena();
         for (int i = 0; i < 4; i++)
@@ -208,7 +205,7 @@ public class SocialTests
     [Fact]
     public void TheArenaLeaguesTabShowsTheLeagueJoinedThenPromotionAndDemotion()
     {
-        Land(true);
+        HangarTests.LandInTheCity();
         PopupLeagues page = ArenaLeagues();
         Assert.Equal(3, page.leaguesInfoWidgetsGO.GetComponentsInChildren<LeagueWidgetInfo>().Length);
         page.OnShowLeaguesInfo();
@@ -235,7 +232,7 @@ public class SocialTests
     [Fact]
     public void TheArenaRefusesAFightWhenTheLeagueSeasonIsAlmostOver()
     {
-        Land(true);
+        HangarTests.LandInTheCity();
         LeagueBattle(true, 100);
         ArenaLeagues();
         TimePasses(7 * 24 * 3600 - 200);
@@ -261,12 +258,12 @@ public class SocialTests
         return widget;
     }
 
-    // The player walks out of the tavern into the city and taps its arena button: the rankings popup opens on the tab the game picks.
+    // The player taps the city's arena button, once the game turns it on: the rankings popup opens on the tab the game picks.
     internal static RankingsPopup OpenArena()
     {
-        if (InstanceManager.FlowManager.GetCurrentScene() == FlowManager.EScene.Tavern) HangarTests.Click(Object.FindObjectOfType<TavernUI>(), "OnExitBtn", (GameObject)null);
-        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<CityUI>() != null && GameRun.Landed, 600), "not in the city");
-        HangarTests.Click(Object.FindObjectOfType<CityUI>(), "OnArenaBtn");
+        CityUI city = null;
+        Assert.True(GameRun.TickUntil(() => (city = Object.FindObjectOfType<CityUI>()) != null && GameRun.Landed && city.arenaButton.IsEnabled, 600), "no arena button on in the city");
+        HangarTests.Click(city, "OnArenaBtn");
         Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 5000), "the arena popup did not open");
         Ticks(10);
         return (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
@@ -347,13 +344,14 @@ public class SocialTests
     public void TheArenaPopupFillsItsGlobalRegionAndFriendsRankings()
     {
         // The player, named Me, starts again; another player, of another country, is stronger.
-        Land(true);
-        GameRun.ServerPlayer.User["userName"] = "Me";
-        server::GameServer.Player rival = MiscTests.OtherPlayerOnFacebook("fb_2002");
-        rival.User["userName"] = "Rival";
-        rival.User["elo"] = 1500;
-        rival.User["country"] = "zz";
-        LandAgain(true);
+        HangarTests.LandInTheCity(_state: (user, flags) =>
+        {
+            user["userName"] = "Me";
+            server::GameServer.Player rival = MiscTests.OtherPlayerOnFacebook("fb_2002");
+            rival.User["userName"] = "Rival";
+            rival.User["elo"] = 1500;
+            rival.User["country"] = "zz";
+        });
         ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true; // signed in to the platform: friends are shown
         RankingsPopup popup = OpenArena();
         Tap(popup.topPlayerTab);

@@ -66,8 +66,6 @@ public class BattleTests
         me = InstanceManager.RequestNetwork.i_uid;
         _fight = new GameObject("fight").AddComponent<Fight>();
         ShipData enemyData = ShipData.GetShipDataBySku("enemy_001");
-        // The new ship holds only its special: the player fits the rooms of the enemy's layout (blasters, shield).
-        InstanceManager.MyUserData.currentShip.ApplyRoomDistribution(enemyData);
         _mine = Ship(InstanceManager.MyUserData.currentShip, me);
         _enemy = Ship(enemyData, ENEMY);
         OfflineAuthorizationService auth = new OfflineAuthorizationService();

@@ -118,11 +118,18 @@ public static class SceneList
         Host.BlankContent[typeof(UICamera)] = c => c.gameObject.AddComponent<Camera>().orthographic = true;
         // A button's line animation plays on its own sprite.
         Host.BlankContent[typeof(ButtonLineAnimation)] = c => c.gameObject.AddComponent<UISprite>();
-        // The missions log's rows show a mission each.
-        Host.BlankContent[typeof(MissionsLog)] = c => { Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).mainMissionInfoPrefab); Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).sideMissionInfoPrefab); };
+        // The missions log's rows show a mission each; a side mission's row, a box as wide as the log, is swiped away to remove it.
+        Host.BlankContent[typeof(MissionsLog)] = c =>
+        {
+            Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).mainMissionInfoPrefab);
+            Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).sideMissionInfoPrefab).m_DragToRemove = true;
+            Host.PrefabScript<BoxCollider>(((MissionsLog)c).sideMissionInfoPrefab).size = new Vector3(512f, 128f, 1f);
+        };
         // The jump's lightning spans its limits (start, end, height); the minimap draws its path with a line material.
         Host.BlankContent[typeof(LightningController)] = c => ((LightningController)c).limits = new[] { "start", "end", "height" }.Select(n => Host.PrefabChild(c.gameObject, n).transform).ToArray();
         Host.BlankContent[typeof(WorldMinimapController)] = c => ((WorldMinimapController)c).lineMaterial = new Material(Shader.Find("Sprites/Default"));
+        // A mission's bookmark on the map plays its presentation with its tween, which tells it when it has played.
+        Host.BlankContent[typeof(MapNodeBookmark)] = c => EventDelegate.Add(((MapNodeBookmark)c).animTween.onFinished, new EventDelegate((MapNodeBookmark)c, "OnBookmarkPresentationDone"));
         Host.RuntimeFields.Add("EditShipSlot.asignedButton");
         Host.RuntimeFields.Add("RoomButton.editShipUI");
         Host.InactiveRoots.Add(typeof(ExternalViewUI));
@@ -159,7 +166,8 @@ public static class SceneList
                 Host.PrefabScript<UILabel>(Host.PrefabChild(r, "Amount"));
             }
         }
-        // A speech's character view and the background of its bodies slide in with their tweens; the options body's option view carries its script.
+        // A speech's character view and the background of its bodies slide in with their tweens, a reward body's currency scales in; the options
+        // body's option view carries its script.
         if (go.name == "SpeechViewCharacterOnLeft")
         {
             Host.PrefabScript<SpeechEnterExitStrategy>(go);
@@ -168,6 +176,7 @@ public static class SceneList
         SpeechBodyView body = go.GetComponent<SpeechBodyView>();
         if (body != null) Host.PrefabScript<TweenPosition>(body.background.gameObject);
         if (body is SpeechBodyOptionsSetView) Host.PrefabScript<SpeechBodyOptionView>(((SpeechBodyOptionsSetView)body).optionViewPrefab);
+        if (body is SpeechBodyRewardView) Host.PrefabScript<TweenScale>(((SpeechBodyRewardView)body).currencyRoot);
         // A language's flag answers a tap and shows its background, image and name.
         LanguagesUI languages = go.GetComponent<LanguagesUI>();
         if (languages != null)

@@ -14,7 +14,7 @@ public class FlowManager : EventListener
 		BattleEnergyAndShoot, BattleSpecialRoom, BattleRandomSpecialRoom, BattleSpecialStrike, ExtraPlunder
 	}
 
-	public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, TeachFactionsWars, TeachFleet, WelcomePopup, StarterPack }
+	public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, TeachFactionsWars, TeachFleet, WelcomePopup, StarterPack, OfferMainMission }
 	public enum EBattleBackground { Suburbs, Dunes, Ashlands }
 	public enum EGoToLatestHangarReason { None, Defeat, Retreat }
 	public enum EProcessBackButtonResult { CHECK_OTHERS, CAN_PROCEED, QUIT_APPLICATION, DO_NOTHING }
@@ -603,6 +603,8 @@ public class FlowManager : EventListener
 		{
 			case EFlowTask.CompleteMission:
 				return settlement && !string.IsNullOrEmpty(Session.Instance.NodeSku) && InstanceManager.MyUserData.missionData.NeedsToShowMissionCompletedInNode(Session.Instance.NodeSku);
+			case EFlowTask.OfferMainMission:
+				return settlement && InstanceManager.MyUserData.missionData.NeedsMainMissionToBeOffered() && InstanceManager.MyUserData.missionData.GetMainMission().NodeStartSku == Session.Instance.NodeSku;
 			case EFlowTask.GoToLatestHangar:
 				return _scene == EScene.City && latestHangarReason != EGoToLatestHangarReason.None;
 			case EFlowTask.WelcomePopup:
@@ -631,6 +633,12 @@ public class FlowManager : EventListener
 			case EFlowTask.CompleteMission:
 				List<Mission> done = InstanceManager.MyUserData.missionData.GetMissionsCompletedInNodeSku(Session.Instance.NodeSku);
 				return done != null && done.Count > 0 ? tm.GetCompleteMissionTask(done[0].Id) : null;
+			case EFlowTask.OfferMainMission:
+				Mission main = InstanceManager.MyUserData.missionData.GetMainMission();
+				TasksBatch offer = tm.GetTasksBatch();
+				offer.EnqueueTask(tm.GetPresentMissionTask(main));
+				offer.EnqueueTask(tm.GetAcceptMainMissionTask(main.Id));
+				return offer;
 			case EFlowTask.GoToLatestHangar:
 				EGoToLatestHangarReason reason = latestHangarReason;
 				latestHangarReason = EGoToLatestHangarReason.None;

@@ -131,27 +131,37 @@ public class BattleTests
     // A battle in the world map scene: the ship sails from the tavern's map and the jump's battle event brings the enemy;
     // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
     // With _tutorialSteps, the battle tutorials before the _played-th are played, and the player waits, tapping nothing, at the tutorial's steps _waitAt.
-    static PvPFightManager SceneBattle(bool _fire, out string _log, List<int> _tutorialSteps = null, int _played = 0, int[] _waitAt = null)
+    internal static PvPFightManager SceneBattle(bool _fire, out string _log, List<int> _tutorialSteps = null, int _played = 0, int[] _waitAt = null)
     {
         SailIntoTheMissionsBattle(_tutorialSteps == null ? 4 : _played);
         return FightToTheEnd(_fire, out _log, _tutorialSteps, _waitAt);
     }
 
     // A player who has played the first _played battle tutorials starts again in the town's tavern, the first main mission accepted and presented
-    // (running), the ship upgraded a level above the enemy's (its rooms those of its default distribution, the enemy's layout); the ship sails
-    // from the tavern's map on the mission, whose last jump (town to city) is a battle.
-    static void SailIntoTheMissionsBattle(int _played)
+    // (running), the ship upgraded a level above the enemy's (or _ship; its rooms those of its default distribution, the enemy's layout); the ship
+    // sails from the tavern's map on the mission, whose last jump (town to city) is a battle.
+    internal static void SailIntoTheMissionsBattle(int _played, string _ship = "ship_fighter_2", string _serverResources = null)
     {
-        HangarTests.ReturningPlayer(true, null, Enumerable.Range(0, _played).Select(i => (FlowManager.ETutorialType.BattleEnergyAndShoot + i).ToString()), (user, flags) =>
+        HangarTests.ReturningPlayer(true, _serverResources, Enumerable.Range(0, _played).Select(i => (FlowManager.ETutorialType.BattleEnergyAndShoot + i).ToString()), (user, flags) =>
         {
-            user["ships"][0]["sku"] = "ship_fighter_2";
+            user["ships"][0]["sku"] = _ship;
             user["missions"] = JsonNode.Parse("{\"mainMission\":{\"sku\":\"mission_main_001\",\"state\":\"RUNNING\"}}");
         });
         MapTests.SailFromTheTavern("node_city");
     }
 
+    // A player who has played the battle tutorials and the extra plunder's wins the mission's battle (with _ship, against the served
+    // _serverResources): the plunder popup offers its extra boxes.
+    internal static PopupPlunder WinTheExtraPlunder(string _ship = "ship_fighter_2", string _serverResources = null)
+    {
+        string log;
+        SailIntoTheMissionsBattle(5, _ship, _serverResources);
+        FightToTheEnd(true, out log);
+        return Plunder();
+    }
+
     // The jump's battle: the enemy comes and the player fights (with _fire) to the battle's end.
-    static PvPFightManager FightToTheEnd(bool _fire, out string _log, List<int> _tutorialSteps = null, int[] _waitAt = null)
+    internal static PvPFightManager FightToTheEnd(bool _fire, out string _log, List<int> _tutorialSteps = null, int[] _waitAt = null)
     {
         PvPFightManager fight = null;
         Assert.True(GameRun.TickUntil(() => (fight = Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.WAIT_START, 300), "the enemy did not come");
@@ -210,11 +220,18 @@ public class BattleTests
         Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + reward.amount, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
     }
 
-    // The end of a won battle: the plunder popup, whose free box the player opens before closing it.
-    static void TakeThePlunder()
+    // The end of a won battle: the plunder popup.
+    internal static PopupPlunder Plunder()
     {
         PopupPlunder plunder = null;
         Assert.True(GameRun.TickUntil(() => (plunder = Object.FindObjectOfType<PopupPlunder>()) != null, 600), "no plunder");
+        return plunder;
+    }
+
+    // The plunder popup, whose free box the player opens before closing it.
+    internal static void TakeThePlunder()
+    {
+        PopupPlunder plunder = Plunder();
         plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
         Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the box did not open");
         plunder.OnCloseClicked(plunder.gameObject);

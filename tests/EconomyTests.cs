@@ -188,33 +188,23 @@ public class EconomyTests
         Assert.False(InstanceManager.AdsManager.Zones_IsEntitledToAd(AdsManager.EZone.ShipRepair));
     }
 
-    // The victory's plunder popup, with its extra plunder offered, opened as the battle's end view opens it.
-    static PopupPlunder OpenPlunder()
-    {
-        // After a battle the server's ads answer is long in; here the popup waits for it.
-        Assert.True(GameRun.TickUntil(() => InstanceManager.AdsManager.IsReady, 3000), "no ads answer");
-        PopupPlunder popup = null;
-        InstanceManager.PopupFactory.GetPopupPlunderAsync(p => popup = (PopupPlunder)p);
-        Assert.True(GameRun.TickUntil(() => popup != null, 300));
-        popup.SetCreationMode(global::Popup.ECreationMode.Instantiated);
-        popup.SetupPlunder(true, false, "1");
-        InstanceManager.PopupManager.EnqueuePopup(popup);
-        return popup;
-    }
-
     static PlunderBox Box(PopupPlunder _popup, int _i) { return ((PlunderBox[])Field(_popup, "plunderBoxes"))[_i]; }
 
     [Fact]
     public void AdCapReachedRefusesTheNextAd()
     {
+        // The victory's plunder offers its extra box for an ad; the player watches it.
         MoPub.TestFill = true;
-        Land(true);
-        PopupPlunder popup = OpenPlunder();
+        PopupPlunder popup = BattleTests.WinTheExtraPlunder();
         Assert.True(GameRun.TickUntil(() => Box(popup, 1).IsAdEnabled, 3000), "the plunder offers no ad");
         popup.OnPlunderButtonClickedEvent(Box(popup, 1).gameObject);
         Assert.True(GameRun.TickUntil(() => InstanceManager.PlunderManager.rewardData != null && Box(popup, 1).isCompleted, 3000));
-        Object.Destroy(popup.gameObject);
-        popup = OpenPlunder();
+        popup.OnCloseClicked(popup.gameObject);
+        // The ship sails on to the city, then back to the town: the next victory's plunder offers no ad.
+        MapTests.SailTo(MapTests.ArrivedAt("node_city"), "node_town");
+        string log;
+        BattleTests.FightToTheEnd(true, out log);
+        popup = BattleTests.Plunder();
         Frames(60);
         MoPub.TestFill = false;
         Assert.False(Box(popup, 1).IsAdEnabled);
@@ -265,18 +255,18 @@ public class EconomyTests
     [Fact]
     public void PlunderBoughtWithSoftCurrencyGivesBothRewards()
     {
-        Land(true);
-        PopupPlunder popup = OpenPlunder();
+        PopupPlunder popup = BattleTests.WinTheExtraPlunder();
+        long sc = User.softCurrency;
         Assert.True(GameRun.TickUntil(() => Box(popup, 1).IsAdEnabled, 3000));
         popup.OnPlunderButtonClickedEvent(Box(popup, 1).gameObject); // the ad has no fill: the box turns to soft currency
         Click(Popup<PopupMessage>(), "OnYes");
         Assert.True(GameRun.TickUntil(() => !Box(popup, 1).IsAdEnabled && !InstanceManager.PlunderManager.plunderInUse, 300));
-        Assert.Equal(500, User.softCurrency);
+        Assert.Equal(sc, User.softCurrency);
         popup.OnPlunderButtonClickedEvent(Box(popup, 1).gameObject);
         PlunderManager.RewardData[] rewards = null;
         GameRun.TickUntil(() => (rewards = InstanceManager.PlunderManager.rewardData) != null && rewards[1].amount > 0
-            && User.softCurrency == 500 - 200 + rewards[0].amount + rewards[1].amount, 3000);
+            && User.softCurrency == sc - 200 + rewards[0].amount + rewards[1].amount, 3000);
         Assert.InRange(rewards[1].amount, 50, 150);
-        Assert.Equal(500 - 200 + rewards[0].amount + rewards[1].amount, User.softCurrency);
+        Assert.Equal(sc - 200 + rewards[0].amount + rewards[1].amount, User.softCurrency);
     }
 }

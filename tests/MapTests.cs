@@ -28,40 +28,61 @@ public class MapTests
     [Fact]
     public void MainMissionIsAcceptedRunAndCompleted()
     {
+        // A new player lands in the town's tavern, where the first main mission starts: the captain offers it, the player says yes.
         MissionData md = Land(true);
         Mission main = md.GetMainMission();
         Assert.Equal("mission_main_001", main.Sku);
         Assert.True(md.NeedsMainMissionToBeOffered());
-        long sc = InstanceManager.MyUserData.softCurrency;
-        md.AcceptMainMission(main.Id, false);
+        TakeTheMainMission(md);
         Assert.Equal(Mission.EState.Accepted, main.State);
-        md.MarkMissionAsPresented(main);
+        // The map presents it and it runs; the ship sails on it to the city, wins its battle and docks there: the mission is completed.
+        SailFromTheTavern("node_city");
         Assert.Equal(Mission.EState.Running, main.State);
-        md.CompleteMission(main.Id);
+        string log;
+        BattleTests.FightToTheEnd(true, out log);
+        BattleTests.TakeThePlunder();
+        WorldMapAndMissionsController map = ArrivedAt("node_city");
+        long sc = InstanceManager.MyUserData.softCurrency;
+        Dock(map);
+        Assert.True(GameRun.TickUntil(() => md.HasMainMissionBeenCompleted("mission_main_001"), 600), "the mission was not completed");
         Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
-        Assert.True(md.HasMainMissionBeenCompleted("mission_main_001"));
         Assert.Equal("mission_main_002", md.GetMainMission().Sku);
         Assert.Equal(33, md.GetProgressInCurrentChapter(false));
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
-        Assert.Equal(sc + 100, (long)GameRun.ServerPlayer.User["softCurrency"]);
+        Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + 100, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
+    }
+
+    // The captain offers the main mission where it starts (a new player's: in the town's tavern, at landing); the player says yes.
+    internal static void TakeTheMainMission(MissionData _md)
+    {
+        HangarTests.Click(MiscTests.ShowSpeechOptions(() => { }, 1)[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => _md.GetMainMission().HasBeenAccepted(), 600), "the main mission was not taken");
+    }
+
+    // A new player lands in the town's tavern and takes the main mission the captain offers there.
+    internal static MissionData LandAndTakeTheMainMission(bool _online)
+    {
+        MissionData md = Land(_online);
+        TakeTheMainMission(md);
+        return md;
     }
 
     [Fact]
     public void SideMissionWhoseRequirementIsNotMetIsNotOffered()
     {
-        Land(false);
+        LandAndTakeTheMainMission(false);
         TavernUI tavern;
         Assert.DoesNotContain(TavernCandidates(out tavern), m => m.Sku == "mission_side_map");
         FirstMainMissionCompleted();
         Assert.Contains(TavernCandidates(out tavern), m => m.Sku == "mission_side_map");
     }
 
-    // The player, whose first main mission the game's offline network keeps completed, starts again.
-    static void FirstMainMissionCompleted()
+    // The player, whose first main mission the server (offline: the game's offline network) keeps completed, starts again.
+    static void FirstMainMissionCompleted(bool _online = false)
     {
-        GameRun.ChangeState(false, (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}"));
-        GameRun.LandAgain(false);
+        GameRun.ChangeState(_online, (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}"));
+        GameRun.LandAgain(_online);
     }
 
     internal static List<Mission> TavernCandidates(out TavernUI _tavern)
@@ -91,41 +112,70 @@ public class MapTests
     [Fact]
     public void TavernSideMissionIsPickedRunAndCompleted()
     {
-        MissionData md = Land(true);
+        // A player who has completed the first main mission starts again in the town's tavern and takes a side mission there.
+        Land(true);
+        FirstMainMissionCompleted(true);
+        MissionData md = InstanceManager.MyUserData.missionData;
         TavernUI tavern;
         Mission candidate = TavernCandidates(out tavern).Find(m => m.Sku == "mission_side_002");
         MissionPointerView pointer = Pointer(tavern, candidate);
         Assert.Equal(candidate.DifficultyColor, pointer.difficultyIcon.color);
-        long sc = InstanceManager.MyUserData.softCurrency;
         TakeTheOffer(tavern, candidate);
         Assert.False(pointer.IsEnabled);
         Assert.Equal(1, md.GetSideMissionsRunningAmount());
         Mission running = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
         Assert.Equal("mission_side_002", running.Sku);
+        Assert.Equal("node_city", running.NodeDestinationSku);
         GameRun.TickUntil(() => ServerMissions().Contains("mission_side_002"), 5000);
         long reward = running.GetSuccessRewardTransaction().GetOriginalSoftCurrency();
-        md.MarkMissionAsPresented(running);
-        md.CompleteMission(running.Id);
-        Assert.Equal(0, md.GetSideMissionsRunningAmount());
+        // The map presents it and it runs; the ship sails to its destination, wins the battle on the way and docks there: it is completed.
+        SailFromTheTavern("node_city");
+        Assert.Equal(Mission.EState.Running, running.State);
+        string log;
+        BattleTests.FightToTheEnd(true, out log);
+        BattleTests.TakeThePlunder();
+        WorldMapAndMissionsController map = ArrivedAt("node_city");
+        long sc = InstanceManager.MyUserData.softCurrency;
+        Dock(map);
+        Assert.True(GameRun.TickUntil(() => md.GetSideMissionsRunningAmount() == 0, 600), "the mission was not completed");
         Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
         GameRun.TickUntil(() => !ServerMissions().Contains("mission_side_002"), 5000);
         Assert.DoesNotContain("mission_side_002", ServerMissions());
-        Assert.Equal(sc + reward, (long)GameRun.ServerPlayer.User["softCurrency"]);
+        Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + reward, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
     }
 
     [Fact]
     public void CancelledSideMissionIsOfferedAgain()
     {
-        MissionData md = Land(true);
+        MissionData md = LandAndTakeTheMainMission(true);
         TavernUI tavern;
         Mission candidate = TavernCandidates(out tavern)[0];
         TakeTheOffer(tavern, candidate);
         GameRun.TickUntil(() => ServerMissions().Contains(candidate.Sku), 5000);
-        md.CancelSideMissionByServerId(md.GetSideMissionServerIds()[0], true);
+        // In the missions log the player swipes the mission's row away, then taps its cross.
+        long id = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]).Id;
+        OpenMapFromTheTavern();
+        MissionInfoInLogView row = Array.Find(UnityEngine.Object.FindObjectsOfType<MissionInfoInLogView>(), r => Field<long>(r, "missionId") == id);
+        SwipeLeft(row);
+        Assert.True(GameRun.TickUntil(() => Field<object>(row, "_viewState").ToString() == "REMOVE_CONFIRMATION", 300), "the row shows no cross");
+        HangarTests.Click(row, "CancelMission");
         Assert.Equal(0, md.GetSideMissionsRunningAmount());
         Assert.True(candidate.CanBeAccepted());
         GameRun.TickUntil(() => !ServerMissions().Contains(candidate.Sku), 5000);
         Assert.DoesNotContain(candidate.Sku, ServerMissions());
+    }
+
+    // A fast swipe to the left on a row, as NGUI tells it to the object under the finger: its drag starts, moves and ends, a frame apart.
+    static void SwipeLeft(MonoBehaviour _row)
+    {
+        Vector2 delta = new Vector2(-300f, 0f);
+        UICamera.currentTouch.totalDelta = delta;
+        HangarTests.Click(_row, "OnDragStart");
+        HangarTests.Frames(1);
+        HangarTests.Click(_row, "OnDrag", delta);
+        HangarTests.Frames(1);
+        HangarTests.Click(_row, "OnDragEnd");
+        UICamera.currentTouch.totalDelta = Vector2.zero;
     }
 
     // The tavern's map button (its running log's) opens the map and its missions log once the tavern shows its buttons.
@@ -137,10 +187,11 @@ public class MapTests
         return OpenedMap();
     }
 
+    // The map opens and presents the missions it has to present.
     static WorldMapAndMissionsController OpenedMap()
     {
         WorldMapAndMissionsController map = null;
-        Assert.True(GameRun.TickUntil(() => (map = UnityEngine.Object.FindObjectOfType<WorldMapAndMissionsController>()) != null && map.IsOpen(), 300), "the map did not open");
+        Assert.True(GameRun.TickUntil(() => (map = UnityEngine.Object.FindObjectOfType<WorldMapAndMissionsController>()) != null && map.IsOpen() && !Field<bool>(map, "isPresentingMissions"), 300), "the map did not open");
         return map;
     }
 
@@ -269,9 +320,14 @@ public class MapTests
     static CityUI EnterCity()
     {
         SailFromTheTavern("node_city");
-        WorldMapAndMissionsController map = ArrivedAt("node_city");
-        Assert.True(GameRun.TickUntil(() => map.btnDock.gameObject.activeInHierarchy, 100), "no Dock button");
-        HangarTests.Click(map, "DockInNode");
+        return Dock(ArrivedAt("node_city"));
+    }
+
+    // The player taps the Dock button the map shows at the ship's node: the city.
+    static CityUI Dock(WorldMapAndMissionsController _map)
+    {
+        Assert.True(GameRun.TickUntil(() => _map.btnDock.gameObject.activeInHierarchy, 100), "no Dock button");
+        HangarTests.Click(_map, "DockInNode");
         CityUI city = null;
         Assert.True(GameRun.TickUntil(() => (city = UnityEngine.Object.FindObjectOfType<CityUI>()) != null, 600), "the city was not entered");
         return city;
@@ -344,7 +400,7 @@ public class MapTests
     [Fact]
     public void MissionLogListsTheMissionsAndRunsAnAccumulativeOne()
     {
-        MissionData md = Land(true);
+        MissionData md = LandAndTakeTheMainMission(true);
         TavernUI tavern;
         Mission candidate = TavernCandidates(out tavern).Find(m => m.IsAccumulative);
         TakeTheOffer(tavern, candidate);

@@ -85,7 +85,7 @@ public class MiscTests
     [Fact]
     public void DecliningTheOfferOfATavernsTableInItsSpeechTakesNoMission()
     {
-        Land(false);
+        MapTests.LandAndTakeTheMainMission(false);
         TavernUI tavern;
         Mission candidate = MapTests.TavernCandidates(out tavern)[0];
         MissionPointerView pointer = MapTests.Pointer(tavern, candidate);
@@ -328,15 +328,21 @@ public class MiscTests
     }
 
     [Fact]
-    public void SharingAVictoryOfTheCruiserSignsInAndPostsItToTheFeed()
+    public void SharingAVictoryOfTheCruiserPostsNothingWhenTheSignInIsCancelledThenSignsInAndPostsIt()
     {
-        // The player buys the cruiser and flies it.
-        HangarTests.BuyTheCruiser(HangarTests.EnterHangar());
-        Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.currentShip.sku == "ship_cruiser_1", 1000), "no cruiser");
+        // The server's config turns the social platforms and sharing on; the player, whose ship is the cruiser, wins the mission's battle and
+        // opens the plunder's free box: the share buttons show.
+        PopupPlunder plunder = BattleTests.WinTheExtraPlunder("ship_cruiser_1", GameRun.ServedWith("config.json", "{\"useSocialPlatforms\":\"true\",\"sharing\":\"true\"}"));
+        plunder.OnPlunderButtonClickedEvent(plunder.gameObject);
+        Assert.True(GameRun.TickUntil(() => plunder.facebookButton.activeInHierarchy, 600), "no share button");
+        // The Facebook sign-in is cancelled: nothing is posted.
+        plunder.ShareFacebook();
+        Host.Tick(60);
+        Assert.Contains("login", Facebook.Unity.FB.Calls);
+        Assert.DoesNotContain(Facebook.Unity.FB.Calls, c => c.StartsWith("share "));
+        // Signed in, the victory is posted.
         SignedInToFacebook(() =>
         {
-            PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
-            plunder.SetupPlunder(true, false, "3");
             plunder.ShareFacebook();
             Assert.True(GameRun.TickUntil(() => Facebook.Unity.FB.Calls.Contains("share " + InstanceManager.NewsFeedManager.NewsfeedUrl), 600), "nothing was posted");
             Assert.False(plunder.facebookButton.activeSelf);
@@ -405,13 +411,9 @@ public class MiscTests
     [Fact]
     public void TheTutorialFunnelKeepsItsStepOnTheNextStart()
     {
+        // The first speech, the captain's offer of the main mission in the town's tavern at landing: the funnel moves on and the server keeps its place.
         Land(true);
         TutorialFunnel funnel = InstanceManager.MetricsManager.tutorialFunnel;
-        Assert.Equal("01.02_speech_battle1", funnel.GetWaittingForStep());
-        // The first speech, from a tavern's table: the funnel moves on and the server keeps its place.
-        TavernUI tavern;
-        Mission first = MapTests.TavernCandidates(out tavern)[0];
-        HangarTests.Click(MapTests.Pointer(tavern, first), "OnClicked");
         Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "01.03_click_speech_battle1", 300), "the speech did not move the funnel");
         Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "2", 30000), "the server did not get the step");
         // The next start reads the step once the universe's flags are in.
@@ -464,18 +466,6 @@ public class MiscTests
     }
 
     [Fact]
-    public void NothingIsPostedWhenTheFacebookSignInIsCancelled()
-    {
-        Land(true);
-        PopupPlunder plunder = InstanceManager.PopupFactory.GetPopupPlunder();
-        plunder.SetupPlunder(true, false, "3");
-        plunder.ShareFacebook();
-        Host.Tick(60);
-        Assert.Contains("login", Facebook.Unity.FB.Calls);
-        Assert.DoesNotContain(Facebook.Unity.FB.Calls, c => c.StartsWith("share "));
-    }
-
-    [Fact]
     public void OfflineTheGraphicsKeepTheirDefaults()
     {
         Land(false);
@@ -487,22 +477,21 @@ public class MiscTests
     [Fact]
     public void AFinishedSideMissionIsRewardedAndClosedAfterItsSpeech()
     {
-        Land(false);
-        TavernUI tavern = Object.FindObjectOfType<TavernUI>();
-        FieldInfo candidates = typeof(TavernUI).GetField("candidateSideMissions", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.True(GameRun.TickUntil(() => candidates.GetValue(tavern) != null, 500), "no candidates");
-        Mission candidate = ((List<Mission>)candidates.GetValue(tavern)).Find(m => m.IsAccumulative);
-        typeof(TavernUI).GetMethod("PickCandidateSideMission", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tavern, new object[] { candidate });
+        // A returning player in the town's tavern has won two of the three battles that a side mission asks; the ship sails and wins the third.
+        HangarTests.ReturningPlayer(true, null, new string[0], (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"},"
+            + "\"sideMissions\":{\"0\":{\"missionId\":\"0\",\"sku\":\"mission_side_001\",\"state\":\"RUNNING\",\"accumCurrentAmount\":\"2\",\"speechSku\":\"speech_side_offer\"}}}"));
         MissionData md = InstanceManager.MyUserData.missionData;
-        Mission mission = md.GetSideMissionByServerId(md.GetSideMissionServerIds()[0]);
-        md.MarkMissionAsPresented(mission); // on the journey
-        mission.AccumCurrentAmount = mission.AccumTargetAmount; // the battles' kills, as WorldMapEvent counts them
-        long sc = InstanceManager.MyUserData.softCurrency;
+        Mission mission = md.GetSideMissionByServerId(0);
+        Assert.Equal(2, mission.AccumCurrentAmount);
         long reward = mission.GetRewardAccordingToResultTransaction().GetOriginalSoftCurrency();
-        // The navigation's speech of the completed mission: its reward body, then the batch rewarding and closing the mission.
-        mission.GetCompletedSpeechTask(true).Perform();
+        MapTests.SailFromTheTavern("node_city");
+        string log;
+        BattleTests.FightToTheEnd(true, out log);
+        BattleTests.TakeThePlunder();
+        long sc = InstanceManager.MyUserData.softCurrency;
+        // The navigation's speech of the completed mission: its reward body, whose tap rewards and closes the mission.
         SpeechBodyRewardView body = null;
-        Assert.True(GameRun.TickUntil(() => (body = Object.FindObjectOfType<SpeechBodyRewardView>()) != null, 300), "no reward shown");
+        Assert.True(GameRun.TickUntil(() => (body = Object.FindObjectOfType<SpeechBodyRewardView>()) != null, 600), "no reward shown");
         Host.Tick(120);
         body.OnTap();
         Assert.True(GameRun.TickUntil(() => md.GetSideMissionsRunningAmount() == 0, 600), "the mission was not closed");

@@ -38,12 +38,7 @@ public class MapTests
         // The map presents it and it runs; the ship sails on it to the city, wins its battle and docks there: the mission is completed.
         SailFromTheTavern("node_city");
         Assert.Equal(Mission.EState.Running, main.State);
-        string log;
-        BattleTests.FightToTheEnd(true, out log);
-        BattleTests.TakeThePlunder();
-        WorldMapAndMissionsController map = ArrivedAt("node_city");
-        long sc = InstanceManager.MyUserData.softCurrency;
-        Dock(map);
+        long sc = WinAndDockInTheCity();
         Assert.True(GameRun.TickUntil(() => md.HasMainMissionBeenCompleted("mission_main_001"), 600), "the mission was not completed");
         Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
         Assert.Equal("mission_main_002", md.GetMainMission().Sku);
@@ -51,6 +46,18 @@ public class MapTests
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
         Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + 100, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
+    }
+
+    // The ship, sailing to the city, wins the battle on the way, takes its plunder, arrives and docks there; the soft currency held on docking.
+    static long WinAndDockInTheCity()
+    {
+        string log;
+        BattleTests.FightToTheEnd(true, out log);
+        BattleTests.TakeThePlunder();
+        WorldMapAndMissionsController map = ArrivedAt("node_city");
+        long sc = InstanceManager.MyUserData.softCurrency;
+        Dock(map);
+        return sc;
     }
 
     // The captain offers the main mission where it starts (a new player's: in the town's tavern, at landing); the player says yes.
@@ -131,12 +138,7 @@ public class MapTests
         // The map presents it and it runs; the ship sails to its destination, wins the battle on the way and docks there: it is completed.
         SailFromTheTavern("node_city");
         Assert.Equal(Mission.EState.Running, running.State);
-        string log;
-        BattleTests.FightToTheEnd(true, out log);
-        BattleTests.TakeThePlunder();
-        WorldMapAndMissionsController map = ArrivedAt("node_city");
-        long sc = InstanceManager.MyUserData.softCurrency;
-        Dock(map);
+        long sc = WinAndDockInTheCity();
         Assert.True(GameRun.TickUntil(() => md.GetSideMissionsRunningAmount() == 0, 600), "the mission was not completed");
         Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
         GameRun.TickUntil(() => !ServerMissions().Contains("mission_side_002"), 5000);

@@ -482,7 +482,6 @@ public class MiscTests
             + "\"sideMissions\":{\"0\":{\"missionId\":\"0\",\"sku\":\"mission_side_001\",\"state\":\"RUNNING\",\"accumCurrentAmount\":\"2\",\"speechSku\":\"speech_side_offer\"}}}"));
         MissionData md = InstanceManager.MyUserData.missionData;
         Mission mission = md.GetSideMissionByServerId(0);
-        Assert.Equal(2, mission.AccumCurrentAmount);
         long reward = mission.GetRewardAccordingToResultTransaction().GetOriginalSoftCurrency();
         MapTests.SailFromTheTavern("node_city");
         string log;

@@ -181,7 +181,8 @@ public class HangarTests
         int price = ship.GetRepairPrice();
         Assert.Equal(2 * (ship.GetMaxHP() - ship.currentHP), price);
         Click(hangar, "OnSpeedUp");
-        Assert.Equal(500 - price, InstanceManager.MyUserData.softCurrency);
+        // The ship repairs a point a second by the clock: the click may come a point later, for 2 less.
+        Assert.InRange(500 - InstanceManager.MyUserData.softCurrency, price - 2, price);
     }
 
     // The player confirms the popup the game shows.

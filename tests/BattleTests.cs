@@ -150,8 +150,8 @@ public class BattleTests
         MapTests.SailFromTheTavern("node_city");
     }
 
-    // A player who has played the battle tutorials and the extra plunder's wins the mission's battle (with _ship, against the served
-    // _serverResources): the plunder popup offers its extra boxes.
+    // A player who has played the battle tutorials and the extra plunder's (long ago: the tutorial's premium box opens all three boxes)
+    // wins the mission's battle (with _ship, against the served _serverResources): the plunder popup offers its extra boxes.
     internal static PopupPlunder WinTheExtraPlunder(string _ship = "ship_fighter_2", string _serverResources = null)
     {
         string log;
@@ -210,14 +210,31 @@ public class BattleTests
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
         Assert.True((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
         Assert.DoesNotContain("Exception:", log);
-        // The end of battle: the plunder popup; the free box's reward lands in the player's soft currency, and on the server.
+        // The end of battle: the extra plunder's tutorial, whose premium box opens the three; their rewards land in the player's soft currency,
+        // and on the server, which records the tutorial as played.
         long sc = InstanceManager.MyUserData.softCurrency;
-        TakeThePlunder();
-        PlunderManager.RewardData reward = InstanceManager.PlunderManager.rewardData[0];
-        Assert.Equal("sc", reward.type);
-        Assert.True(reward.amount > 0);
-        Assert.Equal(sc + reward.amount, InstanceManager.MyUserData.softCurrency);
-        Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + reward.amount, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
+        FollowTheExtraPlunderTutorial();
+        long won = InstanceManager.PlunderManager.rewardData.Sum(r => r.type == "sc" && r.given ? r.amount : 0);
+        Assert.True(won > 0);
+        Assert.Equal(sc + won, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + won, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["tutorial"]?["ExtraPlunder"] != null, 300), "the tutorial was not recorded");
+    }
+
+    // The end of a battle won by a player who has played the battle tutorials but not the extra plunder's: the captain's speech, then the
+    // plunder popup with its extra boxes, whose tutorial shows the premium box (the other two off: the player has its gems); the player opens it.
+    static PopupPlunder FollowTheExtraPlunderTutorial()
+    {
+        SpeechBodyOptionView[] ok = MiscTests.ShowSpeechOptions(() => { }, 1);
+        Assert.Contains(Object.FindObjectsOfType<UILabel>(), l => l.text.Contains(Localization.Get("TID_SPEECH_TUTORIAL_EXTRA_PLUNDER").Substring(0, 30)));
+        HangarTests.Click(ok[0], "OnSelect");
+        PopupPlunder plunder = Plunder();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.ExtraPlunder, 300), "no extra plunder tutorial");
+        Assert.True(UISceneController.Instance.TutorialArrowIsVisible && UISceneController.Instance.IsTutorialCurtainOn, "the tutorial shows no box");
+        Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(i => EconomyTests.Box(plunder, i).GetComponent<VALLARAButton>().isEnabled));
+        plunder.OnPlunderButtonClickedEvent(EconomyTests.Box(plunder, 2).gameObject);
+        Assert.True(GameRun.TickUntil(() => (bool)typeof(PopupPlunder).GetField("boxesAreCompleted", Any).GetValue(plunder), 600), "the boxes did not open");
+        return plunder;
     }
 
     // The end of a won battle: the plunder popup.
@@ -293,7 +310,8 @@ public class BattleTests
         string log;
         SceneBattle(true, out log);
         // The first battle won, the ship sails on to the city, then back to the town: the dice bring the scene's next battle.
-        TakeThePlunder();
+        PopupPlunder plunder = FollowTheExtraPlunderTutorial();
+        plunder.OnCloseClicked(plunder.gameObject);
         MapTests.SailTo(MapTests.ArrivedAt("node_city"), "node_town");
         PvPFightManager fight = FightToTheEnd(false, out log);
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();

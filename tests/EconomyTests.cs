@@ -188,7 +188,7 @@ public class EconomyTests
         Assert.False(InstanceManager.AdsManager.Zones_IsEntitledToAd(AdsManager.EZone.ShipRepair));
     }
 
-    static PlunderBox Box(PopupPlunder _popup, int _i) { return ((PlunderBox[])Field(_popup, "plunderBoxes"))[_i]; }
+    internal static PlunderBox Box(PopupPlunder _popup, int _i) { return ((PlunderBox[])Field(_popup, "plunderBoxes"))[_i]; }
 
     [Fact]
     public void AdCapReachedRefusesTheNextAd()

@@ -500,14 +500,14 @@ public class FlowManager : EventListener
 			case ETutorialType.BattleSpecialRoom: return _atBattleStart && _isPvE && HasTutorialTypeBeenPlayed(ETutorialType.BattleEnergyAndShoot);
 			case ETutorialType.BattleRandomSpecialRoom: return _atBattleStart && _isPvE && HasTutorialTypeBeenPlayed(ETutorialType.BattleSpecialRoom);
 			case ETutorialType.BattleSpecialStrike: return !_atBattleStart && HasTutorialTypeBeenPlayed(ETutorialType.BattleEnergyAndShoot);
-			case ETutorialType.ExtraPlunder: return _isPvE && HasTutorialTypeBeenPlayed(ETutorialType.BattleEnergyAndShoot);
+			case ETutorialType.ExtraPlunder: return !_atBattleStart && _isPvE && !IsATutorialRunning() && HasTutorialTypeBeenPlayed(ETutorialType.BattleEnergyAndShoot);
 		}
 		return false;
 	}
 
 	public ETutorialType GetBattleTutorialTypeToStart(bool _isPvE, Mission.EStep _step, bool _atBattleStart)
 	{
-		ETutorialType[] order = { ETutorialType.BattleEnergyAndShoot, ETutorialType.BattleSpecialRoom, ETutorialType.BattleRandomSpecialRoom };
+		ETutorialType[] order = { ETutorialType.BattleEnergyAndShoot, ETutorialType.BattleSpecialRoom, ETutorialType.BattleRandomSpecialRoom, ETutorialType.ExtraPlunder };
 		foreach (ETutorialType t in order)
 		{
 			if (NeedsBattleTutorialTypeToStart(t, _isPvE, _step, _atBattleStart)) return t;

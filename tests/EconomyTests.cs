@@ -247,6 +247,7 @@ public class EconomyTests
         // The player starts the program again offline on the same data folder.
         LandAgain(false);
         Assert.Equal(1000, User.softCurrency);
+        Assert.Equal(ShipData.EState.IDLE, User.currentShip.CurrentState); // the ship keeps its state: the hangar offers its upgrade
         Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 3000);
         Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());

@@ -6,12 +6,23 @@ using static SocialTests;
 // The PvP arena: from the city's arena button to the battle scene over the real-time socket, its results and back.
 public class PvPTests
 {
+    // The player taps the fight button of the arena's leagues page; a league-joined screen is tapped away to the page that holds it.
+    internal static void TapFight(RankingsPopup _arena)
+    {
+        PopupLeagues page = null;
+        Assert.True(GameRun.TickUntil(() => (page = _arena.leaguesBody.GetComponentInChildren<PopupLeagues>()) != null && (page.mainPromotionUpGO.activeSelf || page.GetFightButton() != null), 3000), "no leagues page");
+        if (page.mainPromotionUpGO.activeSelf) HangarTests.Click(page, "OnPromotionUpTapScreen");
+        HangarTests.Frames(30);
+        Assert.True(page.GetFightButton() != null && page.GetFightButton().gameObject.activeInHierarchy && page.GetFightButton().isEnabled, "no fight button on");
+        HangarTests.Click(page, "OnFightButton");
+    }
+
     // The player taps fight in the arena: the VS popup searches, the socket names the bot flying a copy of the player's ship, the battle scene
     // fights; the player retreats through the HUD's button and the confirmation's yes (END_BATTLE goes over the socket). The results, once
     // _shown has looked at them, are tapped through.
     internal static void RetreatedFight(RankingsPopup _arena, System.Action<PopupPvPBattleResults> _shown = null)
     {
-        _arena.OnFightBtn();
+        TapFight(_arena);
         ArenaVSPopup vs = null;
         Assert.True(GameRun.TickUntil(() => (vs = InstanceManager.PopupManager.GetLastPopup() as ArenaVSPopup) != null, 100), "no VS popup");
         Assert.Equal(ArenaVSPopup.EMode.SEARCHING, vs.mode);
@@ -63,7 +74,7 @@ public class PvPTests
     public void OfflineArenaFightMeetsTheFakeEnemy()
     {
         HangarTests.LandInTheCity(_online: false);
-        OpenArena().OnFightBtn();
+        TapFight(OpenArena());
         PvPFlowManager pvp = InstanceManager.PvPFlowManager;
         Assert.True(GameRun.TickUntil(() => Host.ActiveScene == "PvPLoading", 2000), "no PvP loading, state " + pvp.State);
         Assert.Equal(PvPFlowManager.PvPFlowState.ENEMY_FOUND, pvp.State);

@@ -237,7 +237,7 @@ public class SocialTests
         ArenaLeagues();
         TimePasses(7 * 24 * 3600 - 200);
         RankingsPopup popup = (RankingsPopup)InstanceManager.PopupManager.GetLastPopup();
-        popup.OnFightBtn();
+        PvPTests.TapFight(popup);
         Ticks(10);
         Assert.IsType<PopupMessage>(InstanceManager.PopupManager.GetLastPopup());
         Assert.Equal(PvPFlowManager.PvPFlowState.NONE, InstanceManager.PvPFlowManager.State);

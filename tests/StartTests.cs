@@ -60,6 +60,7 @@ public class StartTests
         // The failed download is not taken for one: the start went on with the shipped data.
         Assert.False(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));
         GameRun.Server.Start();
+        HangarTests.Frames(30);
         HangarTests.Click(popup, "OnClose");
         AssertLandedNewUser();
         Assert.True(File.Exists(Path.Combine(GameRun.DataPath, "latestAssetsLUT")));
@@ -81,6 +82,7 @@ public class StartTests
             GameRun.Start(true, served, true);
             PopupMergingAccounts popup = null;
             Assert.True(GameRun.TickUntil(() => (popup = InstanceManager.PopupManager.GetLastPopup() as PopupMergingAccounts) != null), "no merge popup");
+            HangarTests.Frames(30);
             HangarTests.Click(popup, "OnKeepCloudButtonClick");
             Assert.True(GameRun.TickUntil(() => GameRun.Landed), "the cloud user did not land");
             Assert.Equal(777, InstanceManager.MyUserData.softCurrency);

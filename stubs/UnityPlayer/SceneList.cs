@@ -138,6 +138,8 @@ public static class SceneList
         Host.PrefabScripts["room_shield"] = typeof(SupportRoomView);
         Host.PrefabScripts["room_special"] = typeof(SpecialRoomView);
         Host.PrefabScripts["room_drone"] = typeof(DroneRoomView);
+        // A ship part's prefab holds the piece that shows its level.
+        foreach (string part in new[] { "part_fighter_1", "part_cruiser_1", "part_fighter_red" }) Host.PrefabScripts[part] = typeof(LevelPiece);
         foreach (string path in BuildSettings.scenes)
         {
             string name = BuildSettings.GetSceneNameFromFullPath(path);

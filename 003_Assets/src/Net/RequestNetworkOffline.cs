@@ -104,7 +104,14 @@ public class RequestNetworkOffline : RequestNetwork
 		u.Add("totalLosses", _u.totalLosses.ToString());
 		if (_u.country != null) u.Add("country", _u.country);
 		JSONArray ships = new JSONArray();
-		foreach (ShipData s in _u.availableShips) ships.Add(s.ToJSON());
+		foreach (ShipData s in _u.availableShips)
+		{
+			JSONNode ship = s.ToJSON();
+			ship.Add("state", s.CurrentState.ToString());
+			ship.Add("startUpgradeTime", ((long)(s.startUpgradeTime * 1000)).ToString());
+			ship.Add("startRepairingTime", ((long)(s.startRepairingTime * 1000)).ToString());
+			ships.Add(ship);
+		}
 		u.Add("ships", ships);
 		if (_u.currentShip != null) u.Add("currentShip", _u.currentShip.sid.ToString());
 		if (_u.inventoryData != null) u.Add("inventory", _u.inventoryData.ToJSON());

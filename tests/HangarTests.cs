@@ -178,8 +178,9 @@ public class HangarTests
         NewHangarUI hangar = EnterHangar(0, 0, copy, _hpLost: 100);
         Assert.Equal(2, DefinitionsManager.Instance.GetDefinition("ship_fighter_1").GetAsInt("repairCostSC", 0));
         ShipData ship = Repairing();
+        int hp = ship.currentHP;
+        Assert.Equal(2 * (ship.GetMaxHP() - hp), ship.GetRepairPrice(hp));
         int price = ship.GetRepairPrice();
-        Assert.Equal(2 * (ship.GetMaxHP() - ship.currentHP), price);
         Click(hangar, "OnSpeedUp");
         // The ship repairs a point a second by the clock: the click may come a point later, for 2 less.
         Assert.InRange(500 - InstanceManager.MyUserData.softCurrency, price - 2, price);

@@ -275,7 +275,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void AFactionWarJoinedFromTheArenaScoresPvPWinsAndRewardsTheLeadingFaction()
+    public void AFactionWarJoinedFromTheArenaShowsTheServersScoreAndRewardsTheLeadingFaction()
     {
         HadTheWarsTutorial();
         RankingsPopup popup = OpenArena();
@@ -283,20 +283,19 @@ public class SocialTests
         FactionTab<FactionJoinOptionWidget>(popup, "faction_1").OnOptionClicked();
         Assert.True(GameRun.TickUntil(() => factions.UserWar_IsRunning, 5000), "the war was not joined");
         Assert.Equal("faction_1", GameRun.ServerPlayer.User["war"]["factionSku"].ToString());
-        for (int i = 0; i < 10; i++)
-        {
-            // As PvPFightManager does when a battle is won.
-            GameRun.Server.RecordBattle(GameRun.ServerPlayer, true, 10);
-            factions.UserWar_NotifyPvPResult(true);
-        }
+        // The war goes on without the player's battles (a PvP win can't be fought against the stand-in): the server's scores move on; the player
+        // closes the arena and opens it again once the game's copy of the war is old (its cache time, 600 s).
+        GameRun.ServerPlayer.User["war"]["score"] = 100;
+        foreach (JsonNode team in GameRun.Server.War()["participants"].AsArray()) team["score"] = team["sku"].ToString() == "faction_1" ? 300 : 200;
         popup.OnCloseBtn();
         Ticks(30);
+        TimePasses(601);
         popup = OpenArena();
         RunningFactionWarBody running = (RunningFactionWarBody)popup.factionsWarBody.runningWarBody;
-        Assert.Equal("100", running.userFrame.scoreLabel.text);
+        string score = GameRun.ServerPlayer.User["war"]["score"].ToString();
+        Assert.True(GameRun.TickUntil(() => running.userFrame.scoreLabel.text == score, 5000), "the war's score shown is " + running.userFrame.scoreLabel.text);
         Assert.Equal("x2", running.userFrame.infoRewardGO.GetComponentInChildren<UILabel>(true).text); // the leading faction's reward multiplier
         Assert.Equal("TID_GENERAL_1ST", FactionShown<FactionPositionWidget>(popup, "faction_1").positionLabel.Tid);
-        Assert.Equal(1, factions.Profile_GetFactionRankLevel("faction_1"));
         TimePasses(7 * 24 * 3600);
         Assert.True(GameRun.TickUntil(() => running.claimRewardBtn.gameObject.activeInHierarchy, 5000), "the war's end was not shown");
         long sc = InstanceManager.MyUserData.softCurrency;

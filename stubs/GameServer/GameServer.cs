@@ -560,7 +560,7 @@ public class GameServer
 
     // Faction wars: one war of the rules, running from the first time it is asked for; its factions' scores and members.
     private JsonObject war;
-    private JsonObject War()
+    public JsonObject War()
     {
         JsonObject wars = Rules("social.json")["factionWars"] as JsonObject;
         if (war == null && wars != null && wars.Count > 0)

@@ -97,10 +97,12 @@ public class MiscTests
         Assert.True(pointer.IsEnabled);
     }
 
-    // The player opens the inbox from the top bar.
-    static PopupInbox OpenInbox()
+    // The player opens the inbox from the top bar, once the game has switched its profile button on.
+    internal static PopupInbox OpenInbox()
     {
-        UISceneController.Instance.GetTopUI().OnProfileButton();
+        TopUI top = UISceneController.Instance.GetTopUI();
+        Assert.True(GameRun.TickUntil(() => HangarTests.IsOn(top.profileButton), 300), "the profile button is off");
+        top.OnProfileButton();
         Host.Tick(10);
         return Assert.IsType<PopupInbox>(Popups.GetLastPopup());
     }
@@ -116,7 +118,7 @@ public class MiscTests
     [Fact]
     public void TheInboxOpensOnTheProfileTab()
     {
-        Land(false);
+        MapTests.LandAndTakeTheMainMission(false);
         PopupInbox inbox = OpenInbox();
         Assert.True(inbox.popupProfile.gameObject.activeInHierarchy);
         Assert.False(inbox.popupTeaserUI.gameObject.activeSelf);
@@ -127,7 +129,7 @@ public class MiscTests
     [Fact]
     public void ARenameShowsInTheReopenedProfile()
     {
-        Land(true);
+        MapTests.LandAndTakeTheMainMission(true);
         PopupInbox inbox = OpenInbox();
         PopupInsertName rename = OpenRename(inbox);
         rename.inputText.value = "Captain Nemo";
@@ -221,7 +223,7 @@ public class MiscTests
     [Fact]
     public void RenameRefusesAnEmptyName()
     {
-        Land(false);
+        MapTests.LandAndTakeTheMainMission(false);
         PopupInsertName rename = OpenRename(OpenInbox());
         rename.inputText.value = "";
         rename.OnInsertText();
@@ -352,7 +354,7 @@ public class MiscTests
     [Fact]
     public void TheCaptainsLogListsWhatIsOpenAndLocksItsButtonsOutOfTheCity()
     {
-        Land(true);
+        MapTests.LandAndTakeTheMainMission(true);
         Assert.True(GameRun.TickUntil(() => InstanceManager.DailyMissionsController.GetStatus() != DailyMissionsEngine.EStatus.none, 3000), "no daily missions");
         PopupInbox inbox = OpenInbox();
         HangarTests.Click(inbox.tabCaptainLog, "OnClick");

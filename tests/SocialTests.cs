@@ -106,9 +106,7 @@ public class SocialTests
     // The player opens the inbox from the top bar and taps its daily missions tab.
     static DailyMissionsBody OpenDailyMissionsTab()
     {
-        UISceneController.Instance.GetTopUI().OnProfileButton();
-        Ticks(10);
-        PopupInbox inbox = Assert.IsType<PopupInbox>(InstanceManager.PopupManager.GetLastPopup());
+        PopupInbox inbox = MiscTests.OpenInbox();
         Tap(inbox.tabDailyMissions.gameObject);
         return inbox.popupDailyMissionsBody;
     }
@@ -156,7 +154,7 @@ public class SocialTests
     [Fact]
     public void ADailyMissionExpiresADayAfterItStartedAndIsRenewed()
     {
-        Land(true);
+        MapTests.LandAndTakeTheMainMission(true);
         DailyMissionsBody body = ShowDailyMissions();
         DailyMissionsController dm = InstanceManager.DailyMissionsController;
         TimePasses(24 * 3600 + 1);

@@ -147,6 +147,21 @@ public class MapTests
     }
 
     [Fact]
+    public void TavernTableTappedWithNoSideMissionSlotFreeTellsTheLimit()
+    {
+        // The server limits side missions by difficulty's wait: a player who has taken as many as the slots hold taps a third table.
+        GameRun.Land(true, GameRun.ServedWith("config.json", "{\"useLimitSideMissions\":\"true\"}"));
+        FirstMainMissionCompleted(true);
+        TavernUI tavern;
+        List<Mission> candidates = TavernCandidates(out tavern);
+        TakeTheOffer(tavern, candidates[0]);
+        TakeTheOffer(tavern, candidates[1]);
+        MiscTests.ShowSpeechOptions(() => HangarTests.Click(Pointer(tavern, candidates[2]), "OnClicked"), 1);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<UILabel>(), l => l.text.Contains(Localization.Get("TID_SPEECH_SM_LIMIT").Substring(0, 30)));
+        Assert.False(candidates[2].IsActive());
+    }
+
+    [Fact]
     public void CancelledSideMissionIsOfferedAgain()
     {
         MissionData md = LandAndTakeTheMainMission(true);

@@ -180,6 +180,10 @@ public class SocialTests
         }
         Assert.True(GameRun.TickUntil(() => inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat") == 1, 5000));
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
+        // The player starts again: the wins and the item stay.
+        LandAgain(true);
+        Assert.Equal(2, InstanceManager.MyUserData.featManager.GetCurrentFC("featPvpWin"));
+        Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat"));
     }
 
     // A PvP battle ends on the server with the given score change; the game's league info is then old, as PvPFightManager leaves it.

@@ -346,6 +346,16 @@ public class GameServer
                 break;
             case "universe":
                 res["user"] = u.DeepClone();
+                // The feats the game sent, by path, nested as the game loads its featLog (FeatLogData: a node's own amount under "legacy").
+                JsonObject featLog = new JsonObject();
+                foreach (var kv in (u["feats"] as JsonObject) ?? new JsonObject())
+                {
+                    JsonObject n = featLog;
+                    string[] path = kv.Key.Split('/');
+                    foreach (string step in path.Take(path.Length - 1)) n = n[step] as JsonObject ?? (JsonObject)(n[step] = n[step] == null ? new JsonObject() : new JsonObject { ["legacy"] = L(n[step]) });
+                    if (n[path[^1]] is JsonObject parent) parent["legacy"] = L(kv.Value); else n[path[^1]] = L(kv.Value);
+                }
+                res["user"]["featLog"] = featLog;
                 res["flags"] = me.Flags.DeepClone();
                 break;
             case "flags/set":

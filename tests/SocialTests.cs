@@ -166,22 +166,25 @@ public class SocialTests
         Assert.True(dm.GetTimeLeft() > 24 * 3600 - 60);
     }
 
-    [Fact]
-    public void PvPWinsUnlockAFeatPricedTuningItem()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void PvPWinsUnlockAFeatPricedTuningItem(bool _online)
     {
-        Land(true);
+        Land(_online);
         FeatManager feats = InstanceManager.MyUserData.featManager;
         InventoryData inventory = InstanceManager.MyUserData.inventoryData;
         for (int i = 1; i <= 2; i++)
         {
             // As PvPFlowManager does at the end of a battle.
             feats.NotifyBattleEnd(false, true, InstanceManager.MyUserData.currentShip.sku, InstanceManager.MyUserData.currentShip.sku);
-            Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
+            Assert.True(GameRun.TickUntil(() => !_online || GameRun.ServerPlayer.User["feats"] is JsonObject f && f.Count == 1 && (long)f.First().Value == i, 5000));
+            Ticks(10); // the game syncs its log a tenth of a second later
         }
         Assert.True(GameRun.TickUntil(() => inventory.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat") == 1, 5000));
         Assert.Equal(2, feats.GetCurrentFC("featPvpWin"));
         // The player starts again: the wins and the item stay.
-        LandAgain(true);
+        LandAgain(_online);
         Assert.Equal(2, InstanceManager.MyUserData.featManager.GetCurrentFC("featPvpWin"));
         Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetAmount(InventoryData.EItemType.TUNING, "part_fighter_feat"));
     }

@@ -185,7 +185,8 @@ public class RequestNetworkOffline : RequestNetwork
 				res.Add("lootSC", Rules.GetFleetRewardDef(_data["sku"]).lootSC[_data["index"].AsInt].ToString());
 				break;
 			case "feats/sync":
-				res.Add("featLog", _data["new"]);
+				// The game names its amounts after the change "old": the device's log answers them as they are now.
+				res.Add("featLog", _data["old"]);
 				break;
 			case "/api/leaderboard/global":
 			case "/api/leaderboard/local":

@@ -24,10 +24,11 @@ public class EconomyTests
         return _target.GetType().GetField(_name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_target);
     }
 
-    // The player opens the shop from the top bar.
+    // The player opens the shop from the top bar, once the game has switched its shop button on.
     internal static ShopUI OpenShop()
     {
         TopUI top = Object.FindObjectOfType<TopUI>();
+        Assert.True(GameRun.TickUntil(() => IsOn(top.shopBtn), 300), "the shop button is off");
         Click(top, "OnOpenShop", top.shopBtn);
         return InstanceManager.PopupManager.GetShopOpened();
     }
@@ -133,8 +134,12 @@ public class EconomyTests
     [Fact]
     public void PaidStorePurchaseGrantsThePremiumCurrency()
     {
-        // The player taps the store's pack in the shop; the store answers it paid.
+        // A new player's ways into the shop on the top bar are off while the captain speaks; answered, the player taps the store's pack in the
+        // shop, and the store answers it paid.
         Land(true);
+        TopUI top = Object.FindObjectOfType<TopUI>();
+        Assert.DoesNotContain(new[] { top.shopBtn, top.softCurrency, top.pCurrency }, IsOn);
+        MapTests.TakeTheMainMission(User.missionData);
         ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "credits_001");
         Frames(10);
         Assert.Equal(20, User.premiumCurrency);
@@ -239,7 +244,7 @@ public class EconomyTests
     [Fact]
     public void InventoryKeepsItsItemsAndOpensAHeldPackOnLoad()
     {
-        Land(false);
+        MapTests.LandAndTakeTheMainMission(false);
         // The player buys soft currency in the shop: the game's offline network keeps the player's data as it is then; it also holds a pack.
         ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
         Confirm();

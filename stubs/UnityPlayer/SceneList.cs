@@ -36,9 +36,11 @@ public static class SceneList
             }
             if (ui.tutorialArrowPrefab.transform.childCount == 0) new GameObject("root").transform.parent = ui.tutorialArrowPrefab.transform;
             if (ui.GetComponent<UICamera>() == null) ui.gameObject.AddComponent<Camera>().gameObject.AddComponent<UICamera>().GetComponent<Camera>().orthographic = true;
-            // The top bar's profile button is a button, which the game switches off and on.
+            // The top bar's profile, shop and currency buttons are buttons, which the game switches off and on.
             TopUI top = UnityEngine.Object.FindObjectOfType<TopUI>();
-            if (top != null && top.profileButton.GetComponent<VALLARAButton>() == null) top.profileButton.AddComponent<VALLARAButton>();
+            if (top != null)
+                foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency })
+                    if (button.GetComponent<VALLARAButton>() == null) button.AddComponent<VALLARAButton>();
         }
 
         // The scene's screens stand under the UI root and its camera.
@@ -161,9 +163,10 @@ public static class SceneList
             map.mapAndMissionsPrefab = Resources.Load("WorldMapAndMissionsController") as GameObject;
             map.topPrefab = Resources.Load("TopUI") as GameObject;
         }
-        // The top bar's profile button is a button, which the game switches off and on.
+        // The top bar's profile, shop and currency buttons are buttons, which the game switches off and on.
         TopUI top = go.GetComponent<TopUI>();
-        if (top != null) Host.PrefabScript<VALLARAButton>(top.profileButton);
+        if (top != null)
+            foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency }) Host.PrefabScript<VALLARAButton>(button);
         // The unbolt outcome shows each resource gained with its icon and amount.
         if (go.name == "PopupUnboltDone")
         {

@@ -46,6 +46,10 @@ public class MapTests
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
         Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + 100, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
+        // The captain leads the player to the city's tavern, then offers the next main mission there: the player says yes.
+        HangarTests.Click(MiscTests.ShowSpeechOptions(() => HangarTests.Click(UnityEngine.Object.FindObjectOfType<CityUI>(), "OnTavernBtn"), 1)[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.TeachTavern), 300), "the tutorial did not end");
+        TakeTheMainMission(md);
     }
 
     // The ship, sailing to the city, wins the battle on the way, takes its plunder, arrives and docks there; the soft currency held on docking.

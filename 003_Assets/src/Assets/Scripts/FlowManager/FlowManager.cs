@@ -655,7 +655,7 @@ public class FlowManager : EventListener
 	public void UpdateFlowSafe()
 	{
 		UISceneController c = UISceneController.Instance;
-		if (c != null && !c.GetFlowTaskIsEnabled() && Session.Instance.loadingLevel == null && c.IsThereFlowTasksPending())
+		if (c != null && !c.GetFlowTaskIsEnabled() && !IsATutorialRunning() && Session.Instance.loadingLevel == null && c.IsThereFlowTasksPending())
 		{
 			c.SetFlowTaskIsEnabled(true);
 		}

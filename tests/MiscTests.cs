@@ -126,19 +126,21 @@ public class MiscTests
         Assert.Equal(Localization.Get("TID_HANGAR_SHIP_LEVEL", "1"), inbox.popupProfile.ridingShipLevel.text);
     }
 
-    [Fact]
-    public void ARenameShowsInTheReopenedProfile()
+    [Theory, InlineData(true), InlineData(false)]
+    public void ARenameShowsInTheReopenedProfileAndAfterTheNextStart(bool _online)
     {
-        MapTests.LandAndTakeTheMainMission(true);
+        MapTests.LandAndTakeTheMainMission(_online);
         PopupInbox inbox = OpenInbox();
         PopupInsertName rename = OpenRename(inbox);
         rename.inputText.value = "Captain Nemo";
         rename.OnInsertText();
         Assert.True(rename.confirmButton.isEnabled);
         rename.OnConfirm();
-        Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
+        Assert.True(GameRun.TickUntil(() => !_online || (string)GameRun.ServerPlayer.User["userName"] == "Captain Nemo", 30000), "the server did not get the name");
         inbox.OnCloseButton();
         Host.Tick(30);
+        Assert.Equal("Captain Nemo", OpenInbox().popupProfile.playerName.text);
+        LandAgain(_online);
         Assert.Equal("Captain Nemo", OpenInbox().popupProfile.playerName.text);
     }
 
@@ -152,6 +154,7 @@ public class MiscTests
         Assert.Equal("Ui notifications", ui.transform.FindChild("root/TitleLabel").GetComponent<UILabel>().text);
         NotificationItem[] items = ui.notificationsGrid.GetComponentsInChildren<NotificationItem>(true);
         Assert.Equal(9, items.Length);
+        Assert.DoesNotContain(items, i => i.transform.FindChild("Label").GetComponent<UILabel>().text.Contains("%U"));
         NotificationItem repair = System.Array.Find(items, i => i.notificationKey == "NOTIFICATION_TYPE_SHIP_REPAIR");
         Assert.True(repair.notificationSwitch.value);
         repair.notificationSwitch.value = false;
@@ -231,12 +234,16 @@ public class MiscTests
     }
 
     [Fact]
-    public void PolicyIsAcceptedAtTheStartAndItsLinkOpensFromTheSettings()
+    public void PolicyIsAcceptedAtTheStartAndItsFaqAndSupportLinksOpenFromTheSettings()
     {
         Land(false);
         Assert.False(InstanceManager.SettingsManager.HasToShowNewPolicy());
-        OpenSettingsFromTopBar().OnLegalPolicy();
+        SettingsUI settings = OpenSettingsFromTopBar();
+        settings.OnLegalPolicy();
         Assert.Single(Host.OpenedUrls);
+        settings.OnFAQ();
+        settings.OnSupport();
+        Assert.All(Host.OpenedUrls.Skip(1), u => Assert.StartsWith("https://", u));
     }
 
     [Fact]

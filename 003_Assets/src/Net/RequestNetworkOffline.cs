@@ -184,6 +184,11 @@ public class RequestNetworkOffline : RequestNetwork
 				res.Add("shipSku", _data["shipSku"]);
 				res.Add("lootSC", Rules.GetFleetRewardDef(_data["sku"]).lootSC[_data["index"].AsInt].ToString());
 				break;
+			case "user/name":
+				// The game sets the user's name on this answer: the device keeps the name it was sent.
+				st["user"].Add("userName", _data["name"]);
+				SaveState();
+				return res;
 			case "feats/sync":
 				// The game names its amounts after the change "old": the device's log answers them as they are now.
 				res.Add("featLog", _data["old"]);

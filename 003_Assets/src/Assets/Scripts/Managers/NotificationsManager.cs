@@ -130,8 +130,7 @@ public class NotificationsManager
 
 	public void SetDailyMissionsAlmostExpiredNotification(double _seconds, int _hours)
 	{
-		string tid = types["NOTIFICATION_TYPE_DAILY_MISSIONS_ALMOST_EXPIRED"].Tid;
-		SetDelayedNotification("NOTIFICATION_TYPE_DAILY_MISSIONS_ALMOST_EXPIRED", Localization.Get(tid, _hours.ToString()), _seconds);
+		SetDelayedNotification("NOTIFICATION_TYPE_DAILY_MISSIONS_ALMOST_EXPIRED", Localization.Get("TID_NOTIFICATION_DAILY_MISSIONS_ALMOST_EXPIRED_HOURS", _hours.ToString()), _seconds);
 	}
 
 	public void SetInactivityNotifications()

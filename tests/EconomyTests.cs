@@ -239,6 +239,10 @@ public class EconomyTests
         Assert.True(button == null);
         Assert.Equal(30, User.premiumCurrency);
         Assert.Equal(600, User.softCurrency);
+        // The next start keeps the pack's items.
+        LandAgain(true);
+        Assert.Equal(30, User.premiumCurrency);
+        Assert.Equal(600, User.softCurrency);
     }
 
     [Fact]

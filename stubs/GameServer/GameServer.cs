@@ -478,6 +478,14 @@ public class GameServer
                 string product = S(JsonNode.Parse(S(_d, "receipt")) as JsonObject ?? new JsonObject(), "productId");
                 JsonObject pack = (Rules("items.json")["credits"] as JsonObject)?.Select(kv => kv.Value as JsonObject).FirstOrDefault(c => S(c, "googleID") == product);
                 if (pack != null) u["premiumCurrency"] = L(u["premiumCurrency"]) + L(pack["useAction"]);
+                // A starter pack's receipt grants its items' currencies.
+                JsonObject starter = Category("starterPackDefinitions").Select(kv => kv.Value as JsonObject).FirstOrDefault(c => S(c, "googleID") == product);
+                foreach (string sku in (starter?["itemList"]?.ToString() ?? "").Split(',').Where(x => x != ""))
+                {
+                    JsonNode item = Category("items")[sku];
+                    string key = item?["type"]?.ToString() == "soft_currency" ? "softCurrency" : item?["type"]?.ToString() == "premium_currency" ? "premiumCurrency" : null;
+                    if (key != null) u[key] = L(u[key]) + L(item["useAction"]);
+                }
                 break;
             case "fleet/accept":
                 res["shipSku"] = S(_d, "shipSku");

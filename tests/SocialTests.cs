@@ -86,9 +86,13 @@ public class SocialTests
     }
 
     [Fact]
-    public void OfflineTheGameAnswersAnExplorationWithTheLootOfItsSlot()
+    public void OfflineTheGameAnswersAnExplorationWithTheLootOfItsSlotAndKeepsItAtTheNextStart()
     {
         SendShipExploring(false, 1);
+        Assert.Equal(120, InstanceManager.FleetManager.GetExplorationData(1).lootSC);
+        // The player starts again: the ship is still exploring for that loot.
+        HangarTests.StartsAgain(false);
+        Assert.Equal(FleetManager.EExplorationState.RUNNING, InstanceManager.FleetManager.GetExplorationState(1));
         Assert.Equal(120, InstanceManager.FleetManager.GetExplorationData(1).lootSC);
     }
 
@@ -294,6 +298,11 @@ public class SocialTests
         foreach (JsonNode team in GameRun.Server.War()["participants"].AsArray()) team["score"] = team["sku"].ToString() == "faction_1" ? 300 : 200;
         popup.OnCloseBtn();
         Ticks(30);
+        // The inbox's profile names the player's side.
+        PopupInbox inbox = MiscTests.OpenInbox();
+        Assert.Contains(Localization.Get(DefinitionsManager.Instance.GetDefinitionFromCategory("factions", "faction_1").Get("tidName")), inbox.popupProfile.factionsCurrentWarLabel.text);
+        inbox.OnCloseButton();
+        Ticks(30);
         TimePasses(601);
         popup = OpenArena();
         RunningFactionWarBody running = (RunningFactionWarBody)popup.factionsWarBody.runningWarBody;
@@ -308,6 +317,15 @@ public class SocialTests
         Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.User["war"] == null, 5000), "the war was not closed");
         Assert.Equal(sc + 200, InstanceManager.MyUserData.softCurrency);
         Assert.Equal(sc + 200, (long)GameRun.ServerPlayer.User["softCurrency"]);
+    }
+
+    [Fact]
+    public void TheArenaTeachesTheFactionsWarsOnceTheyUnlock()
+    {
+        // Main mission 003 completed unlocks the wars: the city goes on (its daily missions shown), the arena opened plays the wars' speech.
+        HangarTests.LandInTheCity(_state: (user, flags) => user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_003\"}"));
+        HangarTests.Click(MiscTests.ShowSpeechOptions(() => OpenArena(), 1)[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["tutorial"]["TeachFactionsWars"] != null, 600), "the wars' tutorial was not played");
     }
 
     [Fact]

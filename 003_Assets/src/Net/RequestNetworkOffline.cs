@@ -117,6 +117,20 @@ public class RequestNetworkOffline : RequestNetwork
 		if (_u.inventoryData != null) u.Add("inventory", _u.inventoryData.ToJSON());
 		if (_u.missionData != null) u.Add("missions", _u.missionData.ToJSON());
 		if (_u.featManager != null) u.Add("featLog", _u.featManager.ToJSON());
+		JSONClass fleet = new JSONClass();
+		FleetManager.ExplorationData[] explorations = InstanceManager.FleetManager.GetAllExplorationsDatas();
+		for (int i = 0; explorations != null && i < explorations.Length; i++)
+		{
+			if (explorations[i].state != FleetManager.EExplorationState.RUNNING && explorations[i].state != FleetManager.EExplorationState.COMPLETED) continue;
+			JSONClass slot = new JSONClass();
+			slot.Add("shipSku", explorations[i].shipSku);
+			slot.Add("fleetRewardsSku", explorations[i].fleetRewardsSku);
+			slot.Add("timeOver", ((long)(explorations[i].timeOver * 1000)).ToString());
+			slot.Add("lootSC", Rules.GetFleetRewardDef(explorations[i].fleetRewardsSku).lootSC[i].ToString());
+			slot.Add("state", explorations[i].state.ToString());
+			fleet.Add(i.ToString(), slot);
+		}
+		u.Add("fleet", fleet);
 		u.Add("lastFreeRoomPack", ((long)(InstanceManager.ShopManager.LastFreeRoomPackBoughtAtTimeStamp * 1000)).ToString());
 		return u;
 	}

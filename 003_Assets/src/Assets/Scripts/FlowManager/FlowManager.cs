@@ -619,7 +619,6 @@ public class FlowManager : EventListener
 			case EFlowTask.TeachTavern: return !IsInHangar && IsTavernUnlocked();
 			case EFlowTask.TeachShop: return !IsInHangar && IsShopUnlocked();
 			case EFlowTask.TeachArena: return !IsInHangar && IsArenaUnlocked();
-			case EFlowTask.TeachFactionsWars: return !IsInHangar && IsFactionsWarsUnlocked();
 			case EFlowTask.TeachFleet: return IsInHangar && IsFleetUnlocked();
 		}
 		return false;

@@ -65,6 +65,7 @@ public class PvPTests
         RankingsPopup arena = BackInTheArena();
         PopupLeagues page = null;
         Assert.True(GameRun.TickUntil(() => (page = arena.leaguesBody.GetComponentInChildren<PopupLeagues>()) != null && page.promotionUpTitleLabel.Tid == "TID_PVP_LEAGUE_JOINED_NAME" && page.promotionUpTitleLabel.alpha == 1, 300), "the league joined is not shown");
+        Assert.False(page.mainMaintenanceGO.activeInHierarchy);
         RetreatedFight(arena);
         BackInTheArena();
         Assert.Equal(2, (long)GameRun.ServerPlayer.User["totalLosses"]);

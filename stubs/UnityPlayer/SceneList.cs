@@ -258,6 +258,7 @@ public static class SceneList
             GameObject page = rankings.leaguesBody.popupLeaguesPrefab;
             page.transform.parent = null;
             PopupLeagues leagues = Host.PrefabScript<PopupLeagues>(page);
+            leagues.mainMaintenanceGO.SetActive(false); // shown only by the maintenance page
             foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab })
                 for (int i = 0; i < 3; i++) Host.PrefabScript<UISprite>(Host.PrefabChild(icon, "Sprite" + i));
             FactionsWarBodyContainer war = rankings.factionsWarBody;

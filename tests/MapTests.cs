@@ -41,18 +41,47 @@ public class MapTests
         long sc = WinAndDockInTheCity();
         Assert.True(GameRun.TickUntil(() => md.HasMainMissionBeenCompleted("mission_main_001"), 600), "the mission was not completed");
         Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
+        Assert.True(GameRun.TickUntil(() => UISceneController.Instance.GetTopUI().softCurrencyLabel.text == (sc + 100).ToString(), 300), "the top bar shows " + UISceneController.Instance.GetTopUI().softCurrencyLabel.text);
         Assert.Equal("mission_main_002", md.GetMainMission().Sku);
         Assert.Equal(33, md.GetProgressInCurrentChapter(false));
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
         Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + 100, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
         // The captain leads the player to the city's tavern, then offers the next main mission there: the player says yes.
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachTavern, 300), "no tavern tutorial");
         HangarTests.Click(MiscTests.ShowSpeechOptions(() => HangarTests.Click(UnityEngine.Object.FindObjectOfType<CityUI>(), "OnTavernBtn"), 1)[0], "OnSelect");
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.TeachTavern), 300), "the tutorial did not end");
         TakeTheMainMission(md);
+        // Back in the city, the captain teaches the shop: it opens on the packs, the tutorial showing the free one.
+        HangarTests.Click(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OnExitBtn", (GameObject)null);
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachShop, 600), "no shop tutorial");
+        EconomyTests.OpenShop();
+        Assert.True(GameRun.TickUntil(() => UISceneController.Instance.IsTutorialCurtainOn, 300), "the tutorial shows no pack");
     }
 
-    // The ship, sailing to the city, wins the battle on the way, takes its plunder, arrives and docks there; the soft currency held on docking.
+    [Fact]
+    public void TheBossMissionsLastJumpBringsTheBoss()
+    {
+        // A returning player, docked in the city after the first main mission, takes the second there and sails on it to its destination.
+        HangarTests.ReturningPlayer(false, null, new[] { "TeachTavern", "TeachShop", "TeachArena", "BattleEnergyAndShoot", "BattleSpecialRoom", "BattleRandomSpecialRoom", "BattleSpecialStrike" }, (user, flags) =>
+        {
+            user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}");
+            flags["worldMap"] = new System.Text.Json.Nodes.JsonObject { ["node"] = "node_city" };
+        });
+        TakeTheMainMission(InstanceManager.MyUserData.missionData);
+        CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
+        Assert.True(GameRun.TickUntil(() => city.mapButton.IsEnabled && UISceneController.Instance.GetFlowTaskIsEnabled(), 600), "no map button");
+        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
+        HangarTests.Click(city, "OnMapBtn");
+        SailTo(OpenedMap(), "node_hangar");
+        // The last jump's battle: the mission's boss comes.
+        PvPFightManager fight = null;
+        Assert.True(GameRun.TickUntil(() => (fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.WAIT_START, 300), "the enemy did not come");
+        Assert.Equal("enemy_boss_001", Session.Instance.ShipSku);
+    }
+
+    // The ship, sailing to the city, wins the battle on the way, takes its plunder, arrives and docks there, where the captain tells the
+    // mission's success and the player taps its reward; the soft currency held on docking.
     static long WinAndDockInTheCity()
     {
         string log;
@@ -61,7 +90,17 @@ public class MapTests
         WorldMapAndMissionsController map = ArrivedAt("node_city");
         long sc = InstanceManager.MyUserData.softCurrency;
         Dock(map);
+        TapTheReward();
         return sc;
+    }
+
+    // The captain's speech shows a reward; once it has slid in, the player taps it.
+    internal static void TapTheReward()
+    {
+        SpeechBodyRewardView body = null;
+        Assert.True(GameRun.TickUntil(() => (body = UnityEngine.Object.FindObjectOfType<SpeechBodyRewardView>()) != null, 600), "no reward shown");
+        Host.Tick(120);
+        body.OnTap();
     }
 
     // The captain offers the main mission where it starts (a new player's: in the town's tavern, at landing); the player says yes.

@@ -491,10 +491,7 @@ public class MiscTests
         BattleTests.TakeThePlunder();
         long sc = InstanceManager.MyUserData.softCurrency;
         // The navigation's speech of the completed mission: its reward body, whose tap rewards and closes the mission.
-        SpeechBodyRewardView body = null;
-        Assert.True(GameRun.TickUntil(() => (body = Object.FindObjectOfType<SpeechBodyRewardView>()) != null, 600), "no reward shown");
-        Host.Tick(120);
-        body.OnTap();
+        MapTests.TapTheReward();
         Assert.True(GameRun.TickUntil(() => md.GetSideMissionsRunningAmount() == 0, 600), "the mission was not closed");
         Assert.Equal(sc + reward, InstanceManager.MyUserData.softCurrency);
     }

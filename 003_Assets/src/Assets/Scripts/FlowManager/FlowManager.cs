@@ -632,7 +632,7 @@ public class FlowManager : EventListener
 		{
 			case EFlowTask.CompleteMission:
 				List<Mission> done = InstanceManager.MyUserData.missionData.GetMissionsCompletedInNodeSku(Session.Instance.NodeSku);
-				return done != null && done.Count > 0 ? tm.GetCompleteMissionTask(done[0].Id) : null;
+				return done != null && done.Count > 0 ? done[0].GetCompletedSpeechTask(true) : null;
 			case EFlowTask.OfferMainMission:
 				Mission main = InstanceManager.MyUserData.missionData.GetMainMission();
 				TasksBatch offer = tm.GetTasksBatch();

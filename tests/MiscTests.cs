@@ -151,7 +151,7 @@ public class MiscTests
         OpenSettingsFromTopBar().OnNotifications();
         NotificationsUI ui = Assert.IsType<NotificationsUI>(Popups.GetLastPopup());
         Host.Tick(10);
-        Assert.Equal("Ui notifications", ui.transform.FindChild("root/TitleLabel").GetComponent<UILabel>().text);
+        Assert.Equal(Localization.Get("TID_UI_NOTIFICATIONS"), ui.transform.FindChild("root/TitleLabel").GetComponent<UILabel>().text);
         NotificationItem[] items = ui.notificationsGrid.GetComponentsInChildren<NotificationItem>(true);
         Assert.Equal(9, items.Length);
         Assert.DoesNotContain(items, i => i.transform.FindChild("Label").GetComponent<UILabel>().text.Contains("%U"));

@@ -47,11 +47,12 @@ public class MapTests
         GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
         Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
         Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + 100, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
-        // The captain leads the player to the city's tavern, then offers the next main mission there: the player says yes.
+        // The captain leads the player to the city's tavern, then offers the next main mission there: the player says yes; the tavern's map button is on.
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachTavern, 300), "no tavern tutorial");
         HangarTests.Click(MiscTests.ShowSpeechOptions(() => HangarTests.Click(UnityEngine.Object.FindObjectOfType<CityUI>(), "OnTavernBtn"), 1)[0], "OnSelect");
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.TeachTavern), 300), "the tutorial did not end");
         TakeTheMainMission(md);
+        Assert.True(UnityEngine.Object.FindObjectOfType<TavernUI>().runningLogBtn.IsEnabled, "the tavern's map button is off");
         // Back in the city, the captain teaches the shop: it opens on the packs, the tutorial showing the free one.
         HangarTests.Click(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OnExitBtn", (GameObject)null);
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachShop, 600), "no shop tutorial");
@@ -78,6 +79,28 @@ public class MapTests
         PvPFightManager fight = null;
         Assert.True(GameRun.TickUntil(() => (fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.WAIT_START, 300), "the enemy did not come");
         Assert.Equal("enemy_boss_001", Session.Instance.ShipSku);
+    }
+
+    [Fact]
+    public void TheChaptersLastMainMissionCompletedShowsTheChapterDone()
+    {
+        // A returning player, docked in the city with the chapter's last main mission taken, sails on it to the town, wins its battle and docks.
+        CityUI city = HangarTests.LandInTheCity(_online: false, _tutorials: new[] { "BattleEnergyAndShoot", "BattleSpecialRoom", "BattleRandomSpecialRoom", "BattleSpecialStrike", "ExtraPlunder" },
+            _state: (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"ACCEPTED\"}}"));
+        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
+        HangarTests.Click(city, "OnMapBtn");
+        SailTo(OpenedMap(), "node_town");
+        string log;
+        BattleTests.FightToTheEnd(true, out log);
+        BattleTests.TakeThePlunder();
+        WorldMapAndMissionsController map = ArrivedAt("node_town");
+        Assert.True(GameRun.TickUntil(() => map.btnDock.gameObject.activeInHierarchy, 100), "no Dock button");
+        HangarTests.Click(map, "DockInNode");
+        TapTheReward();
+        // The missions log opened from the town's tavern shows the chapter done.
+        ChapterInfoView chapter = OpenMapFromTheTavern().factory.GetMissionsLog().chapterInfoView;
+        Assert.Equal("The first sands", chapter.title.text);
+        Assert.Equal("100/100", chapter.progressionRoot.transform.FindChild("number").GetComponent<UILabel>().text);
     }
 
     // The ship, sailing to the city, wins the battle on the way, takes its plunder, arrives and docks there, where the captain tells the

@@ -566,7 +566,7 @@ public class FlowManager : EventListener
 		{
 			case UIMonoBehaviour.EButtonSceneId.Arena: return IsArenaUnlocked() && (t == ETutorialType.None || t == ETutorialType.TeachArena || t == ETutorialType.TeachPvp);
 			case UIMonoBehaviour.EButtonSceneId.Tavern: return IsTavernCityButtonUnlocked();
-			case UIMonoBehaviour.EButtonSceneId.Map: return t == ETutorialType.None || t == ETutorialType.TeachMap;
+			case UIMonoBehaviour.EButtonSceneId.Map: return t == ETutorialType.None || t == ETutorialType.TeachMap || t == ETutorialType.TeachTavern;
 			case UIMonoBehaviour.EButtonSceneId.Hangar: return t == ETutorialType.None || IsTutorialTypeRelatedToHangar(t);
 		}
 		return t == ETutorialType.None;

@@ -341,7 +341,7 @@ public class RulesManager : IRulesManager
 	public int GetMissionMaxJumps(DefinitionNode def) { return def != null ? def.GetAsInt("maxJumps", 1) : 1; }
 	public string GetMissionNodeStartSku(DefinitionNode def) { return S(def, "nodeStart"); }
 	public string GetMissionNodeDestinationSku(DefinitionNode def) { return S(def, "nodeDestination"); }
-	public string GetMissionUnlockMissionSku(DefinitionNode def) { return S(def, "unlockMission"); }
+	public string GetMissionUnlockMissionSku(DefinitionNode def) { string s = S(def, "unlockMission"); return s == string.Empty ? null : s; }
 	public string GetMissionSpeechContext(DefinitionNode def) { return S(def, "speechContext"); }
 	public bool IsAccumulativeMission(DefinitionNode def) { return GetMissionGoalType(def) == MissionGoal.EType.AccumKill; }
 	public bool NeedsToBeCompletedInNode(DefinitionNode def) { return def != null && def.GetAsBool("completeInNode"); }

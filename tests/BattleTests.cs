@@ -128,6 +128,26 @@ public class BattleTests
 
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
+    [Fact]
+    public void SceneBattleIsRetreatedFromThroughThePauseMenusSurrender()
+    {
+        // In a jump battle the HUD shows the pause button; its menu's surrender asks for a confirmation, whose yes ends the battle: the ship is
+        // towed to the latest hangar, the city.
+        SailIntoTheMissionsBattle(5);
+        PvPFightManager fight = null;
+        Assert.True(GameRun.TickUntil(() => (fight = Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.FIGHT, 600), "no fight");
+        Assert.True(fight.GetHud().pauseBtn.activeInHierarchy, "no pause button");
+        fight.GetHud().OnPauseBtnClicked();
+        SettingsUI pause = null;
+        Assert.True(GameRun.TickUntil(() => (pause = Object.FindObjectOfType<SettingsUI>()) != null && pause.surrenderButton.activeInHierarchy, 300), "no surrender button");
+        pause.OnSurrender();
+        PopupMessage confirm = null;
+        Assert.True(GameRun.TickUntil(() => (confirm = Object.FindObjectsOfType<PopupMessage>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null, 300), "no retreat confirmation");
+        HangarTests.Click(confirm, "OnYes");
+        Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<CityUI>() != null, 600), "the city was not entered");
+        Assert.Equal(PvPFightManager.EFightState.END, fight.state);
+    }
+
     // A battle in the world map scene: the ship sails from the tavern's map and the jump's battle event brings the enemy;
     // the scene's PvPFightManager fights it through frames with the AI opponent, the player's commands (ShipControl) and the HUD, to the end's popups.
     // With _tutorialSteps, the battle tutorials before the _played-th are played, and the player waits, tapping nothing, at the tutorial's steps _waitAt.

@@ -117,6 +117,8 @@ public static class SceneList
         Host.PrefabScripts["PopInfoLeagues"] = typeof(PopupInfoLeagues);
         Host.BlankContent[typeof(CustomizationUI)] = CustomizationLinks;
         Host.PrefabScripts["PopupUnboltDone"] = typeof(PopupMessage);
+        // The battle's pause button opens the settings as the pause menu, which holds the surrender button.
+        Host.PrefabScripts["PopupPause"] = typeof(SettingsUI);
         // The loading widget shows a terrain and its fill for each of the map's territories.
         Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Territories(w, "terrain"); ((LoadingWidget)w).filleds = Territories(w, "filled"); };
         Host.PrefabMade = PrefabContent;
@@ -167,6 +169,7 @@ public static class SceneList
         TopUI top = go.GetComponent<TopUI>();
         if (top != null)
             foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency }) Host.PrefabScript<VALLARAButton>(button);
+        if (go.name == "PopupPause") go.GetComponent<SettingsUI>().isPauseMenu = true;
         // The unbolt outcome shows each resource gained with its icon and amount.
         if (go.name == "PopupUnboltDone")
         {

@@ -28,7 +28,7 @@ public class EditShipTests
         return ((ship["rooms"] as JsonArray) ?? new JsonArray()).Select(r => r.ToString()).ToArray();
     }
 
-    static System.Collections.Generic.List<EditShipSlot> Slots(EditShipUI _ui)
+    internal static System.Collections.Generic.List<EditShipSlot> Slots(EditShipUI _ui)
     {
         return (System.Collections.Generic.List<EditShipSlot>)typeof(EditShipUI).GetField("editShipSlots", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_ui);
     }
@@ -44,7 +44,7 @@ public class EditShipTests
     }
 
     // The player drags the room's button from the inventory and lets it go over the slot's button on the screen.
-    static void DropOnSlot(EditShipUI _ui, string _sku, EditShipSlot _slot)
+    internal static void DropOnSlot(EditShipUI _ui, string _sku, EditShipSlot _slot)
     {
         RoomButton b = _ui.roomInventory.GetRoomButtons().First(x => x.gameObject.activeSelf && x.data != null && x.data.sku == _sku);
         _ui.OnDragRoomButtonFromInventory(b.gameObject, new Vector2(0f, 1f));

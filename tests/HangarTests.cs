@@ -80,6 +80,50 @@ public class HangarTests
         return hangar;
     }
 
+    [Fact]
+    public void AfterTheArenaTutorialTheCaptainTeachesEditingThenUpgradingTheShip()
+    {
+        // A player back in the city after the arena tutorial, with the free pack's rooms, has not edited nor upgraded its ship yet.
+        CityUI city = LandInTheCity(_online: false, _state: (user, flags) => { ((JsonObject)flags["tutorial"]).Remove("EditShip"); ((JsonObject)flags["tutorial"]).Remove("UpgradeShip"); }, _rooms: new[] { "weapon_001", "support_001" });
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.EditShip, 600), "no edit tutorial");
+        // The captain points at the hangar button, then at the edit button.
+        Click(city, "OnHangarBtn");
+        NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
+        Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.editBtn), 600), "the edit button is off");
+        Click(hangar, "OnEditShip");
+        EditShipUI ui = hangar.editShipUI;
+        Assert.True(GameRun.TickUntil(() => EditShipTests.Slots(ui).Count == 5 && !ui.isMoveIn, 300));
+        // It shows the laser to install in the empty attack slot, then the accept button, then the back button.
+        EditShipTests.DropOnSlot(ui, "weapon_001", EditShipTests.Slots(ui).First(x => x.category == RoomData.ERoomCategory.ATTACK && x.asignedButton.data.IsEmpty()));
+        PopupItemPresentation room = null;
+        Assert.True(GameRun.TickUntil(() => (room = InstanceManager.PopupManager.GetLastPopup() as PopupItemPresentation) != null, 300), "the room is not presented");
+        room.OnPopupClose();
+        Click(ui, "OnAcceptButton");
+        Assert.True(GameRun.TickUntil(() => hangar.backToCityBtn.IsEnabled && InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.EditShip), 600), "no back button");
+        // The hangar's back button, which the city handles too (its camera goes back to the city's view).
+        Click(hangar, "OnBackFronHangarBtn");
+        city.OnBackFronHangarBtn();
+        // Back in the city, the captain leads the player to the hangar again and points at the upgrade button.
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.UpgradeShip, 600), "no upgrade tutorial");
+        Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.upgradeBtn), 600), "the upgrade button is off");
+        ShipUpgradePanel panel = OpenUpgrade(hangar);
+        Assert.True(GameRun.TickUntil(() => IsOn(panel.startUpgradeBtn.gameObject) && UISceneController.Instance.TutorialArrowIsActive, 300), "no pointer on the start button");
+        Click(panel, "OnStartUpgrade");
+        // Its soft currency short of the price, the player pays the lack with premium currency, then speeds the upgrade up as the captain says.
+        PopupBuySC buy = null;
+        Assert.True(GameRun.TickUntil(() => (buy = InstanceManager.PopupManager.GetLastPopup() as PopupBuySC) != null, 300), "no popup to buy soft currency");
+        buy.OnBuy();
+        Click(MiscTests.ShowSpeechOptions(() => { }, 1)[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.speedUpBtn.gameObject), 300), "no speed-up button");
+        Click(hangar, "OnSpeedUp");
+        // The tutorial over, the ship is upgraded, both tutorials are recorded played and the edit button is on.
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.None && IsOn(hangar.infoPanel.shipOptions.editBtn), 600), "the edit button is off");
+        Assert.Equal("ship_fighter_2", InstanceManager.MyUserData.currentShip.sku);
+        // The next start has them played.
+        StartsAgain(false);
+        Assert.True(InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.EditShip) && InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.UpgradeShip));
+    }
+
     // The ship back from a battle, repairing.
     static ShipData Repairing()
     {

@@ -64,7 +64,7 @@ public class MapTests
     public void TheBossMissionsLastJumpBringsTheBoss()
     {
         // A returning player, docked in the city after the first main mission, takes the second there and sails on it to its destination.
-        HangarTests.ReturningPlayer(false, null, new[] { "TeachTavern", "TeachShop", "TeachArena", "BattleEnergyAndShoot", "BattleSpecialRoom", "BattleRandomSpecialRoom", "BattleSpecialStrike" }, (user, flags) =>
+        HangarTests.ReturningPlayer(false, null, new[] { "TeachTavern", "TeachShop", "TeachArena", "EditShip", "UpgradeShip", "BattleEnergyAndShoot", "BattleSpecialRoom", "BattleRandomSpecialRoom", "BattleSpecialStrike" }, (user, flags) =>
         {
             user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}");
             flags["worldMap"] = new System.Text.Json.Nodes.JsonObject { ["node"] = "node_city" };

@@ -14,7 +14,7 @@ public class FlowManager : EventListener
 		BattleEnergyAndShoot, BattleSpecialRoom, BattleRandomSpecialRoom, BattleSpecialStrike, ExtraPlunder
 	}
 
-	public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, TeachFactionsWars, TeachFleet, WelcomePopup, StarterPack, OfferMainMission }
+	public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, EditShip, UpgradeShip, TeachFactionsWars, TeachFleet, WelcomePopup, StarterPack, OfferMainMission }
 	public enum EBattleBackground { Suburbs, Dunes, Ashlands }
 	public enum EGoToLatestHangarReason { None, Defeat, Retreat }
 	public enum EProcessBackButtonResult { CHECK_OTHERS, CAN_PROCEED, QUIT_APPLICATION, DO_NOTHING }
@@ -590,6 +590,8 @@ public class FlowManager : EventListener
 			case EFlowTask.TeachTavern: return ETutorialType.TeachTavern;
 			case EFlowTask.TeachShop: return ETutorialType.TeachShop;
 			case EFlowTask.TeachArena: return ETutorialType.TeachArena;
+			case EFlowTask.EditShip: return ETutorialType.EditShip;
+			case EFlowTask.UpgradeShip: return ETutorialType.UpgradeShip;
 			case EFlowTask.TeachFactionsWars: return ETutorialType.TeachFactionsWars;
 			case EFlowTask.TeachFleet: return ETutorialType.TeachFleet;
 		}
@@ -619,6 +621,8 @@ public class FlowManager : EventListener
 			case EFlowTask.TeachTavern: return !IsInHangar && IsTavernUnlocked();
 			case EFlowTask.TeachShop: return !IsInHangar && IsShopUnlocked();
 			case EFlowTask.TeachArena: return !IsInHangar && IsArenaUnlocked();
+			case EFlowTask.EditShip: return !IsInHangar && HasTutorialTypeBeenPlayed(ETutorialType.TeachArena);
+			case EFlowTask.UpgradeShip: return !IsInHangar && HasTutorialTypeBeenPlayed(ETutorialType.EditShip);
 			case EFlowTask.TeachFleet: return IsInHangar && IsFleetUnlocked();
 		}
 		return false;

@@ -243,6 +243,7 @@ public class MiscTests
         Assert.Single(Host.OpenedUrls);
         settings.OnFAQ();
         settings.OnSupport();
+        Assert.Equal(3, Host.OpenedUrls.Count);
         Assert.All(Host.OpenedUrls.Skip(1), u => Assert.StartsWith("https://", u));
     }
 

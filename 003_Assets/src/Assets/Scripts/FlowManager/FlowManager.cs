@@ -14,7 +14,7 @@ public class FlowManager : EventListener
 		BattleEnergyAndShoot, BattleSpecialRoom, BattleRandomSpecialRoom, BattleSpecialStrike, ExtraPlunder
 	}
 
-	public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, EditShip, UpgradeShip, TeachFactionsWars, TeachFleet, WelcomePopup, StarterPack, OfferMainMission }
+	public enum EFlowTask { CompleteMission, GoToLatestHangar, TeachTavern, TeachShop, TeachArena, EditShip, UpgradeShip, TeachFleet, WelcomePopup, StarterPack, OfferMainMission }
 	public enum EBattleBackground { Suburbs, Dunes, Ashlands }
 	public enum EGoToLatestHangarReason { None, Defeat, Retreat }
 	public enum EProcessBackButtonResult { CHECK_OTHERS, CAN_PROCEED, QUIT_APPLICATION, DO_NOTHING }
@@ -592,7 +592,6 @@ public class FlowManager : EventListener
 			case EFlowTask.TeachArena: return ETutorialType.TeachArena;
 			case EFlowTask.EditShip: return ETutorialType.EditShip;
 			case EFlowTask.UpgradeShip: return ETutorialType.UpgradeShip;
-			case EFlowTask.TeachFactionsWars: return ETutorialType.TeachFactionsWars;
 			case EFlowTask.TeachFleet: return ETutorialType.TeachFleet;
 		}
 		return ETutorialType.None;

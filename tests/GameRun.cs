@@ -75,13 +75,15 @@ public static class GameRun
 
     public static bool TickUntil(Func<bool> done, int maxFrames = 20000)
     {
-        // A frame takes at least a millisecond, so that answers of real HTTP come within a number of frames.
-        for (int i = 0; i < maxFrames && !done(); i++)
+        // A frame takes at least a millisecond, so that answers of real HTTP come within a number of frames. The condition, which may read the
+        // server's state, is read while the server answers no request.
+        Func<bool> read = () => { lock (gameServer?.Sync ?? new object()) return done(); };
+        for (int i = 0; i < maxFrames && !read(); i++)
         {
             Host.Tick();
             System.Threading.Thread.Sleep(1);
         }
-        return done();
+        return read();
     }
 
     // The player starts the program and lands.

@@ -22,7 +22,7 @@ public class MapTests
 
     static string ServerMissions()
     {
-        return GameRun.ServerPlayer.User["missions"].ToJsonString();
+        lock (GameRun.Server.Sync) return GameRun.ServerPlayer.User["missions"].ToJsonString();
     }
 
     [Fact]

@@ -223,6 +223,9 @@ public class GameServer
         return new JsonObject { ["sid"] = _sid, ["sku"] = _sku, ["hp"] = -1, ["state"] = "IDLE", ["rooms"] = new JsonArray(rooms.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(r => (JsonNode)r).ToArray()) };
     }
 
+    // The lock held while a request is answered: a reader of the players' state on another thread takes it too.
+    public object Sync { get { return sync; } }
+
     public Player GetPlayer(string _uid)
     {
         lock (sync)

@@ -245,20 +245,26 @@ public class EconomyTests
         Assert.Equal(600, User.softCurrency);
     }
 
-    [Fact]
-    public void InventoryKeepsItsItemsAndOpensAHeldPackOnLoad()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void InventoryKeepsItsItemsAndOpensAHeldPackOnLoad(bool online)
     {
-        MapTests.LandAndTakeTheMainMission(false);
+        MapTests.LandAndTakeTheMainMission(online);
         // The player buys soft currency in the shop: the game's offline network keeps the player's data as it is then; it also holds a pack.
         ShopClick(OpenShop(), ShopUI.CATEGORY_CURRENCY, "item_sc_shop");
         Confirm();
-        GameRun.ChangeState(false, (user, flags) => user["inventory"]["item"]["item_pack_rooms"] = 1);
-        // The player starts the program again offline on the same data folder.
-        LandAgain(false);
+        GameRun.ChangeState(online, (user, flags) => ((user["inventory"] ??= new System.Text.Json.Nodes.JsonObject())["item"] ??= new System.Text.Json.Nodes.JsonObject())["item_pack_rooms"] = 1);
+        // The player starts the program again on the same data folder: the held pack is opened.
+        LandAgain(online);
         Assert.Equal(1000, User.softCurrency);
         Assert.Equal(ShipData.EState.IDLE, User.currentShip.CurrentState); // the ship keeps its state: the hangar offers its upgrade
-        Assert.Equal(1, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         GameRun.TickUntil(() => User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Count > 0, 3000);
+        Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
+        // The opened pack was used up: the next start keeps its rooms and opens nothing.
+        LandAgain(online);
+        GameRun.TickUntil(() => false, 300);
+        Assert.Equal(0, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
     }
 

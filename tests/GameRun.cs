@@ -50,8 +50,9 @@ public static class GameRun
         Host.Reset();
         foreach (Type t in new[] { typeof(InstanceManager), typeof(RealTimeNetwork), typeof(DebugConsole) })
             t.GetField("isShuttingDown", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, false);
-        foreach (Type t in new[] { typeof(EventManager), typeof(Session) })
+        foreach (Type t in new[] { typeof(EventManager), typeof(Session), typeof(DefinitionsManager) })
             t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Localization.language = null;
         // A tutorial left before the energy bar starts leaves the player's energy switch off; a new process has it on.
         ShipController.loadManaPlayer = true;
         // The social platforms manager (kept across the game's own restarts) and the sign-in record start afresh.

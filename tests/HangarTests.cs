@@ -298,6 +298,7 @@ public class HangarTests
         Click(OpenUpgrade(hangar), "OnStartUpgrade");
         Assert.Equal(ShipData.EState.UPGRADING, ship.CurrentState);
         Assert.Equal("ship_fighter_2", ship.upgradeSku);
+        Assert.Equal(120, ship.endUpgradingTime - ship.startUpgradeTime); // the rules' upgrade time
         Assert.Equal(0, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => ServerShip(ship)["state"].ToString() == "UPGRADING", 1000));
         Assert.Equal(0, L(GameRun.ServerPlayer.User["softCurrency"]));
@@ -374,5 +375,8 @@ public class HangarTests
         Assert.Equal("part_fighter_red", ship.GetPartSku(0));
         Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("part_fighter_red"));
         Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_gold"));
+        // The ship's own skin and part, which it brought at the upgrade, are owned still.
+        Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_1"));
+        Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("part_fighter_1"));
     }
 }

@@ -75,6 +75,10 @@ public class MiscTests
             Assert.Equal("Español", settings.languageLabel.text);
             Assert.Equal("Desconectado", settings.gameCenterButtonLabel.text);
             Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["language"] == "es", 30000), "the server was not told the language");
+            // The next start keeps the language chosen.
+            GameRun.LandAgain(true);
+            Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
+            Assert.Equal("Desconectado", OpenSettingsFromTopBar().gameCenterButtonLabel.text);
         }
         finally
         {

@@ -424,6 +424,7 @@ public class GameServer
                 // The bought ship (the game sends its sku) is made with the next sid, which the answer gives.
                 JsonObject bought = NewShip(S(_d, "reference"), ((JsonArray)u["ships"]).Select(x => L(x["sid"])).DefaultIfEmpty(0).Max() + 1);
                 ((JsonArray)u["ships"]).Add(bought);
+                AddDefaultTuning(u, S(bought, "sku"));
                 res["sid"] = bought["sid"].DeepClone();
                 res["sku"] = S(bought, "sku");
                 break;
@@ -441,7 +442,7 @@ public class GameServer
                 if (up == null) break;
                 if (_action.EndsWith("start")) { up["state"] = "UPGRADING"; up["startUpgradeTime"] = Now * 1000; up["upgradeSku"] = S(_d, "sku"); break; }
                 // Upgraded (at once, sped up or done) the ship is the upgrade's, repaired; cancelled it stays as it was.
-                if (!_action.EndsWith("cancel")) { up["sku"] = S(_d, "sku") ?? S(up, "upgradeSku"); up["hp"] = -1; }
+                if (!_action.EndsWith("cancel")) { up["sku"] = S(_d, "sku") ?? S(up, "upgradeSku"); up["hp"] = -1; AddDefaultTuning(u, S(up, "sku")); }
                 up["state"] = "IDLE";
                 break;
             case "missions/main/unlock":
@@ -468,6 +469,8 @@ public class GameServer
                 List<string> rooms = Category("roomPackElementDefinitions").Select(kv => kv.Value).Where(e => e?["context"]?.ToString() == context).Select(e => items[e["itemSku"]?.ToString() ?? ""]?["useAction"]?.ToString()).Where(r => r != null).ToList();
                 if (S(_d, "tutorial") == "true" && rooms.Count > 0) rooms[0] = Rules("settings.json")["settings"]?["gameSettings"]?["shopTutorialRoomSku"]?.ToString() ?? rooms[0];
                 foreach (string r in rooms) AddRoom(u, r, 1);
+                // A held pack opened (at load) is used up; a pack bought in the shop was never held.
+                if (L(u["inventory"]?["item"]?[S(_d, "sku") ?? ""]) > 0) AddRoom(u, S(_d, "sku"), -1, "item");
                 res["rooms"] = string.Join(",", rooms);
                 break;
             case "purchase/junkyard":
@@ -697,6 +700,17 @@ public class GameServer
     }
 
     // The user's inventory of rooms (or of the kind given), as the universe gives it to the game.
+    // What the game adds to the inventory when it gets or upgrades a ship: its default skin and the default parts its level (levelId) shows, part i from level 2i.
+    private void AddDefaultTuning(JsonObject _u, string _shipSku)
+    {
+        JsonObject ships = Rules("ships.json");
+        JsonNode ship = ships["ships"]?[_shipSku ?? ""];
+        JsonObject defaults = (ships["shipDefaults"] as JsonObject ?? new JsonObject()).Select(kv => kv.Value as JsonObject).FirstOrDefault(d => S(d, "shipName") == ship?["shipName"]?.ToString()) ?? new JsonObject();
+        List<string> tuning = new List<string> { S(defaults, "defaultSkin") };
+        for (int i = 1; 2 * i <= L(ship?["levelId"]); i++) tuning.Add(S(defaults, "defaultPart" + i));
+        foreach (string t in tuning.Where(t => t != null && L(_u["inventory"]?["tuning"]?[t]) == 0)) AddRoom(_u, t, 1, "tuning");
+    }
+
     private static void AddRoom(JsonObject _u, string _sku, long _n, string _kind = "room")
     {
         JsonObject inv = _u["inventory"] as JsonObject;

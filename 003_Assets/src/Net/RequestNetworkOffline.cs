@@ -193,6 +193,8 @@ public class RequestNetworkOffline : RequestNetwork
 					rooms.Add(rooms.Count == 0 && _data["tutorial"].AsBool ? RulesManager.Instance.GetSettingsShopTutorialRoomSku() : DefinitionsManager.Instance.GetDefinitionFromCategory("items", e.Get("itemSku")).Get("useAction"));
 				}
 				res.Add("rooms", string.Join(",", rooms.ToArray()));
+				// A held pack opened (at load) is used up; a pack bought in the shop was never held.
+				if (InstanceManager.MyUserData.inventoryData.GetAmount(InventoryData.EItemType.ITEM, _data["sku"]) > 0) InstanceManager.MyUserData.inventoryData.AddAmount(InventoryData.EItemType.ITEM, _data["sku"], -1, false);
 				break;
 			case "fleet/accept":
 				res.Add("shipSku", _data["shipSku"]);

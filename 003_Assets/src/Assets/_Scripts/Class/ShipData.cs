@@ -1286,7 +1286,7 @@ public class ShipData
         {
             upgradeSku = nextSku;
             startUpgradeTime = InstanceManager.RequestNetwork.GetServerTime();
-            endUpgradingTime = InstanceManager.RequestNetwork.GetServerTime() + timeToUpgrade;
+            endUpgradingTime = InstanceManager.RequestNetwork.GetServerTime() + (double)timeToUpgrade;
 			
 			CurrentState = ShipData.EState.UPGRADING;
 

@@ -119,8 +119,9 @@ public class EconomyTests
         // Taken again at once, the box is the paid pack, with the time left until the free one.
         ShopBox box = Box(shop, ShopUI.CATEGORY_PACKS, "item_pack_rooms");
         Assert.True(((PackShopButton)box).timerContainer.activeSelf);
+        Assert.Equal("Room pack", box.title.text);
         ShopClick(shop, ShopUI.CATEGORY_PACKS, "item_pack_rooms");
-        Confirm();
+        Confirm("Buy Room pack?");
         Assert.True(GameRun.TickUntil(() => Rooms("weapon_001") == 2, 300), "the paid pack did not open");
         Assert.Equal(400, User.softCurrency);
         // The next start has the packs' rooms, and the free pack is still refused: the box is the paid pack, with its time left.
@@ -154,9 +155,14 @@ public class EconomyTests
     {
         ShopUI shop = ShopInHangar(-500, -20);
         BuyShipInShop(shop, "item_ship_cruiser_1");
-        Popup<PopupBuySC>().OnBuy();
+        PopupBuySC buySC = Popup<PopupBuySC>();
+        Frames(1);
+        Assert.Equal("Not enough coins", buySC.m_title.text);
+        buySC.OnBuy();
         PopupBuyPC buyPC = Popup<PopupBuyPC>();
         Assert.NotNull(buyPC);
+        Frames(1);
+        Assert.Equal("Not enough gems", buyPC.m_title.text);
         // It offers the store's pack that covers the lack, at the game's own price (the store knows none here).
         Assert.Equal("x100", buyPC.m_packPCAmount.text);
         Assert.Equal("$0.99", buyPC.m_buyButtonLabel.text);

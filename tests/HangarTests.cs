@@ -230,11 +230,12 @@ public class HangarTests
         Assert.InRange(500 - InstanceManager.MyUserData.softCurrency, price - 2, price);
     }
 
-    // The player confirms the popup the game shows.
-    internal static void Confirm()
+    // The player confirms the popup the game shows (reading _text there, when given).
+    internal static void Confirm(string _text = null)
     {
         PopupMessage confirm = null;
         Assert.True(GameRun.TickUntil(() => (confirm = UnityEngine.Object.FindObjectsOfType<PopupMessage>().FirstOrDefault(p => p.gameObject.activeInHierarchy)) != null, 300), "no popup to confirm");
+        if (_text != null) Assert.Equal(_text, confirm.text.text);
         Click(confirm, "OnYes");
         Frames(30);
     }
@@ -330,13 +331,13 @@ public class HangarTests
         return _ui.scrollView.itemsContainer.GetComponentsInChildren<CustomizationItemBox>().First(b => b.GetSku() == _sku).gameObject;
     }
 
-    // The player taps the item's box, buys it with the screen's buy button and confirms, then taps the box to put it on.
-    static void BuyAndPutOn(CustomizationUI _ui, string _sku)
+    // The player taps the item's box, buys it with the screen's buy button and confirms (reading _confirmation, when given), then taps the box to put it on.
+    static void BuyAndPutOn(CustomizationUI _ui, string _sku, string _confirmation = null)
     {
         GameObject box = Box(_ui, _sku);
         UIEventListener.Get(box).onClick(box);
         Click(_ui, "OnButtonBuyClicked");
-        Confirm();
+        Confirm(_confirmation);
         Assert.True(GameRun.TickUntil(() => InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount(_sku) == 1, 1000));
         UIEventListener.Get(box).onClick(box);
     }
@@ -352,7 +353,7 @@ public class HangarTests
         CustomizationUI ui = hangar.customizationUI;
         Click(hangar, "OnTunningButtonClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Pieces && ui.scrollView.gameObject.activeSelf, 1000));
-        BuyAndPutOn(ui, "part_fighter_red");
+        BuyAndPutOn(ui, "part_fighter_red", "Buy Red fighter part?");
         Click(ui, "OnButtonSkinsClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
         BuyAndPutOn(ui, "skin_fighter_gold");

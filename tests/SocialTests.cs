@@ -142,8 +142,11 @@ public class SocialTests
         Assert.True(GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 300), "the inbox did not open");
         Assert.Equal(DailyMission.EState.completed, Mission("dm_002").state);
         Ticks(5);
-        // The player collects its reward from its widget, closes the inbox and is back in the arena.
+        // The tab shows a widget for each of the day's missions, and no other; the player collects its reward from its widget, closes the inbox
+        // and is back in the arena.
         FieldInfo mission = typeof(DailyMissionWidget).GetField("mission", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.Equal(InstanceManager.DailyMissionsController.GetDailyMissions().Select(m => m.sku).OrderBy(s => s),
+            inbox.popupDailyMissionsBody.GetComponentsInChildren<DailyMissionWidget>().Select(w => ((DailyMission)mission.GetValue(w))?.sku).OrderBy(s => s));
         DailyMissionWidget widget = System.Array.Find(inbox.popupDailyMissionsBody.GetComponentsInChildren<DailyMissionWidget>(), w => ((DailyMission)mission.GetValue(w))?.sku == "dm_002");
         Assert.True(widget.collectBtn.activeSelf && widget.GetComponent<VALLARAButton>().isEnabled, "no collect button");
         widget.OnClick();

@@ -35,6 +35,7 @@ public static class SceneList
                     if (f.FieldType == typeof(Transform) && f.GetValue(anchors) == null) f.SetValue(anchors, new GameObject(f.Name) { transform = { parent = anchors.transform } }.transform);
             }
             if (ui.tutorialArrowPrefab.transform.childCount == 0) new GameObject("root").transform.parent = ui.tutorialArrowPrefab.transform;
+            ui.tutorialArrowPrefab.SetActive(false); // a template: only its copy is shown
             if (ui.GetComponent<UICamera>() == null) ui.gameObject.AddComponent<Camera>().gameObject.AddComponent<UICamera>().GetComponent<Camera>().orthographic = true;
             // The top bar's profile, shop and currency buttons are buttons, which the game switches off and on.
             TopUI top = UnityEngine.Object.FindObjectOfType<TopUI>();
@@ -128,8 +129,8 @@ public static class SceneList
         // The missions log's rows show a mission each; a side mission's row, a box as wide as the log, is swiped away to remove it.
         Host.BlankContent[typeof(MissionsLog)] = c =>
         {
-            Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).mainMissionInfoPrefab);
-            Host.PrefabScript<MissionInfoInLogView>(((MissionsLog)c).sideMissionInfoPrefab).m_DragToRemove = true;
+            Host.PrefabScript<MissionInfoInLogView>(Apart(((MissionsLog)c).mainMissionInfoPrefab));
+            Host.PrefabScript<MissionInfoInLogView>(Apart(((MissionsLog)c).sideMissionInfoPrefab)).m_DragToRemove = true;
             Host.PrefabScript<BoxCollider>(((MissionsLog)c).sideMissionInfoPrefab).size = new Vector3(512f, 128f, 1f);
         };
         // The jump's lightning spans its limits (start, end, height); the minimap draws its path with a line material.
@@ -170,6 +171,9 @@ public static class SceneList
         if (top != null)
             foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency }) Host.PrefabScript<VALLARAButton>(button);
         if (go.name == "PopupPause") go.GetComponent<SettingsUI>().isPauseMenu = true;
+        // The coins' and gems' purchase popups show their prefabs' own titles.
+        if (go.name == "PopupBuySC") Host.PrefabScript<UILocalize>(go.GetComponent<PopupBuySC>().m_title.gameObject).key = "TID_IU_POPUP_NOT_ENOUGH_SC_NAME";
+        if (go.name == "PopupBuyPC") Host.PrefabScript<UILocalize>(go.GetComponent<PopupBuyPC>().m_title.gameObject).key = "TID_IU_POPUP_NOT_ENOUGH_PC_B_NAME";
         // The unbolt outcome shows each resource gained with its icon and amount.
         if (go.name == "PopupUnboltDone")
         {
@@ -189,13 +193,13 @@ public static class SceneList
         }
         SpeechBodyView body = go.GetComponent<SpeechBodyView>();
         if (body != null) Host.PrefabScript<TweenPosition>(body.background.gameObject);
-        if (body is SpeechBodyOptionsSetView) Host.PrefabScript<SpeechBodyOptionView>(((SpeechBodyOptionsSetView)body).optionViewPrefab);
+        if (body is SpeechBodyOptionsSetView) Host.PrefabScript<SpeechBodyOptionView>(Apart(((SpeechBodyOptionsSetView)body).optionViewPrefab));
         if (body is SpeechBodyRewardView) Host.PrefabScript<TweenScale>(((SpeechBodyRewardView)body).currencyRoot);
         // A language's flag answers a tap and shows its background, image and name.
         LanguagesUI languages = go.GetComponent<LanguagesUI>();
         if (languages != null)
         {
-            Host.PrefabScript<UIEventTrigger>(languages.flagPrefab);
+            Host.PrefabScript<UIEventTrigger>(Apart(languages.flagPrefab));
             foreach (string n in new[] { "Background", "Image" }) Host.PrefabScript<UISprite>(Host.PrefabChild(languages.flagPrefab, n));
             Host.PrefabScript<UILabel>(Host.PrefabChild(languages.flagPrefab, "Label"));
         }
@@ -205,7 +209,7 @@ public static class SceneList
         {
             foreach (string n in new[] { "TitleLabel", "Description" }) Host.PrefabScript<UILabel>(Host.PrefabChild(Host.PrefabChild(go, "root"), n));
             Host.PrefabScript<UIGrid>(notifications.notificationsGrid);
-            Host.PrefabScript<UILabel>(Host.PrefabChild(notifications.notificationItemPrefab, "Label"));
+            Host.PrefabScript<UILabel>(Host.PrefabChild(Apart(notifications.notificationItemPrefab), "Label"));
             Host.PrefabScript<NotificationItem>(notifications.notificationItemPrefab, false).notificationSwitch = Host.PrefabScript<UISwitch>(Host.PrefabChild(notifications.notificationItemPrefab, "Switch"));
         }
         // A sector's map holds a node view for each node of its sector (one for a link to another sector, named after it), each under its place.
@@ -243,14 +247,14 @@ public static class SceneList
                 tab.Item1.group = 1;
                 EventDelegate.Add(tab.Item1.onChange, new EventDelegate(inbox, tab.Item2));
             }
-            DailyMissionWidget mission = Host.PrefabScript<DailyMissionWidget>(inbox.popupDailyMissionsBody.missionWidgetPrefab);
+            DailyMissionWidget mission = Host.PrefabScript<DailyMissionWidget>(Apart(inbox.popupDailyMissionsBody.missionWidgetPrefab));
             foreach (UISprite icon in mission.icon.sprites) icon.atlas = Host.PrefabScript<UIAtlas>(Host.PrefabChild(icon.gameObject, "atlas"));
         }
         // The fleet popup's exploration template carries its widget, whose time label stands on its accept button.
         FleetUI fleet = go.GetComponent<FleetUI>();
         if (fleet != null)
         {
-            FleetExploreWidget explore = Host.PrefabScript<FleetExploreWidget>(fleet.exploreWidgetGO);
+            FleetExploreWidget explore = Host.PrefabScript<FleetExploreWidget>(Apart(fleet.exploreWidgetGO));
             explore.Ready_MinutesLabel.transform.parent = explore.buttonAccept.transform;
         }
         // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
@@ -259,16 +263,15 @@ public static class SceneList
         if (rankings != null)
         {
             GameObject page = rankings.leaguesBody.popupLeaguesPrefab;
-            page.transform.parent = null;
-            PopupLeagues leagues = Host.PrefabScript<PopupLeagues>(page);
+            PopupLeagues leagues = Host.PrefabScript<PopupLeagues>(Apart(page));
             leagues.mainMaintenanceGO.SetActive(false); // shown only by the maintenance page
-            foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab })
+            foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab }.Select(Apart))
                 for (int i = 0; i < 3; i++) Host.PrefabScript<UISprite>(Host.PrefabChild(icon, "Sprite" + i));
             FactionsWarBodyContainer war = rankings.factionsWarBody;
             war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war);
             RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war);
             war.runningWarBody = war.warOverBody = war.warOverConfirmedBody = running;
-            UserFrame frame = Host.PrefabScript<UserFrame>(running.userFramePrefab);
+            UserFrame frame = Host.PrefabScript<UserFrame>(Apart(running.userFramePrefab));
             foreach (string label in new[] { "Title", "Score" }) Host.PrefabScript<UILabel>(Host.PrefabChild(frame.warScoreGO, label));
             // The user frame's stamp of the faction's reward multiplier is a label.
             Host.PrefabScript<UILabel>(Host.PrefabChild(frame.infoRewardGO, "Multiplier"));
@@ -285,7 +288,7 @@ public static class SceneList
         ShopUI shop = go.GetComponent<ShopUI>();
         if (shop != null)
         {
-            Host.PrefabScript<PackShopButton>(shop.packShopButtonPrefab).voucherCircle1Sprite.transform.parent = Host.PrefabChild(shop.packShopButtonPrefab, "voucher").transform;
+            Host.PrefabScript<PackShopButton>(Apart(shop.packShopButtonPrefab)).voucherCircle1Sprite.transform.parent = Host.PrefabChild(shop.packShopButtonPrefab, "voucher").transform;
             UIToggle tab = Host.PrefabScript<UIToggle>(shop.tabButtonPrefab);
             tab.group = 3;
             EventDelegate.Add(tab.onChange, new EventDelegate(shop, "CategoryTab"));
@@ -314,8 +317,15 @@ public static class SceneList
     static T WarBody<T, W>(FactionsWarBodyContainer _war) where T : FactionsWarBody where W : FactionWidget
     {
         T body = Host.PrefabScript<T>(Host.PrefabChild(_war.gameObject, typeof(T).Name));
-        Host.PrefabScript<W>(body.factionOptionWidgetPrefab);
+        Host.PrefabScript<W>(Apart(body.factionOptionWidgetPrefab));
         return body;
+    }
+
+    // A template that the code only instantiates is a prefab of its own, apart from the popup that holds it (not shown in it).
+    static GameObject Apart(GameObject _template)
+    {
+        _template.transform.parent = null;
+        return _template;
     }
 
     static UI2DSprite[] Territories(Component _widget, string _name)

@@ -357,11 +357,11 @@ public class HangarTests
         BuyAndPutOn(ui, "part_fighter_red", "Buy Red fighter part?");
         Click(ui, "OnButtonSkinsClicked");
         Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
-        BuyAndPutOn(ui, "skin_fighter_gold");
+        BuyAndPutOn(ui, "skin_fighter_gold", "Buy Gold fighter skin?");
         // The skin bought is announced by a fast notification.
         FastNotificationView toast = null;
         Assert.True(GameRun.TickUntil(() => (toast = UnityEngine.Object.FindObjectsOfType<FastNotificationView>().FirstOrDefault(v => v.gameObject.activeInHierarchy && v.titleLabel.text == Localization.Get("TID_UI_NOTIFICATION_SKIN_UNLOCKED_TITLE"))) != null, 600), "the skin is not announced");
-        Assert.Equal(Localization.Get(DefinitionsManager.Instance.GetDefinition("skin_fighter_gold").Get("tidName")), toast.bodyLabel.text);
+        Assert.Equal("Gold fighter skin", toast.bodyLabel.text);
         Click(ui, "OnButtonOkClicked");
         Assert.Equal("skin_fighter_gold", ship.GetSkin());
         Assert.Equal("part_fighter_red", ship.GetPartSku(0));

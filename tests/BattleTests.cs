@@ -159,15 +159,16 @@ public class BattleTests
 
     // A player who has played the first _played battle tutorials starts again in the town's tavern, the first main mission accepted and presented
     // (running), the ship upgraded a level above the enemy's (or _ship; its rooms those of its default distribution, the enemy's layout); the ship
-    // sails from the tavern's map on the mission, whose last jump (town to city) is a battle.
+    // sails from the tavern's map on the mission, whose last jump (town to city) is a battle, and answers the captain's presentation of it.
     internal static void SailIntoTheMissionsBattle(int _played, string _ship = "ship_fighter_2", string _serverResources = null)
     {
         HangarTests.ReturningPlayer(true, _serverResources, Enumerable.Range(0, _played).Select(i => (FlowManager.ETutorialType.BattleEnergyAndShoot + i).ToString()), (user, flags) =>
         {
             user["ships"][0]["sku"] = _ship;
-            user["missions"] = JsonNode.Parse("{\"mainMission\":{\"sku\":\"mission_main_001\",\"state\":\"RUNNING\"}}");
+            user["missions"] = JsonNode.Parse("{\"mainMission\":{\"sku\":\"mission_mm01\",\"state\":\"RUNNING\"}}");
         });
         MapTests.SailFromTheTavern("node_city");
+        MapTests.AnswerTheBattlesPresentation();
     }
 
     // A player who has played the battle tutorials and the extra plunder's (long ago: the tutorial's premium box opens all three boxes)

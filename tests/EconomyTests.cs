@@ -66,6 +66,17 @@ public class EconomyTests
     }
 
     [Fact]
+    public void ALockedShipNamesTheMainMissionThatUnlocksIt()
+    {
+        // A returning player who has completed only the first main mission, the second taken, taps the cruiser in the shop: it waits for the second.
+        LandInTheCity(_online: false, _state: (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm01\",\"mainMission\":{\"sku\":\"mission_mm02\",\"state\":\"ACCEPTED\"}}"));
+        ShopClick(OpenShop(), ShopUI.CATEGORY_SHIPS, "item_ship_cruiser_1");
+        PopupInfoShip info = Popup<PopupInfoShip>();
+        Assert.False(info.buyGrid.gameObject.activeSelf);
+        Assert.Equal("Unlocked by 2", info.lockedText.text);
+    }
+
+    [Fact]
     public void TransactionConvertsMissingSoftCurrencyWithPCThroughPopupBuySC()
     {
         ShopUI shop = ShopInHangar(-100);

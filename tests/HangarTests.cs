@@ -49,7 +49,7 @@ public class HangarTests
         {
             user["softCurrency"] = L(user["softCurrency"]) + _sc;
             user["premiumCurrency"] = L(user["premiumCurrency"]) + _pc;
-            user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"UNLOCKED\"}}");
+            user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm02\",\"mainMission\":{\"sku\":\"mission_mm03\",\"state\":\"UNLOCKED\"}}");
             user["inventory"] = new JsonObject { ["room"] = new JsonObject(_rooms.GroupBy(r => r).Select(g => KeyValuePair.Create(g.Key, (JsonNode)g.Count()))) };
             if (_hpLost > 0)
             {

@@ -31,21 +31,24 @@ public class MapTests
         // A new player lands in the town's tavern, where the first main mission starts: the captain offers it, the player says yes.
         MissionData md = Land(true);
         Mission main = md.GetMainMission();
-        Assert.Equal("mission_main_001", main.Sku);
+        Assert.Equal("mission_mm01", main.Sku);
         Assert.True(md.NeedsMainMissionToBeOffered());
         TakeTheMainMission(md);
         Assert.Equal(Mission.EState.Accepted, main.State);
         // The map presents it and it runs; the ship sails on it to the city, wins its battle and docks there: the mission is completed.
         SailFromTheTavern("node_city");
         Assert.Equal(Mission.EState.Running, main.State);
+        // On the way the captain presents the mission's battle; the player answers it and the tutorial funnel moves past that step.
+        Assert.Equal("To battle!", AnswerTheBattlesPresentation());
+        Assert.True(GameRun.TickUntil(() => InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep() == "01.04_select_room", 300), "the funnel waits at " + InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep());
         long sc = WinAndDockInTheCity();
-        Assert.True(GameRun.TickUntil(() => md.HasMainMissionBeenCompleted("mission_main_001"), 600), "the mission was not completed");
+        Assert.True(GameRun.TickUntil(() => md.HasMainMissionBeenCompleted("mission_mm01"), 600), "the mission was not completed");
         Assert.Equal(sc + 100, InstanceManager.MyUserData.softCurrency);
         Assert.True(GameRun.TickUntil(() => UISceneController.Instance.GetTopUI().softCurrencyLabel.text == (sc + 100).ToString(), 300), "the top bar shows " + UISceneController.Instance.GetTopUI().softCurrencyLabel.text);
-        Assert.Equal("mission_main_002", md.GetMainMission().Sku);
+        Assert.Equal("mission_mm02", md.GetMainMission().Sku);
         Assert.Equal(33, md.GetProgressInCurrentChapter(false));
-        GameRun.TickUntil(() => ServerMissions().Contains("mission_main_002") && ServerMissions().Contains("lastCompleted"), 5000);
-        Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_main_001\"", ServerMissions());
+        GameRun.TickUntil(() => ServerMissions().Contains("mission_mm02") && ServerMissions().Contains("lastCompleted"), 5000);
+        Assert.Contains("\"lastCompletedMainMissionSku\":\"mission_mm01\"", ServerMissions());
         Assert.True(GameRun.TickUntil(() => (long)GameRun.ServerPlayer.User["softCurrency"] == sc + 100, 300), "the server holds " + GameRun.ServerPlayer.User["softCurrency"]);
         // The captain leads the player to the city's tavern, then offers the next main mission there: the player says yes; the tavern's map button is on.
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachTavern, 300), "no tavern tutorial");
@@ -66,7 +69,7 @@ public class MapTests
         // A returning player, docked in the city after the first main mission, takes the second there and sails on it to its destination.
         HangarTests.ReturningPlayer(false, null, new[] { "TeachTavern", "TeachShop", "TeachArena", "EditShip", "UpgradeShip", "BattleEnergyAndShoot", "BattleSpecialRoom", "BattleRandomSpecialRoom", "BattleSpecialStrike" }, (user, flags) =>
         {
-            user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}");
+            user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm01\",\"mainMission\":{\"sku\":\"mission_mm02\",\"state\":\"UNLOCKED\"}}");
             flags["worldMap"] = new System.Text.Json.Nodes.JsonObject { ["node"] = "node_city" };
         });
         TakeTheMainMission(InstanceManager.MyUserData.missionData);
@@ -86,10 +89,11 @@ public class MapTests
     {
         // A returning player, docked in the city with the chapter's last main mission taken, sails on it to the town, wins its battle and docks.
         CityUI city = HangarTests.LandInTheCity(_online: false, _tutorials: new[] { "BattleEnergyAndShoot", "BattleSpecialRoom", "BattleRandomSpecialRoom", "BattleSpecialStrike", "ExtraPlunder" },
-            _state: (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_002\",\"mainMission\":{\"sku\":\"mission_main_003\",\"state\":\"ACCEPTED\"}}"));
+            _state: (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm02\",\"mainMission\":{\"sku\":\"mission_mm03\",\"state\":\"ACCEPTED\"}}"));
         typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
         HangarTests.Click(city, "OnMapBtn");
         SailTo(OpenedMap(), "node_town");
+        AnswerTheBattlesPresentation();
         string log;
         BattleTests.FightToTheEnd(true, out log);
         BattleTests.TakeThePlunder();
@@ -115,6 +119,15 @@ public class MapTests
         Dock(map);
         TapTheReward();
         return sc;
+    }
+
+    // On a main mission's battle jump the captain presents the battle; the player answers it. The answer's text.
+    internal static string AnswerTheBattlesPresentation()
+    {
+        SpeechBodyOptionView option = MiscTests.ShowSpeechOptions(() => { }, 1)[0];
+        string text = option.label.text;
+        HangarTests.Click(option, "OnSelect");
+        return text;
     }
 
     // The captain's speech shows a reward; once it has slid in, the player taps it.
@@ -154,7 +167,7 @@ public class MapTests
     // The player, whose first main mission the server (offline: the game's offline network) keeps completed, starts again.
     static void FirstMainMissionCompleted(bool _online = false)
     {
-        GameRun.ChangeState(_online, (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"}}"));
+        GameRun.ChangeState(_online, (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm01\",\"mainMission\":{\"sku\":\"mission_mm02\",\"state\":\"UNLOCKED\"}}"));
         GameRun.LandAgain(_online);
     }
 

@@ -488,7 +488,7 @@ public class MiscTests
     public void AFinishedSideMissionIsRewardedAndClosedAfterItsSpeech()
     {
         // A returning player in the town's tavern has won two of the three battles that a side mission asks; the ship sails and wins the third.
-        HangarTests.ReturningPlayer(true, null, new string[0], (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_001\",\"mainMission\":{\"sku\":\"mission_main_002\",\"state\":\"UNLOCKED\"},"
+        HangarTests.ReturningPlayer(true, null, new string[0], (user, flags) => user["missions"] = System.Text.Json.Nodes.JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm01\",\"mainMission\":{\"sku\":\"mission_mm02\",\"state\":\"UNLOCKED\"},"
             + "\"sideMissions\":{\"0\":{\"missionId\":\"0\",\"sku\":\"mission_side_001\",\"state\":\"RUNNING\",\"accumCurrentAmount\":\"2\",\"speechSku\":\"speech_side_offer\"}}}"));
         MissionData md = InstanceManager.MyUserData.missionData;
         Mission mission = md.GetSideMissionByServerId(0);

@@ -323,7 +323,7 @@ public class SocialTests
     public void TheArenaTeachesTheFactionsWarsOnceTheyUnlock()
     {
         // Main mission 003 completed unlocks the wars: the city goes on (its daily missions shown), the arena opened plays the wars' speech.
-        HangarTests.LandInTheCity(_state: (user, flags) => user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_main_003\"}"));
+        HangarTests.LandInTheCity(_state: (user, flags) => user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm03\"}"));
         HangarTests.Click(MiscTests.ShowSpeechOptions(() => OpenArena(), 1)[0], "OnSelect");
         Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["tutorial"]["TeachFactionsWars"] != null, 600), "the wars' tutorial was not played");
     }

@@ -272,6 +272,7 @@ public class HangarTests
         StartsAgain();
         Assert.Equal(2, InstanceManager.MyUserData.availableShips.Count);
         Assert.Equal("ship_cruiser_1", InstanceManager.MyUserData.currentShip.sku);
+        Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetAmount(InventoryData.EItemType.TUNING, "skin_cruiser_1")); // its own skin, owned
     }
 
     // The player shows the cruiser on sale in the hangar and buys it with the hangar's buy button.

@@ -699,7 +699,6 @@ public class GameServer
         return ((_ship?["rooms"] as JsonArray) ?? new JsonArray()).Select(r => r?.ToString()).Where(r => r != null && S(defs?[r] as JsonObject ?? new JsonObject(), "type") != "empty").ToList();
     }
 
-    // The user's inventory of rooms (or of the kind given), as the universe gives it to the game.
     // What the game adds to the inventory when it gets or upgrades a ship: its default skin and the default parts its level (levelId) shows, part i from level 2i.
     private void AddDefaultTuning(JsonObject _u, string _shipSku)
     {
@@ -711,6 +710,7 @@ public class GameServer
         foreach (string t in tuning.Where(t => t != null && L(_u["inventory"]?["tuning"]?[t]) == 0)) AddRoom(_u, t, 1, "tuning");
     }
 
+    // The user's inventory of rooms (or of the kind given), as the universe gives it to the game.
     private static void AddRoom(JsonObject _u, string _sku, long _n, string _kind = "room")
     {
         JsonObject inv = _u["inventory"] as JsonObject;

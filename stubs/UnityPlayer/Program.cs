@@ -22,6 +22,8 @@ public static class Program
         }
         server::GameServer gameServer = offline ? null : new server::GameServer(port, port + 1, ResourcesRoot());
         if (gameServer != null) gameServer.Start();
+        // The loading scene's download ends with the game's own data callback, told in the "data" step.
+        ResourceLoader.onDataUpdated += (error, type) => downloaded = error ? "download failed: the shipped data" : "assets table and data downloaded and saved";
         Start(data, offline, "http://127.0.0.1:" + port);
         // Frames at the player's pace: one every FrameDelta of real time.
         System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
@@ -41,6 +43,7 @@ public static class Program
     // The steps of the start as they happen (the game's own log is silent in its release build).
     static readonly string[] steps = { "managers", "data", "definitions", "policy", "login", "universe", "landed" };
     static int step;
+    static string downloaded;
 
     static void LogPath()
     {
@@ -60,7 +63,7 @@ public static class Program
         switch (name)
         {
             case "managers": return InstanceManager.FlowManager == null || rn == null ? null : "InstanceManager created its managers, network " + (rn.IsOnline() ? "online" : "offline");
-            case "data": return !rn.IsOnline() ? "offline: the shipped data" : File.Exists(ResourceLoader.GetSavedAssetsLUTsFilePath()) ? "assets table and data downloaded and saved" : DefinitionsManager.Instance.IsReady() ? "download failed: the shipped data" : null;
+            case "data": return !rn.IsOnline() ? "offline: the shipped data" : downloaded;
             case "definitions": return DefinitionsManager.Instance.IsReady() ? "definitions loaded, language " + Localization.language : null;
             case "policy": return InstanceManager.SettingsManager.HasToShowNewPolicy() ? null : "policy accepted";
             case "login": return rn.IsLogged() ? "logged in, user " + rn.i_uid : null;

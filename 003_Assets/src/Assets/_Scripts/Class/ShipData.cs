@@ -1286,7 +1286,7 @@ public class ShipData
         {
             upgradeSku = nextSku;
             startUpgradeTime = InstanceManager.RequestNetwork.GetServerTime();
-            endUpgradingTime = InstanceManager.RequestNetwork.GetServerTime() + (double)timeToUpgrade;
+            endUpgradingTime = InstanceManager.RequestNetwork.GetServerTime() + 1d * timeToUpgrade;
 			
 			CurrentState = ShipData.EState.UPGRADING;
 

@@ -20,10 +20,7 @@ public class LocalizationDef
 	public static List<string> GetSkuList()
 	{
 		// The settings ask for the languages at the first frame, before the loading scene loads the definitions.
-		if (!DefinitionsManager.Instance.IsReady())
-		{
-			DefinitionsManager.Instance.LoadDefinitions();
-		}
+		if (!DefinitionsManager.Instance.IsReady()) DefinitionsManager.Instance.LoadDefinitions();
 		return DefinitionsManager.Instance.GetSkuList("localization");
 	}
 }

@@ -82,6 +82,7 @@ public class MapTests
         PvPFightManager fight = null;
         Assert.True(GameRun.TickUntil(() => (fight = UnityEngine.Object.FindObjectOfType<PvPFightManager>()) != null && fight.state == PvPFightManager.EFightState.WAIT_START, 300), "the enemy did not come");
         Assert.Equal("enemy_boss_001", Session.Instance.ShipSku);
+        Assert.Equal("To battle!", AnswerTheBattlesPresentation()); // the captain presents the boss's battle
     }
 
     [Fact]

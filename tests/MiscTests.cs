@@ -20,7 +20,7 @@ public class MiscTests
         SpeechBodyOptionsSetView view = ((GameObject)Resources.Load("Prefabs/Speech/SpeechBodyOptionsSetView")).GetComponent<SpeechBodyOptionsSetView>();
         perform();
         SpeechBodyOptionView[] options = null;
-        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == _count, 300), "the options were not shown");
+        Assert.True(GameRun.TickUntil(() => (options = System.Array.FindAll(Object.FindObjectsOfType<SpeechBodyOptionView>(), v => v.gameObject.activeInHierarchy && v.transform.parent != null && v.transform.parent.name == view.container.name)).Length == _count, 300), "the options were not shown");
         Host.Tick(60); // the body slides in before a player can pick
         return options;
     }

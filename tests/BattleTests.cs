@@ -334,6 +334,7 @@ public class BattleTests
         PopupPlunder plunder = FollowTheExtraPlunderTutorial();
         plunder.OnCloseClicked(plunder.gameObject);
         MapTests.SailTo(MapTests.ArrivedAt("node_city"), "node_town");
+        MapTests.AnswerTheBattlesPresentation(); // the dice bring main 002's battle, which the captain presents
         PvPFightManager fight = FightToTheEnd(false, out log);
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
         Assert.False((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));

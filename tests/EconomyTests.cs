@@ -224,6 +224,7 @@ public class EconomyTests
         popup.OnCloseClicked(popup.gameObject);
         // The ship sails on to the city, then back to the town: the next victory's plunder offers no ad.
         MapTests.SailTo(MapTests.ArrivedAt("node_city"), "node_town");
+        MapTests.AnswerTheBattlesPresentation(); // the dice bring main 002's battle, which the captain presents
         string log;
         BattleTests.FightToTheEnd(true, out log);
         popup = BattleTests.Plunder();

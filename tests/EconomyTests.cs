@@ -281,7 +281,7 @@ public class EconomyTests
         Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
         // The opened pack was used up: the next start keeps its rooms and opens nothing.
         LandAgain(online);
-        GameRun.TickUntil(() => false, 300);
+        Frames(300);
         Assert.Equal(0, User.inventoryData.GetAmount(InventoryData.EItemType.ITEM, "item_pack_rooms"));
         Assert.Equal(2, User.inventoryData.GetItems(InventoryData.EItemType.ROOM).Values.Sum());
     }

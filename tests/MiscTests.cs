@@ -65,25 +65,18 @@ public class MiscTests
         // Each flag names its language in the current one.
         Transform flags = languages.languagesTable.transform;
         Assert.Equal(new[] { "English", "Spanish" }, new[] { 0, 1 }.Select(i => flags.GetChild(i).FindChild("Label").GetComponent<UILabel>().text));
-        try
-        {
-            HangarTests.Click(flags.GetChild(1).GetComponent<UIEventTrigger>(), "OnClick");
-            Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
-            languages.OnClosePopup();
-            Host.Tick(30);
-            // The settings show their texts in Spanish.
-            Assert.Equal("Español", settings.languageLabel.text);
-            Assert.Equal("Desconectado", settings.gameCenterButtonLabel.text);
-            Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["language"] == "es", 30000), "the server was not told the language");
-            // The next start keeps the language chosen.
-            GameRun.LandAgain(true);
-            Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
-            Assert.Equal("Desconectado", OpenSettingsFromTopBar().gameCenterButtonLabel.text);
-        }
-        finally
-        {
-            Localization.language = null; // the next process starts with no language chosen
-        }
+        HangarTests.Click(flags.GetChild(1).GetComponent<UIEventTrigger>(), "OnClick");
+        Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
+        languages.OnClosePopup();
+        Host.Tick(30);
+        // The settings show their texts in Spanish.
+        Assert.Equal("Español", settings.languageLabel.text);
+        Assert.Equal("Desconectado", settings.gameCenterButtonLabel.text);
+        Assert.True(GameRun.TickUntil(() => (string)GameRun.ServerPlayer.User["language"] == "es", 30000), "the server was not told the language");
+        // The next start keeps the language chosen.
+        GameRun.LandAgain(true);
+        Assert.Equal("lang_spanish", InstanceManager.SettingsManager.GetCurrentLanguage());
+        Assert.Equal("Desconectado", OpenSettingsFromTopBar().gameCenterButtonLabel.text);
     }
 
     [Fact]

@@ -238,12 +238,14 @@ public class EconomyTests
     public void StarterPackOfferIsBoughtThroughTheStoreAndGranted()
     {
         // The server's customizer sends a starter pack campaign; the landed game offers it.
-        string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":5,\"content\":{\"popups\":{\"starterPack\":{\"params\":{\"duration\":\"24\",\"campaign\":\"test\"}}}}}]}");
+        string copy = GameRun.ServedWith("customizer.json", "{\"customizations\":[{\"code\":5,\"content\":{\"popups\":{\"starterPack\":{\"params\":{\"duration\":\"3\",\"campaign\":\"test\"}}}}}]}");
         Land(true, copy);
         StarterPackManager spm = InstanceManager.StarterPackManager;
         Assert.True(GameRun.TickUntil(() => Object.FindObjectOfType<PopupStarterPack>() != null && spm.ShouldSeeStarterPack(), 3000), "no starter pack offer");
         StarterPackButton button = null;
         Assert.True(GameRun.TickUntil(() => (button = Object.FindObjectOfType<StarterPackButton>()) != null && !string.IsNullOrEmpty(button.timerLabel.text), 300), "no starter pack button");
+        // The 3-hour offer ends 3 hours after its start, to the second.
+        Assert.Equal(10800, spm.GetTimeLeft() + InstanceManager.RequestNetwork.GetServerTime() - InstanceManager.MyUserData.FlagsData.GetFlagAsDouble("starterPack", "starterPackTimeStart"));
         // The pack's price is the game's own (the store knows none here); its lines give its items' amounts.
         PopupStarterPack offer = Popup<PopupStarterPack>();
         Assert.Equal("$1.99", offer.PackA_priceLabel.text);

@@ -354,10 +354,9 @@ public class HangarTests
         Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.tunningBtn), 300), "no tuning button");
         CustomizationUI ui = hangar.customizationUI;
         Click(hangar, "OnTunningButtonClicked");
-        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Pieces && ui.scrollView.gameObject.activeSelf, 1000));
+        Assert.Equal("Standard fighter part", Title(ui, "part_fighter_1")); // the ship's own part, as its own skin below, is named
         BuyAndPutOn(ui, "part_fighter_red", "Buy Red fighter part?");
-        Click(ui, "OnButtonSkinsClicked");
-        Assert.True(GameRun.TickUntil(() => ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && ui.scrollView.gameObject.activeSelf, 1000));
+        Assert.Equal("Standard fighter skin", SkinsTitle(ui, "skin_fighter_1"));
         BuyAndPutOn(ui, "skin_fighter_gold", "Buy Gold fighter skin?");
         // The skin bought is announced by a fast notification.
         FastNotificationView toast = null;
@@ -380,5 +379,37 @@ public class HangarTests
         // The ship's own skin and part, which it brought at the upgrade, are owned still.
         Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("skin_fighter_1"));
         Assert.Equal(1, InstanceManager.MyUserData.inventoryData.GetManagerFromType(InventoryData.EItemType.TUNING).GetAmount("part_fighter_1"));
+        // The player chooses Spanish in the settings, then opens the tuning again: the ship's own part and skin read their Spanish names.
+        SettingsUI settings = MiscTests.OpenSettingsFromTopBar();
+        settings.OnLanguage();
+        LanguagesUI languages = Assert.IsType<LanguagesUI>(InstanceManager.PopupManager.GetLastPopup());
+        Host.Tick(10);
+        Click(languages.languagesTable.transform.GetChild(1).GetComponent<UIEventTrigger>(), "OnClick");
+        languages.OnClosePopup();
+        Host.Tick(30);
+        InstanceManager.PopupManager.OnBackPressed();
+        Host.Tick(30);
+        Click(UnityEngine.Object.FindObjectOfType<CityUI>(), "OnHangarBtn");
+        hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
+        Frames(60);
+        ui = hangar.customizationUI;
+        Click(hangar, "OnTunningButtonClicked");
+        Assert.Equal("Pieza estándar de caza", Title(ui, "part_fighter_1"));
+        Assert.Equal("Aspecto estándar de caza", SkinsTitle(ui, "skin_fighter_1"));
+    }
+
+    // The title of the item's box on the tuning's pieces page, once shown.
+    static string Title(CustomizationUI _ui, string _sku)
+    {
+        Assert.True(GameRun.TickUntil(() => _ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Pieces && _ui.scrollView.gameObject.activeSelf, 1000));
+        return Box(_ui, _sku).GetComponent<CustomizationItemBox>().title.text;
+    }
+
+    // The player turns the tuning to its skins page: the title of the item's box there.
+    static string SkinsTitle(CustomizationUI _ui, string _sku)
+    {
+        Click(_ui, "OnButtonSkinsClicked");
+        Assert.True(GameRun.TickUntil(() => _ui.currentCustomizationPage == CustomizationUI.ECustomizationPage.Skins && _ui.scrollView.gameObject.activeSelf, 1000));
+        return Box(_ui, _sku).GetComponent<CustomizationItemBox>().title.text;
     }
 }

@@ -25,7 +25,7 @@ public class MiscTests
         return options;
     }
 
-    static SettingsUI OpenSettingsFromTopBar()
+    internal static SettingsUI OpenSettingsFromTopBar()
     {
         UISceneController.Instance.GetTopUI().OnSettingsButton();
         Host.Tick(10);

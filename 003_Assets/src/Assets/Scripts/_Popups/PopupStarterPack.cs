@@ -528,7 +528,7 @@ public class StarterPackManager
 
 			campaign.state = EStarterPackState.AVAILABLE;
 
-			campaign.timeOver = (long)(InstanceManager.RequestNetwork.GetServerTime() + campaign.duration);
+			campaign.timeOver = (long)(InstanceManager.RequestNetwork.GetServerTime() + 1d * campaign.duration);
 
 			// Store
 			InstanceManager.MyUserData.FlagsData.SetFlag("starterPack", "starterPackTimeStart", InstanceManager.RequestNetwork.GetServerTime().ToString(), false);

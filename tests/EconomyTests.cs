@@ -12,7 +12,7 @@ public class EconomyTests
 
     static long Server(string key) { return long.Parse(GameRun.ServerPlayer.User[key].ToString()); }
 
-    static T Popup<T>() where T : Component
+    internal static T Popup<T>() where T : Component
     {
         T p = null;
         GameRun.TickUntil(() => (p = Object.FindObjectOfType(typeof(T)) as T) != null, 3000);

@@ -80,14 +80,12 @@ public class HangarTests
         return hangar;
     }
 
-    [Fact]
-    public void AfterTheArenaTutorialTheCaptainTeachesEditingThenUpgradingTheShip()
+    // In the city, the captain teaches editing the ship, then upgrading it; the player follows both tutorials, the free pack's laser at hand.
+    internal static NewHangarUI FollowTheEditAndUpgradeTutorials(CityUI _city)
     {
-        // A player back in the city after the arena tutorial, with the free pack's rooms, has not edited nor upgraded its ship yet.
-        CityUI city = LandInTheCity(_online: false, _state: (user, flags) => { ((JsonObject)flags["tutorial"]).Remove("EditShip"); ((JsonObject)flags["tutorial"]).Remove("UpgradeShip"); }, _rooms: new[] { "weapon_001", "support_001" });
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.EditShip, 600), "no edit tutorial");
         // The captain points at the hangar button, then at the edit button.
-        Click(city, "OnHangarBtn");
+        Click(_city, "OnHangarBtn");
         NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
         Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.editBtn), 600), "the edit button is off");
         Click(hangar, "OnEditShip");
@@ -102,7 +100,7 @@ public class HangarTests
         Assert.True(GameRun.TickUntil(() => hangar.backToCityBtn.IsEnabled && InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.EditShip), 600), "no back button");
         // The hangar's back button, which the city handles too (its camera goes back to the city's view).
         Click(hangar, "OnBackFronHangarBtn");
-        city.OnBackFronHangarBtn();
+        _city.OnBackFronHangarBtn();
         // Back in the city, the captain leads the player to the hangar again and points at the upgrade button.
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.UpgradeShip, 600), "no upgrade tutorial");
         Assert.True(GameRun.TickUntil(() => IsOn(hangar.infoPanel.shipOptions.upgradeBtn), 600), "the upgrade button is off");
@@ -118,6 +116,15 @@ public class HangarTests
         Click(hangar, "OnSpeedUp");
         // The tutorial over, the ship is upgraded, both tutorials are recorded played and the edit button is on.
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.None && IsOn(hangar.infoPanel.shipOptions.editBtn), 600), "the edit button is off");
+        return hangar;
+    }
+
+    [Fact]
+    public void AfterTheArenaTutorialTheCaptainTeachesEditingThenUpgradingTheShip()
+    {
+        // A player back in the city after the arena tutorial, with the free pack's rooms, has not edited nor upgraded its ship yet.
+        CityUI city = LandInTheCity(_online: false, _state: (user, flags) => { ((JsonObject)flags["tutorial"]).Remove("EditShip"); ((JsonObject)flags["tutorial"]).Remove("UpgradeShip"); }, _rooms: new[] { "weapon_001", "support_001" });
+        NewHangarUI hangar = FollowTheEditAndUpgradeTutorials(city);
         Assert.Equal("ship_fighter_2", InstanceManager.MyUserData.currentShip.sku);
         // The next start has them played.
         StartsAgain(false);
@@ -259,11 +266,13 @@ public class HangarTests
         Assert.Equal(cruiser.sid, InstanceManager.MyUserData.currentShipSid);
         Assert.True(GameRun.TickUntil(hangar.IsLastSelectedShipLoaded, 1000));
         Assert.Equal(cruiser.maxHP.ToString(), hangar.infoPanel.healthLabel.text);
-        // The player leaves the hangar: the game tells the server the ship selected. Back in the hangar, its ship panel shows again.
+        // The player leaves the hangar (its back button, which the city handles too): the game tells the server the ship selected. Back in the
+        // hangar, its ship panel shows again.
+        CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
         Click(hangar, "OnBackFronHangarBtn");
+        city.OnBackFronHangarBtn();
         Assert.True(GameRun.TickUntil(() => L(GameRun.ServerPlayer.User["currentShip"]) == cruiser.sid, 1000));
         Assert.Equal("ship_cruiser_1", ServerShip(cruiser)["sku"].ToString());
-        CityUI city = UnityEngine.Object.FindObjectOfType<CityUI>();
         Assert.True(GameRun.TickUntil(() => city.hangarButton.IsEnabled && !hangar.shipRoot.activeSelf, 300), "not back in the city");
         Click(city, "OnHangarBtn");
         Frames(60);

@@ -59,8 +59,72 @@ public class MapTests
         // Back in the city, the captain teaches the shop: it opens on the packs, the tutorial showing the free one.
         HangarTests.Click(UnityEngine.Object.FindObjectOfType<TavernUI>(), "OnExitBtn", (GameObject)null);
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachShop, 600), "no shop tutorial");
-        EconomyTests.OpenShop();
+        ShopUI shop = EconomyTests.OpenShop();
         Assert.True(GameRun.TickUntil(() => UISceneController.Instance.IsTutorialCurtainOn, 300), "the tutorial shows no pack");
+        // The tutorial funnel has followed chapter 2 so far: the loading of the city where the ship docked, then the captain's speech.
+        TutorialFunnel funnel = InstanceManager.MetricsManager.tutorialFunnel;
+        Assert.Equal("02.03_click_equip", funnel.GetWaittingForStep());
+        TakeTheShopTutorialsPack(shop);
+        CityUI city = FollowTheArenaTutorial();
+        // The captain teaches editing the ship (the funnel's equip, drag, install and back to the city), then upgrading it (its speech).
+        NewHangarUI hangar = HangarTests.FollowTheEditAndUpgradeTutorials(city);
+        Assert.Equal("02.08_click_map", funnel.GetWaittingForStep());
+        // Back in the city, which shows the day's daily missions in the inbox, the player opens the map and sails on main 002 to the hangar:
+        // the map's loading moves the funnel on to chapter 3, and the captain presents the trip's battle.
+        Assert.True(GameRun.TickUntil(() => hangar.backToCityBtn.IsEnabled, 600), "no back button");
+        HangarTests.Click(hangar, "OnBackFronHangarBtn");
+        city.OnBackFronHangarBtn();
+        PopupInbox inbox = null;
+        Assert.True(GameRun.TickUntil(() => (inbox = InstanceManager.PopupManager.GetLastPopup() as PopupInbox) != null, 600), "the daily missions are not shown");
+        inbox.OnCloseButton();
+        Assert.True(GameRun.TickUntil(() => city.mapButton.IsEnabled && InstanceManager.PopupManager.GetLastPopup() == null, 600), "no map button");
+        typeof(RequestNetwork).GetField("randomSeed", Any).SetValue(InstanceManager.RequestNetwork, 0);
+        HangarTests.Click(city, "OnMapBtn");
+        SailTo(OpenedMap(), "node_hangar");
+        Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "03.03_click_speech_battle_2", 600), "the funnel waits at " + funnel.GetWaittingForStep());
+        Assert.Equal("To battle!", AnswerTheBattlesPresentation());
+        Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "03.04_select_laser", 300), "the funnel waits at " + funnel.GetWaittingForStep());
+        // The server keeps the funnel's place, which the next start reads.
+        Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "22", 3000), "the server holds step " + GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]);
+        GameRun.LandAgain(true);
+        Assert.Equal("03.04_select_laser", InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep());
+    }
+
+    // The player taps the free pack the shop tutorial shows and says yes, swipes the pack open and closes its rooms; the captain then asks
+    // to send notifications: yes.
+    static void TakeTheShopTutorialsPack(ShopUI _shop)
+    {
+        ShopBox box = Array.Find(UnityEngine.Object.FindObjectsOfType<ShopBox>(), b => b.gameObject.activeInHierarchy && b.Definition != null && b.Definition.Get("sku") == "item_pack_free");
+        HangarTests.Click(_shop, "OnClickBuyButton", box.gameObject);
+        HangarTests.Confirm();
+        PopupOpenPack open = EconomyTests.Popup<PopupOpenPack>();
+        HangarTests.Frames(60);
+        open.OnBackPressed(); // the swipe opens the box
+        open.OnBackPressed(); // then the box bursts and shows its rooms
+        HangarTests.Click(EconomyTests.Popup<PopupRewardsPack>(), "OnClosePopup");
+        HangarTests.Click(MiscTests.ShowSpeechOptions(() => { })[0], "OnSelect");
+    }
+
+    // The captain points at the city's arena, presents its rules and points at its fight button; the player wins the fight, takes its
+    // plunder and, back in the city's arena, answers the captain's congratulations and closes the arena. The city.
+    static CityUI FollowTheArenaTutorial()
+    {
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachArena, 600), "no arena tutorial");
+        RankingsPopup arena = SocialTests.OpenArena();
+        HangarTests.Click(MiscTests.ShowSpeechOptions(() => { }, 1)[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => arena.leaguesBody.GetComponentInChildren<PopupLeagues>()?.GetFightButton()?.isEnabled == true, 300), "the fight button is off");
+        PvPTests.TapFight(arena);
+        string log;
+        BattleTests.FightToTheEnd(true, out log);
+        PopupPvPBattleResults results = null;
+        Assert.True(GameRun.TickUntil(() => (results = UnityEngine.Object.FindObjectOfType<PopupPvPBattleResults>()) != null, 3000), "no results");
+        Assert.True(GameRun.TickUntil(() => { if (results.gameObject.activeInHierarchy) results.OnTap(); return results == null; }, 300), "the results did not close");
+        BattleTests.TakeThePlunder();
+        HangarTests.Click(MiscTests.ShowSpeechOptions(() => { }, 1)[0], "OnSelect");
+        Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.HasTutorialTypeBeenPlayed(FlowManager.ETutorialType.TeachArena) && InstanceManager.PopupManager.GetLastPopup() is RankingsPopup, 600), "the tutorial did not end");
+        ((RankingsPopup)InstanceManager.PopupManager.GetLastPopup()).OnCloseBtn();
+        Assert.True(GameRun.TickUntil(() => InstanceManager.PopupManager.GetLastPopup() == null, 300), "the arena did not close");
+        return UnityEngine.Object.FindObjectOfType<CityUI>();
     }
 
     [Fact]

@@ -86,7 +86,7 @@ public static class SceneList
         }
     }
 
-    // The city's map button opens the map prefab.
+    // The city's map button opens the map prefab; its main buttons are the ones it shows, hides and switches on and off together.
     public class CityScene : MonoBehaviour
     {
         public CityUI city;
@@ -94,6 +94,7 @@ public static class SceneList
         void Awake()
         {
             city.mapAndNavigationPrefab = Resources.Load("WorldMapAndNavigationController") as GameObject;
+            city.mainButtons.AddRange(new[] { city.arenaButton, city.hangarButton, city.tavernButton, city.mapButton });
         }
     }
 

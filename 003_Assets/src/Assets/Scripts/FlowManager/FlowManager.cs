@@ -53,6 +53,7 @@ public class FlowManager : EventListener
 	private FlowSceneController flowSceneController;
 	private bool landPending;
 	private bool playIntroPending;
+	private bool flowSceneLoading;
 
 	public bool IsInHangar { get; set; }
 	public ETutorialType CurrentTutorialType { get; private set; }
@@ -203,6 +204,9 @@ public class FlowManager : EventListener
 	{
 		Session.Instance.loadingLevel = null;
 		HasCurrentSceneBeenForced = false;
+		// The tutorial funnel's loading pairs: a flow scene has landed.
+		if (flowSceneLoading) InstanceManager.TaskManager.GetNotifyStepToTutorialFunnel(TutorialFunnel.ESteps.LoadingDone).Perform();
+		flowSceneLoading = false;
 	}
 
 	private void SetScene(EScene _scene)
@@ -236,6 +240,8 @@ public class FlowManager : EventListener
 	private void LoadFlowScene(EScene _scene, string _name)
 	{
 		SetScene(_scene);
+		InstanceManager.TaskManager.GetNotifyStepToTutorialFunnel(TutorialFunnel.ESteps.Loading).Perform();
+		flowSceneLoading = true;
 		LoadScene(_name);
 	}
 

@@ -293,6 +293,40 @@ public class HangarTests
         Confirm();
     }
 
+    // The player taps a greyed button: NGUI sends the touch to the object under the finger whose collider is on (the button's is off), then the
+    // tooltip shown there goes once its seconds are over. The tooltip's text.
+    static string TapGreyed(GameObject _button)
+    {
+        Assert.False(IsOn(_button));
+        GameObject touched = _button.GetComponentsInChildren<Collider>().First(c => c.enabled).gameObject;
+        touched.SendMessage("OnClick");
+        UILabel tooltip = touched.GetComponentsInChildren<UILabel>().Single();
+        string text = tooltip.text;
+        Frames(90);
+        Assert.True(tooltip != null && tooltip.gameObject.activeInHierarchy, "the tooltip went too soon");
+        Frames(30);
+        Assert.True(tooltip == null, "the tooltip stays");
+        return text;
+    }
+
+    [Fact]
+    public void AGreyedButtonTappedTellsWhatUnlocksIt()
+    {
+        // A returning player who has completed only the first main mission, the second taken, no tutorial running, enters the hangar: its fighter,
+        // not upgraded yet, has its tuning greyed.
+        CityUI city = LandInTheCity(_online: false, _state: (user, flags) => user["missions"] = JsonNode.Parse("{\"lastCompletedMainMissionSku\":\"mission_mm01\",\"mainMission\":{\"sku\":\"mission_mm02\",\"state\":\"ACCEPTED\"}}"));
+        Click(city, "OnHangarBtn");
+        NewHangarUI hangar = UnityEngine.Object.FindObjectsOfType<NewHangarUI>().First(h => h.transform.parent == UISceneController.Instance.transform);
+        ShipOptionButtons options = hangar.infoPanel.shipOptions;
+        Assert.True(GameRun.TickUntil(() => options.tunningBtn.activeInHierarchy && !IsOn(options.tunningBtn) && IsOn(options.editBtn), 300), "no tuning button");
+        Assert.False(InstanceManager.FlowManager.IsATutorialRunning());
+        Assert.Equal("Upgrade your ship to customize it", TapGreyed(options.tunningBtn));
+        // The cruiser, on sale, waits for the second main mission: its buy button is greyed.
+        Click(hangar, "OnNextShip");
+        Assert.True(GameRun.TickUntil(() => options.buyBtn.activeInHierarchy && hangar.GetShipSelectedSku() == "ship_cruiser_1" && options.buyBtn.GetComponentsInChildren<MessageToUnlock>().Length > 0 && options.buyBtn.GetComponentsInChildren<Collider>().Any(c => c.enabled), 300), "no buy button");
+        Assert.Equal("Unlocked in chapter 1, mission 2", TapGreyed(options.buyBtn));
+    }
+
     // The player opens the upgrade panel from the selected ship's options.
     static ShipUpgradePanel OpenUpgrade(NewHangarUI _hangar)
     {

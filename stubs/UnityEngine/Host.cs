@@ -566,6 +566,14 @@ namespace UnityEngine
             return Child(prefab, name);
         }
 
+        // A plain child (no placeholder: it holds only what is put on it) of a prefab, or of a scene object, then in the scene with it.
+        public static GameObject PlainChild(GameObject owner, string name)
+        {
+            GameObject g = new GameObject(name, false);
+            g.tr.parent = owner.tr;
+            return g;
+        }
+
         public static T PrefabScript<T>(GameObject prefab, bool wired = true) where T : Component
         {
             T c = (T)prefab.AddRaw(typeof(T));

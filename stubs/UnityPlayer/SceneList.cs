@@ -42,6 +42,7 @@ public static class SceneList
             if (top != null)
                 foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency })
                     if (button.GetComponent<VALLARAButton>() == null) button.AddComponent<VALLARAButton>();
+            if (top != null) TopUnlocks(top);
         }
 
         // The scene's screens stand under the UI root and its camera.
@@ -86,16 +87,43 @@ public static class SceneList
         }
     }
 
-    // The city's map button opens the map prefab; its main buttons are the ones it shows, hides and switches on and off together.
+    // The city's map button opens the map prefab; its main buttons are the ones it shows, hides and switches on and off together. The city's
+    // arena and tavern buttons (their speech's button), and the hangar's ship options and fleet button, tell what unlocks them.
     public class CityScene : MonoBehaviour
     {
         public CityUI city;
+        public NewHangarUI hangar;
 
         void Awake()
         {
             city.mapAndNavigationPrefab = Resources.Load("WorldMapAndNavigationController") as GameObject;
             city.mainButtons.AddRange(new[] { city.arenaButton, city.hangarButton, city.tavernButton, city.mapButton });
+            Unlock(city.arenaButton.speechRoot.GetComponentInChildren<VALLARAButton>().gameObject, MessageToUnlock.ECustomMessages.ARENA);
+            Unlock(city.tavernButton.speechRoot.GetComponentInChildren<VALLARAButton>().gameObject, MessageToUnlock.ECustomMessages.TAVERN);
+            ShipOptionButtons options = hangar.infoPanel.shipOptions;
+            Unlock(options.buyBtn, MessageToUnlock.ECustomMessages.SHIP_LOCKED);
+            Unlock(options.tunningBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_CUSTOMIZATION);
+            Unlock(options.upgradeBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_UPGRADE);
+            Unlock(options.editBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_MANAGE);
+            Unlock(hangar.FleetManagementButtonGO, MessageToUnlock.ECustomMessages.FLEET_MANAGEMENT);
         }
+    }
+
+    // A button that the game greys tells, tapped, what unlocks it: its MessageToUnlock (a child, taking the button's collider's box) names its
+    // case and shows its tooltip prefab, a label.
+    static void Unlock(GameObject _button, MessageToUnlock.ECustomMessages _message)
+    {
+        if (_button.GetComponentsInChildren<MessageToUnlock>(true).Length > 0) return;
+        MessageToUnlock unlock = Host.PlainChild(_button, "MessageToUnlock").AddComponent<MessageToUnlock>();
+        unlock.customMessage = _message;
+        unlock.messageToUnlockPrefab = Resources.Load("Prefabs/UI/TooltipUnlock") as GameObject;
+    }
+
+    // The top bar's shop and profile buttons tell what unlocks them.
+    static void TopUnlocks(TopUI _top)
+    {
+        Unlock(_top.shopBtn, MessageToUnlock.ECustomMessages.SHOP);
+        Unlock(_top.profileButton, MessageToUnlock.ECustomMessages.PROFILE);
     }
 
     // The city's main camera is the CityCamera; its view points stand in the scene, in front of the ship (at the origin).
@@ -170,8 +198,13 @@ public static class SceneList
         // The top bar's profile, shop and currency buttons are buttons, which the game switches off and on.
         TopUI top = go.GetComponent<TopUI>();
         if (top != null)
+        {
             foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency }) Host.PrefabScript<VALLARAButton>(button);
+            TopUnlocks(top);
+        }
         if (go.name == "PopupPause") go.GetComponent<SettingsUI>().isPauseMenu = true;
+        // The tooltip that tells what unlocks a greyed button shows a label.
+        if (go.name == "TooltipUnlock") Host.PrefabScript<UILabel>(Host.PrefabChild(go, "Label"));
         // The coins' and gems' purchase popups show their prefabs' own titles.
         if (go.name == "PopupBuySC") Host.PrefabScript<UILocalize>(go.GetComponent<PopupBuySC>().m_title.gameObject).key = "TID_IU_POPUP_NOT_ENOUGH_SC_NAME";
         if (go.name == "PopupBuyPC") Host.PrefabScript<UILocalize>(go.GetComponent<PopupBuyPC>().m_title.gameObject).key = "TID_IU_POPUP_NOT_ENOUGH_PC_B_NAME";
@@ -257,6 +290,7 @@ public static class SceneList
         {
             FleetExploreWidget explore = Host.PrefabScript<FleetExploreWidget>(Apart(fleet.exploreWidgetGO));
             explore.Ready_MinutesLabel.transform.parent = explore.buttonAccept.transform;
+            Unlock(explore.buttonAccept.gameObject, MessageToUnlock.ECustomMessages.FLEET_MANAGEMENT_EXPLORATION);
         }
         // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
         // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets.
@@ -268,6 +302,8 @@ public static class SceneList
             leagues.mainMaintenanceGO.SetActive(false); // shown only by the maintenance page
             foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab }.Select(Apart))
                 for (int i = 0; i < 3; i++) Host.PrefabScript<UISprite>(Host.PrefabChild(icon, "Sprite" + i));
+            // The factions tab, greyed until the wars unlock, tells when.
+            Unlock(rankings.factionsWarTab, MessageToUnlock.ECustomMessages.FACTIONS_WARS);
             FactionsWarBodyContainer war = rankings.factionsWarBody;
             war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war);
             RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war);

@@ -297,7 +297,7 @@ public class HangarTests
     // tooltip shown there goes once its seconds are over. The tooltip's text.
     static string TapGreyed(GameObject _button)
     {
-        Assert.False(IsOn(_button));
+        Assert.False(_button.GetComponent<Collider>().enabled); // greyed
         GameObject touched = _button.GetComponentsInChildren<Collider>().First(c => c.enabled).gameObject;
         touched.SendMessage("OnClick");
         UILabel tooltip = touched.GetComponentsInChildren<UILabel>().Single();
@@ -325,6 +325,11 @@ public class HangarTests
         Click(hangar, "OnNextShip");
         Assert.True(GameRun.TickUntil(() => options.buyBtn.activeInHierarchy && hangar.GetShipSelectedSku() == "ship_cruiser_1" && options.buyBtn.GetComponentsInChildren<MessageToUnlock>().Length > 0 && options.buyBtn.GetComponentsInChildren<Collider>().Any(c => c.enabled), 300), "no buy button");
         Assert.Equal("Unlocked in chapter 1, mission 2", TapGreyed(options.buyBtn));
+        // Back in the city, the arena's factions tab waits for the third main mission.
+        Click(hangar, "OnBackFronHangarBtn");
+        city.OnBackFronHangarBtn();
+        RankingsPopup arena = SocialTests.OpenArena();
+        Assert.Equal("Unlocked in chapter 1, mission 3", TapGreyed(arena.factionsWarTab));
     }
 
     // The player opens the upgrade panel from the selected ship's options.

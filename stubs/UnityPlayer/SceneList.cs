@@ -110,11 +110,14 @@ public static class SceneList
     }
 
     // A button that the game greys tells, tapped, what unlocks it: its MessageToUnlock (a child, taking the button's collider's box) names its
-    // case and shows its tooltip prefab, a label.
-    static void Unlock(GameObject _button, MessageToUnlock.ECustomMessages _message)
+    // case and shows its tooltip prefab, a label. One with _ownCollider keeps a collider of its own, always on (it shows nothing while the
+    // button's is on).
+    static void Unlock(GameObject _button, MessageToUnlock.ECustomMessages _message, bool _ownCollider = false)
     {
         if (_button.GetComponentsInChildren<MessageToUnlock>(true).Length > 0) return;
-        MessageToUnlock unlock = Host.PlainChild(_button, "MessageToUnlock").AddComponent<MessageToUnlock>();
+        GameObject child = Host.PlainChild(_button, "MessageToUnlock");
+        if (_ownCollider) child.AddComponent<BoxCollider>();
+        MessageToUnlock unlock = child.AddComponent<MessageToUnlock>();
         unlock.customMessage = _message;
         unlock.messageToUnlockPrefab = Resources.Load("Prefabs/UI/TooltipUnlock") as GameObject;
     }
@@ -302,8 +305,9 @@ public static class SceneList
             leagues.mainMaintenanceGO.SetActive(false); // shown only by the maintenance page
             foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab }.Select(Apart))
                 for (int i = 0; i < 3; i++) Host.PrefabScript<UISprite>(Host.PrefabChild(icon, "Sprite" + i));
-            // The factions tab, greyed until the wars unlock, tells when.
-            Unlock(rankings.factionsWarTab, MessageToUnlock.ECustomMessages.FACTIONS_WARS);
+            // The factions tab, greyed until the wars unlock, tells when. The arena greys it by its collider alone, which its MessageToUnlock
+            // does not follow: that one has a collider of its own.
+            Unlock(rankings.factionsWarTab, MessageToUnlock.ECustomMessages.FACTIONS_WARS, true);
             FactionsWarBodyContainer war = rankings.factionsWarBody;
             war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war);
             RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war);

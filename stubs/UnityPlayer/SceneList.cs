@@ -293,7 +293,6 @@ public static class SceneList
         {
             FleetExploreWidget explore = Host.PrefabScript<FleetExploreWidget>(Apart(fleet.exploreWidgetGO));
             explore.Ready_MinutesLabel.transform.parent = explore.buttonAccept.transform;
-            Unlock(explore.buttonAccept.gameObject, MessageToUnlock.ECustomMessages.FLEET_MANAGEMENT_EXPLORATION);
         }
         // The arena's rankings popup: the leagues page is a prefab of its own, each league's icon three sprites; the factions tab has two bodies,
         // one to join a war (also shown once it is too late to join), one for the running war and its end, each with its widgets.

@@ -403,6 +403,7 @@ public class HangarTests
         CustomizationUI ui = hangar.customizationUI;
         Click(hangar, "OnTunningButtonClicked");
         Assert.Equal("Standard fighter part", Title(ui, "part_fighter_1")); // the ship's own part, as its own skin below, is named
+        Assert.Equal("Champion fighter part", Title(ui, "part_fighter_feat"));
         BuyAndPutOn(ui, "part_fighter_red", "Buy Red fighter part?");
         Assert.Equal("Standard fighter skin", SkinsTitle(ui, "skin_fighter_1"));
         BuyAndPutOn(ui, "skin_fighter_gold", "Buy Gold fighter skin?");
@@ -443,6 +444,7 @@ public class HangarTests
         ui = hangar.customizationUI;
         Click(hangar, "OnTunningButtonClicked");
         Assert.Equal("Pieza estándar de caza", Title(ui, "part_fighter_1"));
+        Assert.Equal("Pieza de campeón de caza", Title(ui, "part_fighter_feat"));
         Assert.Equal("Aspecto estándar de caza", SkinsTitle(ui, "skin_fighter_1"));
     }
 

@@ -86,6 +86,11 @@ public class MapTests
         Assert.True(GameRun.TickUntil(() => funnel.GetWaittingForStep() == "03.04_select_laser", 300), "the funnel waits at " + funnel.GetWaittingForStep());
         // The server keeps the funnel's place, which the next start reads.
         Assert.True(GameRun.TickUntil(() => GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]?.ToString() == "22", 3000), "the server holds step " + GameRun.ServerPlayer.Flags["default"]?["tutorialFunnelCurrentStep"]);
+        // Each step passed was reported in the game's metrics, which the server kept as sent.
+        List<string> steps = null;
+        GameRun.TickUntil(() => (steps = GameRun.Server.Metrics.ConvertAll(m => System.Text.Json.Nodes.JsonNode.Parse(m)).FindAll(e => e["event"].ToString() == "tutorial_step").ConvertAll(e => e["params"]["step"].ToString())).Contains("03.03_click_speech_battle_2"), 600);
+        foreach (string step in new[] { "01.03_click_speech_battle1", "02.01_loading", "02.03_click_equip", "02.08_click_map", "03.01_loading", "03.03_click_speech_battle_2" })
+            Assert.Contains(step, steps);
         GameRun.LandAgain(true);
         Assert.Equal("03.04_select_laser", InstanceManager.MetricsManager.tutorialFunnel.GetWaittingForStep());
     }

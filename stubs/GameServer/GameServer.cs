@@ -20,6 +20,7 @@ public class GameServer
     private readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
     private readonly Dictionary<string, Player> byLogin = new Dictionary<string, Player>();
     private long nextUid = 1000;
+    private readonly List<string> metrics = new List<string>();
     public long ClockOffset; // seconds the server's clock is ahead of this machine's
     private long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset; } }
 
@@ -124,6 +125,13 @@ public class GameServer
             return;
         }
         string body = new StreamReader(_ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+        if (path == "metrics")
+        {
+            // The game's metrics events come with no uid or token: each is kept as sent, in the order it came.
+            lock (sync) metrics.Add(body);
+            Reply(_ctx, 200, Encoding.UTF8.GetBytes("{}"));
+            return;
+        }
         JsonObject data = (string.IsNullOrWhiteSpace(body) ? null : JsonNode.Parse(body) as JsonObject) ?? new JsonObject();
         JsonObject res;
         lock (sync)
@@ -222,6 +230,9 @@ public class GameServer
         string rooms = ships["distributions"]?[ships["ships"]?[_sku]?["defaultDistribution"]?.ToString() ?? ""]?["defaultDistribution"]?.ToString() ?? "";
         return new JsonObject { ["sid"] = _sid, ["sku"] = _sku, ["hp"] = -1, ["state"] = "IDLE", ["rooms"] = new JsonArray(rooms.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(r => (JsonNode)r).ToArray()) };
     }
+
+    // The metrics events received so far, each its JSON as sent.
+    public List<string> Metrics { get { lock (sync) return new List<string>(metrics); } }
 
     // The lock held while a request is answered: a reader of the players' state on another thread takes it too.
     public object Sync { get { return sync; } }

@@ -85,7 +85,6 @@ public class AdsEngineMoPub : AdsEngine
     private void onRewardedVideoShownEvent(string adUnitId)
     {
         Log("onRewardedVideoShownEvent: " + adUnitId);
-        NotifyPlayVideoOver(EPlayVideoOver.FINISHED);
 		if (!string.IsNullOrEmpty( adZoneForMetrics ) ) {
 			InstanceManager.MetricsManager.AdsNewState( adZoneForMetrics, MetricsManager.EAdsStateStep.VideoShownEvent );
 		}

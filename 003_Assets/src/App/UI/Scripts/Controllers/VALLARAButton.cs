@@ -749,6 +749,7 @@ public class VALLARAButton : MonoBehaviour
 
     void ScaleStart()
     {
+        initialScale = transform.localScale;
         if (config != null)
         {
             if (config.scaleEnabled)

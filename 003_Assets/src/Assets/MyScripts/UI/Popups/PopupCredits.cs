@@ -176,7 +176,7 @@ public class PopupCredits : Popup
                     paragraphText += finalText + "\n";
                     if(currentLine.Contains("</p>"))
                     {
-                        finalText = finalText.Remove(finalText.Length - 2);
+                        paragraphText = paragraphText.TrimEnd('\r', '\n');
                         GameObject go = NGUITools.AddChild(labelsParent, paragraphFieldPrefab);
                         UILabel label = go.GetComponent<UILabel>();
                         label.text = paragraphText;

@@ -46,6 +46,8 @@ public class ComposedLine : MonoBehaviour
 
             diff.Normalize(); 
 
+            if (head != null)
+            {
             head.transform.localPosition = end;
             float angle = (float) 57.29578f * Mathf.Atan2 (diff.y, diff.x);
             Debug.Log ("ANGLE -> " + angle);
@@ -56,6 +58,7 @@ public class ComposedLine : MonoBehaviour
 
             head.transform.localRotation = quaternion;            
             
+            }
             float o = offset;
             for (int i = 0; i < sections.Count; i++)
             {

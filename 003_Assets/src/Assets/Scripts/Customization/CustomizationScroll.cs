@@ -143,7 +143,7 @@ public class CustomizationScroll : MonoBehaviour
 		itemsCountToDraw = itemsPerPage * 3;
 		
 		if(definitionsList.Count < itemsCountToDraw) {
-			itemsCountToDraw = Mathf.CeilToInt(definitionsList.Count*1.0f/itemsPerPage)*itemsPerPage;
+			itemsCountToDraw = Mathf.CeilToInt(Mathf.Max(1, definitionsList.Count)*1.0f/itemsPerPage)*itemsPerPage;
 		}
 		
 		itemBoxes = new CustomizationItemBox[itemsCountToDraw];
@@ -264,7 +264,7 @@ public class CustomizationScroll : MonoBehaviour
 		int pageEndId = pageInitId + this.itemsPerPage * 3;
 		
 		if(pageEndId > itemsCountToDraw) {
-			pageEndId = itemsCountToDraw-pageInitId;
+			pageEndId = pageInitId+itemsCountToDraw;
 		}
 		int i = pageInitId;
 		for(; i<pageEndId; i++)
@@ -365,9 +365,14 @@ public class CustomizationScroll : MonoBehaviour
 			this.itemBoxes[i].SetFlipped(false);
 		}
 		this.selectedBox = null;
+		if(definitionsList.Count == 0) {
+			SetPage(0);
+			customizationUI.SetBuyButton(false, null);
+			return;
+		}
 
 		int page = Mathf.FloorToInt(nId / (itemsPerPage));
-		int inPageId = nId % (itemsPerPage*3);
+		int inPageId = nId - itemsPerPage*Mathf.Max(page-1, 0);
 
 		SetPage(page);
 		OnSelectBox(this.itemBoxes[inPageId].gameObject);

@@ -779,7 +779,10 @@ public void ApplyRemainingEffects()
 						userDelta.stunned.Remove(drone.Key);
 					}
 					
-					dr.DroneImpact(-drone.Value, stunVal, weaponData.burningDuration, weaponData.burningDPS, isCritical);
+					if(dr != null)
+					{
+						dr.DroneImpact(-drone.Value, stunVal, weaponData.burningDuration, weaponData.burningDPS, isCritical);
+					}
 				}
 				
 				userDelta.Reset();

@@ -2883,7 +2883,9 @@ public class PvPFightManager : SceneManager {
 							stunTime = delta.stunned[pair2.Key];
 							delta.stunned.Remove(pair2.Key);
 						}
-						drone.DroneImpact( -pair2.Value, stunTime );
+						if( drone != null ) {
+							drone.DroneImpact( -pair2.Value, stunTime );
+						}
 					}
 
 					delta.Reset();

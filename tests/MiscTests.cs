@@ -326,6 +326,10 @@ public class MiscTests
                 arena.friendsBody.OnFacebookButton();
                 Assert.True(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() == 1, 30000), "the friend who plays was not found");
                 Assert.Contains("request " + Localization.Get("TID_FB_INVITE_REQUEST_RECEIVED_DESC"), Facebook.Unity.FB.Calls);
+                // Shown again, the friends tab asks the server for the friends who play: each is still counted once.
+                SocialTests.Tap(arena.topPlayerTab);
+                SocialTests.Tap(arena.friendsTab);
+                Assert.False(GameRun.TickUntil(() => InstanceManager.FriendsManager.GetFriendsPlayingAmount() != 1, 600), "the friend is counted twice");
             }, "fb_2002", "fb_3003");
         }
         finally

@@ -194,6 +194,7 @@ public class FriendsManager
 			}
 			
 			List<string> platformList = friends[_platformKey];
+			platformList.Clear();
 			foreach(JSONNode platformFriendNode in platformNode.Childs)
 			{
 				platformList.Add(platformFriendNode.Value);

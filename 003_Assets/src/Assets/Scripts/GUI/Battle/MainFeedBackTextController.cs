@@ -37,7 +37,8 @@ public class MainFeedBackTextController : MonoBehaviour {
 			}
 			activeTexts.Add (feedBackText);
 			if (activeTexts.Count > MAX_TEXTS) {
-				Destroy (activeTexts[0]);
+				mainFeedBackTextlist.Remove (activeTexts[0]);
+				Destroy (activeTexts[0].gameObject);
 				activeTexts.RemoveAt (0);
 			}
 			RelocateTexts ();

@@ -205,7 +205,7 @@ public class RoomPropertiesHeader : MonoBehaviour {
 		UpdatePropertyText("HP", newValue.ToString());
 		if (original.type == RoomData.ERoomType.DRONE)
 		{
-			newValue = (int)Mathf.Lerp(original.hp, target.hp, delta);
+			newValue = (int)Mathf.Lerp(original.drone.droneHP, target.drone.droneHP, delta);
 			UpdatePropertyText("HP", newValue.ToString(), "Value2");
 		}
 		

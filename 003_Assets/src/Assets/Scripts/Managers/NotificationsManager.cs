@@ -44,7 +44,7 @@ public class NotificationsManager
 	private Dictionary<string, NotificationData> types = new Dictionary<string, NotificationData>();
 	private List<Scheduled> scheduled = new List<Scheduled>();
 	private List<Scheduled> onDevice = new List<Scheduled>();
-	private AndroidJavaClass device = new AndroidJavaClass("com.sandstorm.notifications.LocalNotifications");
+	private AndroidJavaClass device = Application.platform == RuntimePlatform.Android ? new AndroidJavaClass("com.sandstorm.notifications.LocalNotifications") : null;
 
 	public NotificationsManager()
 	{
@@ -167,14 +167,14 @@ public class NotificationsManager
 		int id = 0;
 		foreach (Scheduled s in scheduled)
 		{
-			device.CallStatic("SendNotification", ++id, (long)((s.fireAt - now) * 1000), "Sandstorm", s.text);
+			if (device != null) device.CallStatic("SendNotification", ++id, (long)((s.fireAt - now) * 1000), "Sandstorm", s.text);
 			onDevice.Add(s);
 		}
 	}
 
 	public void Schedule_ClearAllNotificationsFromDevice()
 	{
-		device.CallStatic("CancelAll");
+		if (device != null) device.CallStatic("CancelAll");
 		onDevice.Clear();
 	}
 
@@ -189,11 +189,11 @@ public class NotificationsManager
 	// Push registration: the device keeps it.
 	public bool ArePushNotificationsRegistered()
 	{
-		return device.CallStatic<bool>("AreRemoteNotificationsRegistered");
+		return device != null && device.CallStatic<bool>("AreRemoteNotificationsRegistered");
 	}
 
 	public void ResendRegisterForRemoteNotifications(bool _askUser = true)
 	{
-		device.CallStatic("RegisterForRemoteNotifications", _askUser);
+		if (device != null) device.CallStatic("RegisterForRemoteNotifications", _askUser);
 	}
 }

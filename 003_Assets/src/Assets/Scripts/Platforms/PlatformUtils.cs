@@ -34,7 +34,7 @@ public class PlatformUtils
 		}
 	}
 
-	private AndroidJavaClass device = new AndroidJavaClass("com.sandstorm.platform.PlatformUtils");
+	private AndroidJavaClass device = Application.platform == RuntimePlatform.Android ? new AndroidJavaClass("com.sandstorm.platform.PlatformUtils") : null;
 	private Queue<string> toasts = new Queue<string>();
 	private string toastShown;
 	private float toastTime;
@@ -65,17 +65,17 @@ public class PlatformUtils
 
 	public bool isPermissionGranted(int _permission)
 	{
-		return device.CallStatic<bool>("isPermissionGranted", _permission);
+		return device == null || device.CallStatic<bool>("isPermissionGranted", _permission);
 	}
 
 	public bool isPermissionDeniedForever(int _permission)
 	{
-		return device.CallStatic<bool>("isPermissionDeniedForever", _permission);
+		return device != null && device.CallStatic<bool>("isPermissionDeniedForever", _permission);
 	}
 
 	public void askPermission(int _permission)
 	{
-		device.CallStatic("askPermission", _permission);
+		if (device != null) device.CallStatic("askPermission", _permission);
 	}
 
 	public void AskPermission(int _permission, PermissionAllowed _onAllowed, PermissionAllowed _onDenied = null, string _rationale = null)
@@ -96,17 +96,17 @@ public class PlatformUtils
 
 	public void ShowInfoAboutRequiredPermissions(string _title, string _message, string _button)
 	{
-		device.CallStatic("showAlert", _title, _message, _button);
+		if (device != null) device.CallStatic("showAlert", _title, _message, _button);
 	}
 
 	public bool IsInfoAboutRequiredPermissionsClosed()
 	{
-		return device.CallStatic<bool>("isAlertClosed");
+		return device == null || device.CallStatic<bool>("isAlertClosed");
 	}
 
 	public void openSettingsPage()
 	{
-		device.CallStatic("openSettingsPage");
+		if (device != null) device.CallStatic("openSettingsPage");
 	}
 
 	public void MakeToast(string _text)
@@ -149,6 +149,6 @@ public class PlatformUtils
 
 	public void ShareImage(string _fileName, string _text)
 	{
-		device.CallStatic("shareImage", _fileName, _text);
+		if (device != null) device.CallStatic("shareImage", _fileName, _text);
 	}
 }

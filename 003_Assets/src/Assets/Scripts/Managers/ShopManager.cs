@@ -582,6 +582,7 @@ public class ShopManager
 			InstanceManager.PopupFactory.ShowNotificationPopup(Localization.Get("TID_POPUP_WARNING_SHIP_OWNED_NAME"), 
 			                                             Localization.Get("TID_POPUP_WARNING_SHIP_OWNED_DESC"), 
 			                                             null, null);
+			OnCancelBuy();
 			return;
 		}
 

@@ -230,6 +230,7 @@ public class Mission : System.ICloneable
 		_value.nodeStartSku = nodeStartSku;
 		_value.nodeDestinationSku = nodeDestinationSku;
 		_value.state = state;
+		_value.flags = flags;
 		_value.sku = sku;
 		_value.eventPower = eventPower;
 
@@ -996,7 +997,7 @@ public class Mission : System.ICloneable
 
 			if (Goal.IsAccumulative)
 			{
-				text.SetTagParamTid("%amount%", Goal.AccumTargetAmount + string.Empty);
+				text.SetTagParamText("%amount%", Goal.AccumTargetAmount + string.Empty);
 				string label = Goal.Label;
 				string synonimous = RulesManager.Instance.GetASynonymousInType(label);
 				if (string.IsNullOrEmpty(synonimous))

@@ -1536,12 +1536,12 @@ public class MissionData {
 			return;
 		}
 		RulesManager rulesMgr = RulesManager.Instance;
-		UpdatePlayerMissionScore(true, rulesMgr.GetMissionDifficulty(missionDef));
+		UpdatePlayerMissionScore(_success, rulesMgr.GetMissionDifficulty(missionDef));
 
 		UnregisterSideMission(_serverId, true);
 		int rewardInSoftCurrency = _rewardTransaction == null ? 0 : (int)_rewardTransaction.GetOriginalSoftCurrency();
 		InstanceManager.RequestNetwork.CompleteSideMission(_serverId, _missionSku, _batonSku, _success, rewardInSoftCurrency, PlayerMissionScore);
-		InstanceManager.MetricsManager.SideMissionOver(_missionSku, true);
+		InstanceManager.MetricsManager.SideMissionOver(_missionSku, _success);
 		EventManager.Instance.DispatchEvent(EventManager.EventName.UpdateDangerLevel);
 		InstanceManager.DailyMissionsController.Notify_PvESideMissionDone();
 		if (InstanceManager.Config.UseSyncForPvEDailyMissions()) {

@@ -40,6 +40,7 @@ public class CenterWidgets : MonoBehaviour
 			GetWidgets();
 		}
 		int width = 0;
+		int activeCount = 0;
 		UIWidget widget;
 		for (int i = 0; i < widgetsCount; i++) 
 		{
@@ -54,10 +55,11 @@ public class CenterWidgets : MonoBehaviour
 				}
 				width +=(int)(widget.width * widget.transform.localScale.x);
 				oldWidth[i] = widget.width;
+				activeCount++;
 			}
 		}
 
-		width += separation;
+		width += separation * Mathf.Max(0, activeCount - 1);
 		float xPosition = -width * 0.5f;
 		Vector3 localPos;
 		float halfWidth = 0;

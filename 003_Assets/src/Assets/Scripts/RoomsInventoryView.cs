@@ -469,7 +469,7 @@ public class RoomsInventoryView : MonoBehaviour, EventListener
 		RoomButton info = null;
 		for(int i = 0; i < buttons.Count && info == null; i++)
 		{
-			if(buttons[i].data.sku == sku)
+			if(buttons[i].data != null && buttons[i].data.sku == sku)
 			{
 				info = buttons[i];
 			}

@@ -117,7 +117,7 @@ public class WeaponRoomView : RoomView
 			Vector3 rotateTarget = (lookAtTarget.position - toRotate.position);
 			RotationToDir(rotateTarget);
 		}
-		else if(!allowed) // rotate to front if we can't shoot
+		else if(!allowed && toRotate != null) // rotate to front if we can't shoot
 		{
 			Vector3 logDir = base.transform.position +  base.transform.rotation * Vector3.forward;
 			RotationToDir(logDir-toRotate.position);
@@ -218,9 +218,9 @@ public class WeaponRoomView : RoomView
 			StartCoroutine(DelayedShootSound());
 		}
 		
-		AnimatorStateInfo state = weaponAnimator.GetCurrentAnimatorStateInfo(0);
+		AnimatorStateInfo state = weaponAnimator != null ? weaponAnimator.GetCurrentAnimatorStateInfo(0) : new AnimatorStateInfo();
 
-		if(state.fullPathHash == shootingAnimHash)
+		if(weaponAnimator != null && state.fullPathHash == shootingAnimHash)
 		{
 			if(!state.loop)
 			{

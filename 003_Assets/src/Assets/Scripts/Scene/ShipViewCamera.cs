@@ -29,7 +29,7 @@ public class ShipViewCamera : MonoBehaviour {
         int alllayer = 1 << LayerMask.NameToLayer("Ship");
 
         foreach (Light _l in l) {
-            if((_l.cullingMask | alllayer) > 0
+            if((_l.cullingMask & alllayer) != 0
                 && !_l.transform.IsChildOf(transform))
             {
                 sceneLights.Add(_l);
@@ -108,14 +108,18 @@ public class ShipViewCamera : MonoBehaviour {
     public float wheelpos;
     public void OnPinchMouseWheel() {
         if (UISceneController.Instance.IsSceneTouchControllerEnabled()) {
-            if (Input.GetAxis("Mouse ScrollWheel") > 0f) {
-                wheelpos++;
+            float scroll = Input.GetAxis("Mouse ScrollWheel");
+            if (scroll != 0f) {
+                wheelpos = targetDistance;
+                if (scroll > 0f) {
+                    wheelpos++;
+                }
+                else {
+                    wheelpos--;
+                }
+                wheelpos = Mathf.Clamp(wheelpos, minPinch, maxPinch);
+                targetDistance = wheelpos;
             }
-            else if (Input.GetAxis("Mouse ScrollWheel") < 0f) {
-                wheelpos--;
-            }
-            wheelpos = Mathf.Clamp(wheelpos, minPinch, maxPinch);
-            targetDistance = wheelpos;
         }
     }
 

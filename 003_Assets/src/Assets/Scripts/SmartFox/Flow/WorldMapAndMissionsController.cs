@@ -1385,13 +1385,19 @@ public class WorldMapAndMissionsController : UIMonoBehaviour, EventListener
 		switch(_newStep)
 		{
 		case EMissionLogAnimStep.CancellingSideMission:
+			bool cancelStarted = false;
 			if(missionsLog!=null && SideMissionLostServerId>-1 && missionData!=null)
 			{
 				Mission mission = missionData.GetSideMissionByServerId(SideMissionLostServerId);
 				if(mission!=null)
 				{
 					missionsLog.CancelMissionById(mission.Id, mission.Difficulty, SideMissionLost_OnCancelMissionDone);
+					cancelStarted = true;
 				}
+			}
+			if(!cancelStarted)
+			{
+				InstanceManager.Instance.DelayedMethodCall(SideMissionLost_OnCancelMissionDone, 0f);
 			}
 			break;
 		case EMissionLogAnimStep.WaitToNoticeSideMissionDeleted:

@@ -84,7 +84,7 @@ public class TasksBatch : Task
 	protected virtual Task GetCurrentTask()
 	{
 		Task task = null;
-		if (tasks != null)
+		if (tasks != null && tasks.Count > 0)
 		{
 			task = tasks.Peek();
 		}

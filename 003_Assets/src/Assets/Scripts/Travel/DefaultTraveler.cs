@@ -83,7 +83,7 @@ public class DefaultTraveler : Traveler
 
     public override void OutroPlayer1()
     {
-        var tween = TweenPosition.Begin(player2, 5, new Vector3(-100, 0, player1ZPosition));
+        var tween = TweenPosition.Begin(player1, 5, new Vector3(-100, 0, player1ZPosition));
         currentTweens.Add(tween);
         EventDelegate.Callback callBack = () => removeTween(tween);
         EventDelegate.Add(tween.onFinished, callBack, true);

@@ -88,13 +88,13 @@ public class FadeController : MonoBehaviour {
 	{
 		HideFadeSprite();
 		
-		if(this.onTransitionFinished != null)
-		{
-			this.onTransitionFinished();
-			this.onTransitionFinished = null;
-		}
-		
+		EventDelegate.Callback callback = this.onTransitionFinished;
 		ResetFade();
+		
+		if(callback != null)
+		{
+			callback();
+		}
 	}
 	
 	public void StartFadeOut( EventDelegate.Callback _onTransitionFinished, bool _showLoading = false, float _duration = 1, float _maxAlpha = 1)
@@ -114,13 +114,13 @@ public class FadeController : MonoBehaviour {
 	{
 		// Keep fade sprite, it's the loading screen!
 		
-		if(this.onTransitionFinished != null)
-		{
-			this.onTransitionFinished();
-			this.onTransitionFinished = null;
-		}
-		
+		EventDelegate.Callback callback = this.onTransitionFinished;
 		ResetFade();
+		
+		if(callback != null)
+		{
+			callback();
+		}
 	}
 	
 	public bool IsPlayingFadeOut()

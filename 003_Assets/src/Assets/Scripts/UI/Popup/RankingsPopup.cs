@@ -604,6 +604,11 @@ public class RankingsPopup : Popup, PopupTabsContainer
                         break;
                     }
                 }
+
+                if (finalCurrent.Count == currentCount)
+                {
+                    finalCurrent.Add(newMe);
+                }
             }
             else
             {
@@ -1138,6 +1143,7 @@ public class RankingsPopup : Popup, PopupTabsContainer
         if (speechTask != null)
         {
             InstanceManager.TaskManager.ReturnTask(speechTask);
+            speechTask = null;
         }
 
         AdvanceCurrentTutorialStep();

@@ -119,6 +119,9 @@ public class PlayerInfoView : MonoBehaviour
 
     public void LoadRooms(List<RoomData> _rooms, bool _differenciateGrid) {
 		if(roomButtonsGridAttack != null) {
+            foreach(GameObject oldRoom in rooms) {
+                NGUITools.Destroy(oldRoom);
+            }
             rooms.Clear();
 
             if(_rooms != null) {

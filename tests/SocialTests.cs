@@ -392,6 +392,29 @@ public class SocialTests
     }
 
     [Fact]
+    public void SigningInFromTheArenasFriendsTabShowsTheFriendsRanking()
+    {
+        HangarTests.LandInTheCity();
+        RankingsPopup popup = OpenArena();
+        Tap(popup.friendsTab);
+        Assert.True(popup.friendsBody.gamecenterMessage.activeSelf, "no sign-in message");
+        Assert.False(popup.roomsScrollPanelBack.activeSelf);
+        // The player taps the tab's sign-in button and accepts the platform's sign-in.
+        ((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).authenticated = true;
+        try
+        {
+            popup.friendsBody.OnSocialButton();
+            RankingLines(popup, 1);
+            Assert.True(popup.roomsScrollPanelBack.activeSelf, "the ranking stays hidden");
+            Assert.False(popup.friendsBody.gamecenterMessage.activeSelf, "the sign-in message stays");
+        }
+        finally
+        {
+            Social.Reset();
+        }
+    }
+
+    [Fact]
     public void ShipLevelsReportAchievementProgressToThePlatform()
     {
         NewHangarUI hangar = HangarTests.EnterHangar();

@@ -127,8 +127,9 @@ public class FriendsBody : RankingsPopupTabBody, EventListener {
         if(Social.localUser.authenticated && gameCenterOptions.activeSelf) {
             gameCenterOptions.SetActive(false);
 			friendOptions.SetActive(InstanceManager.Config.UseSocialPlatforms() && InstanceManager.SocialPlatfomsManager.isUsingFacebook());
+			rankingsPopup.roomsScrollPanelBack.SetActive(true);
 
-            RequestFriends();
+            CheckAuthenticated();
         }
     }
 

@@ -918,6 +918,7 @@ public class TavernUI : UIMonoBehaviour
 			// Reset speech info
 			InstanceManager.TaskManager.ReturnTask(speechTask);
 		}
+		speechTask = null;
 		onSpeechDone = null;
 	}
 

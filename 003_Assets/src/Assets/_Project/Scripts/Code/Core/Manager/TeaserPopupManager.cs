@@ -48,7 +48,10 @@ public class TeaserPopupManager
                 Debug.Log("[TEASER] needToBeShowable: " + needToBeShowable);
 
             if (!needToBeShowable)
+            {
                 InstanceManager.MetricsManager.TeaserPopupAction(MetricsManager.ETeaserPopupAction.notOpennedByNoInfo);
+                return false;
+            }
 
 
             //If we have something showable, we need something new...

@@ -288,7 +288,10 @@ public class DroneModel : BaseModel
             {
                 enemyShip.CurrentFlares--;
                 if (ds != null)
+                {
+                    ds.AddUser(enemyShip.owner);
                     ds.usersDelta[enemyShip.owner].flare--;
+                }
                 return;
             }
             else if(!weaponData.piercing)
@@ -352,16 +355,18 @@ public class DroneModel : BaseModel
 
         if(lifeTime <= 0)
         {
+            DeltaState killDs = null;
             if(deltas != null)
             {
-                DeltaState ds = DeltaState.pool.GetFromPool();
-                ds.origin = GameMessage.Delayed.DelayedOrigin.DRONE_FIRE;
-                ds.owner = owner;
-                ds.subjectId = droneId;
-                ds.AddUser(owner);
-                Damage(currentHP, ds); // Kill drone
-                deltas.Add(ds);
+                killDs = DeltaState.pool.GetFromPool();
+                killDs.origin = GameMessage.Delayed.DelayedOrigin.DRONE_FIRE;
+                killDs.owner = owner;
+                killDs.subjectId = droneId;
+                killDs.AddUser(owner);
             }
+            Damage(currentHP, killDs); // Kill drone
+            if(deltas != null)
+                deltas.Add(killDs);
             assignedRoom = -1;
             return;
         }
@@ -391,9 +396,10 @@ public class DroneModel : BaseModel
                         ds.owner = owner;
                         ds.subjectId = droneId;
                         ds.AddUser(owner);
-                        room.Repair(droneData.repairRate, ds);
-                        deltas.Add(ds);
                     }
+                    room.Repair(droneData.repairRate, ds);
+                    if (deltas != null)
+                        deltas.Add(ds);
                 }
 
                 // Room is repaired, add new assigned room

@@ -1271,8 +1271,9 @@ public class UISceneController : MonoBehaviour, EventListener {
         }
 
         allInputsEnabled = false;
-        sceneTouchControllerWasEnabled = IsSceneTouchControllerEnabled();
+        bool wasEnabled = IsSceneTouchControllerEnabled();
         SetSceneTouchControllerIsEnabled(false);
+        sceneTouchControllerWasEnabled = wasEnabled;
 
         EventManager.Instance.DispatchEvent(EventManager.EventName.UIDisableAllInput);
     }

@@ -212,6 +212,7 @@ public class Missile : FightPoolObject, EventListener
 		{
 			if (currentTime >= travelTime)
 			{
+				if (!miss) ApplyRemainingEffects();
 				PoolDestroy();
 			}
 		}

@@ -232,7 +232,7 @@ public class WorldMapController : MonoBehaviour {
 		}
 		WorldMapManager manager = InstanceManager.WorldMapManager;
 		List<string> nodeSkusLinked = graph.GetNodeSkusDirectlyLinked(_nodeSku, false);
-		int count = nodeSkusLinked.Count;
+		int count = nodeSkusLinked != null ? nodeSkusLinked.Count : 0;
 		if(nodeSkusLinked != null && count <= 2) {
 			string node;
 			for(int i = 0; i < count; i++) {
@@ -490,7 +490,7 @@ public class WorldMapController : MonoBehaviour {
 		if(_mission != null) {
 			int index = GetMissionIndex(_mission);
 			if(index > -1) {
-				view.SetMissionNumberAtNode(_mission.NodeDestinationSku, _number);
+				view.SetMissionNumberAtNode(GetMissionDestinationSkuInCurrentSector(_mission), _number);
 			}
 		}
 	}

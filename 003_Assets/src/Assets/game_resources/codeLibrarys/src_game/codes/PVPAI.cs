@@ -741,13 +741,13 @@ public class PVPAI : MonoBehaviour, EventListener {
 						//Atacar a todos los rooms del enemigo. empezando por un random entre (1 - num rooms)
 						int countER = enemymodel.rooms.Count;
 						int indexIt = random.Next( 1, countER );
-						int fin = indexIt - 1;
+						int fin = countER;
 
 						if(fin < 1) {
 							fin = countER;
 						}
 
-						for( ; indexIt != fin && beta > alpha && !threadStop; indexIt++ ) {
+						for( ; fin > 0 && beta > alpha && !threadStop; indexIt++, fin-- ) {
 							if( indexIt >= countER ) {
 								indexIt = 1 - 1;    //si llego al final, saco el -1 del for.
 							} else if(enemymodel.rooms[indexIt].roomData.type != RoomData.ERoomType.EMPTY) {

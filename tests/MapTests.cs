@@ -507,6 +507,7 @@ public class MapTests
         Assert.Equal(FlowManager.EScene.City, InstanceManager.FlowManager.GetCurrentScene());
         Assert.Equal("node_city", Session.Instance.NodeSku);
         Assert.Equal("Scavengers_01", Host.ActiveScene);
+        Assert.True(GameRun.TickUntil(() => city.cityNameLabel.text == "Welcome Sand City", 100), "the welcome does not name the city: " + city.cityNameLabel.text);
         // A new player is led to the tavern, where the captain tells what its tables offer.
         Assert.True(GameRun.TickUntil(() => InstanceManager.FlowManager.CurrentTutorialType == FlowManager.ETutorialType.TeachTavern, 300), "no tavern tutorial");
         SpeechBodyOptionView[] ok = MiscTests.ShowSpeechOptions(() => HangarTests.Click(city, "OnTavernBtn"), 1);

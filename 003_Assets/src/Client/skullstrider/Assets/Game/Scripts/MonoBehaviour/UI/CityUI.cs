@@ -193,7 +193,7 @@ public class CityUI : UIMonoBehaviour
             string cityTidId = InstanceManager.WorldMapManager.GetNodeTidName(Session.Instance.NodeSku);
             if (!string.IsNullOrEmpty(cityTidId))
             {
-                string cityWelcome = Localization.ReplaceParameters("TID_UI_CITY_WELCOME", new string[1]);
+                string cityWelcome = Localization.ReplaceParameters("TID_UI_CITY_WELCOME", new string[] { Localization.Get(cityTidId) });
 
                 cityWelcome = cityWelcome.Replace(" \n", string.Empty);
                 

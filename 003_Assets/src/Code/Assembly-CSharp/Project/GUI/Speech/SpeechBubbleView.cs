@@ -225,6 +225,7 @@ public class SpeechBubbleView : MonoBehaviour
             state != EState.Opening)
         {
             NGUITools.SetActive(container, true);
+            StopAllCoroutines();
             StartCoroutine(DoOpen());
         }
     }
@@ -253,6 +254,7 @@ public class SpeechBubbleView : MonoBehaviour
         if (state != EState.Closed &&
             state != EState.Closing)
         {
+            StopAllCoroutines();
             StartCoroutine(DoClose());
         }
     }

@@ -28,7 +28,7 @@ public class GameObjectsCache : MonoBehaviour
     public void RequestObject(CacheId id, bool forceReload = false)
     {
         // If no template has been previously created 
-        if (!cache.ContainsKey(id) || forceReload || OtherChecks(id))
+        if ((!cache.ContainsKey(id) || forceReload || OtherChecks(id)) && !(loading.ContainsKey(id) && loading[id]))
             Load(id);
 
         else if (!loading.ContainsKey(id) || !loading[id])

@@ -331,7 +331,7 @@ public class PopupProfile : Popup, EventListener {
 		}
 
 		// Show which side is the current player.
-		if(factionsCurrentWarLabel != null && !_fm.UserWar_IsNone) {
+		if(factionsCurrentWarLabel != null && _fm != null && !_fm.UserWar_IsNone) {
 			string _factionKey = _fm.UserWar_GetWar().UserFactionSku;
 			if(!string.IsNullOrEmpty(_factionKey)) {
 				DefinitionNode _factionData = DefinitionsManager.Instance.GetDefinitionFromCategory("factions", _factionKey);
@@ -351,7 +351,7 @@ public class PopupProfile : Popup, EventListener {
 
 		// Load all factions.
 		Dictionary<string, DefinitionNode> _factions = DefinitionsManager.Instance.GetDefinitions("factions");
-		if(_factions != null) {
+		if(_factions != null && _fm != null) {
 			RulesManager _rm = RulesManager.Instance;
 			FactionRankWidget _newWidget;
 			GameObject _go;

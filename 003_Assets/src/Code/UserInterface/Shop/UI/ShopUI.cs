@@ -124,6 +124,9 @@ public class ShopUI : Popup
 
 	void CalculatePageWidth()
 	{
+		if (itemBoxes.Count == 0)
+			return;
+
 		BoxCollider boxCollider = itemBoxes[0].GetComponent<BoxCollider>();
 		float w = boxCollider.size.x;
 		float gridW = w * cols;
@@ -718,6 +721,9 @@ public class ShopUI : Popup
 		int n = itemsNodes.Length;
 
 		//ADAPTING THE ITEMS position to simulate an invinite horizontal scroll
+		if (itemBoxes.Count == 0)
+			return;
+
 		BoxCollider box = itemBoxes[0].GetComponent<BoxCollider>();
 		float w = box.size.x;
 		float h = box.size.y;

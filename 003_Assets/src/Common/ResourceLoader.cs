@@ -101,7 +101,20 @@ public class ResourceLoader
         downloadedAssetsLUTinJSON = response;
         
         // Parse asset version lut
-        JSONClass json = JSON.Parse(response) as JSONClass;
+        JSONClass json = null;
+        try
+        {
+            json = JSON.Parse(response) as JSONClass;
+        }
+        catch (Exception)
+        {
+            json = null;
+        }
+        if (json == null)
+        {
+            EndDownload(true, EDownloadErrorType.OTHER);
+            return;
+        }
         
         // Get path prefix for later
         lastServerPrefix = string.Empty;

@@ -193,6 +193,7 @@ public class SSProfiler
 	public void Build()
 	{
 		SetMode(EMode.GeneratingPrefabsFromScenes);
+		profilerSceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 		loadingScenesIndex = -1;
 		NotifyLevelWasLoaded();
 	}

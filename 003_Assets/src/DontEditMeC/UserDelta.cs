@@ -137,8 +137,7 @@ public class UserDelta {
 			}
 		}
 		if(data.m_Dict.ContainsKey("cancelled")) {
-			SimpleJSON.JSONClass oData = data.m_Dict["cancelled"].AsObject;
-			SimpleJSON.JSONArray cancelledData = oData.AsArray;
+			SimpleJSON.JSONArray cancelledData = data.m_Dict["cancelled"].AsArray;
 			foreach(SimpleJSON.JSONNode cancelledNode in cancelledData) {
 				AddCancelled(cancelledNode["room"].AsInt,
 				             cancelledNode["count"].AsFloat,

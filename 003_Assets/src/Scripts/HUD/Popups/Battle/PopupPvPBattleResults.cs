@@ -215,7 +215,7 @@ public class PopupPvPBattleResults : Popup
 			}
 			else
 			{
-				time = 0;
+				SetState(EState.End);
 			}
 			break;
 		case EState.End:

@@ -127,7 +127,7 @@ public class PopupPvEBattleResults : Popup
                     }
                     else
                     {
-                        time = 0f;
+                        SetState(EState.End);
                     }
 
                     break;

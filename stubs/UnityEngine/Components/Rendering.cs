@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh sharedMesh = new Mesh();
+        public Mesh mesh = new Mesh();
     }
 
     public static class RenderSettings

@@ -35,7 +35,7 @@ public class AtlasSprite : MonoBehaviour {
 		vectorsList[3] = coordInPercentage + new Vector2( widthPercentage * 0, heightPercentage * 0);
 
 		//assigning uv coords to mesh
-		Mesh targetMesh = GetComponent<MeshFilter>().sharedMesh;
+		Mesh targetMesh = GetComponent<MeshFilter>().mesh;
 		targetMesh.uv = vectorsList;
 	}
 }

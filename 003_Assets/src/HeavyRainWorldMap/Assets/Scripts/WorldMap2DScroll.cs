@@ -312,6 +312,10 @@ public class WorldMap2DScroll : MonoBehaviour
 
     public void StopScrollCentered()
     {
+        if ((scrollStartTime > -1) && uiIsEnabled)
+        {
+            SetIsDraggable(true);
+        }
         scrollStartTime = -1;
     }
 
@@ -603,7 +607,7 @@ public class WorldMap2DScroll : MonoBehaviour
             // This allow us to zoom where we clicked correctly
 
             // Remove Y flipping, because NGUI is flipping our clipping and consequently, clipping offset
-            pinchAtPos.y = windowHeight - pinchAtPos.y;
+            Vector2 pinchPos = new Vector2(pinchAtPos.x, windowHeight - pinchAtPos.y);
 
             // Then let's see current valid region where we're zooming
             Vector2 regionPos;
@@ -611,13 +615,13 @@ public class WorldMap2DScroll : MonoBehaviour
             regionPos.y = scrollOffset.y;
             regionPos.y *= -1;
             // Get pinch point view: This means where in the view we're pinching
-            Vector2 pinchInView = regionPos + pinchAtPos;
+            Vector2 pinchInView = regionPos + pinchPos;
             Vector2 pinchInWorld = pinchInView / zoom;
             // Now we need to set this point in window as the new pivot for our zooming
             // Set same pinch for our new zoom to see where it is in the world
             Vector2 newPinchInView = pinchInWorld * _value;
             // Get new pinch at view distance
-            Vector2 viewOffset = newPinchInView - pinchAtPos;
+            Vector2 viewOffset = newPinchInView - pinchPos;
             viewOffset.y *= -1;
             // Calculate distance we need to move camera
             Vector2 distance = viewOffset - scrollOffset;

@@ -291,7 +291,7 @@ public abstract class SpeechPlayer : MonoBehaviour, EventListener
             if (speechView.IsTalking())
             {
                 speechView.SkipTalking();
-                checkOnWaitForInput = true;
+                checkOnWaitForInput = false;
             }
             else if (speechView.IsShowingBody())
             {

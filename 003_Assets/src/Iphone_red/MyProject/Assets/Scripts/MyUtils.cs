@@ -360,9 +360,10 @@ public class MyUtils
 				{
 					result = widget.depth;
 				}
+				widget.depth -= off;
 			}
 
-			int res = AddDepth(child.gameObject, off);
+			int res = AddDepth(child.gameObject, off, incremental);
 			if(res > result)
 			{
 				result = res;
@@ -392,7 +393,7 @@ public class MyUtils
 			{
 				n--;
 
-				int k = UnityEngine.Random.Range(0, n);
+				int k = UnityEngine.Random.Range(0, n + 1);
 				T value = _list[k];
 				_list[k] = _list[n];
 				_list[n] = value;
@@ -622,7 +623,7 @@ public class MyUtils
 	
 	public static void CopyComponent(Component origin, Component dest)
 	{
-		BindingFlags flags = BindingFlags.Public | BindingFlags.Instance;
+		BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
 		FieldInfo[] fields = origin.GetType().GetFields(flags);
 	    foreach (FieldInfo field in fields)

@@ -862,7 +862,8 @@ public class ShipModel:BaseModel {
 											targetRoomIndex = weaponTargetRandom.Next(0, validTargets.Count);
 										} else {
 											//is attacking a drone
-											targetRoomIndex = weaponTargetRandom.Next(0, _enemyShip.drones.Count) + validTargets.Count;
+											if (_enemyShip.drones.Count > 0)
+												targetRoomIndex = weaponTargetRandom.Next(0, _enemyShip.drones.Count) + validTargets.Count;
 										}
 									}
 									//note that it can be -1 if we are targeting a group but a group is empty (like the drones defense group or cloak is on and only trying to target rooms -not drones-)

@@ -447,6 +447,9 @@ public class ShipOptionButtons : MonoBehaviour, EventListener {
 	
 	public void SetShipOptions(ShipData ship)
 	{	
+		if (ship == null) {
+			return;
+		}
 		if (!ship.IsOwned())
 		{
 			editBtn.SetActive(false);

@@ -31,12 +31,12 @@ public class ScaleParticles : MonoBehaviour
 		ParticleSystem[] pSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
 		foreach (ParticleSystem ps in pSystems)
 		{
-			ps.startSize = initialSizes[counter++] * gameObject.transform.localScale.magnitude;
+			ps.startSize = initialSizes[counter++] * gameObject.transform.localScale.magnitude / Vector3.one.magnitude;
 			ParticleSystemRenderer renderer = ps.GetComponent<ParticleSystemRenderer>();
 			if (renderer)
 			{
-				renderer.lengthScale = initialSizes[counter++] * gameObject.transform.localScale.magnitude;
-				renderer.velocityScale = initialSizes[counter++] * gameObject.transform.localScale.magnitude;
+				renderer.lengthScale = initialSizes[counter++] * gameObject.transform.localScale.magnitude / Vector3.one.magnitude;
+				renderer.velocityScale = initialSizes[counter++] * gameObject.transform.localScale.magnitude / Vector3.one.magnitude;
 			}
 		}
 

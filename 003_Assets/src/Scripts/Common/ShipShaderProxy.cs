@@ -125,7 +125,8 @@ public class ShipShaderProxy : MonoBehaviour
 						break;
 					case EMode.QualitySettings:
 						CalculateShaderRequired();
-						rend.material.shader = shaderRequired;
+						if (shaderRequired != null)
+							rend.material.shader = shaderRequired;
 						break;
 				}
 			}

@@ -80,7 +80,7 @@ public class Follow3D : MonoBehaviour
 			//Extra features
 			//Scale by depth
 			if(depthScale){
-				float posZ = Vector3.Distance(transform.position, mainCam.transform.position);
+				float posZ = Vector3.Distance(follow.position, mainCam.transform.position);
 				currentScale = curve.Evaluate(posZ);
                 transform.localScale = Vector3.one * currentScale;
 			}

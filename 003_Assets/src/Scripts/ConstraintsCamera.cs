@@ -269,6 +269,11 @@ public class ConstraintsCamera : MonoBehaviour, EventListener
 
     public void SetModifyDestinationPosition(Vector3 modification, float transitionTime)
     {
+        startPosition = this.transform.position;
+        if (moveConstraint != null)
+        {
+            startPosition -= (moveConstraint.transform.position - startConstaintPosition) * moveInfluence;
+        }
         destinationPosition += modification;
         moveTimer.Start(transitionTime);
     }

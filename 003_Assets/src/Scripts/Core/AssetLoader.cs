@@ -235,9 +235,10 @@ public class AssetLoader : MonoBehaviour
 				AssetBundleRef bundleSync = GetBundleSync(bundleName);
 				if (bundleSync != null)
 				{
-					while (!bundleSync.IsLoaded())
+					if (!bundleSync.IsLoaded())
 					{
-						System.Threading.Thread.Sleep(1);
+						ReturnBundleSync(bundleSync);
+						return result;
 					}
 					string[] directDependencies = manifest.GetDirectDependencies(bundleSync.assetBundle.name);
 					directDependencies = manifest.GetAllDependencies(bundleName);
@@ -245,7 +246,10 @@ public class AssetLoader : MonoBehaviour
 					for (int i = 0; i < directDependencies.Length; i++)
 					{
 						AssetBundleRef bundleSync2 = GetBundleSync(directDependencies[i]);
-						list.Add(bundleSync2);
+						if (bundleSync2 != null)
+						{
+							list.Add(bundleSync2);
+						}
 					}
 					result = bundleSync.assetBundle.LoadAsset(value.Get("AssetName"), typeof(UnityEngine.Object));
 					ReturnBundleSync(bundleSync);
@@ -298,7 +302,10 @@ public class AssetLoader : MonoBehaviour
 						{
 							dependenceBundleRef = bundle;
 						}));
-						dependenciesBundle.Add(dependenceBundleRef);
+						if (dependenceBundleRef != null)
+						{
+							dependenciesBundle.Add(dependenceBundleRef);
+						}
 					}
 					AssetBundleRequest request = bundleRef.assetBundle.LoadAssetAsync(def.Get("AssetName"), typeof(UnityEngine.Object));
 					yield return request;
@@ -368,9 +375,13 @@ public class AssetLoader : MonoBehaviour
 		{
 			assetBundleRef = loadedBundles[bundleName];
 			IncreaseAssetBundleRef(bundleName);
-			while (!assetBundleRef.IsLoaded())
+			while (!assetBundleRef.IsLoaded() && loadedBundles.ContainsValue(assetBundleRef))
 			{
 				yield return null;
+			}
+			if (!assetBundleRef.IsLoaded())
+			{
+				assetBundleRef = null;
 			}
 		}
 		if (assetBundleRef == null && InstanceManager.Config.getBundlesFromCache())
@@ -384,6 +395,11 @@ public class AssetLoader : MonoBehaviour
 				AssetBundle bundle = www.assetBundle;
 				assetBundleRef = loadedBundles[bundleName];
 				assetBundleRef.assetBundle = bundle;
+				if (bundle == null)
+				{
+					loadedBundles.Remove(bundleName);
+					assetBundleRef = null;
+				}
 			}
 		}
 		if (assetBundleRef == null && IsEditor())
@@ -397,6 +413,11 @@ public class AssetLoader : MonoBehaviour
 				AssetBundle bundle = www.assetBundle;
 				assetBundleRef = loadedBundles[bundleName];
 				assetBundleRef.assetBundle = bundle;
+				if (bundle == null)
+				{
+					loadedBundles.Remove(bundleName);
+					assetBundleRef = null;
+				}
 			}
 		}
 		if (callback != null)

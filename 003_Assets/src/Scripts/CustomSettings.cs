@@ -3,6 +3,7 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
+using System.Globalization;
 
 public class CustomSettings
 {
@@ -254,7 +255,7 @@ public class CustomSettings
 	QualitySettings.masterTextureLimit = TextureQualityToLevel (s);
       }
       s = config[SETTING_SCREEN_RESOLUTION];
-      if (!string.IsNullOrEmpty(s) && float.TryParse(s, out f))
+      if (!string.IsNullOrEmpty(s) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
       {
 	this.resolutionFactor = f;
 	this.resolutionX = (int)(originalResolutionX * resolutionFactor);

@@ -83,7 +83,7 @@ public class TuningManager
 		DefinitionNode definitionByVariable = DefinitionsManager.Instance.GetDefinitionByVariable("shipDefaults", "shipName", InstanceManager.MyUserData.currentShip.shipDefinition.Get("shipName"));
 		if (definitionByVariable != null)
 		{
-			for (int i = 1; i < 5; i++)
+			for (int i = 1; i <= 5; i++)
 			{
 				if (definitionByVariable.Get("defaultPart" + i) == sku)
 				{

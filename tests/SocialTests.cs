@@ -51,6 +51,8 @@ public class SocialTests
     public void FleetSendsAnIdleShipAndCollectsTheLoot()
     {
         FleetUI ui = SendShipExploring();
+        // The next tier's loot (80+200+500) over this one's (50+120+300).
+        Assert.Equal("Reach 100 power for +65% loot", ui.shipLootIncreaseLabel.text);
         string ship = InstanceManager.MyUserData.currentShip.sku;
         Assert.Equal(ship, GameRun.ServerPlayer.User["fleet"]["0"]["shipSku"].ToString());
         Assert.True(InstanceManager.FleetManager.IsShipExploring(ship));

@@ -209,8 +209,8 @@ public class FleetUI : Popup {
 			FleetRewardsDef nextFleetRewardDef = Rules.GetFleetRewardDef(FleetRewardsDef.GetSkuList()[indexCurrentFleetReward+1]);
 
 			int increasePct = 0;
-			if (nextFleetRewardDef.GetFullLootableSC() > 0) {
-				increasePct = 100 - (fleetRewardDef.GetFullLootableSC() * 100 / nextFleetRewardDef.GetFullLootableSC());
+			if (fleetRewardDef.GetFullLootableSC() > 0) {
+				increasePct = (nextFleetRewardDef.GetFullLootableSC() * 100 / fleetRewardDef.GetFullLootableSC()) - 100;
 				increasePct = Mathf.Max(0, increasePct);
 			}
 			

@@ -84,6 +84,8 @@ public class SSButton : SSAbstractButton
 	
 	private void UpdateText()
 	{
+		if (background != null) background.width = origBackgroundWidth;
+
 		// Only applies if width is smaller than original width
 		if (label.fontSize == origFontSize)
 		{

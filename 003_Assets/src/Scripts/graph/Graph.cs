@@ -624,7 +624,7 @@ public class Graph
 
 				// Add edge when there are points in the same sector that are not directly linked
 
-				if (this.sectorsGraph != null)
+				if (this.sectorsGraph != null && this.sectorsGraph.GetNodes() != null)
 				{
 					nodes = this.sectorsGraph.GetNodes();
 					nodeCount = nodes.Count;
@@ -654,11 +654,11 @@ public class Graph
 
 	private void SectorsGraph_ResetWeights()
 	{
-		if (this.edgesWeights != null)
+		if (this.sectorsGraph != null && this.sectorsGraph.edgesWeights != null)
 		{
-			foreach (KeyValuePair<string, int> entry in this.edgesWeights)
+			foreach (string key in this.sectorsGraph.edgesWeights.Keys.ToList())
 			{
-				this.edgesWeights[entry.Key] = -1;
+				this.sectorsGraph.edgesWeights[key] = -1;
 			}
 		}
 	}

@@ -401,7 +401,7 @@ public class ShipView : MonoBehaviour, EventListener
         ShipViewParent parent = transform.parent.gameObject.AddComponent<ShipViewParent>();
         parent.shipView = this;
 
-        if (InstanceManager.Config.UseFleetManagement() && model.owner == InstanceManager.RequestNetwork.i_uid)
+        if (InstanceManager.Config.UseFleetManagement() && model != null && model.owner == InstanceManager.RequestNetwork.i_uid)
         {
             gameObject.SetActive(!InstanceManager.FleetManager.IsShipExploring(model.shipData.sku));
         }
@@ -947,9 +947,9 @@ public class ShipView : MonoBehaviour, EventListener
             travelingSpeed = traveler.speed;
             if (traveler is DefaultTraveler)
                 impactParticle = (traveler as DefaultTraveler).collisionParticlePrefab;
+            transform.parent = traveler.transform.parent;
         }
 
-        transform.parent = InstanceManager.CurrentSceneManager.GetTraveler().transform.parent;
         fallingVector = transform.rotation * Vector3.forward * travelingSpeed;
         GetComponent<Rigidbody>().AddRelativeTorque(new Vector3(0, Random.RandomRange(-500, 500), -transform.position.z * Random.RandomRange(0, 4)));
         GetComponent<Rigidbody>().velocity = fallingVector * 0.75f;
@@ -1368,7 +1368,7 @@ public class ShipView : MonoBehaviour, EventListener
             if (def != null)
             {
                 string assetName = def.Get("assetName");
-                bool loaded = false;
+                bool loaded = string.IsNullOrEmpty(assetName) || levelPiecesAnchor == null;
                 if (!string.IsNullOrEmpty(assetName) && levelPiecesAnchor != null)
                 {
                     TunningPiece newPiece = tunningPieces[partIndex];

@@ -113,6 +113,7 @@ public class ShipCamera : MonoBehaviour, EventListener
 
     public void Clear() {
         mode = ECameraMode.INTRO;
+        currentAnim = string.Empty;
         transform.localPosition = startPosition;
         transform.rotation = startRotation;
         isBoss = false;

@@ -12,7 +12,7 @@ public class SpeechEnterExitStrategy : MonoBehaviour
 	
 	public EAppearType appearType;
 	
-	private bool isPlayingAnimation;
+	protected bool isPlayingAnimation;
 	
 	public SpeechEnterExitStrategy ()
 	{
@@ -42,6 +42,7 @@ public class SpeechEnterExitStrategy : MonoBehaviour
 			{
 				tween.enabled = false;
 			}
+			isPlayingAnimation = false;
 		}
 		else
 		{
@@ -68,6 +69,10 @@ public class SpeechEnterExitStrategy : MonoBehaviour
 			TweenPosition tween = GetComponent<TweenPosition>();
 			tween.PlayReverse();
 			EventDelegate.Add(tween.onFinished, OnAnimationOver);
+		}
+		else
+		{
+			isPlayingAnimation = false;
 		}
 	}
 	

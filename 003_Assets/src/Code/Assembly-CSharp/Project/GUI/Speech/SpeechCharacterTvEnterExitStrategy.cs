@@ -11,6 +11,7 @@ public class SpeechCharacterTvEnterExitStrategy : SpeechEnterExitStrategy
         characterTvView = _view.character as SpeechCharacterTvView;
         if(characterTvView != null)
         {
+            isPlayingAnimation = true;
             characterTvView.Enter(OnAnimationOver);
         }
     }
@@ -20,6 +21,10 @@ public class SpeechCharacterTvEnterExitStrategy : SpeechEnterExitStrategy
         if (characterTvView != null)
         {
             characterTvView.Exit(OnAnimationOver);
+        }
+        else
+        {
+            isPlayingAnimation = false;
         }
     }
 }

@@ -89,6 +89,10 @@ public class BuildSettings
 			{
 				scene = GetSceneNameFromFullPath( scenePath ); 
 			}
+			else
+			{
+				scene = scenePath;
+			}
 		}
 
 		return scene;

@@ -124,6 +124,9 @@ public class FlareMissile : FightPoolObject
 
 				GameObject aux = fightPool.Get( explosionPrefab );
 
+				aux.transform.position = transform.position;
+				aux.transform.rotation = transform.rotation;
+
 				PoolableParticle pp = aux.GetComponent<PoolableParticle>();
 
 				if( pp != null )

@@ -15,6 +15,7 @@ public class PackShopButton : ShopBox
 
 	public UILabel description;
 	public UITexture boxTexture;
+	GameObject currentBoxModel = null;
 
 	double freeRoomTimer = 0;
 	bool checkTimer = false;
@@ -104,7 +105,10 @@ public class PackShopButton : ShopBox
 		GameObject boxModelObject = Resources.Load("Prefabs/Shop_pack_destroyer_2d/" + boxModel) as GameObject;
 		if (boxModelObject != null)
 		{
+			if (currentBoxModel != null)
+				Object.Destroy(currentBoxModel);
 			GameObject newBoxModel = NGUITools.AddChild(boxTexture.transform.parent.gameObject, boxModelObject);
+			currentBoxModel = newBoxModel;
 			Rect boxModelRect = MyUtils.GetContainerRect(newBoxModel);
 			float widthW = boxModelRect.width - boxTexture.width;
 			float heightW = boxModelRect.height - boxTexture.height;

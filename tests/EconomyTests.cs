@@ -250,6 +250,7 @@ public class EconomyTests
         PopupStarterPack offer = Popup<PopupStarterPack>();
         Assert.Equal("$1.99", offer.PackA_priceLabel.text);
         Assert.Equal("10", offer.PackA_line1Label.text);
+        Frames(30); // the player reads the offer
         offer.OnPackAClick();
         Frames(10);
         Assert.Equal(20, User.premiumCurrency);
@@ -259,6 +260,8 @@ public class EconomyTests
         Assert.True(button == null);
         Assert.Equal(30, User.premiumCurrency);
         Assert.Equal(600, User.softCurrency);
+        // The purchase's waiting popup closed first, then the offer: the landing's flow goes on to its next task.
+        Assert.True(GameRun.TickUntil(() => !(UISceneController.Instance.GetFlowTaskPending() is DefaultTask), 300), "the flow still waits for the closed offer");
         // The next start keeps the pack's items.
         LandAgain(true);
         Assert.Equal(30, User.premiumCurrency);

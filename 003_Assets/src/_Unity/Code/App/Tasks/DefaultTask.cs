@@ -495,6 +495,10 @@ public class DefaultTask : Task, EventListener {
 				if (param != null && GetParamAsPopup(param) == ((PopupEvent)_ev).popup) {
 					done = true;
 				}
+
+				if (!done) {
+					EventManager.Instance.AddEventListener(EventManager.EventName.PopupClosed, this, true);
+				}
 			} break;
 
 			default:

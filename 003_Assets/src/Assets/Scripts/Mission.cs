@@ -882,7 +882,7 @@ public class Mission : System.ICloneable
 		{
 			presentationTask = InstanceManager.TaskManager.GetSpeechTaskOptionsSetFromContent(speechSku, _page);
 
-			if (Type == EType.Side)
+			if (Type == EType.Side && presentationTask != null)
 			{
 				presentationTask.OutcomeTransaction = GetSuccessRewardTransaction();
 			}

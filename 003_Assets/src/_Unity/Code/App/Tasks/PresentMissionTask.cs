@@ -86,6 +86,8 @@ public class PresentMissionTask : Task {
 		SpeechTask task = missionToPresent.GetPresentationSpeechTask(_page);
 		if (task == null) {
 			Debug.LogError("No speech found for mission " + missionToPresent.Sku);
+			NotifyTaskIsDone();
+			Clear();
 		} else {
 			// Perform the task
 			ClearPage();

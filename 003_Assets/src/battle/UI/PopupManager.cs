@@ -264,7 +264,7 @@ public class PopupManager
 
         foreach (Popup p in openedPopups)
         {
-            if (p is PopupInfoLeagues)
+            if (p is PopupInbox)
             {
                 inboxIsOpening = true;
                 break;

@@ -85,7 +85,7 @@ public class PathFollow
 	
 	public Vector3 GetPositionPerpendicularToNodeIndex( int _index, float _distance )
 	{
-		if ( _index >= nodes.Count ) --_index;
+		if ( _index >= nodes.Count - 1 ) _index = nodes.Count - 2;
 		
 		Vector3 currentPosition = GetNode( _index );
 		Vector3 nextPosition = GetNode( _index + 1 );

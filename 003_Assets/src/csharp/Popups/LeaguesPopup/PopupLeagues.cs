@@ -134,6 +134,7 @@ public class PopupLeagues : MonoBehaviour
 		mainConditionsGO.SetActive(false);
 		mainSessionEndGO.SetActive(false);
 		mainSessionEndWithRewardGO.SetActive(false);
+		mainMaintenanceGO.SetActive(false);
 
 		leagueTimeOver = 0;
 	}
@@ -204,6 +205,7 @@ public class PopupLeagues : MonoBehaviour
 		DefinitionNode currentLeagueDef = DefinitionsManager.Instance.GetDefinitionFromCategory("leagues", leagueData.leagueSku);
 		leagueNameLabel.text = Localization.Get("TID_GENERAL_LEAGUE_SPECIFIC", new string[]{Localization.Get(currentLeagueDef.Get("tidName"))});
 		leagueNameLabel.color = GetLeagueLabelColor(leagueData.leagueSku);
+		NGUITools.DestroyAllChildren(leagueIconGO.transform);
 		NGUITools.AddChild(leagueIconGO, mapSpriteNameToPrefab[currentLeagueDef.Get("iconName")]);
 		leagueIconGO.transform.localScale = new Vector2(0.8f, 0.8f);
 		InstanceManager.ResourcesCatalog.SetReward(leagueBonusSprite, leagueBonusLabel, currentLeagueDef.Get("leagueBonus"));
@@ -216,6 +218,7 @@ public class PopupLeagues : MonoBehaviour
 			DefinitionNode nextLeagueDef = DefinitionsManager.Instance.GetDefinitionFromCategory("leagues", leagueData.nextLeagueSku);
 			nextLeagueNameLabel.text = Localization.Get("TID_GENERAL_LEAGUE_SPECIFIC", new string[]{Localization.Get(nextLeagueDef.Get("tidName"))});
 			nextLeagueNameLabel.color = GetLeagueLabelColor(leagueData.nextLeagueSku);
+			NGUITools.DestroyAllChildren(nextLeagueIconGO.transform);
 			NGUITools.AddChild(nextLeagueIconGO, mapSpriteNameToPrefab[nextLeagueDef.Get("iconName")]);
 			nextLeagueIconGO.transform.localScale = new Vector2(0.7f, 0.7f);
 			nextLeagueEloNeededForPromoLabel.text = string.Empty + InstanceManager.LeaguesManager.GetAmountOfScoreNeededToPromote(leagueData.nextLeagueSku);
@@ -566,6 +569,7 @@ public class PopupLeagues : MonoBehaviour
 		DefinitionNode leagueDef = DefinitionsManager.Instance.GetDefinitionFromCategory("leagues", leagueSku);
 		promotionUpLeagueNameLabel.text = Localization.Get("TID_GENERAL_LEAGUE_SPECIFIC", new string[] { Localization.Get(leagueDef.Get("tidName")) });
 		promotionUpLeagueNameLabel.color = GetLeagueLabelColor(leagueSku);
+		NGUITools.DestroyAllChildren(promotionUpLeagueIconGO.transform);
 		NGUITools.AddChild(promotionUpLeagueIconGO, mapSpriteNameToPrefab[leagueDef.Get("iconName")]);
 
 		// reward
@@ -708,6 +712,7 @@ public class PopupLeagues : MonoBehaviour
 		DefinitionNode leagueDef = DefinitionsManager.Instance.GetDefinitionFromCategory("leagues", targetLeagueSku);		
 		promotionUpLeagueNameLabel.text = Localization.Get("TID_GENERAL_LEAGUE_SPECIFIC", new string[]{Localization.Get(leagueDef.Get("tidName"))});
 		promotionUpLeagueNameLabel.color = GetLeagueLabelColor(targetLeagueSku);
+		NGUITools.DestroyAllChildren(promotionUpLeagueIconGO.transform);
 		NGUITools.AddChild(promotionUpLeagueIconGO, mapSpriteNameToPrefab[leagueDef.Get("iconName")]);
 
 		// reward
@@ -745,6 +750,7 @@ public class PopupLeagues : MonoBehaviour
 
 		// league icon
 		DefinitionNode leagueDef = DefinitionsManager.Instance.GetDefinitionFromCategory("leagues", leagueSku);
+		NGUITools.DestroyAllChildren(sessionEndLeagueIconGO.transform);
 		NGUITools.AddChild(sessionEndLeagueIconGO, mapSpriteNameToPrefab[leagueDef.Get("iconName")]);
 
 		// position & score
@@ -772,6 +778,7 @@ public class PopupLeagues : MonoBehaviour
 
 		// league icon
 		DefinitionNode leagueDef = DefinitionsManager.Instance.GetDefinitionFromCategory("leagues", leagueSku);
+		NGUITools.DestroyAllChildren(sessionEndWithRewardLeagueIconGO.transform);
 		NGUITools.AddChild(sessionEndWithRewardLeagueIconGO, mapSpriteNameToPrefab[leagueDef.Get("iconName")]);
 
 		// position & score
@@ -934,6 +941,7 @@ public class PopupLeagues : MonoBehaviour
 		CleanScreenBody();
 		mainLeaguesInfoGO.SetActive(true);
 
+		NGUITools.DestroyAllChildren(leaguesInfoWidgetsGO.transform);
 		CreateWidgets();
 
 		leagueConditionsAnchorGO.transform.localPosition = new Vector3(0f,0f);

@@ -806,6 +806,8 @@ public class MissionInfoInLogView : MonoBehaviour {
 	protected virtual void OnDragDropRelease (GameObject surface)
 	{
 		mTouchID = int.MinValue;
+		if (mDragScrollView != null)
+			mDragScrollView.enabled = true;
 		switch(viewState) {
 		case EViewState.SWIPING_TO_REMOVE:
 			FinishSwipeToRemove();

@@ -42,6 +42,21 @@ public class UIAsset3DContainer : MonoBehaviour
         containerCollaider = gameObject.GetComponent<Collider>();
     }
 
+    private void OnEnable()
+    {
+        if (forceReload && asset3DObject != null)
+        {
+            if (roomData != null)
+            {
+                LoadCallbackRoom(asset3DObject, loadProcessId);
+            }
+            else
+            {
+                LoadCallbackShip(asset3DObject);
+            }
+        }
+    }
+
     public void Create3DRoomObject(string roomSku, bool showBehindTutorialCurtain = false)
     {
         this.showBehindTutorialCurtain = showBehindTutorialCurtain;
@@ -166,6 +181,10 @@ public class UIAsset3DContainer : MonoBehaviour
             return;
         }
         Locate3DObject(go);
+        if (forceReload)
+        {
+            return;
+        }
         DisableCollider();
         if (roomData.type == RoomData.ERoomType.DRONE)
         {

@@ -57,7 +57,7 @@ public class RulesManager : IRulesManager
 		get { return DefinitionsManager.Instance; }
 	}
 
-	private static List<string> L(DefinitionNode def, string key)
+	private static List<string> SplitList(DefinitionNode def, string key)
 	{
 		List<string> list = new List<string>();
 		if (def != null)
@@ -73,12 +73,12 @@ public class RulesManager : IRulesManager
 		return list;
 	}
 
-	private static string S(DefinitionNode def, string key)
+	private static string GetOrEmpty(DefinitionNode def, string key)
 	{
 		return def != null ? def.Get(key) : string.Empty;
 	}
 
-	private static T E<T>(string value, T def) where T : struct
+	private static T ParseEnum<T>(string value, T def) where T : struct
 	{
 		T r;
 		return Enum.TryParse(value, true, out r) ? r : def;
@@ -104,7 +104,7 @@ public class RulesManager : IRulesManager
 
 	public string GetRequirement(DefinitionNode def)
 	{
-		return S(def, "requirement");
+		return GetOrEmpty(def, "requirement");
 	}
 
 	public string GetRequirementType(DefinitionNode def)
@@ -165,7 +165,7 @@ public class RulesManager : IRulesManager
 
 	public EShopTutorialType Shop_GetTutorialType()
 	{
-		return E(settings.Get("shopTutorialType"), EShopTutorialType.None);
+		return ParseEnum(settings.Get("shopTutorialType"), EShopTutorialType.None);
 	}
 
 	public Transaction GetRewardBattlePvEAfterLoosing(EPower power)
@@ -180,15 +180,15 @@ public class RulesManager : IRulesManager
 	public long FactionSettings_GetTimeLeftToJoinWar() { return settings.GetAsLong("factionTimeLeftToJoinWar", 3600); }
 	public string FactionSettings_GetUnlockFactionWars() { return settings.Get("unlockFactionWars"); }
 	public int FactionSettings_GetWinFactor() { return settings.GetAsInt("factionWinFactor", 2); }
-	public string Factions_GetTidName(DefinitionNode def) { return S(def, "tidName"); }
-	public string Factions_GetTidDesc(DefinitionNode def) { return S(def, "tidDesc"); }
-	public string Factions_GetIconName(DefinitionNode def) { return S(def, "iconName"); }
-	public string Factions_GetColorHex(DefinitionNode def) { return S(def, "colorHex"); }
-	public string Factions_GetCharacterAssetName(DefinitionNode def) { return S(def, "characterAssetName"); }
+	public string Factions_GetTidName(DefinitionNode def) { return GetOrEmpty(def, "tidName"); }
+	public string Factions_GetTidDesc(DefinitionNode def) { return GetOrEmpty(def, "tidDesc"); }
+	public string Factions_GetIconName(DefinitionNode def) { return GetOrEmpty(def, "iconName"); }
+	public string Factions_GetColorHex(DefinitionNode def) { return GetOrEmpty(def, "colorHex"); }
+	public string Factions_GetCharacterAssetName(DefinitionNode def) { return GetOrEmpty(def, "characterAssetName"); }
 
 	public string Factions_GetRankTid(DefinitionNode def, int rank)
 	{
-		List<string> tids = L(def, "rankTids");
+		List<string> tids = SplitList(def, "rankTids");
 		return tids.Count == 0 ? string.Empty : tids[Mathf.Clamp(rank, 0, tids.Count - 1)];
 	}
 
@@ -224,19 +224,19 @@ public class RulesManager : IRulesManager
 		return FactionRanks_GetScoreRequiredByLevelId(Ranks().Count - 1);
 	}
 
-	public List<string> FactionWars_GetParticipantSkus(DefinitionNode war) { return L(war, "participants"); }
+	public List<string> FactionWars_GetParticipantSkus(DefinitionNode war) { return SplitList(war, "participants"); }
 
 	public string FactionWars_GetRewardSkuByIndex(DefinitionNode war, int index)
 	{
-		List<string> rewards = L(war, "rewards");
+		List<string> rewards = SplitList(war, "rewards");
 		return index >= 0 && index < rewards.Count ? rewards[index] : null;
 	}
 
 	public List<FactionWarScoreRewardLevel> FactionWarRewards_GetScoreRewardLevels(DefinitionNode reward)
 	{
 		List<FactionWarScoreRewardLevel> levels = new List<FactionWarScoreRewardLevel>();
-		List<string> scores = L(reward, "scores");
-		List<string> skus = L(reward, "rewardSkus");
+		List<string> scores = SplitList(reward, "scores");
+		List<string> skus = SplitList(reward, "rewardSkus");
 		for (int i = 0; i < scores.Count && i < skus.Count; i++)
 		{
 			levels.Add(new FactionWarScoreRewardLevel { Score = long.Parse(scores[i]), RewardSku = skus[i] });
@@ -245,20 +245,20 @@ public class RulesManager : IRulesManager
 	}
 
 	// Feats
-	public string Feats_GetType(DefinitionNode def) { return S(def, "type"); }
-	public string Feats_GetBattleResult(DefinitionNode def) { return S(def, "battleResult"); }
-	public string Feats_GetBattleTarget(DefinitionNode def) { return S(def, "battleTarget"); }
-	public string Feats_GetBattleType(DefinitionNode def) { return S(def, "battleType"); }
-	public string Feats_GetDifficulty(DefinitionNode def) { return S(def, "difficulty"); }
-	public string Feats_GetGoal(DefinitionNode def) { return S(def, "goal"); }
-	public string Feats_GetLabel(DefinitionNode def) { return S(def, "label"); }
-	public string Feats_GetRoomOrder(DefinitionNode def) { return S(def, "roomOrder"); }
-	public string Feats_GetUserShip(DefinitionNode def) { return S(def, "userShip"); }
+	public string Feats_GetType(DefinitionNode def) { return GetOrEmpty(def, "type"); }
+	public string Feats_GetBattleResult(DefinitionNode def) { return GetOrEmpty(def, "battleResult"); }
+	public string Feats_GetBattleTarget(DefinitionNode def) { return GetOrEmpty(def, "battleTarget"); }
+	public string Feats_GetBattleType(DefinitionNode def) { return GetOrEmpty(def, "battleType"); }
+	public string Feats_GetDifficulty(DefinitionNode def) { return GetOrEmpty(def, "difficulty"); }
+	public string Feats_GetGoal(DefinitionNode def) { return GetOrEmpty(def, "goal"); }
+	public string Feats_GetLabel(DefinitionNode def) { return GetOrEmpty(def, "label"); }
+	public string Feats_GetRoomOrder(DefinitionNode def) { return GetOrEmpty(def, "roomOrder"); }
+	public string Feats_GetUserShip(DefinitionNode def) { return GetOrEmpty(def, "userShip"); }
 
 	public SSString Feats_GetDescription(FeatManager.PriceFC price)
 	{
 		SSString s = SSString.GetSSString();
-		s.Tid = S(DM.GetDefinitionFromCategory("feats", price.currencySku), "tidDesc");
+		s.Tid = GetOrEmpty(DM.GetDefinitionFromCategory("feats", price.currencySku), "tidDesc");
 		s.SetUParamText(0, price.amount.ToString());
 		return s;
 	}
@@ -283,7 +283,7 @@ public class RulesManager : IRulesManager
 	}
 
 	public int DangerLevels_GetIconAmount(DefinitionNode def) { return def != null ? def.GetAsInt("iconAmount") : 0; }
-	public string DangerLevels_GetIconColor(DefinitionNode def) { return S(def, "iconColor"); }
+	public string DangerLevels_GetIconColor(DefinitionNode def) { return GetOrEmpty(def, "iconColor"); }
 
 	public float GetDifficultyFactor(Mission.EDifficulty difficulty)
 	{
@@ -323,26 +323,26 @@ public class RulesManager : IRulesManager
 
 	public Mission.EDifficulty GetMissionDifficulty(DefinitionNode def)
 	{
-		int i = Mission.difficultySkus.IndexOf(S(def, "difficulty"));
+		int i = Mission.difficultySkus.IndexOf(GetOrEmpty(def, "difficulty"));
 		return i < 0 ? Mission.EDifficulty.None : (Mission.EDifficulty)i;
 	}
 
-	public MissionGoal.EType GetMissionGoalType(DefinitionNode def) { return E(S(def, "goal"), MissionGoal.EType.Story); }
-	public string GetMissionSuccessReward(DefinitionNode def) { return S(def, "successReward"); }
-	public string GetMissionFailReward(DefinitionNode def) { return S(def, "failReward"); }
-	public string GetMissionBatonSku(DefinitionNode def) { return S(def, "batonSku"); }
-	public string GetMissionBossSku(DefinitionNode def) { return S(def, "bossSku"); }
+	public MissionGoal.EType GetMissionGoalType(DefinitionNode def) { return ParseEnum(GetOrEmpty(def, "goal"), MissionGoal.EType.Story); }
+	public string GetMissionSuccessReward(DefinitionNode def) { return GetOrEmpty(def, "successReward"); }
+	public string GetMissionFailReward(DefinitionNode def) { return GetOrEmpty(def, "failReward"); }
+	public string GetMissionBatonSku(DefinitionNode def) { return GetOrEmpty(def, "batonSku"); }
+	public string GetMissionBossSku(DefinitionNode def) { return GetOrEmpty(def, "bossSku"); }
 	public int GetMissionAmount(DefinitionNode def) { return def != null ? def.GetAsInt("amount") : 0; }
-	public string GetMissionLabel(DefinitionNode def) { return S(def, "label"); }
-	public string GetMissionTidName(DefinitionNode def) { return S(def, "tidName"); }
-	public string GetMissionTidDesc(DefinitionNode def) { return S(def, "tidDesc"); }
-	public string GetMissionIconTexturePath(DefinitionNode def) { return S(def, "iconTexturePath"); }
+	public string GetMissionLabel(DefinitionNode def) { return GetOrEmpty(def, "label"); }
+	public string GetMissionTidName(DefinitionNode def) { return GetOrEmpty(def, "tidName"); }
+	public string GetMissionTidDesc(DefinitionNode def) { return GetOrEmpty(def, "tidDesc"); }
+	public string GetMissionIconTexturePath(DefinitionNode def) { return GetOrEmpty(def, "iconTexturePath"); }
 	public int GetMissionMinJumps(DefinitionNode def) { return def != null ? def.GetAsInt("minJumps", 1) : 1; }
 	public int GetMissionMaxJumps(DefinitionNode def) { return def != null ? def.GetAsInt("maxJumps", 1) : 1; }
-	public string GetMissionNodeStartSku(DefinitionNode def) { return S(def, "nodeStart"); }
-	public string GetMissionNodeDestinationSku(DefinitionNode def) { return S(def, "nodeDestination"); }
-	public string GetMissionUnlockMissionSku(DefinitionNode def) { string s = S(def, "unlockMission"); return s == string.Empty ? null : s; }
-	public string GetMissionSpeechContext(DefinitionNode def) { return S(def, "speechContext"); }
+	public string GetMissionNodeStartSku(DefinitionNode def) { return GetOrEmpty(def, "nodeStart"); }
+	public string GetMissionNodeDestinationSku(DefinitionNode def) { return GetOrEmpty(def, "nodeDestination"); }
+	public string GetMissionUnlockMissionSku(DefinitionNode def) { string s = GetOrEmpty(def, "unlockMission"); return s == string.Empty ? null : s; }
+	public string GetMissionSpeechContext(DefinitionNode def) { return GetOrEmpty(def, "speechContext"); }
 	public bool IsAccumulativeMission(DefinitionNode def) { return GetMissionGoalType(def) == MissionGoal.EType.AccumKill; }
 	public bool NeedsToBeCompletedInNode(DefinitionNode def) { return def != null && def.GetAsBool("completeInNode"); }
 	public bool NeedsMissionRewardToBeGivenInCity(DefinitionNode def) { return def != null && def.GetAsBool("rewardInCity"); }
@@ -350,14 +350,14 @@ public class RulesManager : IRulesManager
 	public WorldMapEventType.EType GetMissionEventType(DefinitionNode def, Mission.EStep step)
 	{
 		WorldMapEventType.EType t;
-		return Enum.TryParse(S(def, StepKey(step, "eventType")), true, out t) ? t : default(WorldMapEventType.EType);
+		return Enum.TryParse(GetOrEmpty(def, StepKey(step, "eventType")), true, out t) ? t : default(WorldMapEventType.EType);
 	}
 
-	public EPower GetMissionEventPower(DefinitionNode def, Mission.EStep step) { return E(S(def, StepKey(step, "eventPower")), EPower.None); }
+	public EPower GetMissionEventPower(DefinitionNode def, Mission.EStep step) { return ParseEnum(GetOrEmpty(def, StepKey(step, "eventPower")), EPower.None); }
 	public int GetMissionEventPercent(DefinitionNode def, Mission.EStep step) { return def != null ? def.GetAsInt(StepKey(step, "eventPercent")) : 0; }
-	public string GetMissionEventOutcome(DefinitionNode def, Mission.EStep step) { return S(def, StepKey(step, "eventOutcome")); }
-	public string GetMissionEventSpeechContext(DefinitionNode def, Mission.EStep step) { return S(def, StepKey(step, "eventSpeechContext")); }
-	public string GetMissionEventEnemyShipSku(DefinitionNode def, Mission.EStep step) { return S(def, StepKey(step, "eventEnemyShip")); }
+	public string GetMissionEventOutcome(DefinitionNode def, Mission.EStep step) { return GetOrEmpty(def, StepKey(step, "eventOutcome")); }
+	public string GetMissionEventSpeechContext(DefinitionNode def, Mission.EStep step) { return GetOrEmpty(def, StepKey(step, "eventSpeechContext")); }
+	public string GetMissionEventEnemyShipSku(DefinitionNode def, Mission.EStep step) { return GetOrEmpty(def, StepKey(step, "eventEnemyShip")); }
 
 	public static int ComparePowers(EPower a, EPower b)
 	{
@@ -404,7 +404,7 @@ public class RulesManager : IRulesManager
 
 	public string MissionSkuToChapterSku(string sku)
 	{
-		return S(DM.GetDefinitionFromCategory("mainMissions", sku), "chapter");
+		return GetOrEmpty(DM.GetDefinitionFromCategory("mainMissions", sku), "chapter");
 	}
 
 	private List<string> ChapterMissions(string chapter)
@@ -447,8 +447,8 @@ public class RulesManager : IRulesManager
 		};
 	}
 
-	public string GetChapterTidNameBySku(string sku) { return S(DM.GetDefinitionFromCategory("chapters", sku), "tidName"); }
-	public string GetChapterTidDescBySku(string sku) { return S(DM.GetDefinitionFromCategory("chapters", sku), "tidDesc"); }
+	public string GetChapterTidNameBySku(string sku) { return GetOrEmpty(DM.GetDefinitionFromCategory("chapters", sku), "tidName"); }
+	public string GetChapterTidDescBySku(string sku) { return GetOrEmpty(DM.GetDefinitionFromCategory("chapters", sku), "tidDesc"); }
 
 	public Dictionary<string, DefinitionNode> GetSideMissionDefinitions() { return DM.GetDefinitions("sideMissions"); }
 	public List<DefinitionNode> GetUnlockSideMissionsDefinitions() { return new List<DefinitionNode>(DM.GetDefinitions("unlockSideMissions").Values); }
@@ -479,14 +479,14 @@ public class RulesManager : IRulesManager
 		{
 			return null;
 		}
-		List<string> options = L(def, p + "_options");
-		List<string> iconSkus = L(def, p + "_icons");
-		List<string> answerSkus = L(def, p + "_answers");
+		List<string> options = SplitList(def, p + "_options");
+		List<string> iconSkus = SplitList(def, p + "_icons");
+		List<string> answerSkus = SplitList(def, p + "_answers");
 		List<SpeechOption.EIconType> icons = new List<SpeechOption.EIconType>();
 		List<SpeechTask.EAnswer> answers = new List<SpeechTask.EAnswer>();
 		for (int i = 0; i < options.Count; i++)
 		{
-			icons.Add(i < iconSkus.Count ? E(iconSkus[i], SpeechOption.EIconType.None) : SpeechOption.EIconType.None);
+			icons.Add(i < iconSkus.Count ? ParseEnum(iconSkus[i], SpeechOption.EIconType.None) : SpeechOption.EIconType.None);
 			SpeechTask.EAnswer a;
 			if (!Enum.TryParse(i < answerSkus.Count ? answerSkus[i] : string.Empty, true, out a))
 			{
@@ -494,35 +494,35 @@ public class RulesManager : IRulesManager
 			}
 			answers.Add(a);
 		}
-		return SpeechDef.GetSpeechOptionsSetDef(def.Get(p + "_character"), L(def, p + "_descs"), options, icons, answers, true, def.Get("faction"));
+		return SpeechDef.GetSpeechOptionsSetDef(def.Get(p + "_character"), SplitList(def, p + "_descs"), options, icons, answers, true, def.Get("faction"));
 	}
 
-	public string GetIntroType(DefinitionNode def) { return S(def, "introType"); }
+	public string GetIntroType(DefinitionNode def) { return GetOrEmpty(def, "introType"); }
 
 	public string GetASynonymousInType(string label)
 	{
-		List<string> l = L(DM.GetDefinitionFromCategory("labels", label), "tidSynonyms");
+		List<string> l = SplitList(DM.GetDefinitionFromCategory("labels", label), "tidSynonyms");
 		return l.Count == 0 ? label : l[UnityEngine.Random.Range(0, l.Count)];
 	}
 
 	// Characters, nodes, hazards, enemies
-	public string GetCharacterTidName(DefinitionNode def) { return S(def, "tidName"); }
-	public string GetCharacterContext(DefinitionNode def) { return S(def, "context"); }
-	public string GetCharacterPrefabName(DefinitionNode def) { return S(def, "prefabName"); }
-	public string GetCharacterSkinName(DefinitionNode def) { return S(def, "skinName"); }
-	public string GetWorldMapNodeTidName(DefinitionNode def) { return S(def, "tidName"); }
-	public string GetHazardTidName(DefinitionNode def) { return S(def, "tidName"); }
-	public string GetHazardTidDesc(DefinitionNode def) { return S(def, "tidDesc"); }
-	public string GetHazardIconName(DefinitionNode def) { return S(def, "iconName"); }
-	public string GetEnemyShipAISku(DefinitionNode def) { return S(def, "ai"); }
+	public string GetCharacterTidName(DefinitionNode def) { return GetOrEmpty(def, "tidName"); }
+	public string GetCharacterContext(DefinitionNode def) { return GetOrEmpty(def, "context"); }
+	public string GetCharacterPrefabName(DefinitionNode def) { return GetOrEmpty(def, "prefabName"); }
+	public string GetCharacterSkinName(DefinitionNode def) { return GetOrEmpty(def, "skinName"); }
+	public string GetWorldMapNodeTidName(DefinitionNode def) { return GetOrEmpty(def, "tidName"); }
+	public string GetHazardTidName(DefinitionNode def) { return GetOrEmpty(def, "tidName"); }
+	public string GetHazardTidDesc(DefinitionNode def) { return GetOrEmpty(def, "tidDesc"); }
+	public string GetHazardIconName(DefinitionNode def) { return GetOrEmpty(def, "iconName"); }
+	public string GetEnemyShipAISku(DefinitionNode def) { return GetOrEmpty(def, "ai"); }
 	public string GetEnemyShipAISku(string sku) { return GetEnemyShipAISku(DM.GetDefinitionFromCategory("enemyShips", sku)); }
-	public string GetEnemyShipShipSku(DefinitionNode def) { return S(def, "ship"); }
-	public string GetEnemyShipDefaultDistributionSku(DefinitionNode def) { return S(def, "distribution"); }
+	public string GetEnemyShipShipSku(DefinitionNode def) { return GetOrEmpty(def, "ship"); }
+	public string GetEnemyShipDefaultDistributionSku(DefinitionNode def) { return GetOrEmpty(def, "distribution"); }
 	public int GetShipLevelId(DefinitionNode def) { return def != null ? def.GetAsInt("level", 1) : 1; }
 
 	// Ships
-	public string GetShipName(DefinitionNode def) { return S(def, "shipName"); }
-	public string GetShipIconTexturePath(DefinitionNode def) { return S(def, "iconTexturePath"); }
+	public string GetShipName(DefinitionNode def) { return GetOrEmpty(def, "shipName"); }
+	public string GetShipIconTexturePath(DefinitionNode def) { return GetOrEmpty(def, "iconTexturePath"); }
 	public int GetShipPrice(DefinitionNode def) { return def != null ? def.GetAsInt("priceSC") : 0; }
 	public List<DefinitionNode> GetShipSByType(string type) { return DM.GetDefinitionsWithType("ships", type); }
 
@@ -541,7 +541,7 @@ public class RulesManager : IRulesManager
 	public string GetItemSkuFromShipSku(string shipSku) { return GetSkuFromItemUseAction(shipSku); }
 	public string GetItemSkuFromRoomSku(string roomSku) { return GetSkuFromItemUseAction(roomSku); }
 	public long Items_GetUseActionAsLong(DefinitionNode def) { return def != null ? def.GetAsLong("useAction") : 0; }
-	public EItemType Items_GetEItemType(DefinitionNode def) { return E(S(def, "type"), EItemType.NONE); }
+	public EItemType Items_GetEItemType(DefinitionNode def) { return ParseEnum(GetOrEmpty(def, "type"), EItemType.NONE); }
 
 	public bool Items_IsTypeAutoConsumable(EItemType type)
 	{
@@ -553,9 +553,9 @@ public class RulesManager : IRulesManager
 	public string GetRoomPacksFreeCouponSku(string context) { return settings.Get("roomPacksFreeCouponSku_" + context); }
 
 	public List<DefinitionNode> GetJunkyardDefinitions() { return DM.GetDefinitionsListByVariable("items", "type", "junkyard"); }
-	public bool IsJunkyardSC(DefinitionNode def) { return S(def, "currency") == Transaction.CURRENCY_SOFT_CURRENCY; }
-	public bool IsJunkyardPC(DefinitionNode def) { return S(def, "currency") == Transaction.CURRENCY_PREMIUM_CURRENCY; }
-	public string GetSequenceContext(DefinitionNode def) { return S(def, "sequenceContext"); }
+	public bool IsJunkyardSC(DefinitionNode def) { return GetOrEmpty(def, "currency") == Transaction.CURRENCY_SOFT_CURRENCY; }
+	public bool IsJunkyardPC(DefinitionNode def) { return GetOrEmpty(def, "currency") == Transaction.CURRENCY_PREMIUM_CURRENCY; }
+	public string GetSequenceContext(DefinitionNode def) { return GetOrEmpty(def, "sequenceContext"); }
 
 	public List<string> GetSequenceSkusOfContext(string context, bool onlyFirst)
 	{
@@ -571,14 +571,14 @@ public class RulesManager : IRulesManager
 	}
 
 	// Rooms
-	public string Rooms_GetName(DefinitionNode def) { return S(def, "name"); }
+	public string Rooms_GetName(DefinitionNode def) { return GetOrEmpty(def, "name"); }
 	public int Rooms_GetRating(DefinitionNode def) { return def != null ? def.GetAsInt("rating") : 0; }
 	public float Rooms_GetDamage(DefinitionNode def) { return def != null ? def.GetAsFloat("damage") : 0f; }
 	public int Rooms_GetDamageAsInt(DefinitionNode def) { return Mathf.RoundToInt(Rooms_GetDamage(def)); }
 	public string Rooms_GetDamageAsString(DefinitionNode def) { return Rooms_GetDamageAsInt(def).ToString(); }
-	public RoomData.ERoomCategory Rooms_GetCategory(DefinitionNode def) { return RoomData.GetCategoryFromString(S(def, "category")); }
-	public RoomData.ERoomType Rooms_GetType(DefinitionNode def) { return RoomData.GetTypeFromString(S(def, "type")); }
-	public string Rooms_GetNextUpgradeSku(string sku) { return S(DM.GetDefinitionFromCategory("rooms", sku), "upgradeTo"); }
+	public RoomData.ERoomCategory Rooms_GetCategory(DefinitionNode def) { return RoomData.GetCategoryFromString(GetOrEmpty(def, "category")); }
+	public RoomData.ERoomType Rooms_GetType(DefinitionNode def) { return RoomData.GetTypeFromString(GetOrEmpty(def, "type")); }
+	public string Rooms_GetNextUpgradeSku(string sku) { return GetOrEmpty(DM.GetDefinitionFromCategory("rooms", sku), "upgradeTo"); }
 	public int Rooms_GetUpgradePriceSC(DefinitionNode def) { return def != null ? def.GetAsInt("upgradePriceSC") : 0; }
 	public int Rooms_GetUpgradePriceR1(DefinitionNode def) { return def != null ? def.GetAsInt("upgradePriceR1") : 0; }
 	public int Rooms_GetUpgradePriceR2(DefinitionNode def) { return def != null ? def.GetAsInt("upgradePriceR2") : 0; }
@@ -595,17 +595,17 @@ public class RulesManager : IRulesManager
 	}
 
 	// Seasons
-	public ESeasonConditionType Seasons_GetConditionType(DefinitionNode def) { return E(S(def, "conditionType"), ESeasonConditionType.None); }
-	public string Seasons_GetConditionTarget(DefinitionNode def) { return S(def, "conditionTarget"); }
-	public string Seasons_GetConditionVariable(DefinitionNode def) { return S(def, "conditionVariable"); }
+	public ESeasonConditionType Seasons_GetConditionType(DefinitionNode def) { return ParseEnum(GetOrEmpty(def, "conditionType"), ESeasonConditionType.None); }
+	public string Seasons_GetConditionTarget(DefinitionNode def) { return GetOrEmpty(def, "conditionTarget"); }
+	public string Seasons_GetConditionVariable(DefinitionNode def) { return GetOrEmpty(def, "conditionVariable"); }
 	public float Seasons_GetConditionPercentage(DefinitionNode def) { return def != null ? def.GetAsFloat("conditionPercentage", 1f) : 1f; }
 
 	// Ads
 	public bool Ads_GetActive(DefinitionNode def) { return def != null && def.GetAsBool("active"); }
-	public string Ads_GetZoneSku(DefinitionNode def) { return S(def, "zoneSku"); }
+	public string Ads_GetZoneSku(DefinitionNode def) { return GetOrEmpty(def, "zoneSku"); }
 	public int Ads_GetMaxAdsPerTime(DefinitionNode def) { return def.GetAsInt("maxAdsPerTime"); }
 	public long Ads_GetTimeForNextAd(DefinitionNode def) { return def.GetAsLong("timeForNextAd"); }
 	public long Ads_GetTimeNewAdsAvailable(DefinitionNode def) { return def.GetAsLong("timeNewAdsAvailable"); }
-	public string Ads_GetItemRewardSku(DefinitionNode def) { return S(def, "itemRewardSku"); }
+	public string Ads_GetItemRewardSku(DefinitionNode def) { return GetOrEmpty(def, "itemRewardSku"); }
 	public int Ads_GetMinRepair(DefinitionNode def) { return def.GetAsInt("minRepair"); }
 }

@@ -172,8 +172,7 @@ public class AudioManager : MonoBehaviour
 	// Drops the cached clips that are not playing.
 	public void FreeMemory()
 	{
-		List<string> keys = new List<string>(clips.Keys);
-		foreach (string key in keys)
+		foreach (string key in new List<string>(clips.Keys))
 		{
 			if (clips[key] != musicSource.clip)
 			{

@@ -29,12 +29,12 @@ public class MissionGoal : ICloneable
 	{
 		MissionGoal g = new MissionGoal();
 		g.type = type;
-		g.successReward = Raw(successRaw);
-		g.failReward = Raw(failRaw);
+		g.successReward = TransactionFromRaw(successRaw);
+		g.failReward = TransactionFromRaw(failRaw);
 		return g;
 	}
 
-	private static Transaction Raw(string raw)
+	private static Transaction TransactionFromRaw(string raw)
 	{
 		Transaction t = Transaction.GetTransaction();
 		if (!string.IsNullOrEmpty(raw))

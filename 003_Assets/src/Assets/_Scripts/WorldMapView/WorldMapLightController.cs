@@ -39,19 +39,19 @@ public class WorldMapLightController : EventListener
 		{
 			map = Object.Instantiate(prefab) as GameObject;
 			map.transform.parent = parent;
-			WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
-			if (wmanc != null)
+			WorldMapAndNavigationController navigation = map.GetComponentInChildren<WorldMapAndNavigationController>();
+			if (navigation != null)
 			{
-				wmanc.SetMissionLogModeByDefault(missionLogMode);
+				navigation.SetMissionLogModeByDefault(missionLogMode);
 			}
 		}
 		else
 		{
 			map.SetActive(true);
-			WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
-			if (wmanc != null)
+			WorldMapAndNavigationController navigation = map.GetComponentInChildren<WorldMapAndNavigationController>();
+			if (navigation != null)
 			{
-				wmanc.OpenMap(missionLogMode);
+				navigation.OpenMap(missionLogMode);
 			}
 		}
 		isOpen = true;
@@ -72,10 +72,10 @@ public class WorldMapLightController : EventListener
 		isOpen = false;
 		if (map != null)
 		{
-			WorldMapAndNavigationController wmanc = map.GetComponentInChildren<WorldMapAndNavigationController>();
-			if (wmanc != null)
+			WorldMapAndNavigationController navigation = map.GetComponentInChildren<WorldMapAndNavigationController>();
+			if (navigation != null)
 			{
-				wmanc.CloseMap();
+				navigation.CloseMap();
 			}
 			map.SetActive(false);
 		}
@@ -100,8 +100,7 @@ public class WorldMapLightController : EventListener
 		}
 		if (mapAndMissions != null)
 		{
-			bool open = mapAndMissions.IsOpen();
-			if (open)
+			if (mapAndMissions.IsOpen())
 			{
 				wasShown = true;
 			}

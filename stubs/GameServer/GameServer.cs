@@ -409,8 +409,8 @@ public class GameServer
                 JsonObject edited = Clone(_d["ship"]) as JsonObject;
                 List<string> before = Rooms(FindShip(u, L(edited?["sid"]))), after = Rooms(edited);
                 foreach (string r in after.ToList()) if (before.Remove(r)) after.Remove(r);
-                foreach (string r in before) AddRoom(u, r, 1);
-                foreach (string r in after) AddRoom(u, r, -1);
+                foreach (string r in before) AddToInventory(u, r, 1);
+                foreach (string r in after) AddToInventory(u, r, -1);
                 if (edited != null) PutShip(u, edited);
                 break;
             case "room/upgrade":
@@ -418,13 +418,13 @@ public class GameServer
                 int at = (int)L(_d["index"]);
                 if (_d["sid"] == null)
                 {
-                    AddRoom(u, S(_d, "sku"), -1);
-                    AddRoom(u, S(_d, "upgraded"), 1);
+                    AddToInventory(u, S(_d, "sku"), -1);
+                    AddToInventory(u, S(_d, "upgraded"), 1);
                 }
                 else if (shipRooms != null && at < shipRooms.Count) shipRooms[at] = S(_d, "upgraded");
                 break;
             case "room/unbolt":
-                AddRoom(u, S(_d, "sku"), -1);
+                AddToInventory(u, S(_d, "sku"), -1);
                 break;
             case "ship/update":
             case "ship/tuning":
@@ -467,7 +467,7 @@ public class GameServer
                 KeepMissions(u, _action.Substring(9), _d);
                 break;
             case "purchase/tuning":
-                AddRoom(u, S(_d, "sku"), 1, "tuning");
+                AddToInventory(u, S(_d, "sku"), 1, "tuning");
                 break;
             case "purchase/roompack":
                 // The free pack taken: its time (ms), which the universe gives back.
@@ -479,9 +479,9 @@ public class GameServer
                 string context = (items[S(_d, "sku") ?? ""] as JsonObject)?["sequenceContext"]?.ToString();
                 List<string> rooms = Category("roomPackElementDefinitions").Select(kv => kv.Value).Where(e => e?["context"]?.ToString() == context).Select(e => items[e["itemSku"]?.ToString() ?? ""]?["useAction"]?.ToString()).Where(r => r != null).ToList();
                 if (S(_d, "tutorial") == "true" && rooms.Count > 0) rooms[0] = Rules("settings.json")["settings"]?["gameSettings"]?["shopTutorialRoomSku"]?.ToString() ?? rooms[0];
-                foreach (string r in rooms) AddRoom(u, r, 1);
+                foreach (string r in rooms) AddToInventory(u, r, 1);
                 // A held pack opened (at load) is used up; a pack bought in the shop was never held.
-                if (L(u["inventory"]?["item"]?[S(_d, "sku") ?? ""]) > 0) AddRoom(u, S(_d, "sku"), -1, "item");
+                if (L(u["inventory"]?["item"]?[S(_d, "sku") ?? ""]) > 0) AddToInventory(u, S(_d, "sku"), -1, "item");
                 res["rooms"] = string.Join(",", rooms);
                 break;
             case "purchase/junkyard":
@@ -718,17 +718,17 @@ public class GameServer
         JsonObject defaults = (ships["shipDefaults"] as JsonObject ?? new JsonObject()).Select(kv => kv.Value as JsonObject).FirstOrDefault(d => S(d, "shipName") == ship?["shipName"]?.ToString()) ?? new JsonObject();
         List<string> tuning = new List<string> { S(defaults, "defaultSkin") };
         for (int i = 1; 2 * i <= L(ship?["levelId"]); i++) tuning.Add(S(defaults, "defaultPart" + i));
-        foreach (string t in tuning.Where(t => t != null && L(_u["inventory"]?["tuning"]?[t]) == 0)) AddRoom(_u, t, 1, "tuning");
+        foreach (string t in tuning.Where(t => t != null && L(_u["inventory"]?["tuning"]?[t]) == 0)) AddToInventory(_u, t, 1, "tuning");
     }
 
     // The user's inventory of rooms (or of the kind given), as the universe gives it to the game.
-    private static void AddRoom(JsonObject _u, string _sku, long _n, string _kind = "room")
+    private static void AddToInventory(JsonObject _u, string _sku, long _n, string _kind = "room")
     {
         JsonObject inv = _u["inventory"] as JsonObject;
         if (inv == null) _u["inventory"] = inv = new JsonObject { ["room"] = new JsonObject(), ["item"] = new JsonObject(), ["tuning"] = new JsonObject() };
-        JsonObject rooms = inv[_kind] as JsonObject;
-        if (rooms == null) inv[_kind] = rooms = new JsonObject();
-        rooms[_sku] = L(rooms[_sku]) + _n;
+        JsonObject ofKind = inv[_kind] as JsonObject;
+        if (ofKind == null) inv[_kind] = ofKind = new JsonObject();
+        ofKind[_sku] = L(ofKind[_sku]) + _n;
     }
 
     private static void PutShip(JsonObject _u, JsonObject _ship)

@@ -442,7 +442,7 @@ namespace UnityEngine
                     if (!Serialized(f) || RuntimeFields.Contains(k.Name + "." + f.Name) || f.IsDefined(typeof(HideInInspector), true) || typeof(Component).IsAssignableFrom(f.FieldType) && SetByCode(f) && !sceneRoots.Exists(r => f.FieldType.IsInstanceOfType(r)) && (f.FieldType.IsInstanceOfType(c) || !wiring.Exists(w => f.FieldType.IsInstanceOfType(w)))) continue;
                     object v = f.GetValue(c);
                     // A list of art (sounds, textures...) holds a blank piece of art, as the scene's does.
-                    if (v is IList && ((IList)v).Count == 0 && f.FieldType.IsGenericType && Art(f.FieldType.GetGenericArguments()[0])) ((IList)v).Add(Resources.Blank(f.FieldType.GetGenericArguments()[0]));
+                    if (v is IList && ((IList)v).Count == 0 && f.FieldType.IsGenericType && IsArt(f.FieldType.GetGenericArguments()[0])) ((IList)v).Add(Resources.Blank(f.FieldType.GetGenericArguments()[0]));
                     if (v != null && !(v is Object && !Object.Alive((Object)v))) continue;
                     object nv = Blank(f.FieldType, f.Name, c.go, depth);
                     if (nv != null) f.SetValue(c, nv);
@@ -462,7 +462,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Art(Type t)
+        static bool IsArt(Type t)
         {
             return typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject) && !typeof(ScriptableObject).IsAssignableFrom(t);
         }

@@ -30,7 +30,7 @@ public static class Program
         for (int i = 1; i <= frames; i++)
         {
             Host.Tick();
-            LogPath();
+            LogStartSteps();
             int wait = (int)(i * Host.FrameDelta * 1000 - clock.ElapsedMilliseconds);
             if (wait > 0) System.Threading.Thread.Sleep(wait);
         }
@@ -45,7 +45,7 @@ public static class Program
     static int step;
     static string downloaded;
 
-    static void LogPath()
+    static void LogStartSteps()
     {
         while (step < steps.Length)
         {

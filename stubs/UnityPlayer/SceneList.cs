@@ -42,7 +42,7 @@ public static class SceneList
             if (top != null)
                 foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency })
                     if (button.GetComponent<VALLARAButton>() == null) button.AddComponent<VALLARAButton>();
-            if (top != null) TopUnlocks(top);
+            if (top != null) AddTopBarUnlockMessages(top);
         }
 
         // The scene's screens stand under the UI root and its camera.
@@ -98,21 +98,21 @@ public static class SceneList
         {
             city.mapAndNavigationPrefab = Resources.Load("WorldMapAndNavigationController") as GameObject;
             city.mainButtons.AddRange(new[] { city.arenaButton, city.hangarButton, city.tavernButton, city.mapButton });
-            Unlock(city.arenaButton.speechRoot.GetComponentInChildren<VALLARAButton>().gameObject, MessageToUnlock.ECustomMessages.ARENA);
-            Unlock(city.tavernButton.speechRoot.GetComponentInChildren<VALLARAButton>().gameObject, MessageToUnlock.ECustomMessages.TAVERN);
+            AddUnlockMessage(city.arenaButton.speechRoot.GetComponentInChildren<VALLARAButton>().gameObject, MessageToUnlock.ECustomMessages.ARENA);
+            AddUnlockMessage(city.tavernButton.speechRoot.GetComponentInChildren<VALLARAButton>().gameObject, MessageToUnlock.ECustomMessages.TAVERN);
             ShipOptionButtons options = hangar.infoPanel.shipOptions;
-            Unlock(options.buyBtn, MessageToUnlock.ECustomMessages.SHIP_LOCKED);
-            Unlock(options.tunningBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_CUSTOMIZATION);
-            Unlock(options.upgradeBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_UPGRADE);
-            Unlock(options.editBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_MANAGE);
-            Unlock(hangar.FleetManagementButtonGO, MessageToUnlock.ECustomMessages.FLEET_MANAGEMENT);
+            AddUnlockMessage(options.buyBtn, MessageToUnlock.ECustomMessages.SHIP_LOCKED);
+            AddUnlockMessage(options.tunningBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_CUSTOMIZATION);
+            AddUnlockMessage(options.upgradeBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_UPGRADE);
+            AddUnlockMessage(options.editBtn, MessageToUnlock.ECustomMessages.HANGAR_SHIP_MANAGE);
+            AddUnlockMessage(hangar.FleetManagementButtonGO, MessageToUnlock.ECustomMessages.FLEET_MANAGEMENT);
         }
     }
 
     // A button that the game greys tells, tapped, what unlocks it: its MessageToUnlock (a child, taking the button's collider's box) names its
     // case and shows its tooltip prefab, a label. One with _ownCollider keeps a collider of its own, always on (it shows nothing while the
     // button's is on).
-    static void Unlock(GameObject _button, MessageToUnlock.ECustomMessages _message, bool _ownCollider = false)
+    static void AddUnlockMessage(GameObject _button, MessageToUnlock.ECustomMessages _message, bool _ownCollider = false)
     {
         if (_button.GetComponentsInChildren<MessageToUnlock>(true).Length > 0) return;
         GameObject child = Host.PlainChild(_button, "MessageToUnlock");
@@ -123,10 +123,10 @@ public static class SceneList
     }
 
     // The top bar's shop and profile buttons tell what unlocks them.
-    static void TopUnlocks(TopUI _top)
+    static void AddTopBarUnlockMessages(TopUI _top)
     {
-        Unlock(_top.shopBtn, MessageToUnlock.ECustomMessages.SHOP);
-        Unlock(_top.profileButton, MessageToUnlock.ECustomMessages.PROFILE);
+        AddUnlockMessage(_top.shopBtn, MessageToUnlock.ECustomMessages.SHOP);
+        AddUnlockMessage(_top.profileButton, MessageToUnlock.ECustomMessages.PROFILE);
     }
 
     // The city's main camera is the CityCamera; its view points stand in the scene, in front of the ship (at the origin).
@@ -203,7 +203,7 @@ public static class SceneList
         if (top != null)
         {
             foreach (GameObject button in new[] { top.profileButton, top.shopBtn, top.softCurrency, top.pCurrency }) Host.PrefabScript<VALLARAButton>(button);
-            TopUnlocks(top);
+            AddTopBarUnlockMessages(top);
         }
         if (go.name == "PopupPause") go.GetComponent<SettingsUI>().isPauseMenu = true;
         // The tooltip that tells what unlocks a greyed button shows a label.
@@ -299,14 +299,13 @@ public static class SceneList
         RankingsPopup rankings = go.GetComponent<RankingsPopup>();
         if (rankings != null)
         {
-            GameObject page = rankings.leaguesBody.popupLeaguesPrefab;
-            PopupLeagues leagues = Host.PrefabScript<PopupLeagues>(Apart(page));
+            PopupLeagues leagues = Host.PrefabScript<PopupLeagues>(Apart(rankings.leaguesBody.popupLeaguesPrefab));
             leagues.mainMaintenanceGO.SetActive(false); // shown only by the maintenance page
             foreach (GameObject icon in new[] { leagues.league001Prefab, leagues.league002Prefab, leagues.league003Prefab }.Select(Apart))
                 for (int i = 0; i < 3; i++) Host.PrefabScript<UISprite>(Host.PrefabChild(icon, "Sprite" + i));
             // The factions tab, greyed until the wars unlock, tells when. The arena greys it by its collider alone, which its MessageToUnlock
             // does not follow: that one has a collider of its own.
-            Unlock(rankings.factionsWarTab, MessageToUnlock.ECustomMessages.FACTIONS_WARS, true);
+            AddUnlockMessage(rankings.factionsWarTab, MessageToUnlock.ECustomMessages.FACTIONS_WARS, true);
             FactionsWarBodyContainer war = rankings.factionsWarBody;
             war.joinWarBody = war.joinWarNotAllowedBody = WarBody<JoinFactionWarBody, FactionJoinOptionWidget>(war);
             RunningFactionWarBody running = WarBody<RunningFactionWarBody, FactionPositionWidget>(war);

@@ -226,7 +226,7 @@ public class BattleTests
     public void SceneBattleToAWinWithThePlayersCommands()
     {
         string log;
-        PvPFightManager fight = SceneBattle(true, out log);
+        SceneBattle(true, out log);
         // The player wins (with no commands the AI does: see the loss); the HUD, the views and the AI ran without an exception.
         WorldMapAndNavigationController map = Object.FindObjectOfType<WorldMapAndNavigationController>();
         Assert.True((bool)map.GetType().GetField("battleVictory", Any).GetValue(map));
@@ -288,7 +288,7 @@ public class BattleTests
     {
         string log;
         List<int> steps = new List<int>();
-        PvPFightManager fight = SceneBattle(true, out log, steps);
+        SceneBattle(true, out log, steps);
         Assert.DoesNotContain("Exception:", log);
         // The guided steps, as the player's taps answer them: wait for energy, tap the room, tap the target, the target locked.
         Assert.Equal(new[] { 2, 3, 4, 5 }, steps.GetRange(1, 4));
@@ -302,7 +302,7 @@ public class BattleTests
         string log;
         List<int> steps = new List<int>();
         // The energy and shoot tutorial played: the next jump battle opens the special room's. The player waits while it asks to wait.
-        PvPFightManager fight = SceneBattle(true, out log, steps, 1, new[] { 1, 2, 6 });
+        SceneBattle(true, out log, steps, 1, new[] { 1, 2, 6 });
         Assert.DoesNotContain("Exception:", log);
         // Choose a room, wait for its energy, tap it, wait for the special room, its presentation, the special room and a target tapped
         // (in one frame), until the battle is won.
@@ -316,7 +316,7 @@ public class BattleTests
         string log;
         List<int> steps = new List<int>();
         // The energy and shoot and the special room tutorials played: the next jump battle opens the random special room's. The player waits for the special room.
-        PvPFightManager fight = SceneBattle(true, out log, steps, 2, new[] { 2 });
+        SceneBattle(true, out log, steps, 2, new[] { 2 });
         Assert.DoesNotContain("Exception:", log);
         // Shoot, wait for the special room, its presentation, the special room tapped, its shuffling shown, over: the special strike's explanation,
         // the special room tapped again, over.

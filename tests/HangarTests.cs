@@ -124,7 +124,7 @@ public class HangarTests
     {
         // A player back in the city after the arena tutorial, with the free pack's rooms, has not edited nor upgraded its ship yet.
         CityUI city = LandInTheCity(_online: false, _state: (user, flags) => { ((JsonObject)flags["tutorial"]).Remove("EditShip"); ((JsonObject)flags["tutorial"]).Remove("UpgradeShip"); }, _rooms: new[] { "weapon_001", "support_001" });
-        NewHangarUI hangar = FollowTheEditAndUpgradeTutorials(city);
+        FollowTheEditAndUpgradeTutorials(city);
         Assert.Equal("ship_fighter_2", InstanceManager.MyUserData.currentShip.sku);
         // The next start has them played.
         StartsAgain(false);

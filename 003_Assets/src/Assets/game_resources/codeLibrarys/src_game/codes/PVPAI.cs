@@ -743,10 +743,6 @@ public class PVPAI : MonoBehaviour, EventListener {
 						int indexIt = random.Next( 1, countER );
 						int fin = countER;
 
-						if(fin < 1) {
-							fin = countER;
-						}
-
 						for( ; fin > 0 && beta > alpha && !threadStop; indexIt++, fin-- ) {
 							if( indexIt >= countER ) {
 								indexIt = 1 - 1;    //si llego al final, saco el -1 del for.

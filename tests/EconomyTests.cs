@@ -123,7 +123,11 @@ public class EconomyTests
         Frames(60);
         open.OnBackPressed(); // the swipe opens the box
         open.OnBackPressed(); // then the box bursts and shows its rooms
-        Click(Popup<PopupRewardsPack>(), "OnClosePopup");
+        // One after the other: the laser, then the shield, a support room.
+        PopupRewardsPack pack = Popup<PopupRewardsPack>();
+        Assert.True(GameRun.TickUntil(() => pack.roomName.Tid == "TID_ROOM_SHIELD", 600), "the shield is not shown");
+        Assert.Equal("Support", pack.roomType.text);
+        Click(pack, "OnClosePopup");
         Assert.Equal(500, User.softCurrency);
         Assert.Equal(1, Rooms("weapon_001"));
         Assert.Equal(1, Rooms("support_001"));

@@ -64,6 +64,8 @@ public class EditShipTests
         ShipData ship = InstanceManager.MyUserData.currentShip;
         // The ship has the rooms of its default distribution: the cannon takes a laser's place, the laser is listed in the inventory.
         Assert.Equal("weapon_001", Slots(ui)[0].asignedButton.data.sku);
+        // Its dots show the one upgrade it has left (weapon_002).
+        Assert.Equal(new[] { 1f, 0f, 0f }, Slots(ui)[0].asignedButton.roomOrderBorders.Select(b => b.alpha));
         DropOnSlot(ui, "cannon_101", Slots(ui)[0]);
         Assert.Equal("cannon_101", ship.rooms[1].sku);
         Assert.Equal(0, Inventory("cannon_101"));

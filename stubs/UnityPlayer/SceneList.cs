@@ -158,6 +158,8 @@ public static class SceneList
         Host.BlankContent[typeof(UICamera)] = c => c.gameObject.AddComponent<Camera>().orthographic = true;
         // A button's line animation plays on its own sprite.
         Host.BlankContent[typeof(ButtonLineAnimation)] = c => c.gameObject.AddComponent<UISprite>();
+        // A room's button has a row of three dots, each a square in its border, for the room's upgrade levels.
+        Host.BlankContent[typeof(RoomButton)] = c => { ((RoomButton)c).roomOrderSquares = Dots(c, "square"); ((RoomButton)c).roomOrderBorders = Dots(c, "border"); };
         // The missions log's rows show a mission each; a side mission's row, a box as wide as the log, is swiped away to remove it.
         Host.BlankContent[typeof(MissionsLog)] = c =>
         {
@@ -370,6 +372,11 @@ public static class SceneList
     static UI2DSprite[] Territories(Component _widget, string _name)
     {
         return Enumerable.Range(1, 6).Select(i => Host.PrefabScript<UI2DSprite>(Host.PrefabChild(_widget.gameObject, _name + i), false)).ToArray();
+    }
+
+    static UISprite[] Dots(Component _button, string _name)
+    {
+        return Enumerable.Range(1, 3).Select(i => Host.PrefabScript<UISprite>(Host.PrefabChild(_button.gameObject, _name + i), false)).ToArray();
     }
 
     // The tuning screen's pages and scroll point back at it, and the pieces page scrolls the screen's scroll.

@@ -223,10 +223,10 @@ public class PathFollowPlayer : MonoBehaviour
 			yield return null;
 		}
 
+		Stop( );
+
 		if ( onPathDone != null )
 			onPathDone( );
-
-		Stop( );
 		yield return null;
 	}
 }

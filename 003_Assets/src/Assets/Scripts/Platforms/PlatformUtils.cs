@@ -38,6 +38,9 @@ public class PlatformUtils
 	private Queue<string> toasts = new Queue<string>();
 	private string toastShown;
 	private float toastTime;
+	private int askedPermission = -1;
+	private int askedFrame;
+	private PermissionAllowed onAskedAllowed, onAskedDenied;
 
 	public string GetCountryCode()
 	{
@@ -81,17 +84,10 @@ public class PlatformUtils
 	public void AskPermission(int _permission, PermissionAllowed _onAllowed, PermissionAllowed _onDenied = null, string _rationale = null)
 	{
 		askPermission(_permission);
-		if (isPermissionGranted(_permission))
-		{
-			if (_onAllowed != null)
-			{
-				_onAllowed();
-			}
-		}
-		else if (_onDenied != null)
-		{
-			_onDenied();
-		}
+		askedPermission = _permission;
+		askedFrame = Time.frameCount;
+		onAskedAllowed = _onAllowed;
+		onAskedDenied = _onDenied;
 	}
 
 	public void ShowInfoAboutRequiredPermissions(string _title, string _message, string _button)
@@ -114,9 +110,25 @@ public class PlatformUtils
 		toasts.Enqueue(_text);
 	}
 
-	// Shows queued toasts one at a time, two seconds each.
+	// Answers a permission asked on an earlier frame, as the device has then answered it; shows queued toasts one at a time, two seconds each.
 	public void LogicUpdate()
 	{
+		if (askedPermission >= 0 && Time.frameCount > askedFrame)
+		{
+			int permission = askedPermission;
+			askedPermission = -1;
+			if (isPermissionGranted(permission))
+			{
+				if (onAskedAllowed != null)
+				{
+					onAskedAllowed();
+				}
+			}
+			else if (onAskedDenied != null)
+			{
+				onAskedDenied();
+			}
+		}
 		if (toastShown != null)
 		{
 			toastTime -= Time.deltaTime;

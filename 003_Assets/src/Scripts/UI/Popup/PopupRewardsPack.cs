@@ -374,7 +374,7 @@ public class PopupRewardsPack : Popup
 		RoomData data = RoomData.CreateRoomData(sku);
        	
 		roomName.Tid = def.Get("tidName");
-        roomType.Tid = data.category == RoomData.ERoomCategory.ATTACK ? "TID_UI_POPUP_ROOM_ATTACK" : "TID_UI_POPUP_ROOM_ATTACK";
+        roomType.Tid = data.category == RoomData.ERoomCategory.ATTACK ? "TID_UI_POPUP_ROOM_ATTACK" : "TID_UI_POPUP_ROOM_SUPPORT";
 
 		// Remove older instance
 		if (realRoomIcon != null)

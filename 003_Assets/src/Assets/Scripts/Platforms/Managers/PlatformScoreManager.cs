@@ -30,9 +30,9 @@ public class PlatformScoreManager : MonoBehaviour
 		double percent = System.Math.Min(100.0, System.Math.Max(0.0, _progress * 100.0));
 		double previous;
 		if (reported.TryGetValue(id, out previous) && previous >= percent) return;
-		reported[id] = percent;
 		if (Social.localUser.authenticated)
 		{
+			reported[id] = percent;
 			Social.ReportProgress(id, percent, ok => { if (!ok) reported.Remove(id); });
 		}
 	}

@@ -240,6 +240,11 @@ public class EditShipUI : MonoBehaviour, EventListener
 
 		this.addingButton.transform.position = this.draggingObject.transform.position;
 		this.addingButton.SetViewMode (RoomButton.EButtonViewMode.EDIT_SELECTED);
+
+		if(finishMovement)
+		{
+			this.draggingObject.transform.localPosition = Vector3.zero;
+		}
 	}
 
 	void UpdateAddingRoom( Vector3 pos, bool finishMovement = false)
@@ -713,7 +718,11 @@ public class EditShipUI : MonoBehaviour, EventListener
 	
 	public void DropDraggingObject()
 	{
-		if(this.draggingObject != null)
+		if(this.dragMode == EDraggingMode.MOVING)
+		{
+			OnPressRoomButton(null, false);
+		}
+		else if(this.draggingObject != null)
 		{
 			this.dragMode = EDraggingMode.ADDING;
 			OnPressRoomButtonFromInventory(null, false);

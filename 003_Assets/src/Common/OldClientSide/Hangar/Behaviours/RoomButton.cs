@@ -1670,7 +1670,7 @@ public class RoomButton : MonoBehaviour, EventListener {
         int qty = 0;
         string lastSku = data.sku;
         for (int i = 0; i < maxs; ++i) {
-            lastSku = data.nextUpgradeSku;
+            lastSku = RulesManager.Instance.Rooms_GetNextUpgradeSku(lastSku);
             if (string.IsNullOrEmpty(lastSku)) {
                 break;
             }

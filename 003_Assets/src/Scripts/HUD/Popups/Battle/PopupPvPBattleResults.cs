@@ -261,7 +261,7 @@ public class PopupPvPBattleResults : Popup
 			}
 			else if (demoted)
 			{
-				player1.SetPromoted();
+				player1.SetDemoted();
 			}
 
 			player1.SetRankPosition(_rank);

@@ -407,7 +407,7 @@ public class ShipCamera : MonoBehaviour, EventListener
         cameraSetup = _config;
 
         navigationDisplacement = _config.navigationDisplacement;
-        navigationLookAtDisp = _config.navigationDisplacement;
+        navigationLookAtDisp = _config.navigationLookAt;
         navigationFoV = _config.navigationFov;
         RefreshBattleView();
     }

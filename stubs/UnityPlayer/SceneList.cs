@@ -153,13 +153,13 @@ public static class SceneList
         // The battle's pause button opens the settings as the pause menu, which holds the surrender button.
         Host.PrefabScripts["PopupPause"] = typeof(SettingsUI);
         // The loading widget shows a terrain and its fill for each of the map's territories.
-        Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Territories(w, "terrain"); ((LoadingWidget)w).filleds = Territories(w, "filled"); };
+        Host.BlankContent[typeof(LoadingWidget)] = w => { ((LoadingWidget)w).terrains = Pieces<UI2DSprite>(w, "terrain", 6); ((LoadingWidget)w).filleds = Pieces<UI2DSprite>(w, "filled", 6); };
         Host.PrefabMade = PrefabContent;
         Host.BlankContent[typeof(UICamera)] = c => c.gameObject.AddComponent<Camera>().orthographic = true;
         // A button's line animation plays on its own sprite.
         Host.BlankContent[typeof(ButtonLineAnimation)] = c => c.gameObject.AddComponent<UISprite>();
         // A room's button has a row of three dots, each a square in its border, for the room's upgrade levels.
-        Host.BlankContent[typeof(RoomButton)] = c => { ((RoomButton)c).roomOrderSquares = Dots(c, "square"); ((RoomButton)c).roomOrderBorders = Dots(c, "border"); };
+        Host.BlankContent[typeof(RoomButton)] = c => { ((RoomButton)c).roomOrderSquares = Pieces<UISprite>(c, "square", 3); ((RoomButton)c).roomOrderBorders = Pieces<UISprite>(c, "border", 3); };
         // The missions log's rows show a mission each; a side mission's row, a box as wide as the log, is swiped away to remove it.
         Host.BlankContent[typeof(MissionsLog)] = c =>
         {
@@ -369,14 +369,10 @@ public static class SceneList
         return _template;
     }
 
-    static UI2DSprite[] Territories(Component _widget, string _name)
+    // A row of _count pieces of a widget, each a child named _name and its number.
+    static T[] Pieces<T>(Component _widget, string _name, int _count) where T : Component
     {
-        return Enumerable.Range(1, 6).Select(i => Host.PrefabScript<UI2DSprite>(Host.PrefabChild(_widget.gameObject, _name + i), false)).ToArray();
-    }
-
-    static UISprite[] Dots(Component _button, string _name)
-    {
-        return Enumerable.Range(1, 3).Select(i => Host.PrefabScript<UISprite>(Host.PrefabChild(_button.gameObject, _name + i), false)).ToArray();
+        return Enumerable.Range(1, _count).Select(i => Host.PrefabScript<T>(Host.PrefabChild(_widget.gameObject, _name + i), false)).ToArray();
     }
 
     // The tuning screen's pages and scroll point back at it, and the pieces page scrolls the screen's scroll.
